@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace AnimationOrTween
+{
+	public enum Direction
+	{
+		/// <summary>
+		/// Reverse and Forward have opposite signs, and Toggle is zero.
+		/// </summary>
+		Reverse = -1,
+		Toggle = 0,
+		Forward = 1,
+	}
+}

@@ -1,0 +1,9 @@
+namespace AssemblyCSharp
+{
+    [System.Serializable]
+    public class LiftData
+    {
+        public ModelLineData ModelLineData;
+        public LiftContent Content;
+    }
+}

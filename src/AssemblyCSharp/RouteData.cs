@@ -1,0 +1,9 @@
+namespace AssemblyCSharp
+{
+	[System.Serializable]
+	public class RouteData
+	{
+		public ModelLineData ModelLineData;
+		public RouteContent Content;
+	}
+}

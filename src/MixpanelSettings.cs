@@ -1,0 +1,9 @@
+/// <summary>
+/// Filled by XML deserialisation from the Mixpanel settings TextAsset.
+/// </summary>
+public class MixpanelSettings
+{
+    public string AppToken { get; set; }
+    public string AppKey { get; set; }
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SceneCheckController : MonoBehaviour 
+{
+	/// <summary>
+	/// Intentionally empty.
+	/// </summary>
+	void Awake()
+	{
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class SetTweenAlphaSettingsOnEnable : MonoBehaviour {
+
+    public TweenAlpha targetTweenAlpha;
+    public float targetStartDelay = 0.0f;
+    public float targetDuration = 1.0f;
+
+    /// <summary>
+    /// Only sets the values, which the tween uses the next time it plays. A missing target is
+    /// ignored.
+    /// </summary>
+    public void OnEnable()
+    {
+        if (targetTweenAlpha)
+        {
+            targetTweenAlpha.duration = targetDuration;
+            targetTweenAlpha.delay = targetStartDelay;
+        }
+    }
+}
