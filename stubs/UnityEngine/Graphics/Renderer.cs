@@ -1,0 +1,151 @@
+// Stand-in for the Unity engine: Renderer and MeshRenderer (materials and bounds kept, nothing drawn).
+using System;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+	/// <summary>What a renderer draws with. The world bounds come from the mesh of the object's
+	/// MeshFilter, carried through the transform.</summary>
+	public class Renderer : Component
+	{
+		Material[] _materials = new Material[0];
+		// Which slots already hold this renderer's own copy (made by the material/materials getters).
+		bool[] _instanced = new bool[0];
+		bool _enabled = true;
+
+		public bool enabled { get { return _enabled; } set { _enabled = value; } }
+		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+		public bool receiveShadows { get; set; } = true;
+		public int sortingOrder { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+		public int sortingLayerID { get; set; }
+		public int lightmapIndex { get; set; } = -1;
+		public bool useLightProbes { get; set; } = true;
+
+		/// <summary>The older on/off form of shadowCastingMode.</summary>
+		public bool castShadows
+		{
+			get { return shadowCastingMode != ShadowCastingMode.Off; }
+			set { shadowCastingMode = value ? ShadowCastingMode.On : ShadowCastingMode.Off; }
+		}
+
+		/// <summary>Enabled and on an active object. There is no culling, so nothing is hidden by the view.</summary>
+		public bool isVisible
+		{
+			get { return _enabled && gameObject != null && gameObject.activeInHierarchy; }
+		}
+
+		public Material sharedMaterial
+		{
+			get { return _materials.Length > 0 ? _materials[0] : null; }
+			set
+			{
+				if (_materials.Length == 0)
+				{
+					sharedMaterials = new Material[] { value };
+					return;
+				}
+				Material[] m = (Material[])_materials.Clone();
+				m[0] = value;
+				sharedMaterials = m;
+			}
+		}
+
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])_materials.Clone(); }
+			set
+			{
+				_materials = value == null ? new Material[0] : (Material[])value.Clone();
+				_instanced = new bool[_materials.Length];
+			}
+		}
+
+		/// <summary>The first material, turned into this renderer's own copy on first read (as in Unity: a
+		/// material assigned here is copied on the next read too).</summary>
+		public Material material
+		{
+			get
+			{
+				if (_materials.Length == 0)
+					return null;
+				Instance(0);
+				return _materials[0];
+			}
+			set { sharedMaterial = value; }
+		}
+
+		public Material[] materials
+		{
+			get
+			{
+				for (int i = 0; i < _materials.Length; i++)
+					Instance(i);
+				return (Material[])_materials.Clone();
+			}
+			set { sharedMaterials = value; }
+		}
+
+		/// <summary>World-space box around the mesh, or an empty box at the object's position.</summary>
+		public Bounds bounds
+		{
+			get
+			{
+				Mesh mesh = LocalMesh();
+				Transform t = transform;
+				if (mesh == null)
+					return new Bounds(t != null ? t.position : Vector3.zero, Vector3.zero);
+				Bounds local = mesh.bounds;
+				if (t == null)
+					return local;
+				Vector3 min = local.min;
+				Vector3 max = local.max;
+				Bounds world = new Bounds(t.TransformPoint(min), Vector3.zero);
+				for (int i = 1; i < 8; i++)
+				{
+					Vector3 corner = new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z);
+					world.Encapsulate(t.TransformPoint(corner));
+				}
+				return world;
+			}
+		}
+
+		/// <summary>The mesh this renderer draws (the MeshFilter's on the same object).</summary>
+		internal virtual Mesh LocalMesh()
+		{
+			MeshFilter filter = GetComponent<MeshFilter>();
+			return filter != null ? filter.sharedMesh : null;
+		}
+
+		void Instance(int i)
+		{
+			if (_instanced[i] || _materials[i] == null)
+				return;
+			Material copy = new Material(_materials[i]);
+			copy.name = _materials[i].name + " (Instance)";
+			// New arrays, never written in place, so a copied renderer keeps its own slots.
+			Material[] m = (Material[])_materials.Clone();
+			bool[] inst = (bool[])_instanced.Clone();
+			m[i] = copy;
+			inst[i] = true;
+			_materials = m;
+			_instanced = inst;
+		}
+	}
+
+	public class MeshRenderer : Renderer
+	{
+		public Mesh additionalVertexStreams { get; set; }
+	}
+}
+
+namespace UnityEngine.Rendering
+{
+	public enum ShadowCastingMode
+	{
+		Off = 0,
+		On = 1,
+		TwoSided = 2,
+		ShadowsOnly = 3
+	}
+}
