@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Mesh and MeshFilter (vertex data kept, bounds and normals computed).
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -306,17 +307,15 @@ namespace UnityEngine
 	/// <summary>Holds the mesh a MeshRenderer draws.</summary>
 	public sealed class MeshFilter : Component
 	{
+		// Which filter made each instance mesh (outside the objects, so a copied filter makes its own).
+		static readonly ConditionalWeakTable<Mesh, MeshFilter> s_owners = new ConditionalWeakTable<Mesh, MeshFilter>();
+
 		Mesh _sharedMesh;
-		bool _ownMesh;
 
 		public Mesh sharedMesh
 		{
 			get { return _sharedMesh; }
-			set
-			{
-				_sharedMesh = value;
-				_ownMesh = false;
-			}
+			set { _sharedMesh = value; }
 		}
 
 		/// <summary>This filter's own copy of the shared mesh, made on first use (as in Unity).</summary>
@@ -324,22 +323,24 @@ namespace UnityEngine
 		{
 			get
 			{
+				MeshFilter owner;
 				if (_sharedMesh == null)
 				{
 					_sharedMesh = new Mesh();
-					_ownMesh = true;
+					s_owners.AddOrUpdate(_sharedMesh, this);
 				}
-				else if (!_ownMesh)
+				else if (!s_owners.TryGetValue(_sharedMesh, out owner) || !ReferenceEquals(owner, this))
 				{
 					_sharedMesh = _sharedMesh.Duplicate();
-					_ownMesh = true;
+					s_owners.AddOrUpdate(_sharedMesh, this);
 				}
 				return _sharedMesh;
 			}
 			set
 			{
 				_sharedMesh = value;
-				_ownMesh = true;
+				if (value != null)
+					s_owners.AddOrUpdate(value, this);
 			}
 		}
 	}

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Renderer and MeshRenderer (materials and bounds kept, nothing drawn).
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -8,9 +9,11 @@ namespace UnityEngine
 	/// MeshFilter, carried through the transform.</summary>
 	public class Renderer : Component
 	{
+		// Which renderer made each instance material. Kept outside the objects, so a copy of a renderer
+		// (Instantiate) does not take its original's instances for its own.
+		static readonly ConditionalWeakTable<Material, Renderer> s_owners = new ConditionalWeakTable<Material, Renderer>();
+
 		Material[] _materials = new Material[0];
-		// Which slots already hold this renderer's own copy (made by the material/materials getters).
-		bool[] _instanced = new bool[0];
 		bool _enabled = true;
 
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
@@ -57,7 +60,6 @@ namespace UnityEngine
 			set
 			{
 				_materials = value == null ? new Material[0] : (Material[])value.Clone();
-				_instanced = new bool[_materials.Length];
 			}
 		}
 
@@ -119,17 +121,17 @@ namespace UnityEngine
 
 		void Instance(int i)
 		{
-			if (_instanced[i] || _materials[i] == null)
+			Material m = _materials[i];
+			Renderer owner;
+			if (m == null || (s_owners.TryGetValue(m, out owner) && ReferenceEquals(owner, this)))
 				return;
-			Material copy = new Material(_materials[i]);
-			copy.name = _materials[i].name + " (Instance)";
-			// New arrays, never written in place, so a copied renderer keeps its own slots.
-			Material[] m = (Material[])_materials.Clone();
-			bool[] inst = (bool[])_instanced.Clone();
-			m[i] = copy;
-			inst[i] = true;
-			_materials = m;
-			_instanced = inst;
+			Material copy = new Material(m);
+			copy.name = m.name + " (Instance)";
+			s_owners.AddOrUpdate(copy, this);
+			// A new array, never written in place, so a copied renderer keeps its own slots.
+			Material[] a = (Material[])_materials.Clone();
+			a[i] = copy;
+			_materials = a;
 		}
 	}
 
