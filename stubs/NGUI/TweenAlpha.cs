@@ -1,0 +1,53 @@
+// Stand-in for NGUI: TweenAlpha, tweens the alpha of the object's widget or panel.
+using UnityEngine;
+
+public class TweenAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	[System.NonSerialized] UIRect mRect;
+	[System.NonSerialized] bool mCached = false;
+
+	void Cache()
+	{
+		mCached = true;
+		mRect = GetComponent<UIRect>();
+		if (mRect == null) mRect = GetComponentInChildren<UIRect>();
+	}
+
+	public float value
+	{
+		get
+		{
+			if (!mCached) Cache();
+			return mRect != null ? mRect.alpha : 1f;
+		}
+		set
+		{
+			if (!mCached) Cache();
+			if (mRect != null) mRect.alpha = value;
+		}
+	}
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		value = Mathf.Lerp(from, to, factor);
+	}
+
+	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
+	{
+		TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
+		comp.from = comp.value;
+		comp.to = alpha;
+		if (duration <= 0f)
+		{
+			comp.Sample(1f, true);
+			comp.enabled = false;
+		}
+		return comp;
+	}
+
+	public override void SetStartToCurrentValue() { from = value; }
+	public override void SetEndToCurrentValue() { to = value; }
+}
