@@ -1,0 +1,89 @@
+// Stand-in for the Parse SDK: ParseFile, files kept in the store folder and given a file:// URL.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Parse
+{
+	/// <summary>A file; saving writes it under the store folder's "files" folder.</summary>
+	public class ParseFile
+	{
+		byte[] data;
+
+		public ParseFile(string name, byte[] data, string mimeType = null)
+		{
+			Name = name;
+			this.data = data;
+			MimeType = mimeType;
+		}
+
+		public ParseFile(string name, Stream data, string mimeType = null)
+		{
+			Name = name;
+			MimeType = mimeType;
+			using (var copy = new MemoryStream())
+			{
+				data.CopyTo(copy);
+				this.data = copy.ToArray();
+			}
+		}
+
+		internal ParseFile(string name, Uri url)
+		{
+			Name = name;
+			Url = url;
+		}
+
+		public string Name { get; private set; }
+
+		public string MimeType { get; private set; }
+
+		public Uri Url { get; private set; }
+
+		public bool IsDirty
+		{
+			get { return Url == null; }
+		}
+
+		internal bool IsSaved
+		{
+			get { return Url != null; }
+		}
+
+		public Task SaveAsync()
+		{
+			return Task.Run(() =>
+			{
+				lock (ParseStore.Lock)
+				{
+					SaveLocked();
+				}
+			});
+		}
+
+		internal void SaveLocked()
+		{
+			if (IsSaved)
+			{
+				return;
+			}
+			string stored = Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(Name);
+			string path = Path.Combine(ParseStore.FilesFolder, stored);
+			File.WriteAllBytes(path, data ?? new byte[0]);
+			Name = stored;
+			Url = new Uri(Path.GetFullPath(path));
+		}
+
+		public Task<byte[]> GetBytesAsync()
+		{
+			return Task.Run(() =>
+			{
+				if (data == null && Url != null && Url.IsFile)
+				{
+					data = File.ReadAllBytes(Url.LocalPath);
+				}
+				return data;
+			});
+		}
+	}
+}
