@@ -6,7 +6,7 @@ namespace UnityEngine
 	public class Behaviour : Component { public bool enabled; }
 	public class MonoBehaviour : Behaviour { }
 	public class GameObject : Object { public Transform transform; public GameObject(string n) { } public T AddComponent<T>() where T : Component, new() => new T(); }
-	public class Transform : Component { }
+	public class Transform : Component { public Transform parent; public int childCount; public Transform GetChild(int i) => null; }
 	public class TextAsset : Object { public byte[] bytes; public string text; }
 	public static class Application { public static string persistentDataPath = System.IO.Path.GetTempPath(); }
 	public static class Debug { public static void Log(object m) { } public static void LogWarning(object m) { } public static void LogError(object m) { } }
