@@ -267,11 +267,11 @@ namespace Parse
 			{
 				return;
 			}
-			// Objects this one points to are saved first, so that they have ids.
+			// Objects this one points to are saved first when new or changed, so that they have ids.
 			foreach (string key in dirtyKeys)
 			{
 				object value = fields[key];
-				if (value is ParseObject && ((ParseObject)value).ObjectId == null)
+				if (value is ParseObject && ((ParseObject)value).IsDirty)
 				{
 					((ParseObject)value).SaveLocked(saved);
 				}
