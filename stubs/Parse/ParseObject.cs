@@ -238,24 +238,6 @@ namespace Parse
 			});
 		}
 
-		public static Task DeleteAllAsync<T>(IEnumerable<T> objects) where T : ParseObject
-		{
-			var list = objects.ToList();
-			return Task.Run(() =>
-			{
-				foreach (T obj in list)
-				{
-					obj.DeleteAsync().Wait();
-				}
-			}).ContinueWith(t =>
-			{
-				if (t.IsFaulted)
-				{
-					throw t.Exception.Flatten().InnerExceptions[0];
-				}
-			});
-		}
-
 		/// <summary>Checks before a save (ParseUser: the user name stays unique).</summary>
 		internal virtual void BeforeSaveLocked(JObject record)
 		{
