@@ -70,5 +70,3 @@ namespace UnityEngine.SceneManagement
 	}
 }
 
-namespace UnityEngine.UI { }
-namespace UnityEngine.Rendering { }
