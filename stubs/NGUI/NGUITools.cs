@@ -1,11 +1,8 @@
-// Stand-in for NGUI: NGUITools, helpers for children, activation, parents and sound.
+// Stand-in for NGUI: NGUITools, helpers for children, activation and parents.
 using UnityEngine;
 
 public static class NGUITools
 {
-	/// <summary>Volume of PlaySound; sound is not played by the stand-in.</summary>
-	public static float soundVolume = 1f;
-
 	public static Vector2 screenSize { get { return new Vector2(Screen.width, Screen.height); } }
 
 	/// <summary>A new empty child of the parent, on the parent's layer, with an identity local transform.</summary>
@@ -114,11 +111,6 @@ public static class NGUITools
 		if (obj is GameObject go) go.transform.parent = null;
 		Object.Destroy(obj);
 	}
-
-	/// <summary>Sound is not played by the stand-in.</summary>
-	public static void PlaySound(AudioClip clip) { }
-	public static void PlaySound(AudioClip clip, float volume) { }
-	public static void PlaySound(AudioClip clip, float volume, float pitch) { }
 
 	public static void DestroyImmediate(Object obj)
 	{

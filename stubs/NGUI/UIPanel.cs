@@ -137,6 +137,17 @@ public class UIPanel : UIRect
 	}
 
 	public void Refresh() { ++refreshCount; }
+
+	/// <summary>Marks the panel's widgets (and those of child panels when asked) as changed.</summary>
+	public void Invalidate(bool includeChildren)
+	{
+		++refreshCount;
+		foreach (UIWidget w in GetComponentsInChildren<UIWidget>(true))
+		{
+			if (!includeChildren && w.panel != this) continue;
+			w.MarkAsChanged();
+		}
+	}
 	public void RebuildAllDrawCalls() { ++refreshCount; }
 	public void SetDirty() { ++refreshCount; }
 
