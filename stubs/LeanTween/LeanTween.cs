@@ -7,7 +7,6 @@ public class LeanTween : MonoBehaviour
 {
 	static readonly List<LTDescr> tweens = new List<LTDescr>();
 	static LeanTween instance;
-	static float lastRealtime = -1f;
 
 	/// <summary>Number of running tweens.</summary>
 	public static int tweensRunning { get { return tweens.Count; } }
@@ -104,9 +103,7 @@ public class LeanTween : MonoBehaviour
 	/// <summary>Advances every tween by the frame time (real time for those that ask for it).</summary>
 	public static void update()
 	{
-		float now = Time.realtimeSinceStartup;
-		float realDelta = lastRealtime < 0f ? Time.deltaTime : Mathf.Max(now - lastRealtime, 0f);
-		lastRealtime = now;
+		float realDelta = Time.unscaledDeltaTime;
 		float scaledDelta = Time.deltaTime;
 
 		LTDescr[] snapshot = tweens.ToArray();

@@ -43,7 +43,6 @@ public abstract class UITweener : MonoBehaviour
 	[System.NonSerialized] float mDuration = 0f;
 	[System.NonSerialized] float mAmountPerDelta = 1000f;
 	[System.NonSerialized] float mFactor = 0f;
-	[System.NonSerialized] float mLastRealTime = -1f;
 	[System.NonSerialized] List<EventDelegate> mTemp = null;
 
 	/// <summary>Factor change per second; negative when playing in reverse.</summary>
@@ -84,10 +83,8 @@ public abstract class UITweener : MonoBehaviour
 	{
 		if (ignoreTimeScale)
 		{
-			now = Time.realtimeSinceStartup;
-			float d = mLastRealTime < 0f ? 0f : now - mLastRealTime;
-			mLastRealTime = now;
-			return Mathf.Max(d, 0f);
+			now = Time.unscaledTime;
+			return Time.unscaledDeltaTime;
 		}
 		now = Time.time;
 		return Time.deltaTime;
@@ -178,7 +175,6 @@ public abstract class UITweener : MonoBehaviour
 	protected virtual void OnDisable()
 	{
 		mStarted = false;
-		mLastRealTime = -1f;
 	}
 
 	/// <summary>Applies the value for the factor, eased by the method.</summary>
