@@ -153,7 +153,8 @@ public class UIPanel : UIRect
 
 	public static void Refresh(bool all)
 	{
-		foreach (UIPanel p in list) p.Refresh();
+		foreach (UIPanel p in list.ToArray())
+			if (p != null) p.Refresh();
 	}
 
 	protected override void OnEnable()
