@@ -137,12 +137,24 @@ public class UIPanel : UIRect
 	}
 
 	public void Refresh() { ++refreshCount; }
+
+	/// <summary>Marks the panel's widgets (and those of child panels when asked) as changed.</summary>
+	public void Invalidate(bool includeChildren)
+	{
+		++refreshCount;
+		foreach (UIWidget w in GetComponentsInChildren<UIWidget>(true))
+		{
+			if (!includeChildren && w.panel != this) continue;
+			w.MarkAsChanged();
+		}
+	}
 	public void RebuildAllDrawCalls() { ++refreshCount; }
 	public void SetDirty() { ++refreshCount; }
 
 	public static void Refresh(bool all)
 	{
-		foreach (UIPanel p in list) p.Refresh();
+		foreach (UIPanel p in list.ToArray())
+			if (p != null) p.Refresh();
 	}
 
 	protected override void OnEnable()
