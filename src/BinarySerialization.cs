@@ -231,7 +231,7 @@ public static class BinarySerialization
 			if (type.IsEnum)
 			{
 				Put(Tag.Enum);
-				WriteType(type, false);
+				WriteType(type);
 				writer.Write(Convert.ToInt64(value is ulong ? unchecked((long)(ulong)value) : value));
 				return;
 			}
@@ -250,7 +250,7 @@ public static class BinarySerialization
 			if (value is Type)
 			{
 				Put(Tag.TypeValue);
-				WriteType((Type)value, false);
+				WriteType((Type)value);
 				return;
 			}
 
@@ -280,7 +280,7 @@ public static class BinarySerialization
 					{
 						var dictionary = (IDictionary)value;
 						Put(Tag.Dictionary);
-						WriteType(type, false);
+						WriteType(type);
 						writer.Write(dictionary.Count);
 						foreach (DictionaryEntry entry in dictionary)
 						{
@@ -293,7 +293,7 @@ public static class BinarySerialization
 					{
 						var list = (IList)value;
 						Put(Tag.List);
-						WriteType(type, false);
+						WriteType(type);
 						writer.Write(list.Count);
 						foreach (object item in list)
 						{
@@ -309,7 +309,7 @@ public static class BinarySerialization
 							items.Add(item);
 						}
 						Put(Tag.Collection);
-						WriteType(type, false);
+						WriteType(type);
 						writer.Write(items.Count);
 						foreach (object item in items)
 						{
@@ -319,7 +319,7 @@ public static class BinarySerialization
 					}
 				default:
 					Put(layout.Kind);
-					WriteType(type, true);
+					WriteType(type);
 					foreach (FieldInfo field in layout.Fields)
 					{
 						WriteValue(field.GetValue(value));
@@ -334,7 +334,7 @@ public static class BinarySerialization
 			if (type.GetArrayRank() == 1 && elementType.IsPrimitive && elementType != typeof(IntPtr) && elementType != typeof(UIntPtr))
 			{
 				Put(Tag.PrimitiveArray);
-				WriteType(elementType, false);
+				WriteType(elementType);
 				writer.Write(array.Length);
 				var bytes = new byte[Buffer.ByteLength(array)];
 				Buffer.BlockCopy(array, 0, bytes, 0, bytes.Length);
@@ -342,7 +342,7 @@ public static class BinarySerialization
 				return;
 			}
 			Put(Tag.Array);
-			WriteType(elementType, false);
+			WriteType(elementType);
 			writer.Write(type.GetArrayRank());
 			for (int d = 0; d < array.Rank; d++)
 			{
@@ -358,7 +358,7 @@ public static class BinarySerialization
 		/// A type index; a type's first use is followed by its name and, for classes and structs
 		/// written field by field, the names of its fields.
 		/// </summary>
-		private void WriteType(Type type, bool withFields)
+		private void WriteType(Type type)
 		{
 			int id;
 			if (typeIds.TryGetValue(type, out id))
@@ -370,7 +370,7 @@ public static class BinarySerialization
 			typeIds.Add(type, id);
 			writer.Write(id);
 			writer.Write(type.AssemblyQualifiedName);
-			if (withFields)
+			if (HasFields(type))
 			{
 				TypeLayout layout = TypeLayout.Get(type);
 				writer.Write(layout.FieldNames.Length);
@@ -383,6 +383,20 @@ public static class BinarySerialization
 			{
 				writer.Write(-1);
 			}
+		}
+
+		/// <summary>
+		/// Whether values of the type are written field by field (so its first use lists them).
+		/// </summary>
+		private static bool HasFields(Type type)
+		{
+			if (type.IsArray || type.IsPrimitive || type.IsEnum || type.IsInterface || type.IsAbstract || type.IsPointer || type.ContainsGenericParameters
+				|| type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)
+				|| typeof(Type).IsAssignableFrom(type))
+			{
+				return false;
+			}
+			return TypeLayout.Get(type).Fields != null;
 		}
 
 		private void Put(Tag tag)
@@ -555,6 +569,10 @@ public static class BinarySerialization
 		private object ReadObject(Tag tag)
 		{
 			TypeEntry entry = ReadType();
+			if (entry.FieldNames == null)
+			{
+				throw new InvalidDataException("no field list for " + entry.Name);
+			}
 			int id = tag == Tag.Object ? Reserve() : -1;
 			object value = entry.Type != null ? RuntimeHelpers.GetUninitializedObject(entry.Type) : null;
 			if (id >= 0)

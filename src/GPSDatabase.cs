@@ -49,10 +49,10 @@ public class GPSDatabase : MonoBehaviour {
 		
 		// The stopwatch covers the track insert and all of its point inserts.
 		stopWatch = Stopwatch.StartNew();
-		string[] fields = {kDbTableTrack_Name, kDbTableTrack_StartTime, kDbTableTrack_EndTime};
+		string[] fields = {kDbTableTrack_Name, kDbTableTrack_Area, kDbTableTrack_StartTime, kDbTableTrack_EndTime};
 		// Times are stored as text in kDateFormat; the date range query compares these strings, so
 		// every stored and queried time must use this same format.
-		object[] data = {track.Name, track.StartTime.ToString(kDateFormat), track.EndTime.ToString(kDateFormat)};
+		object[] data = {track.Name, track.AreaId ?? string.Empty, track.StartTime.ToString(kDateFormat), track.EndTime.ToString(kDateFormat)};
 
 		// The new row id is stored on the track before any point rows are written, so every point
 		// row carries the same trackID as its parent.

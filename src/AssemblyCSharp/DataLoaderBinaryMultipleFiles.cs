@@ -359,8 +359,8 @@ namespace AssemblyCSharp
 		}
 
 		/// <summary>
-		/// Rows are matched to existing items by Content.Id. A row with a new Id creates a
-		/// SymbolData that is never added to data, so it is dropped.
+		/// Rows are matched to existing items by Content.Id. A row with a new Id adds a new
+		/// SymbolData to data.
 		/// </summary>
 		public void ImportSymbolContentFromTsvFile(string path, ref List<SymbolData> data, FPArea area)
 		{
@@ -403,6 +403,7 @@ namespace AssemblyCSharp
 					if (sd == null)
 					{
 						sd = new SymbolData();
+						data.Add(sd);
 					}
 					
 					sd.Content = content;

@@ -19,7 +19,7 @@ namespace AssemblyCSharp
         public string AreaId; // a unique id which can be mapped to a local settings dictionary eg "easthide" and "westhide"
         public DateTime StartTime;
         public DateTime EndTime;
-        public TrackData TrackData; // this can substitute for the above
+        public TrackData TrackData = new TrackData(); // this can substitute for the above
 
         public List<GPSWorldPoint> WorldPoints = new List<GPSWorldPoint>(); // WGS84 lat / lon and UTM coordinates, dates and time-stamps, vertical and horizontal accuracies
         public List<GPSUnityPoint> UnityPoints = new List<GPSUnityPoint>(); // Vito coordinates

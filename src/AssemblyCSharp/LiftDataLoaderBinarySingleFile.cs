@@ -120,8 +120,7 @@ namespace AssemblyCSharp
 					// import indexes shift.
 					WriteMultiLanguageStringValues(liftData.Content, ref builder);
 					builder.Append(liftData.Content.AreaId).Append('\t');
-					// Writes the sub-area name, while the import stores that column straight into
-					// SubAreaId.
+					// Writes the sub-area name; the import maps it back to the SubAreaId.
 					builder.Append(DataHelper.GetSubAreaName(area, liftData.Content.SubAreaId)).Append('\t');
 					builder.Append(liftData.Content.Source).Append('\t');
 					builder.Append(liftData.Content.SourceType).Append('\t');
@@ -190,7 +189,7 @@ namespace AssemblyCSharp
 					content.AreaId = properties[languageCharIndex + 3];
 					
 					// SubAreaId
-					content.SubAreaId = properties[languageCharIndex + 4];
+					content.SubAreaId = DataHelper.GetSubAreaId(area, properties[languageCharIndex + 4]);
 					
 					// Source
 					content.Source = properties[languageCharIndex + 5];
