@@ -87,7 +87,8 @@ namespace AssemblyCSharp
 			try
 			{
 				string code = RegionInfo.CurrentRegion.TwoLetterISORegionName;
-				return string.IsNullOrEmpty(code) || code.Length != 2 ? "GB" : code.ToUpperInvariant();
+				// "IV" is the invariant culture's region, i.e. none.
+				return string.IsNullOrEmpty(code) || code.Length != 2 || code == "IV" ? "GB" : code.ToUpperInvariant();
 			}
 			catch (ArgumentException)
 			{
