@@ -648,15 +648,16 @@ public class AdvancedHeightmapData
 
 		public void Preprocess()
 		{
-			Preprocess(hd.hdLODs[lodToLoad], out hdLOD, null);
-			Preprocess(hd.quadSplitDirectionsSizes[lodToLoad], out quadSplitDirectionsSize, -1);
-			Preprocess(hd.quadSplitDirections[lodToLoad], out quadSplitDirections, null);
+			Preprocess(ref hd.hdLODs[lodToLoad], out hdLOD, null);
+			Preprocess(ref hd.quadSplitDirectionsSizes[lodToLoad], out quadSplitDirectionsSize, -1);
+			Preprocess(ref hd.quadSplitDirections[lodToLoad], out quadSplitDirections, null);
 		}
 
 		/// <summary>
-		/// src and dst are plain parameters here, so the reset of src is not visible to the caller.
+		/// Moves the owner's slot into the job and resets the slot, so the level is not used while
+		/// the thread fills it.
 		/// </summary>
-		private void Preprocess<T>(T src, out T dst, T resetValue)
+		private void Preprocess<T>(ref T src, out T dst, T resetValue)
 		{
 			dst = default(T);
 			dst = src;
@@ -698,12 +699,12 @@ public class AdvancedHeightmapData
 		
 		public void Postprocess()
 		{
-			Postprocess(hdLOD, hd.hdLODs[lodToLoad]);
-			Postprocess(quadSplitDirectionsSize, hd.quadSplitDirectionsSizes[lodToLoad]);
-			Postprocess(quadSplitDirections, hd.quadSplitDirections[lodToLoad]);
+			Postprocess(hdLOD, ref hd.hdLODs[lodToLoad]);
+			Postprocess(quadSplitDirectionsSize, ref hd.quadSplitDirectionsSizes[lodToLoad]);
+			Postprocess(quadSplitDirections, ref hd.quadSplitDirections[lodToLoad]);
 		}
 
-		private void Postprocess<T>(T src, T dst)
+		private void Postprocess<T>(T src, ref T dst)
 		{
 			dst = src;
 		}

@@ -467,7 +467,7 @@ public class HeightmapData
 			}
 			if (!res)
 			{
-				res = RaycastWithQuad(outRaycastResult.triangleX, outRaycastResult.triangleZ + 1, ray, ref outRaycastResult);
+				res = RaycastWithQuad(outRaycastResult.triangleX, outRaycastResult.triangleZ - 1, ray, ref outRaycastResult);
 			}
 			if (res)
 			{
