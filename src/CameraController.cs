@@ -196,7 +196,7 @@ public class CameraController : MonoBehaviour
 			return;
 
 		float t = Mathf.Clamp01 ((Time.time - lerpStartTime) / lerpDuration);
-		float eased = Mathf.SmoothStep (0f, 1f, t);
+		float eased = t * t * (3f - 2f * t);
 		transform.position = Vector3.Lerp (lerpFromPosition, lerpToPosition, eased);
 		transform.rotation = Quaternion.Slerp (lerpFromRotation, lerpToRotation, eased);
 		if (t >= 1f)

@@ -75,7 +75,7 @@ public class HideIfBehindTerrain : MonoBehaviour
 		}
 		else
 		{
-			foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
+			foreach (Renderer r in GetComponentsInChildren<Renderer>())
 				r.enabled = visible;
 		}
 

@@ -132,7 +132,12 @@ public class TouchGestureListener : MonoBehaviour
 
 		Vector2 across = touchOne.position - touchZero.position;
 		Vector2 previousAcross = previousOne - previousZero;
-		float twist = Vector2.Angle (previousAcross, across) * Mathf.Sign (previousAcross.x * across.y - previousAcross.y * across.x);
+		float twist = (float)(System.Math.Atan2 (across.y, across.x) - System.Math.Atan2 (previousAcross.y, previousAcross.x)) * Mathf.Rad2Deg;
+		// Wrapped to -180..180, so a turn across the -x axis is not a full circle.
+		if (twist > 180f)
+			twist -= 360f;
+		else if (twist < -180f)
+			twist += 360f;
 
 		// Both fingers moving the same way vertically tilt; otherwise the fingers pinch or twist.
 		bool sameDirection = touchZero.deltaPosition.y * touchOne.deltaPosition.y > 0f;
