@@ -57,6 +57,8 @@ public class UIMainController : MonoBehaviour
 	private int swipeEndFrame = -1;
 	private bool swipeUsed;
 
+	private int lastTrackedFrame = -1;
+
 	// Whether the press being held (or just ended) began over the overlay UI.
 	private bool pressStartedOnOverlayUI;
 
@@ -101,7 +103,7 @@ public class UIMainController : MonoBehaviour
 
 	void Update()
 	{
-		TrackPress();
+		TrackPressOncePerFrame();
 	}
 
 	public bool IsInMapScene()
@@ -238,6 +240,7 @@ public class UIMainController : MonoBehaviour
 	/// </summary>
 	public void CheckMenuSwipe(MenuController menu)
 	{
+		TrackPressOncePerFrame();
 		if (menu == null || swipeUsed || swipeEndFrame != Time.frameCount)
 		{
 			return;
@@ -305,6 +308,7 @@ public class UIMainController : MonoBehaviour
 	/// </summary>
 	public bool WasPressStartedOnOverlayUI()
 	{
+		TrackPressOncePerFrame();
 		return pressStartedOnOverlayUI;
 	}
 
@@ -358,6 +362,20 @@ public class UIMainController : MonoBehaviour
 			return displaySize.ratio;
 		}
 		return 1f;
+	}
+
+	/// <summary>
+	/// Menus may ask before this object's Update runs; the press is read once a frame, whoever
+	/// asks first.
+	/// </summary>
+	private void TrackPressOncePerFrame()
+	{
+		if (lastTrackedFrame == Time.frameCount)
+		{
+			return;
+		}
+		lastTrackedFrame = Time.frameCount;
+		TrackPress();
 	}
 
 	/// <summary>
