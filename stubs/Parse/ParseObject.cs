@@ -238,24 +238,6 @@ namespace Parse
 			});
 		}
 
-		public static Task DeleteAllAsync<T>(IEnumerable<T> objects) where T : ParseObject
-		{
-			var list = objects.ToList();
-			return Task.Run(() =>
-			{
-				foreach (T obj in list)
-				{
-					obj.DeleteAsync().Wait();
-				}
-			}).ContinueWith(t =>
-			{
-				if (t.IsFaulted)
-				{
-					throw t.Exception.Flatten().InnerExceptions[0];
-				}
-			});
-		}
-
 		/// <summary>Checks before a save (ParseUser: the user name stays unique).</summary>
 		internal virtual void BeforeSaveLocked(JObject record)
 		{
@@ -267,11 +249,11 @@ namespace Parse
 			{
 				return;
 			}
-			// Objects this one points to are saved first, so that they have ids.
+			// Objects this one points to are saved first when new or changed, so that they have ids.
 			foreach (string key in dirtyKeys)
 			{
 				object value = fields[key];
-				if (value is ParseObject && ((ParseObject)value).ObjectId == null)
+				if (value is ParseObject && ((ParseObject)value).IsDirty)
 				{
 					((ParseObject)value).SaveLocked(saved);
 				}
