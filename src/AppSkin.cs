@@ -144,7 +144,7 @@ public class AppSkin : MonoBehaviour
 	public Color GetPisteLineColour(PisteContent content, bool highlight)
     {
         // Highlighting overrides every line colour with LineHighlightColour.
-        return highlight ? LineHighlightColour : Zalvelio.Instance.TerrainManager.GetPisteColors().GetLineColor(content);
+        return highlight ? LineHighlightColour : Terrascope.Instance.TerrainManager.GetPisteColors().GetLineColor(content);
     }
 
     public Color GetZoneBoundaryColour(ZoneType zoneType, int level, bool highlight)

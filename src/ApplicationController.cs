@@ -147,13 +147,13 @@ public class ApplicationController : MonoBehaviour
 	
 	
 	/// <summary>
-	/// Acts only in the map scene with Zalvelio present. Pausing while recording starts the native
+	/// Acts only in the map scene with Terrascope present. Pausing while recording starts the native
 	/// service. Resuming asks it to send its points back, which arrive in
 	/// OnNativeLocationListPassedIn.
 	/// </summary>
 	public void OnApplicationPause(bool paused)
 	{
-        if (UIMainController.instance.IsInMapScene() && Zalvelio.Instance != null)
+        if (UIMainController.instance.IsInMapScene() && Terrascope.Instance != null)
         {
             if (paused)
             {
@@ -185,9 +185,9 @@ public class ApplicationController : MonoBehaviour
         Debug.Log("triggerRecordingOnNativeSide()");
         // Thresholds are recalculated first so the native service filters points with the current
         // values.
-        Zalvelio.Instance.TrackManager.CalculateDisplacementThresholds();
+        Terrascope.Instance.TrackManager.CalculateDisplacementThresholds();
         // Values are cast to double because the JNI signature is built from the C# argument types.
-        object[] parameters = new object[3] { unityContext, (double)Zalvelio.Instance.TrackManager.latitudeDisplacementThreshold, (double)Zalvelio.Instance.TrackManager.longitudeDisplacementThreshold };
+        object[] parameters = new object[3] { unityContext, (double)Terrascope.Instance.TrackManager.latitudeDisplacementThreshold, (double)Terrascope.Instance.TrackManager.longitudeDisplacementThreshold };
         gpsActivityJavaClass.CallStatic("StartGPSService", parameters);
     }
 
@@ -215,7 +215,7 @@ public class ApplicationController : MonoBehaviour
         bool areGPSPointsOnlineAndNotOffline = true;
 
         // Elevations are updated only when the track manager uses the surface.
-        bool updateElevationsWhenAddingToTrackManager = Zalvelio.Instance.TrackManager.UseSurface;
+        bool updateElevationsWhenAddingToTrackManager = Terrascope.Instance.TrackManager.UseSurface;
         string[] receivedGPSPoints = gpsPointsString.Split(new[] { "$"[0] });
         foreach (string receivedGPSPoint in receivedGPSPoints)
         {
@@ -234,7 +234,7 @@ public class ApplicationController : MonoBehaviour
                     double satTime = float.Parse(nativeStoredCoordinateParameters[4]);
 
                     PointData pointData = new PointData(lat, lon, acc, speed, satTime, areGPSPointsOnlineAndNotOffline, updateElevationsWhenAddingToTrackManager);
-                    if (Zalvelio.Instance.TrackManager.AddPoint(pointData))
+                    if (Terrascope.Instance.TrackManager.AddPoint(pointData))
                     {
                         Debug.Log("NATIVE point time:" + pointData.Time.ToLongTimeString());
                     }
@@ -244,7 +244,7 @@ public class ApplicationController : MonoBehaviour
         }
 
         // Saved once after the whole batch rather than once per point.
-        Zalvelio.Instance.TrackManager.SaveNewPoints();
+        Terrascope.Instance.TrackManager.SaveNewPoints();
     }
 	
 
@@ -304,7 +304,7 @@ public class ApplicationController : MonoBehaviour
             if (!UserSettings.userToggledOffGPS)
             {
             	Debug.Log("unity: starting gps again");
-            	if(Zalvelio.Instance != null) { Zalvelio.Instance.GpsDevice.StartReceiving(); }
+            	if(Terrascope.Instance != null) { Terrascope.Instance.GpsDevice.StartReceiving(); }
 			}
             else
             {
@@ -338,7 +338,7 @@ public class ApplicationController : MonoBehaviour
                 if (!PubnubLocationSharingController.instance || (PubnubLocationSharingController.instance && !PubnubLocationSharingController.instance.IsPublishingRightNow()))
                 {
                     Debug.Log("unity: user was not recording a track and not publishing location while pushed to bg, entering low power usage mode. GPS and app will be fully paused in " + ApplicationDisableGPSInBackgroundTimeOut + " seconds");
-                    if (Zalvelio.Instance != null) { Zalvelio.Instance.GpsDevice.StopReceiving(); }
+                    if (Terrascope.Instance != null) { Terrascope.Instance.GpsDevice.StopReceiving(); }
                     Input.location.Stop();
 
                     this.CancelInvoke("SetTimeScale0");
@@ -354,11 +354,11 @@ public class ApplicationController : MonoBehaviour
 	}
 
     /// <summary>
-    /// False when the app doesn't use the people manager or Zalvelio is missing.
+    /// False when the app doesn't use the people manager or Terrascope is missing.
     /// </summary>
     private static bool IsRecording()
     {
-        return CurrentApplicationInfo.GetGO().usesPeopleManager ? (Zalvelio.Instance != null && Zalvelio.Instance.TrackManager.IsRecording) : false;
+        return CurrentApplicationInfo.GetGO().usesPeopleManager ? (Terrascope.Instance != null && Terrascope.Instance.TrackManager.IsRecording) : false;
     }
 
     void SetTimeScale0()
@@ -369,7 +369,7 @@ public class ApplicationController : MonoBehaviour
     void StopGPS()
     {
         Debug.Log("in bg while user not recording track for " + ApplicationDisableGPSInBackgroundTimeOut + " seconds,StopGPS()");
-        Zalvelio.Instance.GpsDevice.StopReceiving();
+        Terrascope.Instance.GpsDevice.StopReceiving();
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ public class Atlas {
             deletedObjects.Add(obj);
     }
 
-    delegate IEnumerator LoadDelegate(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result);
+    delegate IEnumerator LoadDelegate(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result);
 
     bool LoadRoadsAndRoutes() {
         // Roads and routes are loaded and saved only outside the winter season. SaveAll uses this
@@ -69,7 +69,7 @@ public class Atlas {
         return UIMainController.instance.chosenArea.Season != MapSeason.Winter;
     }
 
-    public IEnumerator LoadAll(string token, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    public IEnumerator LoadAll(string token, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         // Loaders run one after another in this order. The first one to fail stops the rest, and
         // its result is kept.
         List<LoadDelegate> loaders = new LoadDelegate[]{LoadZones, LoadLabels, LoadSymbols, LoadHouses, LoadLifts, LoadPistes}.ToList();
@@ -126,7 +126,7 @@ public class Atlas {
         File.WriteAllText(infoFolder + "/info.html", wwwInfo.text);
     }
 
-    IEnumerator LoadRoads(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadRoads(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         WWW www = new WWW(address + "maps/" + map.MapId + "/path_segments", null, headers);
 
         string query = map.GetPolygonQuery();
@@ -208,7 +208,7 @@ public class Atlas {
         result.val = AtlasResult.Ok;
     }
 
-    IEnumerator LoadRoutes(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadRoutes(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         WWW wwwBikes = new WWW(address + "maps/" + map.MapId + "/bikes", null, headers);
         WWW wwwHikes = new WWW(address + "maps/" + map.MapId + "/hikes", null, headers);
 
@@ -242,7 +242,7 @@ public class Atlas {
         result.val = AtlasResult.Ok;
     }
 
-    void LoadRouteData<T>(LitJson.JsonData data, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map) where T : RouteContent, new() {
+    void LoadRouteData<T>(LitJson.JsonData data, Terrascope zalvelio, Bounds mapBounds, AtlasMap map) where T : RouteContent, new() {
         try {
             LoadRouteData2<T>(data, zalvelio, mapBounds, map);
         } catch(Exception e) {
@@ -250,7 +250,7 @@ public class Atlas {
         }
     }
 
-    void LoadRouteData2<T>(LitJson.JsonData data, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map) where T : RouteContent, new() {
+    void LoadRouteData2<T>(LitJson.JsonData data, Terrascope zalvelio, Bounds mapBounds, AtlasMap map) where T : RouteContent, new() {
         for(int i = 0; i < data.Count; ++i) {
             LitJson.JsonData jsonData = data[i];
 
@@ -288,7 +288,7 @@ public class Atlas {
         }
     }
 
-    IEnumerator LoadZones(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadZones(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         WWW www = new WWW(address + "maps/" + map.MapId + "/zones", null, headers);
         yield return www;
 
@@ -328,7 +328,7 @@ public class Atlas {
         result.val = AtlasResult.Ok;
     }
 
-    IEnumerator LoadSymbols(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadSymbols(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         WWW www = new WWW(address + "maps/" + map.MapId + "/points_of_interest", null, headers);
         yield return www;
 
@@ -366,7 +366,7 @@ public class Atlas {
         result.val = AtlasResult.Ok;
     }
 
-    IEnumerator LoadLabels(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadLabels(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         WWW www = new WWW(address + "maps/" + map.MapId + "/labels", null, headers);
         yield return www;
 
@@ -406,13 +406,13 @@ public class Atlas {
     /// <summary>
     /// Houses are not fetched. This loader only clears them and reports Ok.
     /// </summary>
-    IEnumerator LoadHouses(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadHouses(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         zalvelio.HouseManager.UnloadAll();
         result.val = AtlasResult.Ok;
         yield break;
     }
 
-    IEnumerator LoadLifts(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadLifts(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         WWW www = new WWW(address + "maps/" + map.MapId + "/lifts", null, headers);
         yield return www;
 
@@ -481,7 +481,7 @@ public class Atlas {
         return outOfBoundsPoints == 0;
     }
 
-    IEnumerator LoadPistes(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
+    IEnumerator LoadPistes(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result) {
         // Both the off-piste and the piste sets are cleared before either is downloaded. If the
         // second download fails, the off-pistes stay loaded and the pistes stay empty.
         zalvelio.PisteManager.UnloadAll(true);
@@ -493,7 +493,7 @@ public class Atlas {
         yield return zalvelio.StartCoroutine(LoadPistes(headers, zalvelio, mapBounds, map, result, false));
     }
 
-    IEnumerator LoadPistes(Dictionary<string, string> headers, Zalvelio zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result, bool offPistes) {
+    IEnumerator LoadPistes(Dictionary<string, string> headers, Terrascope zalvelio, Bounds mapBounds, AtlasMap map, CoroutineResult<AtlasResult> result, bool offPistes) {
         // Piste JSON is read differently for maps in the Europe region. The same flag is used
         // again when saving in GenerateJson.
         bool euroMap = zalvelio.TerrainManager.MapMetaData.Region == Region.Europe;
@@ -557,7 +557,7 @@ public class Atlas {
     /// The save order matters: lifts are saved before pistes, so that new lifts have ids when
     /// SavePistes looks them up by name.
     /// </summary>
-    public IEnumerator SaveAll(string token, Zalvelio zalvelio, AtlasMap map, bool saveEditedOnly, CoroutineResult<AtlasResult> result) {
+    public IEnumerator SaveAll(string token, Terrascope zalvelio, AtlasMap map, bool saveEditedOnly, CoroutineResult<AtlasResult> result) {
         List<SaveDelegate> savers = new SaveDelegate[]{SaveLifts, SavePistes, SaveZones, SaveLabels, SaveSymbols}.ToList();
 
         if(LoadRoadsAndRoutes()) {
@@ -625,7 +625,7 @@ public class Atlas {
     /// <summary>
     /// Only the listed managed types can be serialized. Any other type is logged and yields null.
     /// </summary>
-    static LitJson.JsonData GenerateJson(Zalvelio zalvelio, IEditableObject o, bool isNew, int areaId, bool saveEditableFieldsOnly) {
+    static LitJson.JsonData GenerateJson(Terrascope zalvelio, IEditableObject o, bool isNew, int areaId, bool saveEditableFieldsOnly) {
     
         if(o is ZoneManagedObject) {
             return((ZoneManagedObject)o).Json(isNew, areaId);
@@ -683,12 +683,12 @@ public class Atlas {
             }
 
             int areaId = args.map.GetDefaultAreaId();
-            LitJson.JsonData json = GenerateJson(args.zalvelio, o, isNew, areaId, args.saveEditedOnly);
+            LitJson.JsonData json = GenerateJson(args.terrascope, o, isNew, areaId, args.saveEditedOnly);
             string id = o.Content.Id;
             CoroutineResult<AtlasResult> result = new CoroutineResult<AtlasResult>();
             // The type name passed here is the path segment, such as "zones". It is used only in
             // error text.
-            yield return args.zalvelio.StartCoroutine(SaveObject(args.token, address + atlasAddress, atlasAddress, id, json, isNew, result));
+            yield return args.terrascope.StartCoroutine(SaveObject(args.token, address + atlasAddress, atlasAddress, id, json, isNew, result));
             if(result.val != AtlasResult.Ok) {
                 args.result.val = result.val;
                 yield break;
@@ -710,7 +710,7 @@ public class Atlas {
     }
 
     IEnumerator SaveRoads(AtlasSaveArgs args) {
-        IEnumerable<PathSegment> pathSegments = args.zalvelio.RoadManager.Items.First().Content.PathSegments;
+        IEnumerable<PathSegment> pathSegments = args.terrascope.RoadManager.Items.First().Content.PathSegments;
         // Only segments whose source is "Digitiser" count as present on this server. A loaded id
         // missing from this list is treated as deleted there.
         List<string> atlasPathSegmentIds = pathSegments.Where(p => p.Source == "Digitiser").Select(p => p.Id).ToList();
@@ -720,7 +720,7 @@ public class Atlas {
 
         CoroutineResult<AtlasResult> result = new CoroutineResult<AtlasResult>();
         foreach(string deletedId in deletedPathSegmentIds) {
-            yield return args.zalvelio.StartCoroutine(DeleteObject(args.token, address + "path_segments", "Path segment", deletedId, result));
+            yield return args.terrascope.StartCoroutine(DeleteObject(args.token, address + "path_segments", "Path segment", deletedId, result));
             if(result.val != AtlasResult.Ok) {
                 args.result.val = result.val;
                 yield break;
@@ -772,7 +772,7 @@ public class Atlas {
                     o.Id = text.Substring(start, end - start);
                 }
             } else {
-                yield return args.zalvelio.StartCoroutine(SaveObject(args.token, address + "path_segments", "path segment", o.Id, json, isNew, result));
+                yield return args.terrascope.StartCoroutine(SaveObject(args.token, address + "path_segments", "path segment", o.Id, json, isNew, result));
                 if(result.val != AtlasResult.Ok) {
                     args.result.val = result.val;
                     yield break;
@@ -794,7 +794,7 @@ public class Atlas {
         foreach(RouteManagedObject route in deletedRoutes) {
             string routeType = route.Content.Type.ToString().ToLower() + "s";
             CoroutineResult<AtlasResult> result = new CoroutineResult<AtlasResult>();
-            yield return args.zalvelio.StartCoroutine(DeleteObject(args.token,
+            yield return args.terrascope.StartCoroutine(DeleteObject(args.token,
                 address + routeType, routeType, route.Content.Id, result));
             if(result.val != AtlasResult.Ok) {
                 args.result.val = result.val;
@@ -802,22 +802,22 @@ public class Atlas {
             }
         }
 
-        yield return args.zalvelio.StartCoroutine(SaveObjects<RouteManagedObject, RouteContent>(args,
-            args.zalvelio.RouteManager.Items.Where(i => i.Content is BikeRoute), "bikes", saveNewObjects:true));
-        yield return args.zalvelio.StartCoroutine(SaveObjects<RouteManagedObject, RouteContent>(args,
-            args.zalvelio.RouteManager.Items.Where(i => i.Content is HikeRoute), "hikes", saveNewObjects:true));
+        yield return args.terrascope.StartCoroutine(SaveObjects<RouteManagedObject, RouteContent>(args,
+            args.terrascope.RouteManager.Items.Where(i => i.Content is BikeRoute), "bikes", saveNewObjects:true));
+        yield return args.terrascope.StartCoroutine(SaveObjects<RouteManagedObject, RouteContent>(args,
+            args.terrascope.RouteManager.Items.Where(i => i.Content is HikeRoute), "hikes", saveNewObjects:true));
     }
 
     IEnumerator SaveZones(AtlasSaveArgs args) {
-        yield return args.zalvelio.StartCoroutine(SaveObjects<ZoneManagedObject, ZonePolygonDef>( args, args.zalvelio.ZoneManager.ManagedZones.Values, "zones", saveNewObjects:true));
+        yield return args.terrascope.StartCoroutine(SaveObjects<ZoneManagedObject, ZonePolygonDef>( args, args.terrascope.ZoneManager.ManagedZones.Values, "zones", saveNewObjects:true));
     }
 
     IEnumerator SaveSymbols(AtlasSaveArgs args) {        
-        yield return args.zalvelio.StartCoroutine(SaveObjects<SymbolManagedObject, SymbolContent>(args, args.zalvelio.SymbolManager.Items, "points_of_interest", saveNewObjects:true));
+        yield return args.terrascope.StartCoroutine(SaveObjects<SymbolManagedObject, SymbolContent>(args, args.terrascope.SymbolManager.Items, "points_of_interest", saveNewObjects:true));
     }
 
     IEnumerator SaveLabels(AtlasSaveArgs args) {   
-        yield return args.zalvelio.StartCoroutine(SaveObjects<LabelManagedObject, MapLabel>(args, args.zalvelio.LabelManager.ManagedLabels.Values, "labels", saveNewObjects:true));
+        yield return args.terrascope.StartCoroutine(SaveObjects<LabelManagedObject, MapLabel>(args, args.terrascope.LabelManager.ManagedLabels.Values, "labels", saveNewObjects:true));
     }
 
     /// <summary>
@@ -855,18 +855,18 @@ public class Atlas {
     }
 
     IEnumerator SaveLifts(AtlasSaveArgs args) {
-        yield return args.zalvelio.StartCoroutine(SaveObjects<LiftManagedObject, LiftContent>(args, args.zalvelio.LiftManager.Lifts, "lifts", saveNewObjects:true));
+        yield return args.terrascope.StartCoroutine(SaveObjects<LiftManagedObject, LiftContent>(args, args.terrascope.LiftManager.Lifts, "lifts", saveNewObjects:true));
     }
 
     IEnumerator SavePistes(AtlasSaveArgs args) {
-        yield return args.zalvelio.StartCoroutine(SavePistes(args, offPistes:true));
+        yield return args.terrascope.StartCoroutine(SavePistes(args, offPistes:true));
         if(args.result.val != AtlasResult.Ok)
             yield break;
-        yield return args.zalvelio.StartCoroutine(SavePistes(args, offPistes:false));
+        yield return args.terrascope.StartCoroutine(SavePistes(args, offPistes:false));
     }
 
     IEnumerator SavePistes(AtlasSaveArgs args, bool offPistes) {
-        Zalvelio zalvelio = args.zalvelio;
+        Terrascope zalvelio = args.terrascope;
 
         // The piste list is copied so that saving works on a snapshot of the manager's collection.
         IEnumerable<PisteManagedObject> allPistes = new List<PisteManagedObject>(offPistes ? zalvelio.PisteManager.OffPistes : zalvelio.PisteManager.Pistes);

@@ -32,7 +32,7 @@ public class ListItemControllerLiftsMenu : SelectableToggleListItem<LiftManagedO
 		base.SetSelected(selected);
 		if (selected)
 		{
-			Zalvelio.Instance.HighlightLiftWithoutPopUp(managedObject);
+			Terrascope.Instance.HighlightLiftWithoutPopUp(managedObject);
 		}
 		else
 		{
@@ -50,7 +50,7 @@ public class ListItemControllerLiftsMenu : SelectableToggleListItem<LiftManagedO
 		ApplicationType type = CurrentApplicationInfo.GetApplicationType();
 		if (type == ApplicationType.TordeLor)
 		{
-			Zalvelio.Instance.HighlightLiftWithoutPopUp(managedObject);
+			Terrascope.Instance.HighlightLiftWithoutPopUp(managedObject);
 			PageSwitcher.instance.CloseMenu();
 		}
 	}
@@ -90,7 +90,7 @@ public class ListItemControllerLiftsMenu : SelectableToggleListItem<LiftManagedO
 			// Add opening time if we can
 			if (CurrentApplicationInfo.GetGO().usesLiftOpenHours)
 			{
-				LiveStatusUtils.LiveStatusInfo info = Zalvelio.Instance.LiveStatusController.GetLiftInfo(lift.Id);
+				LiveStatusUtils.LiveStatusInfo info = Terrascope.Instance.LiveStatusController.GetLiftInfo(lift.Id);
 				// The hours line is added only when live info exists and its working hours did not
 				// fail.
 				if (info != null && !info.isWorkingHoursFailed)

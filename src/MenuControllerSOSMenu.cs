@@ -208,9 +208,9 @@ public class MenuControllerSOSMenu : MenuController
         MainMenuPanelGO.SetActive(true);
 
         // Start gps if it's not already enabled (whether it's enabled or not, we don't want to influence the user settings)
-        if (!Zalvelio.Instance.GpsDevice.IsRunning)
+        if (!Terrascope.Instance.GpsDevice.IsRunning)
         {
-            Zalvelio.Instance.GpsDevice.StartReceiving();
+            Terrascope.Instance.GpsDevice.StartReceiving();
         }
     }
 
@@ -269,8 +269,8 @@ public class MenuControllerSOSMenu : MenuController
     {
         if (IsShowing())
         {
-            WorldLocation location = Zalvelio.Instance.GpsDevice.Location;
-            if (!Zalvelio.Instance.GpsDevice.IsRunning || location == null)
+            WorldLocation location = Terrascope.Instance.GpsDevice.Location;
+            if (!Terrascope.Instance.GpsDevice.IsRunning || location == null)
             {
                 gpsLocationLabel.text = LocalizationUtils.MessageNotAvailable;
             }

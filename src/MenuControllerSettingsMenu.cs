@@ -264,7 +264,7 @@ public class MenuControllerSettingsMenu : MenuController
     private IEnumerator SwitchGPSToggle()
     {
         yield return null; // Wait another frame, because NGUI behaviour is broken
-        toggleGPS.value = Zalvelio.Instance.GpsDevice.IsRunning;
+        toggleGPS.value = Terrascope.Instance.GpsDevice.IsRunning;
     }
 
     private void SetTogglesInitialized()
@@ -310,7 +310,7 @@ public class MenuControllerSettingsMenu : MenuController
         string userMessage = string.Empty;
 
         // Save if saving was not done manually:
-        if (Zalvelio.Instance && Zalvelio.Instance.TrackManager.IsRecording)
+        if (Terrascope.Instance && Terrascope.Instance.TrackManager.IsRecording)
         {
             var savedFileName = MenuControllerRecordingMenu.instance.SaveRecordingIfNeeded();
             userMessage += LocalizationUtils.MessageTrackWasSaved(savedFileName);
@@ -324,7 +324,7 @@ public class MenuControllerSettingsMenu : MenuController
         }
         UserSettings.LocationBroadcastingEnabled = false;
                 
-        Zalvelio.Instance.GpsDevice.StopReceiving();
+        Terrascope.Instance.GpsDevice.StopReceiving();
 
         // The stopping-GPS notice is shown only once, guarded by GPSNotificationOff.
         if (!UserSettings.GPSNotificationOff)
@@ -447,7 +447,7 @@ public class MenuControllerSettingsMenu : MenuController
                 {
                     if (toggleValue)
                     {
-                        Zalvelio.Instance.GpsDevice.StartReceiving();
+                        Terrascope.Instance.GpsDevice.StartReceiving();
                     }
                     else
                     {
@@ -572,12 +572,12 @@ public class MenuControllerSettingsMenu : MenuController
             sliderMeshSubdivisionDistanceFactor.value = GetSettingSliderValue(TerrainFacade.Instance.MeshSubdivisionDistanceFactorSettingRange, 1.1f);
             sliderTextureSizeOnScreenFactor.value = GetSettingSliderValue(TerrainFacade.Instance.TextureSizeOnScreenFactorSettingRange, 1.5f);
 
-            sliderInnerTerrainFillLightIntensity.value = Zalvelio.Instance.LayerManager.FillLightFactor;
+            sliderInnerTerrainFillLightIntensity.value = Terrascope.Instance.LayerManager.FillLightFactor;
             // Reapplies the current factor so the layer manager and slider agree at start.
-            Zalvelio.Instance.LayerManager.SetFillLightLevel(Zalvelio.Instance.LayerManager.FillLightFactor); // Passing value to slider on initialisation
+            Terrascope.Instance.LayerManager.SetFillLightLevel(Terrascope.Instance.LayerManager.FillLightFactor); // Passing value to slider on initialisation
 
-            sliderInnerTerrainBrightness.value = Zalvelio.Instance.LayerManager.AmbientLightFactor;
-            Zalvelio.Instance.LayerManager.SetBrightness(true, Zalvelio.Instance.LayerManager.AmbientLightFactor); // Passing value to slider on initialisation
+            sliderInnerTerrainBrightness.value = Terrascope.Instance.LayerManager.AmbientLightFactor;
+            Terrascope.Instance.LayerManager.SetBrightness(true, Terrascope.Instance.LayerManager.AmbientLightFactor); // Passing value to slider on initialisation
         }
     }
 
@@ -641,9 +641,9 @@ public class MenuControllerSettingsMenu : MenuController
 
         // Skips the call when the value already matches, avoiding re-applying the same light
         // level.
-        if (Zalvelio.Instance.LayerManager.AmbientLightFactor != value)
+        if (Terrascope.Instance.LayerManager.AmbientLightFactor != value)
         {
-            Zalvelio.Instance.LayerManager.SetBrightness(true, value);
+            Terrascope.Instance.LayerManager.SetBrightness(true, value);
         }
     }
 
@@ -654,9 +654,9 @@ public class MenuControllerSettingsMenu : MenuController
 
         float value = sliderInnerTerrainFillLightIntensity.value;
 
-        if (Zalvelio.Instance.LayerManager.FillLightFactor != value)
+        if (Terrascope.Instance.LayerManager.FillLightFactor != value)
         {
-            Zalvelio.Instance.LayerManager.SetFillLightLevel(value);
+            Terrascope.Instance.LayerManager.SetFillLightLevel(value);
         }
     }
 

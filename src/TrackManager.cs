@@ -443,7 +443,7 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 	public bool StartRecording()
 	{
 		Debug.Log("StartRecording()");
-		if (Zalvelio.Instance.GpsDevice.IsRunning)
+		if (Terrascope.Instance.GpsDevice.IsRunning)
 		{
 			isRecording = true;
 			StartNewTrack();
@@ -460,7 +460,7 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 	public void ResumeRecording()
 	{
 		Debug.Log("ResumeRecording()");
-		if (Zalvelio.Instance.GpsDevice.IsRunning)
+		if (Terrascope.Instance.GpsDevice.IsRunning)
 		{
 			isRecording = true;
 		}
@@ -660,7 +660,7 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 		trackData.UpdatedAt = userTrack.UpdatedAt.GetValueOrDefault ().Ticks;
 		trackData.Name = trackName;
 
-		long trackId = Zalvelio.Instance.TrackManager.PersistTrack(trackData);
+		long trackId = Terrascope.Instance.TrackManager.PersistTrack(trackData);
 		trackData.Id = trackId;
 		result(true);
 
@@ -688,13 +688,13 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 		trackData.StartTime = DateTime.Now;
 		trackData.Name = LocalizationUtils.LabelRecordingName;
 		trackData.AreaId = FPManager.Instance.CurrentArea.Id;
-		if (!Zalvelio.Instance.CurrentActivity.HasValue)
+		if (!Terrascope.Instance.CurrentActivity.HasValue)
 		{
 			Debug.LogError("Activity should be set when starting recording of a new track");
 		}
 		else
 		{
-			trackData.Activity = Zalvelio.Instance.CurrentActivity.Value;
+			trackData.Activity = Terrascope.Instance.CurrentActivity.Value;
 		}
 
 		if (continuousSaveMode)
@@ -708,14 +708,14 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 
 		currentTrack = new TrackManagedObject(trackData, lineRenderer, lineThickness);
         
-        if (Zalvelio.Instance.TestMode)
+        if (Terrascope.Instance.TestMode)
 		{
-			Zalvelio.Instance.GpsDevice.SimulateMove(true);
+			Terrascope.Instance.GpsDevice.SimulateMove(true);
 		}
 		
         // Records the starting position immediately instead of waiting for the first
         // UpdateInterval.
-        AddPoint(Zalvelio.Instance.GpsDevice.GPSLocation);
+        AddPoint(Terrascope.Instance.GpsDevice.GPSLocation);
 
 		MonoBehaviourSingleton<AnalyticsController>.Instance.LogAreaEvent("TrackRecordStart", null);
 		MonoBehaviourSingleton<AnalyticsController>.Instance.LogTimeEvent("TrackRecordSave");
@@ -729,12 +729,12 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 		elapsedTime += Time.deltaTime;
 		if (elapsedTime >= UpdateInterval)
         {
-			if (Zalvelio.Instance.TestMode)
+			if (Terrascope.Instance.TestMode)
 			{
-				Zalvelio.Instance.GpsDevice.SimulateMove(false);
+				Terrascope.Instance.GpsDevice.SimulateMove(false);
 			}
 		
-	        PointData newPoint = Zalvelio.Instance.GpsDevice.GPSLocation;
+	        PointData newPoint = Terrascope.Instance.GpsDevice.GPSLocation;
 	        AddPoint(newPoint);
 
 	        if (continuousSaveMode)
@@ -757,11 +757,11 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 		//For android this is not needed, since it use a background service.
 
 		if ((ApplicationController.instance.isAppInForeground == false || TerrainFacade.Instance.IsHeightmapReady()) &&
-			Zalvelio.Instance.TerrainManager.IsInMapFromLatLon(gpsPoint.Latitude, gpsPoint.Longitude) ||
-			Zalvelio.Instance.TestMode)
+			Terrascope.Instance.TerrainManager.IsInMapFromLatLon(gpsPoint.Latitude, gpsPoint.Longitude) ||
+			Terrascope.Instance.TestMode)
 		{
 
-			if (Zalvelio.Instance.TestMode)
+			if (Terrascope.Instance.TestMode)
 	        {
 	            pointAdded = true;
 	        }
@@ -839,8 +839,8 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 		// Converts the 5 m displacement threshold into degrees for each axis. For example, if
 		// LatitudeDegreeSize were 111000 m, the latitude threshold would be 5 / 111000 ≈ 0.000045
 		// degrees.
-		latitudeDisplacementThreshold = (displacementThreshold) / Zalvelio.Instance.TerrainManager.MapMetaData.LatitudeDegreeSize;
-		longitudeDisplacementThreshold = (displacementThreshold) / Zalvelio.Instance.TerrainManager.MapMetaData.LongitudeDegreeSize;
+		latitudeDisplacementThreshold = (displacementThreshold) / Terrascope.Instance.TerrainManager.MapMetaData.LatitudeDegreeSize;
+		longitudeDisplacementThreshold = (displacementThreshold) / Terrascope.Instance.TerrainManager.MapMetaData.LongitudeDegreeSize;
 	}
 
 	#endregion

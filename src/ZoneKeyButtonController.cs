@@ -20,7 +20,7 @@ public class ZoneKeyButtonController : MonoBehaviour
     {
         keyButton.SetActive(false);
 
-        zoneManager = Zalvelio.Instance.ZoneManager;
+        zoneManager = Terrascope.Instance.ZoneManager;
     }
 
     // Called Every Frame
@@ -48,7 +48,7 @@ public class ZoneKeyButtonController : MonoBehaviour
     {
         // OutOfBounds, Moguls, Flats and Beginners share one colour legend, filled with a label
         // and the skin colour for that zone.
-        ZoneType currentZoneType = Zalvelio.Instance.ZoneManager.CurrentZone;
+        ZoneType currentZoneType = Terrascope.Instance.ZoneManager.CurrentZone;
         switch (currentZoneType)
         {
             case ZoneType.Gradient:

@@ -47,7 +47,7 @@ namespace AssemblyCSharp
             longitude = locationInfo.longitude;
             // When useModelAltitude is set, terrain height replaces the GPS altitude, yet
             // isGPSAltitude is still set to true below.
-            altitude = (useModelAltitude ? Zalvelio.Instance.TerrainManager.GetAltitudeFromLatLon(latitude, longitude, false) : locationInfo.altitude);
+            altitude = (useModelAltitude ? Terrascope.Instance.TerrainManager.GetAltitudeFromLatLon(latitude, longitude, false) : locationInfo.altitude);
             verticalAccuracy = locationInfo.verticalAccuracy;
             horizontalAccuracy = locationInfo.horizontalAccuracy;
             // LocationInfo.timestamp is in seconds.

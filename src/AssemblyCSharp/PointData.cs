@@ -30,7 +30,7 @@ namespace AssemblyCSharp
             Longitude = longitude;
             // The same surface flag is passed to the terrain altitude lookup and to
             // CalculateUnityPoint.
-            Altitude = (useModelAltitude ? Zalvelio.Instance.TerrainManager.GetAltitudeFromLatLon(Latitude, Longitude, surface) : altitude);
+            Altitude = (useModelAltitude ? Terrascope.Instance.TerrainManager.GetAltitudeFromLatLon(Latitude, Longitude, surface) : altitude);
             // This timestamp is in milliseconds, unlike the LocationInfo constructor, which takes
             // seconds.
             Time = MilliSecToDateTime(timestamp);
@@ -83,7 +83,7 @@ namespace AssemblyCSharp
         {
             Latitude = locationInfo.latitude;
             Longitude = locationInfo.longitude;
-            Altitude = (useModelAltitude ? Zalvelio.Instance.TerrainManager.GetAltitudeFromLatLon(Latitude, Longitude, surface) : locationInfo.altitude);
+            Altitude = (useModelAltitude ? Terrascope.Instance.TerrainManager.GetAltitudeFromLatLon(Latitude, Longitude, surface) : locationInfo.altitude);
             VerticalAccuracy = locationInfo.verticalAccuracy;
             HorizontalAccuracy = locationInfo.horizontalAccuracy;
             Time = SecToDateTime(locationInfo.timestamp);
