@@ -57,7 +57,7 @@ public class AppSettings : MonoBehaviour {
 
   public float lineWidth {
     // Phone devices get the wider line; every other device uses the tablet width.
-    get { return DisplayManager.instance.Device == AppDevice.iPhone ? lineWidthPhone : lineWidthTablet; }
+    get { return DisplayManager.instance.Device == DisplayManager.DeviceType.Phone ? lineWidthPhone : lineWidthTablet; }
   }
 
   public bool IsSymbolUsed(SymbolType symbol) {

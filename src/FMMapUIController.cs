@@ -286,7 +286,7 @@ public class FMMapUIController : MonoBehaviour {
 			return;
 		}
 		
-		if (DisplayManager.instance.Device == DisplayDevice.Phone) {
+		if (DisplayManager.instance.Device == DisplayManager.DeviceType.Phone) {
 			// Small, low-density phone screens (width under 400 px and dpi under 200) lose the
 			// left controls. The centre controls always hide on phones.
 			bool shouldHide = Screen.width < 400 && Screen.dpi < 200;

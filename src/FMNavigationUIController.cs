@@ -48,7 +48,7 @@ public class FMNavigationUIController : MonoBehaviour {
 		
 		// Non-phone devices share the phone-portrait zoom positions next to the camera controls
 		// menu.
-		if (DisplayManager.instance.Device != DisplayDevice.Phone) {
+		if (DisplayManager.instance.Device != DisplayManager.DeviceType.Phone) {
 			anchorCamControlsMenu.pixelOffset.y = 0f;
 			zoomInButtonGO.transform.parent = anchorCamControlsMenu.transform;
 			zoomInButtonGO.SetActive (false);

@@ -196,7 +196,7 @@ public class ListItemControllerLocationSharingMenuExistingFriend : MonoBehaviour
 			icon.height = Mathf.FloorToInt(icon.height*.5f);
 		}
 		
-		if(DisplayManager.instance.Device == DisplayManager.DeviceTypes.MOBILE){
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 			// On mobile the toggle may be switched off, so no row needs to stay selected.
 			listItemToggle.optionCanBeNone = true;
 		}

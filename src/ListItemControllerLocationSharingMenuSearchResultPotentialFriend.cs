@@ -50,7 +50,7 @@ public class ListItemControllerLocationSharingMenuSearchResultPotentialFriend : 
 			icon.height = Mathf.FloorToInt(icon.height*.5f);
 		}
 		
-		if(DisplayManager.instance.Device == DisplayManager.DeviceTypes.MOBILE){
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 			listItemToggle.optionCanBeNone = true;
 		}
 	}

@@ -58,7 +58,7 @@ public class ListItemControllerLocationSharingReceivedFriendRequest : MonoBehavi
 			icon.height = Mathf.FloorToInt(icon.height*.5f);
 		}
 		
-		if(DisplayManager.instance.Device == DisplayManager.DeviceTypes.MOBILE){
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 			listItemToggle.optionCanBeNone = true;
 		}
 	}

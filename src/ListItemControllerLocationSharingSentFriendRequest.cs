@@ -39,7 +39,7 @@ public class ListItemControllerLocationSharingSentFriendRequest : MonoBehaviour 
 			icon.height = Mathf.FloorToInt(icon.height*.5f);
 		}
 		
-		if(DisplayManager.instance.Device == DisplayManager.DeviceTypes.MOBILE){
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 			listItemToggle.optionCanBeNone = true;
 		}
 	}

@@ -125,7 +125,7 @@ public class ListItemControllerSymbolsMenu : MonoBehaviour
 			app == ApplicationType.Torlelin ||
 			app == ApplicationType.PrisaZo)
 		{
-			if(DisplayManager.instance.Device == DeviceType.iPhone){
+			if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 				listItemToggle.optionCanBeNone = true;
 			}
 		}

@@ -72,7 +72,7 @@ public class ListItemControllerTrackMenu : MonoBehaviour {
 			icon.height = Mathf.FloorToInt(icon.height * 0.5f);
 		}
 
-		if(DisplayManager.instance.Device == DeviceType.iPhone){
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 			listItemToggle.optionCanBeNone = true;
 		}
 	}

@@ -190,7 +190,7 @@ public class MenuController : MenuControllerBase
 	/// </summary>
 	public void OnButonPressClose()
 	{
-		if(DisplayManager.instance.Device == FMDevices.Phone && Screen.height>Screen.width)
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone && Screen.height>Screen.width)
 		{
 			ScrollOutToRight();
 		}

@@ -152,7 +152,7 @@ public class MenuControllerProfileWidgetDisplayMenu : MenuController
             if(line != null)
             {
                 profile = new Profile(line);
-                if(DisplayManager.instance.Device != DisplayManager.DeviceType.Mobile)
+                if(DisplayManager.instance.Device != DisplayManager.DeviceType.Phone)
                 {
                     // On non-mobile devices the graph shrinks to 60% of the screen, and the value
                     // stays set for later draws.
@@ -187,7 +187,7 @@ public class MenuControllerProfileWidgetDisplayMenu : MenuController
             if(managedTrack != null && managedTrack.Line != null)
             {
                 profile = new Profile(managedTrack.Line);
-                if(DisplayManager.instance.Device != DisplayManager.DeviceType.Mobile)
+                if(DisplayManager.instance.Device != DisplayManager.DeviceType.Phone)
                 {
                     ProportionOfScreenMaxDimension = 0.6f;
                 }
@@ -563,7 +563,7 @@ public class MenuControllerProfileWidgetDisplayMenu : MenuController
 
         originY = -0.9f;
         profileMeshContainer.transform.localPosition = new Vector3(originX + 0.1f, originY + 1.5f, meshZPos);
-        if(DisplayManager.instance.Device == DisplayManager.DeviceType.Mobile)
+        if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone)
         {
             if(Screen.width > Screen.height)
             {

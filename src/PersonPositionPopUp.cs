@@ -154,7 +154,7 @@ public class PersonPositionPopUp : MenuController, IPopUp {
 		
 		// Only non-desktop devices outside the editor scale the top offset; desktop keeps the
 		// factor 1.
-		if (DisplayManager.instance.Device!=PlatformDevice.DisplayDevice.DeviceDesktop && isEditor==false)
+		if (DisplayManager.instance.Device!=DisplayManager.DeviceType.Desktop && isEditor==false)
 		{
 			diskConversionFactorTV = UIRootFixedPhysicalSizeEnforcer.instance.targetScaleFactor;
 		}

@@ -135,7 +135,7 @@ public class PistePopUp : MenuController, IPopUp {
 	public void HandleButtonPressShowCommentsMenu(){
 		// Desktop slides the comments menu in from the right, other devices from the left; the
 		// pop-up closes either way.
-		if(DisplayManager.instance.Device == PlatformDevice.DisplayDevice.DeviceDesktop){
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Desktop){
 			MenuControllerCommentsMenu.instance.ScrollInFromRight();
 			HandleClosePopupButtonClick();
 		}else{

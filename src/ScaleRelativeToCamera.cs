@@ -19,7 +19,7 @@ public class ScaleRelativeToCamera : MonoBehaviour {
 	{	
 		if (setDifferentScaleOnPhone)
 		{
-			if (DisplayManager.instance.Device == Device._phone){
+			if (DisplayManager.instance.Device == DisplayManager.DeviceType.Phone){
 				objectScale = objectScalePhone;
 			}
 		}

@@ -16,7 +16,7 @@ public class SwitchMenuControllerPages : MonoBehaviour {
 		
 		// A handheld in portrait brings the next page in from the right. Otherwise it comes in
 		// from the left.
-		if (DisplayManager.instance.Device == MicrocosmDevice.Handheld && Screen.height > Screen.width)
+		if (DisplayManager.instance.Device == DisplayManager.DeviceType.Phone && Screen.height > Screen.width)
 		{
 			nextPage.ScrollInFromRight();
 			currentPage.ScrollOutToLeft(true);

@@ -133,7 +133,7 @@ public class SymbolPopUp : MenuController, IPopUp
 	{
 		// On iPhone the next menu slides in from the right, elsewhere from the left; in both cases
 		// this popup closes.
-		if(DisplayManager.instance.Device == ScreenDevice.IPhone)
+		if(DisplayManager.instance.Device == DisplayManager.DeviceType.Phone)
 		{
 			menuToSwitchTo.ScrollInFromRight();
 			HandleClosePopupButtonClick();
