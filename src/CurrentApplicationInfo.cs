@@ -122,13 +122,13 @@ public class CurrentApplicationInfo : MonoBehaviour
 
   static CurrentApplicationInfo()
   {
-    s_dynamicInfo[(int)ApplicationType.SkiApplication] = new SkiDynamicInfo();
-    s_dynamicInfo[(int)ApplicationType.IMScollections] = new VELLENOViewerDynamicInfo();
-    s_dynamicInfo[(int)ApplicationType.Tordelor] = new TordelorDynamicInfo();
+    s_dynamicInfo[(int)ApplicationType.Ski] = new SkiDynamicInfo();
+    s_dynamicInfo[(int)ApplicationType.VELLENOViewer] = new VELLENOViewerDynamicInfo();
+    s_dynamicInfo[(int)ApplicationType.TordeLor] = new TordelorDynamicInfo();
     s_dynamicInfo[(int)ApplicationType.Torlelin] = new TorlelinDynamicInfo();
     // Both test areas share one dynamic info implementation.
-    s_dynamicInfo[(int)ApplicationType.Area3] = new AreaTestsDynamicInfo();
-    s_dynamicInfo[(int)ApplicationType.Area4] = new AreaTestsDynamicInfo();
+    s_dynamicInfo[(int)ApplicationType.AreaLoadTests] = new AreaTestsDynamicInfo();
+    s_dynamicInfo[(int)ApplicationType.AreaRunTests] = new AreaTestsDynamicInfo();
     s_dynamicInfo[(int)ApplicationType.Jaldarel] = new JaldarelDynamicInfo();
     s_dynamicInfo[(int)ApplicationType.PrisaZo] = new PrisaZoDynamicInfo();
   }

@@ -167,7 +167,7 @@ public class FPUserManager : MonoBehaviour
             {
                 switch (CurrentApplicationInfo.GetApplicationType())
                 {
-                    case ApplicationType.SKI:
+                    case ApplicationType.Ski:
                         AdjustController.Instance.Ski_Register();
                         break;
 
@@ -483,7 +483,7 @@ public class FPUserManager : MonoBehaviour
 
             switch (CurrentApplicationInfo.GetApplicationType())
             {
-                case ApplicationType.SKI:
+                case ApplicationType.Ski:
                     AdjustController.Instance.Ski_Register();
                     break;
 

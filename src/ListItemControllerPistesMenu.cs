@@ -45,7 +45,7 @@ public class ListItemControllerPistesMenu : SelectableListItem<IManagedObjectUIP
 		ApplicationType desiredApplicationType = CurrentApplicationInfo.GetApplicationType();
 
 		// These app types use the slider, eye, heart and done icons.
-		if(desiredApplicationType == ApplicationType.Unused_Dalvolix ||
+		if(desiredApplicationType == ApplicationType.Ski ||
 		   desiredApplicationType == ApplicationType.Torlelin ||
 			desiredApplicationType == ApplicationType.PrisaZo)
 		{

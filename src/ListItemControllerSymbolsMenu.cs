@@ -39,7 +39,7 @@ public class ListItemControllerSymbolsMenu : MonoBehaviour
 		AppSettings settings = CurrentApplicationInfo.GetGO().settings;
 
 		ApplicationType app = CurrentApplicationInfo.GetApplicationType();
-		if (app == ApplicationType.DalvoLix ||
+		if (app == ApplicationType.Ski ||
 		    app == ApplicationType.Torlelin ||
 		    app == ApplicationType.PrisaZo)
 		{
@@ -121,7 +121,7 @@ public class ListItemControllerSymbolsMenu : MonoBehaviour
 	void Start ()
 	{
 		ApplicationType app = CurrentApplicationInfo.GetApplicationType();
-		if (app == ApplicationType.DalvoLix ||
+		if (app == ApplicationType.Ski ||
 			app == ApplicationType.Torlelin ||
 			app == ApplicationType.PrisaZo)
 		{

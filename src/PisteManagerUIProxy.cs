@@ -43,7 +43,7 @@ public class PisteManagerUIProxy : IManagerUIProxy
 		// logs an error and gives an empty list.
 		switch(applicationType)
 		{
-		case ApplicationType.ElmeVio:
+		case ApplicationType.Ski:
 		case ApplicationType.PrisaZo: case ApplicationType.Torlelin:
 			list = manager.FilterPistesByGrade(types, onlyLovedIt, onlyDoneIt);
 			list.Sort(PisteManagedObject.SortByTypeAndName);

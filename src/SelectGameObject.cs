@@ -20,8 +20,8 @@ public class SelectGameObject : InactiveAwakeMonoBehaviour {
 		string stringType = CurrentApplicationInfo.GetApplicationType().ToString();
 		string additionalType = null;
 		
-		//Add season to climb
-		if(CurrentApplicationInfo.GetApplicationType() == ApplicationType.Climb)
+		//Add season to ski
+		if(CurrentApplicationInfo.GetApplicationType() == ApplicationType.Ski)
 			additionalType = stringType + CurrentApplicationInfo.DynamicInfo.CurrentSeason;
 		
 		//List
