@@ -3,9 +3,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TerrainEngine;
 using System;
-using BigMap;
+using static BigMap;
 using AssemblyCSharp;
 
 public class BaseLayerManager : MonoBehaviour
@@ -441,9 +440,9 @@ public class BaseLayerManager : MonoBehaviour
 	}
 
 	private TerrainType GetTerrainType(Material mat) {
-		// Altitude, gradient, aspect and topography use Satellite geometry; all others use
-		// NoSatellite.
-		return mat == AltitudeMaterial || mat == GradientMaterial || mat == TexturedAspectMaterial || mat == TopographyMaterial ? TerrainType.Satellite : TerrainType.NoSatellite;
+		// Altitude, gradient, aspect and topography use the satellite surface (DSM) geometry; all
+		// others use DTM.
+		return mat == AltitudeMaterial || mat == GradientMaterial || mat == TexturedAspectMaterial || mat == TopographyMaterial ? TerrainType.DSM : TerrainType.DTM;
 	}
 	
 	private bool UseTextures(Material mat) {

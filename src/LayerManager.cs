@@ -1,5 +1,5 @@
 using AssemblyCSharp;
-using BigMap;
+using static BigMap;
 using UnityEngine;
 
 public class LayerManager : BaseLayerManager

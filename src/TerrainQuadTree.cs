@@ -325,7 +325,7 @@ public class TerrainQuadTree {
 		}
 
 		private void SetLayer() {
-			renderer.gameObject.layer = LayerMask.NameToLayer(TerrainFacade.Instance.GetTerrainType() == TerrainType.ALOS ? "DSM" : "DTM");
+			renderer.gameObject.layer = LayerMask.NameToLayer(TerrainFacade.Instance.GetTerrainType() == BigMap.TerrainType.DSM ? "DSM" : "DTM");
 		}
 
 		// ------------------- Section to fill meshes -------------------
