@@ -40,7 +40,7 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
         string s = "PreviousAreaDownloaderData";
         if (!sharedPreviousResults)
         {
-            s += "-" + AssemblyCSharp.AssetManager.GetPlatformDir();
+            s += "-" + AssetManager.GetPlatformDir();
         }
         return s + ".xml";
     }
@@ -87,7 +87,7 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
             Terrascope.Instance.CurrentActivity = MapActivity.Climb;
             if (production && !Terrascope.Instance.RouteManager.Items.Any())
             {
-                AssemblyCSharp.Debug.LogError("Summer map has no routes");
+                Debug.LogError("Summer map has no routes");
             }
         }
         else
@@ -95,19 +95,19 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
             var pm = Terrascope.Instance.PisteManager;
             if (production && pm.Pistes.Count == 0 && pm.OffPistes.Count == 0)
             {
-                AssemblyCSharp.Debug.LogError("Winter map has no pistes");
+                Debug.LogError("Winter map has no pistes");
             }
         }
 
         if (production && !Terrascope.Instance.SymbolManager
             .Items.Any())
         {
-            AssemblyCSharp.Debug.LogError("Map has no symbols");
+            Debug.LogError("Map has no symbols");
         }
 
         if (production && !Terrascope.Instance.LabelManager.ManagedLabels.Any())
         {
-            AssemblyCSharp.Debug.LogError("Map has no labels");
+            Debug.LogError("Map has no labels");
         }
 
         var mapMeta = Terrascope.Instance.TerrainManager.MapMetaData;
@@ -130,7 +130,7 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
             var dist = Math.Sqrt(MathUtils.Sqr(projCenter.ProjectionOriginLatitude - mapMeta.ProjectionOriginLatitude) + MathUtils.Sqr(projCenter.ProjectionOriginLongitude - mapMeta.ProjectionOriginLongitude));
             if (dist < 0.0001)
             {
-                AssemblyCSharp.Debug.LogError(string.Format("{0} has same projection center ({1}, {2}) as {3} ({1}, {2}). Is it a copy paste error?", area, mapMeta.ProjectionOriginLatitude, mapMeta.ProjectionOriginLongitude, proj.Key, projCenter.ProjectionOriginLatitude, projCenter.ProjectionOriginLongitude));
+                Debug.LogError(string.Format("{0} has same projection center ({1}, {2}) as {3} ({1}, {2}). Is it a copy paste error?", area, mapMeta.ProjectionOriginLatitude, mapMeta.ProjectionOriginLongitude, proj.Key, projCenter.ProjectionOriginLatitude, projCenter.ProjectionOriginLongitude));
             }
         }
 
@@ -334,10 +334,10 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
 
     IEnumerator ValidateTextures(TerrainFacade.AssetManager.TexturesFolder folder)
     {
-        AssemblyCSharp.Debug.Log("Validating textures: " + folder);
+        Debug.Log("Validating textures: " + folder);
         // The folder above LOD 0 is searched recursively.
         string path = Path.GetFullPath(PathTools.Combine(AssetManager.Instance.GetTextureLODPath(folder, 0), ".."));
-        AssemblyCSharp.Debug.Log(path);
+        Debug.Log(path);
         List<string> files = PathTools.CollectFiles(path, true);
         int validatedCount = 0;
         foreach (var f in files)
@@ -351,14 +351,14 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
             yield return base.StartCoroutine(BigMapResources.LoadAsset<Texture2D>(f, false, "tex", res, this));
             if (res.val == null)
             {
-                AssemblyCSharp.Debug.LogError("Failed to load: " + f);
+                Debug.LogError("Failed to load: " + f);
             }
             // Each texture is unloaded right away so memory does not build up across files.
             DestroyImmediate(res.val, true);
             // Failed loads count too; this is files tried, not files that loaded.
             validatedCount++;
         }
-        AssemblyCSharp.Debug.Log("Done validating textures (" + validatedCount + ")");
+        Debug.Log("Done validating textures (" + validatedCount + ")");
     }
 
     public class Result : AreaDownloaderBase.Result

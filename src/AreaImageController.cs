@@ -37,7 +37,7 @@ public class AreaImageController : MonoBehaviour
 		assetManager.SelectedCountry = area.Country;
 		assetManager.SelectedArea = area.Name;
 		// Any season other than winter uses the summer default.
-		Texture2D defaultImage = area.Season == FPSeason.Winter ? photoWinterDefault : photoSummerDefault;
+		Texture2D defaultImage = area.Season == MapSeason.Winter ? photoWinterDefault : photoSummerDefault;
 		photoArea.mainTexture = assetManager.LoadAreaImage(defaultImage);
 	}
 	

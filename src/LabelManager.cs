@@ -270,7 +270,7 @@ public class LabelManager : MonoBehaviour, IMapDataLoader
 	{
 		GameObject mapPlace = (GameObject)Instantiate(labelPrefab, location, Quaternion.identity);
 		mapPlace.name = "Label " + name;
-		mapPlace.SetParent(goParent);
+		Radical.SetParent(mapPlace, goParent);
 		return mapPlace;
 	}
 
