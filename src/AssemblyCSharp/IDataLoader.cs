@@ -1,5 +1,3 @@
-using AssemblyCSharp.Editor;
-
 namespace AssemblyCSharp
 {
 	/// <summary>
@@ -9,6 +7,7 @@ namespace AssemblyCSharp
     {
 		/// <summary>
 		/// Loads the data.  
+		/// Returns object, so callers must cast it to the loader's concrete data type.
 			/// </summary>
         /// <returns>The data as a list of content objects</returns>
         /// <param name="assetManager">Asset manager for locating folder etc</param>
