@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AssemblyCSharp;
+using Topology2 = AssemblyCSharp.Topology2;
 using UnityEngine;
 using JsonData = LitJson.JsonData;
 
@@ -1490,8 +1491,8 @@ public static class AtlasJsonExt
         if (!saveEditableFieldsOnly)
         {
             json["number"] = piste.Number.HasValue ? (JsonData)piste.Number.Value : null;
-            // GroomingStatus is rebuilt from Groomed before saving, overwriting the loaded value.
-            piste.GroomingStatus = piste.Groomed == null ? GroomingStatus.Unknown : piste.Groomed.Value ? GroomingStatus.Yes : GroomingStatus.No;
+            // A set (obsolete) Groomed overrides GroomingStatus before saving; unset, the loaded value stays.
+            piste.GroomingStatus = piste.Groomed == null ? piste.GroomingStatus : piste.Groomed.Value ? GroomingStatus.Usually : GroomingStatus.Never;
             json["groomed"] = (int)piste.GroomingStatus;
             json["access"] = piste.Access;
             json["snow_cannon"] = piste.SnowCannon.HasValue ? (JsonData)piste.SnowCannon.Value : null;
