@@ -6,7 +6,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using System.Linq;
 using AssemblyCSharp;
-using AssemblyCSharp.DalvolixContent;
+using static AssemblyCSharp.DalvolixContent;
 
 /// <summary>
 /// Convenience base that unifies all different managed object to use common UI etc

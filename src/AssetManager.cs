@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using AssemblyCSharp;
-using TerrainFacade;
 
 public class AssetManager : TerrainFacade.AssetManager
 {

@@ -11,7 +11,6 @@ using UnityEngine;
 
 using ObjectEditors;
 
-using Topology2Utils = AssemblyCSharp.Topology2.Utils;
 
 public class Atlas {
     const string kWwwOkStatus = "HTTP/1.1 200 OK";

@@ -1,5 +1,6 @@
 using Parse;
 using System;
+using UnityEngine;
 
 public class FPEdition
 {

@@ -1,6 +1,7 @@
 using System;
 using Parse;
 using AssemblyCSharp;
+using UnityEngine;
 
 public static class FPErrorHandler
 {

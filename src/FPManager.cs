@@ -1,4 +1,3 @@
-using AssemblyCSharp.HeightMap;
 using AssemblyCSharp;
 using Facebook.Unity;
 using System;

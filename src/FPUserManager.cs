@@ -1,13 +1,11 @@
 #define DALVOLIX_DEV
 
-using DalvolixUtils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 using AssemblyCSharp;
-using DalvolixSLIB;
 using Parse;
 
 public class FPUserManager : MonoBehaviour

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using AssemblyCSharp.DalvolixContent;
+using static AssemblyCSharp.DalvolixContent;
 using AssemblyCSharp;
 
 public interface IManagedObjectUIProxy : ICommentableObject

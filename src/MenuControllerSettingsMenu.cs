@@ -1,6 +1,5 @@
 using System.Collections;
 using AssemblyCSharp;
-using DalvolixPassport;
 using UnityEngine;
 
 /// <summary>

@@ -337,6 +337,8 @@ public class ModelDataManager : MonoBehaviourSingleton<ModelDataManager>
 
 	public enum DownloadStatus
 	{
+		//Unset or unknown value; FPArea never stores it
+		Invalid = 0,
 		//Map is available to download, or partially downloaded and not ready to be played
 		ReadyToDownload = 1,
 		//map is currently downloading

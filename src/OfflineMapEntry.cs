@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using System.IO;
-using PlayerBase;
 
 public class BigMapGrid : IEnumerable<BigMapGrid.Tile>
 {

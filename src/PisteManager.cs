@@ -1,5 +1,3 @@
-using Terrascope;
-using FM;
 using AssemblyCSharp;
 
 using Vectrosity;

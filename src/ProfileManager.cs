@@ -1,6 +1,4 @@
-using Terrascope;
 
-using FM;
 using AssemblyCSharp;
 
 using Vectrosity;
@@ -8,7 +6,6 @@ using Vectrosity;
 
 using UnityEngine;
 
-using Projection = FM.Projection;
 
 /// <summary>
 /// Shows the elevation profile for one run or recorded track at a time, with the profile widget and

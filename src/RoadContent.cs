@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AssemblyCSharp;
 using System.Xml.Serialization;
+using UnityEngine;
 
 [Serializable]
 public class RoadContent : IHasName, IHasLines

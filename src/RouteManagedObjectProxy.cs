@@ -1,7 +1,8 @@
 using System;
 using AssemblyCSharp;
 using System.Collections.Generic;
-using AssemblyCSharp.DalvolixContent;
+using static AssemblyCSharp.DalvolixContent;
+using UnityEngine;
 
 // for displaying/interacting with in UI
 public class RouteManagedObjectProxy : AbstractManagedObjectUIProxy<RouteManagedObject>

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using DalvoLix.Client;
 
 public class UILiveStatusController : MonoBehaviourSingleton<UILiveStatusController> {
 

@@ -3,6 +3,8 @@ using Parse;
 using System;
 using System.Collections;
 using System.IO;
+using UnityEngine;
+using DownloadStatus = ModelDataManager.DownloadStatus;
 
 namespace AssemblyCSharp
 {

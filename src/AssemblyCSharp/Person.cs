@@ -3,7 +3,6 @@
 using UnityEngine;
 using System;
 using AssemblyCSharp;
-using ParseXml;
 
 
 namespace AssemblyCSharp

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AssemblyCSharp;
 using ObjectEditors.ObjectData;
+using UnityEngine;
 
 namespace ObjectEditors
 {
