@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
+using AssemblyCSharp;
 
 #if DALVOLIX_DEV
 public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : AreaDownloaderBase.Result, new () {

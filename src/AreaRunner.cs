@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
+using AssemblyCSharp;
 
 #if DALVOLIX_DEV
 public class AreaRunner : AreaDownloaderBaseT<AreaDownloaderBase.Result> {

@@ -1,4 +1,5 @@
 #if DALVOLIX_DEV
+using AssemblyCSharp;
 public class AreaTestsDynamicInfo : CurrentApplicationInfo.ApplicationDynamicInfo {
 	#region CurrentApplicationInfo.ApplicationDynamicInfo
 
