@@ -121,7 +121,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 		AssetManager.Instance.SetArea(area.Country, area.Name);
 		area.DataStatus = isStreaming
 			? FPArea.StreamingStatus.Streaming
-			: FPArea.StreamingStatus.SingleFile;
+			: FPArea.StreamingStatus.FullData;
 
 		bool downloadStreamingBase = area.IsStreaming();
 		bool downloadSummer = area.Season == MapSeason.Summer;
@@ -166,7 +166,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 
 	private void ProcessDownloadResults (bool downloadedSummer, DataDownloader.Result downloadResult, Exception exception, T res) {
 		bool success = downloadResult == DataDownloader.Result.Success;
-		res.downloadStatus = success ? Result.Status.Success : Result.Status.Failure;
+		res.downloadStatus = success ? Result.Status.Success : Result.Status.Failed;
 		res.downloadResult = downloadResult;
 		res.downloadException = exception;
 		
@@ -229,7 +229,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 
 		T res = results.Find(r => r.area == UIMainController.instance.chosenArea);
 		
-		res.launchStatus = timeout ? Result.Status.None : Result.Status.Success;
+		res.launchStatus = timeout ? Result.Status.Timeout : Result.Status.Success;
 		if (timeout) {
 			res.lauchErrors = new List<string>(logErrorMessages);
 			Debug.LogError("==============================================================================\n" +

@@ -174,7 +174,7 @@ public class Atlas {
                 LitJson.JsonData jsonData = data[i];
                 // Every segment is given a line. A missing one gets a temporary line so the road
                 // manager always receives geometry.
-                PathSegment pathSegment = jsonData.PathSegment(onBinnacle:false);
+                PathSegment pathSegment = jsonData.PathSegment(fromBinnacle:false);
                 if(pathSegment.Line == null)
                     pathSegment.Line = ObjectEditors.AnyObjectEditor.CreateTemporaryZoneLine();
 
@@ -188,9 +188,9 @@ public class Atlas {
             LitJson.JsonData data = LitJson.JsonMapper.ToObject(jsonText);
             for(int i = 0; i < data.Count; ++i) {
                 LitJson.JsonData jsonData = data[i];
-                PathSegment pathSegment = jsonData.PathSegment(onBinnacle:true);
+                PathSegment pathSegment = jsonData.PathSegment(fromBinnacle:true);
                 // Segments of unknown type from the second source are dropped and never shown.
-                if(pathSegment.PathType == PathSegment.Type.Unknown) {
+                if(pathSegment.PathType == PathType.Unknown) {
                     continue;
                 }
                 if(pathSegment.Line == null)

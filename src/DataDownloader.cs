@@ -20,7 +20,8 @@ public class DataDownloader
 	public enum ConnectionType
 	{
 		HTTP,
-		Amazon
+		Amazon,
+		LocalData
 	}
 
 	static public ConnectionType kConnectionType {get{return ConnectionType.Amazon;}}
@@ -637,9 +638,9 @@ public class DataDownloader
 			file.SetProgressDownload (1f);
 			RemoteFile.DownloadState downloadState = file.GetDownloadState ();
 			string path = file.GetFilePath ();
-			// After a full download, the state must be past Nothing and Head. Such a state is only
+			// After a full download, the state must be past NotStarted and Head. Such a state is only
 			// logged, and processing of the file goes on.
-			if (downloadState == RemoteFile.DownloadState.Nothing || downloadState == RemoteFile.DownloadState.Head)
+			if (downloadState == RemoteFile.DownloadState.NotStarted || downloadState == RemoteFile.DownloadState.Head)
 			{
 				Debug.LogError ("Internal error: Unexpected state: " + downloadState);
 			}

@@ -57,7 +57,7 @@ public class DataDownloaderUI : MonoBehaviour {
 		// Cleared first so the progress label disappears; a new downloader is created only when
 		// scene data must also be fetched.
 		dataDownloader = null;
-		if(result == DataDownloader.Result.OK)
+		if(result == DataDownloader.Result.Success)
 		{
 			if (IsVELLENOViewer())
 			{
@@ -83,7 +83,7 @@ public class DataDownloaderUI : MonoBehaviour {
 	
 	void OnSceneDataDownloadComplete(float progress, DataDownloader.Result result, System.Exception exception)
 	{
-		if(result == DataDownloader.Result.OK)
+		if(result == DataDownloader.Result.Success)
 		{
 			Application.LoadLevel("MapScene");
 		}
@@ -96,7 +96,7 @@ public class DataDownloaderUI : MonoBehaviour {
 	void OnGetDownloadSizeComplete(bool hasModifications, long totalDownloadSize, DataDownloader.Result result, System.Exception exception)
 	{
 		dataDownloader = null;
-		if(result == DataDownloader.Result.OK)
+		if(result == DataDownloader.Result.Success)
 		{
 			LogProgress("Has modifications: " + hasModifications + " download size: " + totalDownloadSize);				
 		}

@@ -665,7 +665,7 @@ public class FPUserManager : MonoBehaviour
         {
             if (!sub.IsNewSubscriptionModelEdition())
             {
-                if (sub.GetEdition() != FPEdition.EditionType.Trial)
+                if (sub.GetEdition() != FPEdition.EditionType.Free)
                 {
                     isPaid = true;
                     break;

@@ -47,7 +47,7 @@ public class ListItemControllerResortSelectionMenu : MonoBehaviour
 		}
 		else
 		{
-            var statusColor = isDownloaded ? FMColorScheme.ColorType.DownloadedSelected : FMColorScheme.ColorType.DownloadNotStarted;
+            var statusColor = isDownloaded ? FMColorScheme.ColorType.Primary : FMColorScheme.ColorType.PrimaryLight;
 			UITools.SetButtonColors(spriteBg, fmColorScheme.GetColorByEnum(statusColor), true);
             separator.color = fmColorScheme.GetColorByEnum(FMColorScheme.ColorType.PrimaryDark, .25f);
 			labelSubtext.text = area.CountryState + (string.IsNullOrEmpty(area.About) ? string.Empty : " | " + area.About);

@@ -179,7 +179,7 @@ public class ManyFPAreasDataController : AreaDataController
 
         if (!success.val)
         {
-            FPErrorHandler.ReportError(silentError ? FPErrorType.Silent: FPErrorType.Generic, "MenuControllerStartupResortSelection.TriggerLoadFPObjectsCo", LocalizationUtils.FPErrorFailedLoad);
+            FPErrorHandler.ReportError(silentError ? FPErrorType.DontShowError: FPErrorType.DalvolixError, "MenuControllerStartupResortSelection.TriggerLoadFPObjectsCo", LocalizationUtils.FPErrorFailedLoad);
         }
 
         if (showLoadingScreen)

@@ -219,7 +219,7 @@ public class PisteManagedObjectProxy : AbstractManagedObjectUIProxy<PisteManaged
 	{
 		// MapObjectType reads Content.IsOffPiste, while the IsOffPiste property reads
 		// piste.IsOffPiste.
-		get { return piste.Content.IsOffPiste ? MapObjectType.offPisteRoute : MapObjectType.piste; }
+		get { return piste.Content.IsOffPiste ? MapObjectType.OffPiste : MapObjectType.Piste; }
 	}
 
 	public override void Highlight(bool on)

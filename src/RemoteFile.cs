@@ -74,8 +74,8 @@ public class RemoteFile
             get { return errorCode; }
             set
             {
-                // NA and Cancelled are not errors; they are logged but still stored.
-                if (value == DataDownloader.Result.NA || value == DataDownloader.Result.Cancelled)
+                // Success and Cancelled are not errors; they are logged but still stored.
+                if (value == DataDownloader.Result.Success || value == DataDownloader.Result.Cancelled)
                     UnityEngine.Debug.LogError("Invalid error code: " + value);
                 errorCode = value;
             }

@@ -46,7 +46,7 @@ public class UILiveStatusController : MonoBehaviourSingleton<UILiveStatusControl
 	private void OnLiveStatusUpdate(LiveStatusController.ServerRequestStatus status){
 		// Any non-success result while the feature is on shows a persistent failure message;
 		// disabled state just clears it.
-		if(status == LiveStatusController.ServerRequestStatus.SUCCESSFUL || !Terrascope.Instance.LiveStatusController.LiveStatusEnabled){
+		if(status == LiveStatusController.ServerRequestStatus.Success || !Terrascope.Instance.LiveStatusController.LiveStatusEnabled){
 			CloseMessage();
 			RefreshLiveStatusButton();
 		}else{

@@ -162,7 +162,7 @@ namespace AssemblyCSharp
 		/// </summary>
 		public string GetShareCopy(SharingFromPlatform shareFromPlatform, SharingToPlatform shareToPlatform)
 		{
-			if(shareFromPlatform != SharingFromPlatform.DalvolixGo)
+			if(shareFromPlatform != SharingFromPlatform.MapObject)
 			{
 				Debug.LogError ("There is no share copy functionality for this sharing origin");
 				return string.Empty;

@@ -188,12 +188,12 @@ namespace ObjectEditors {
 
             var colorsConfig = Terrascope.Instance.TerrainManager.GetPisteColors();
             // Throws if no piste colours are in use. New pistes take the first used type, and
-            // off-pistes always take CustomOffPiste.
+            // off-pistes always take OffPiste.
             PisteType firstColor = colorsConfig.GetUsedColors(false)[0].pisteType;
 
             PisteContent content = new PisteContent() {
                 Name = name,
-                PisteType = pisteType == PisteObjectEditorType.OffPiste ? PisteType.CustomOffPiste : firstColor
+                PisteType = pisteType == PisteObjectEditorType.OffPiste ? PisteType.OffPiste : firstColor
             };
 
             // The piste starts with a temporary line so the manager has line data to load.
