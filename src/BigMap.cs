@@ -124,12 +124,12 @@ public class BigMap : MonoBehaviour
 		return assetManager.GetHeightmapStreamingPath (delta) + GetHeightmapFileName (x, z, useEncryption, delta);
 	}
 
-	public static string GetHeightmapLODPath (TerrainFacade.AssetManager assetManager, int x, int z, int lod, bool useEncryption, bool delta)
+	public static string GetHeightmapLODPath (TerrainFacade.AssetManager assetManager, int x, int z, int lod, bool useEncryption, bool delta = false)
 	{
 		return assetManager.GetHeightmapLODPath (delta, lod) + GetHeightmapFileName (x, z, useEncryption, delta);
 	}
 
-	public static string GetHeightmapLODStreamingPath (TerrainFacade.AssetManager assetManager, int x, int z, int lod, bool useEncryption, bool delta)
+	public static string GetHeightmapLODStreamingPath (TerrainFacade.AssetManager assetManager, int x, int z, int lod, bool useEncryption, bool delta = false)
 	{
 		return assetManager.GetHeightmapLODStreamingPath (delta, lod) + GetHeightmapFileName (x, z, useEncryption, delta);
 	}

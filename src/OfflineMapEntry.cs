@@ -270,7 +270,7 @@ public class LoadingTimer
         startTime = Time.realtimeSinceStartup;
     }
 
-    public void End(bool printLast, bool printTotal, bool printAverage)
+    public void End(bool printLast = true, bool printTotal = true, bool printAverage = false)
     {
       
         float now = Time.realtimeSinceStartup;
