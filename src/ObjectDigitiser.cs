@@ -547,7 +547,7 @@ public class ObjectDigitiser : ObjectDigitiserEditor, GeometryFacade.IDigitiser
         {
             if (roads.Count > 1) Debug.LogError("Expected to find just one RoadContent object, found: " + roads.Count);
             RoadDataLoaderBinaryMultipleFiles.GetSmoothedPathSegments(roads[0].Content,
-                useExternal: true, roadSegments: out roadPathSegments, osmSegments: out osmPathSegments);
+                smoothLines: true, roadPathSegments: out roadPathSegments, osmPathSegments: out osmPathSegments);
 
         }
 

@@ -14,7 +14,7 @@ namespace AssemblyCSharp
         {
         }
 
-        public static Vector3 WorldToModel(double latitude, double longitude, bool surface)
+        public static Vector3 WorldToModel(double latitude, double longitude, bool surface = true)
         {
             Vector2 planePoint = WorldToPlane(latitude, longitude);
             return PlaneToModel(planePoint, surface);
@@ -174,7 +174,7 @@ namespace AssemblyCSharp
             return screenPoint;
         }
             
-        public static string GetPointDisplayLocation(Vector3 modelPoint, int decimalPlaces)
+        public static string GetPointDisplayLocation(Vector3 modelPoint, int decimalPlaces = 2)
         {
             WorldPoint worldPoint = CoordinateGeometry.ModelToWorld(modelPoint);
             return String.Format("{0} {1}",

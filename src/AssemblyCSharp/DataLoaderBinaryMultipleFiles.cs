@@ -96,8 +96,8 @@ namespace AssemblyCSharp
         
 		private void PersistBinaryRouteData(AssetManager assetManager, RouteManagedObject rmo)
 		{
-            // forPersist:true is passed whenever saving.
-            ModelLineData modelLineData     = rmo.GetModelLineData(forPersist: true);
+            // smoothed: true is passed whenever saving.
+            ModelLineData modelLineData     = rmo.GetModelLineData(smoothed: true);
 
             assetManager.SaveMapObjectBinary(modelLineData, kFolder, rmo.Content.Filename);
 		}

@@ -56,7 +56,7 @@ namespace AssemblyCSharp
                 // re-adds the line with current points and colour instead of duplicating it.
                 if (this.lineRenderer.ItemExists(this.line.Uid))
                 {
-                    this.lineRenderer.RemoveItem(this.line.Uid, refreshOldArea: true);
+                    this.lineRenderer.RemoveItem(this.line.Uid, showNonExistWarning: true);
                 }
 
                 // A digitised line that the object editor is currently treating as temporary is

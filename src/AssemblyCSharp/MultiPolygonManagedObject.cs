@@ -19,7 +19,7 @@ namespace AssemblyCSharp
             // leaves nothing drawn.
             if (lineRenderer.ItemExists(line.Uid))
             {
-                lineRenderer.RemoveItem(line.Uid, refreshOldArea: true);
+                lineRenderer.RemoveItem(line.Uid, showNonExistWarning: true);
             }
 
             // Lines below MinPoints or rejected by IsLineVisible are not drawn. TransformLine is

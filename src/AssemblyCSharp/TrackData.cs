@@ -262,10 +262,10 @@ namespace AssemblyCSharp
 		/// Latitude and longitude displays index the first and last point without a count check, so
 		/// an empty track throws here.
 		/// </summary>
-		public string Display_StartLatitude { get { return new Degree(this.Points[0].Latitude).ToString(isLatitude: true, numDecimalPlaces: 2); } }
-		public string Display_EndLatitude { get { return new Degree(this.Points[this.Points.Count - 1].Latitude).ToString(isLatitude: true, numDecimalPlaces: 2); } }
-		public string Display_StartLongitude { get { return new Degree(this.Points[0].Longitude).ToString(isLatitude: false, numDecimalPlaces: 2); } }
-		public string Display_EndLongitude { get { return new Degree(this.Points[this.Points.Count - 1].Longitude).ToString(isLatitude: false, numDecimalPlaces: 2); } }
+		public string Display_StartLatitude { get { return new Degree(this.Points[0].Latitude).ToString(isLatitude: true, decimalPlaces: 2); } }
+		public string Display_EndLatitude { get { return new Degree(this.Points[this.Points.Count - 1].Latitude).ToString(isLatitude: true, decimalPlaces: 2); } }
+		public string Display_StartLongitude { get { return new Degree(this.Points[0].Longitude).ToString(isLatitude: false, decimalPlaces: 2); } }
+		public string Display_EndLongitude { get { return new Degree(this.Points[this.Points.Count - 1].Longitude).ToString(isLatitude: false, decimalPlaces: 2); } }
 
 		public string GetDisplay_StartAltitude(bool appendUnits, bool appendSpace = false){ return UnitConverter.ConvertToString(this.Points[0].y, appendUnits, appendSpace); }
 		public string GetDisplay_EndAltitude(bool appendUnits, bool appendSpace = false){ return UnitConverter.ConvertToString(this.Points[this.Points.Count - 1].y, appendUnits, appendSpace); }
@@ -281,12 +281,12 @@ namespace AssemblyCSharp
 		public string GetDisplay_VerticalTotal(bool appendUnits, bool appendSpace = false) { return UnitConverter.ConvertToString(this.TotalAscent + this.TotalDescent, appendUnits, appendSpace); }
 
 		// Default to not appending spaces as these get too large for the screen.
-		public string GetDisplay_HorizontalTotal(bool appendUnits) { return UnitConverter.ConvertToString(this.AscentLength3D + this.DescentLength3D, UnitConverter.LengthUnits.km_mi, "0", appendUnits, appendSpaces: false); }
+		public string GetDisplay_HorizontalTotal(bool appendUnits) { return UnitConverter.ConvertToString(this.AscentLength3D + this.DescentLength3D, UnitConverter.LengthUnits.km_mi, "0", appendUnits, localize: false); }
 
 		/// <summary>
 		/// Spaces are never appended here, unlike the corrected-speed variant.
 		/// </summary>
-		public string GetDisplay_MaxSpeed(bool appendUnits) { return UnitConverter.ConvertToString(this.MaxSpeedDescent, UnitConverter.SpeedUnits.km_mi_perHour, "0.0", appendUnits, appendSpaces: false); }
+		public string GetDisplay_MaxSpeed(bool appendUnits) { return UnitConverter.ConvertToString(this.MaxSpeedDescent, UnitConverter.SpeedUnits.km_mi_perHour, "0.0", appendUnits, localize: false); }
 		public string GetDisplay_MaxSpeedCorrected(bool appendUnits, bool appendSpace = false) { return UnitConverter.ConvertToString(this.MaxSpeedCorrectedDescent, UnitConverter.SpeedUnits.km_mi_perHour, "0.0", appendUnits, appendSpace); }
 		public string GetDisplay_MaxGradient(bool appendUnits) { return this.MaxGradientDescent.ToString("F0") + (appendUnits ? " °" : string.Empty); }
 

@@ -211,7 +211,7 @@ namespace ObjectEditors {
 
             List<string> errors, warnings;
             // Base validation must pass first. Errors come before warnings in the joined message.
-            if (!selectedObject.topology.Validate(out errors, out warnings, validateLoops: true))
+            if (!selectedObject.topology.Validate(out errors, out warnings, writeToLog: true))
             {
                 var full = new List<string>(errors);
                 full.AddRange(warnings);
