@@ -5,13 +5,21 @@ namespace AssemblyCSharp
 	public static class Geometry
 	{
 		/// <summary>
+		/// The ground-plane part (x, z) of a model vector.
+		/// </summary>
+		public static Vector2 ToVectorXZ(this Vector3 v)
+		{
+			return new Vector2(v.x, v.z);
+		}
+
+		/// <summary>
 		/// Returns the steepest angle in degrees, from 0 to 90, found by sampling the path about
 		/// every sampleLength along the straight start-to-end distance. The result is never below
 		/// the overall start-to-end gradient. Coincident ends return 0 without sampling.
 		/// </summary>
 		public static float GetMaxInterpolatedGradient(
-				Vector3[] points,
-				float sampleLength
+				this Vector3[] points,
+				float sampleLength = 30f
 		)
 		{
 			Vector3 displacement = points[points.Length-1]-points[0];

@@ -16,14 +16,14 @@ namespace AssemblyCSharp
 		public string value;
 		public PropType type;
 
-		public DisplayProperty(string label_, string value_, PropType type_)
+		public DisplayProperty(string label_, string value_, PropType type_ = PropType.SingleLine)
 		{
 			this.label = label_;
 			this.value = value_;
 			this.type = type_;
 		}
 
-		public DisplayProperty(string value_, PropType type_)
+		public DisplayProperty(string value_, PropType type_ = PropType.SingleLine)
 			: this(null, value_, type_)
 		{ }
 
