@@ -336,7 +336,7 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
     {
         Debug.Log("Validating textures: " + folder);
         // The folder above LOD 0 is searched recursively.
-        string path = Path.GetFullPath(PathTools.Combine(AssetManager.Instance.GetTextureLODPath(folder, 0), ".."));
+        string path = Path.GetFullPath(PathTools.Combine(AssetManager.Instance.GetTextureLODPath(folder, 0, 0), ".."));
         Debug.Log(path);
         List<string> files = PathTools.CollectFiles(path, true);
         int validatedCount = 0;

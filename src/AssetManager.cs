@@ -269,7 +269,7 @@ public class AssetManager : TerrainFacade.AssetManager
     }
 
 
-    public void SaveContent<T>(T item, string assetTypeFolderName, string assetName, bool saveXml)
+    public void SaveContent<T>(T item, string assetTypeFolderName, string assetName, bool saveXml = false)
     {
         Save(BigMapResources.ZipType.Content, item, assetTypeFolderName, assetName, saveXml);
     }
@@ -731,7 +731,7 @@ public class AssetManager : TerrainFacade.AssetManager
     /// Returns null both when the file is missing and when deserialization fails; only the second
     /// always logs an error.
     /// </summary>
-    public static T LoadBinarySerializedAsset<T>(string path, LogLevel fileNotFoundLogLevel) where T : class
+    public static T LoadBinarySerializedAsset<T>(string path, LogLevel fileNotFoundLogLevel = LogLevel.Warning) where T : class
     {
         T value = null;
         if (ValidatePath(path, fileNotFoundLogLevel))
@@ -828,7 +828,7 @@ public class AssetManager : TerrainFacade.AssetManager
     /// <summary>
     /// A missing folder yields an empty array, never null.
     /// </summary>
-    public static string[] GetFiles(string path, LogLevel folderNotFoundLogLevel)
+    public static string[] GetFiles(string path, LogLevel folderNotFoundLogLevel = LogLevel.Warning)
     {
         if (Directory.Exists(path))
         {
