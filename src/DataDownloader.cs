@@ -873,7 +873,7 @@ public class DataDownloader
 				if (lastIndex > 0)
 					unzipDirName = unzipDirName.Substring (0, lastIndex + 1) + Path.GetFileNameWithoutExtension (filePath);
 			}
-			RemoteFile.DownloadableFilePolicy policy = IsZip() ?
+			RemoteFile.DownloadableZipPolicy policy = IsZip() ?
 				new RemoteFile.DownloadableZipPolicy (unzipDirName + ".timestamp") :
 				new RemoteFile.DownloadableFilePolicy (filePath + ".timestamp");
 			// Reads the version recorded at the last download. The result decides whether a local

@@ -13,7 +13,7 @@ public class PisteListGenerator : SelectableScrollListGenerator<PisteManagedObje
     PisteManagedObjectProxy _item = new PisteManagedObjectProxy(this.pisteList[index]);
     // The item is shown as selected when its wrapped piste is the same reference as the selected
     // item.
-    component.InitItem((object) this.owner, (IManagedObjectUIProxy) _item, (object) _item.piste == (object) this.selectedItem);
+    component.InitItem(this.owner, (IManagedObjectUIProxy) _item, (object) _item.piste == (object) this.selectedItem);
   }
 
   public void Generate(List<PisteManagedObject> _pisteList)

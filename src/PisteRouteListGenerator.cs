@@ -22,6 +22,6 @@ public class PisteRouteListGenerator : SelectableScrollListGenerator<IManagedObj
 
   public override void SetData(Transform t, int index)
   {
-    this.manager.InitListItem(t, this.list[index], (object) this.owner, (IManagedObjectUIProxy) this.selectedItem);
+    this.manager.InitListItem(t, this.list[index], this.owner, (IManagedObjectUIProxy) this.selectedItem);
   }
 }

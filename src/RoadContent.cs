@@ -82,7 +82,7 @@ public class RoadContent : IHasName, IHasLines
         lines.Add(line);
         if (parentLine != null)
         {
-            var parentIndex = Lines.IndexOf(parentLine);
+            var parentIndex = Lines.ToList().IndexOf(parentLine);
             if (parentIndex >= 0)
             {
                 // Valid because the cache is index-aligned with PathSegments.

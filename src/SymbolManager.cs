@@ -375,8 +375,7 @@ public class SymbolManager : BaseManager<SymbolManagedObject, SymbolData, Symbol
         {
             UserSettings.SetSymbolEnabled(type, show);
 
-            // This filter uses Content.Type, while the lookups above use Content.SymbolType.
-            var symbols = this.manager.Items.Where(item => item.Content.Type == type);
+            var symbols = this.manager.Items.Where(item => item.Content.SymbolType == type);
             foreach (var symbol in symbols)
             {
                 symbol.Show(show);

@@ -85,7 +85,7 @@ namespace ObjectEditors
                 // GenericLineRenderer is a Monobehaviour, So it is not instantiated but must be built via BuildLineRenderer. 
                 if(lineRenderer == null) lineRenderer = LineRendererBaseT<GenericLineRenderer>.BuildLineRenderer("ObjectDigitiser", ObjectDigitiser.Instance.LineMaterial);                
 
-                this.line = new Line(this.firstPoint.Value);
+                this.line = new Line(new Vector3[] { this.firstPoint.Value });
             }
             else
             {

@@ -577,7 +577,7 @@ namespace AssemblyCSharp.Topology2
                     line.DeletePointMarker(line.LinePointMarkers[i]);
 
                     // move the node to the remandied point
-                    node.PointMarker.MoveTo(pos);
+                    node.PointMarker.MoveTo(pos, true);
                     line.RefreshPointMarkers();
                 }
                 else
