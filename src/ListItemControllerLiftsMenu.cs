@@ -72,7 +72,7 @@ public class ListItemControllerLiftsMenu : SelectableToggleListItem<LiftManagedO
 		}
 
 		ApplicationType type = CurrentApplicationInfo.GetApplicationType();
-		if (type == ApplicationType.DalvoLix || type == ApplicationType.Torlelin || type == ApplicationType.PrisaZo)
+		if (type == ApplicationType.Ski || type == ApplicationType.Torlelin || type == ApplicationType.PrisaZo)
 		{
 			typeValue.text = LocalizationUtils.LiftTypeDisplayText(lift.LiftType).ToUpper();
 			distanceValue.text = obj.Display_Vertical2 + "  | " + obj.Display_Length;
