@@ -1,13 +1,11 @@
 #define DALVOLIX_DEV
 
-using DalvolixUtils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 using AssemblyCSharp;
-using DalvolixSLIB;
 using Parse;
 
 public class FPUserManager : MonoBehaviour
@@ -167,7 +165,7 @@ public class FPUserManager : MonoBehaviour
             {
                 switch (CurrentApplicationInfo.GetApplicationType())
                 {
-                    case ApplicationType.SKI:
+                    case ApplicationType.Ski:
                         AdjustController.Instance.Ski_Register();
                         break;
 
@@ -483,7 +481,7 @@ public class FPUserManager : MonoBehaviour
 
             switch (CurrentApplicationInfo.GetApplicationType())
             {
-                case ApplicationType.SKI:
+                case ApplicationType.Ski:
                     AdjustController.Instance.Ski_Register();
                     break;
 
@@ -667,7 +665,7 @@ public class FPUserManager : MonoBehaviour
         {
             if (!sub.IsNewSubscriptionModelEdition())
             {
-                if (sub.GetEdition() != FPEdition.EditionType.Trial)
+                if (sub.GetEdition() != FPEdition.EditionType.Free)
                 {
                     isPaid = true;
                     break;

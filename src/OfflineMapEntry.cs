@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using System.IO;
-using PlayerBase;
 
 public class BigMapGrid : IEnumerable<BigMapGrid.Tile>
 {
@@ -271,7 +270,7 @@ public class LoadingTimer
         startTime = Time.realtimeSinceStartup;
     }
 
-    public void End(bool printLast, bool printTotal, bool printAverage)
+    public void End(bool printLast = true, bool printTotal = true, bool printAverage = false)
     {
       
         float now = Time.realtimeSinceStartup;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AssemblyCSharp;
 using System.Xml.Serialization;
+using UnityEngine;
 
 [Serializable]
 public class RoadContent : IHasName, IHasLines
@@ -81,7 +82,7 @@ public class RoadContent : IHasName, IHasLines
         lines.Add(line);
         if (parentLine != null)
         {
-            var parentIndex = Lines.IndexOf(parentLine);
+            var parentIndex = Lines.ToList().IndexOf(parentLine);
             if (parentIndex >= 0)
             {
                 // Valid because the cache is index-aligned with PathSegments.
