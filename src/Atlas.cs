@@ -28,7 +28,7 @@ public class Atlas {
     }
 
     public void SetServer(string atlasServer, string binnacleServer) {
-        this.address = "https://" + atlasServer + "/api/v1/";
+        this.address = AtlasLoginDialog.ApiAddress(atlasServer);
         this.binnacleAddress = binnacleServer;
     }
 
@@ -99,7 +99,7 @@ public class Atlas {
 
         // Both pages must succeed before anything is written. Files are written only after both
         // downloads, into Content/Info under the source path.
-        WWW wwwWeather = new WWW("https://mapserver.example/api/v1/maps/" + map.MapId + "/weather", null, headers);
+        WWW wwwWeather = new WWW(address + "maps/" + map.MapId + "/weather", null, headers);
         yield return wwwWeather;
         string status = wwwWeather.responseHeaders["STATUS"];
         if(status != kWwwOkStatus) {
@@ -108,7 +108,7 @@ public class Atlas {
             yield break;
         }
 
-        WWW wwwInfo = new WWW("https://mapserver.example/api/v1/maps/" + map.MapId + "/info", null, headers);
+        WWW wwwInfo = new WWW(address + "maps/" + map.MapId + "/info", null, headers);
         yield return wwwInfo;
         status = wwwInfo.responseHeaders["STATUS"];
         if(status != kWwwOkStatus) {

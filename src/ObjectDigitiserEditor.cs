@@ -123,7 +123,7 @@ public class ObjectDigitiserEditor : MonoBehaviour
         lineEditors.Add(this.offPisteEditor = new PisteObjectEditor(terrascope.PisteManager, PisteObjectEditorType.OffPiste) { TypeName = "Off piste" });
         lineEditors.Add(this.liftEditor = new LiftObjectEditor(terrascope.LiftManager) { TypeName = "Lift" });
         
-        this.roadEditor = new RoadObjectEditor(terrascope.RoadManager) { TypeName = "Path" };
+        lineEditors.Add(this.roadEditor = new RoadObjectEditor(terrascope.RoadManager) { TypeName = "Path" });
         lineEditors.Add(this.hikeRouteEditor = new RouteObjectEditor(terrascope.RouteManager, MapActivity.Hike) { TypeName = "Hike Route" });
         lineEditors.Add(this.bikeRouteEditor = new RouteObjectEditor(terrascope.RouteManager, MapActivity.Bike) { TypeName = "Bike Route" });
         

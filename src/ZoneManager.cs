@@ -429,6 +429,7 @@ public class ZoneManager : MonoBehaviour, IObjectManager, IMapDataLoader
 		appSkin.ValidateZones();
 		
 		LoadZoneBoundaries(appSkin.contourZones, true);
+		hasBoundaries = true;
 
 		CountUnreliableDataZones();
 		
