@@ -441,6 +441,20 @@ namespace UnityEngine
 				}
 				if (c.Ready(endOfFrame)) c.Step();
 			}
+			// a coroutine waiting on one that finished in this pass goes on in the same frame
+			for (int pass = 0; pass < 8; pass++)
+			{
+				bool any = false;
+				foreach (Coroutine c in s_Coroutines.ToArray())
+				{
+					if (c.WaitsOnFinishedCoroutine && c.Ready(endOfFrame))
+					{
+						c.Step();
+						any = true;
+					}
+				}
+				if (!any) break;
+			}
 			s_Coroutines.RemoveAll(c => c.m_Done);
 		}
 

@@ -108,6 +108,9 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// <summary>True if it waits on another coroutine that has just finished.</summary>
+		internal bool WaitsOnFinishedCoroutine { get { return !m_Done && m_WaitObject is Coroutine c && c.m_Done; } }
+
 		static bool KeepWaiting(object o)
 		{
 			if (o is Coroutine c) return !c.m_Done;

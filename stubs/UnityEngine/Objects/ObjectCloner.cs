@@ -115,7 +115,7 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsLiteral) continue;
 					if (!standIn)
 					{
-						if (f.IsNotSerialized) continue;
+						if ((f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 						if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 						if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					}
@@ -157,7 +157,7 @@ namespace UnityEngine
 					return copy;
 				}
 			}
-			if (t.IsSerializable && !t.IsGenericType && t.Namespace != null && t.Namespace.StartsWith("System"))
+			if ((t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsGenericType && t.Namespace != null && t.Namespace.StartsWith("System"))
 				return v;
 			if (t.GetCustomAttribute<SerializableAttribute>(false) != null && !t.IsGenericType)
 			{
