@@ -547,6 +547,12 @@ namespace UnityEngine
 			SendToAll("OnApplicationQuit", null);
 		}
 
+		/// <summary>Raised at the start of each frame, after time advanced (for stand-ins that work per frame).</summary>
+		public static event Action FrameStarted;
+
+		/// <summary>Raised at the end of each frame, after destroys and scene loads.</summary>
+		public static event Action FrameEnded;
+
 		/// <summary>Runs one frame of deltaTime seconds (real time; game time is scaled by Time.timeScale).</summary>
 		public static void Tick(float deltaTime)
 		{
@@ -555,16 +561,17 @@ namespace UnityEngine
 			{
 				Time.Advance(deltaTime);
 				Input.BeginFrame();
+				if (FrameStarted != null) FrameStarted();
 				RunStarts();
 				CallAll("FixedUpdate");
 				CallAll("Update");
 				RunInvokes();
 				RunCoroutines(false);
-				RunStarts();
 				CallAll("LateUpdate");
 				RunCoroutines(true);
 				ProcessDestroys();
 				ProcessLoads();
+				if (FrameEnded != null) FrameEnded();
 				Input.EndFrame();
 			}
 			finally
