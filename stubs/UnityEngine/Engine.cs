@@ -160,7 +160,11 @@ namespace UnityEngine
 			if (s_DeferDepth > 0) s_Deferred.Add(go);
 		}
 
-		internal static void RootRemoved(GameObject go) { s_Roots.Remove(go.transform); }
+		internal static void RootRemoved(GameObject go)
+		{
+			int i = s_Roots.LastIndexOf(go.transform);
+			if (i >= 0) s_Roots.RemoveAt(i);
+		}
 
 		internal static void RootAdded(GameObject go) { if (!go.m_IsAsset && !go.m_Destroyed) s_Roots.Add(go.transform); }
 
@@ -332,7 +336,7 @@ namespace UnityEngine
 				SendDestroy(go);
 				RemoveTree(go);
 				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
-				s_Roots.Remove(go.transform);
+				s_DestroyedSinceCompact++;
 				return;
 			}
 			if (obj is Transform)
@@ -352,7 +356,7 @@ namespace UnityEngine
 						Messages.Call(mb, "OnDisable");
 					}
 					if (mb.m_Awoken) Messages.Call(mb, "OnDestroy");
-					s_Behaviours.Remove(mb);
+					s_DestroyedSinceCompact++;
 				}
 				if (c.m_GameObject != null) c.m_GameObject.m_Components.Remove(c);
 				c.OnDestroyInternal();
@@ -381,12 +385,22 @@ namespace UnityEngine
 				{
 					StopCoroutines(mb, x => true);
 					CancelInvokes(mb, null);
-					s_Behaviours.Remove(mb);
 				}
 				c.OnDestroyInternal();
 			}
 			go.OnDestroyInternal();
-			s_GameObjects.Remove(go);
+		}
+
+		static int s_DestroyedSinceCompact;
+
+		/// <summary>Drops destroyed objects from the engine's lists (done in bulk: destroying is frequent).</summary>
+		static void Compact()
+		{
+			if (s_DestroyedSinceCompact == 0) return;
+			s_DestroyedSinceCompact = 0;
+			s_GameObjects.RemoveAll(go => go.m_Destroyed);
+			s_Roots.RemoveAll(t => t.m_Destroyed);
+			s_Behaviours.RemoveAll(mb => mb.m_Destroyed);
 		}
 
 		static void ProcessDestroys()
@@ -571,6 +585,7 @@ namespace UnityEngine
 				RunCoroutines(true);
 				ProcessDestroys();
 				ProcessLoads();
+				Compact();
 				if (FrameEnded != null) FrameEnded();
 				Input.EndFrame();
 			}
@@ -639,6 +654,7 @@ namespace UnityEngine
 			{
 				if (additive) s_CurrentSceneIndex = previous;
 			}
+			Compact();
 			if (!additive) SendToAll("OnLevelWasLoaded", index);
 			if (SceneLoaded != null) SceneLoaded(name, index, additive);
 		}
