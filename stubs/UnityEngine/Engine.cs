@@ -140,6 +140,7 @@ namespace UnityEngine
 			s_Deferred.Clear();
 			s_Prefabs.Clear();
 			s_DeferDepth = 0;
+			s_LoadDepth = 0;
 			s_InTick = false;
 			s_QuitSent = false;
 			s_BuildingAsset = false;
@@ -646,18 +647,22 @@ namespace UnityEngine
 			}
 			int previous = s_CurrentSceneIndex;
 			s_CurrentSceneIndex = index;
+			s_LoadDepth++;
 			try
 			{
 				Build(s_SceneBuilds[name]);
+				Compact();
+				if (!additive) SendToAll("OnLevelWasLoaded", index);
+				if (SceneLoaded != null) SceneLoaded(name, index, additive);
 			}
 			finally
 			{
+				s_LoadDepth--;
 				if (additive) s_CurrentSceneIndex = previous;
 			}
-			Compact();
-			if (!additive) SendToAll("OnLevelWasLoaded", index);
-			if (SceneLoaded != null) SceneLoaded(name, index, additive);
 		}
+
+		static int s_LoadDepth;
 
 		static int SceneIndexOrThrow(string name)
 		{
@@ -671,7 +676,7 @@ namespace UnityEngine
 			return RequestLoad(SceneIndexOrThrow(name), additive, async);
 		}
 
-		/// <summary>A load asked by the scripts: done at the end of the frame (now if no frame is running).</summary>
+		/// <summary>A load asked by the scripts: done at the end of the frame (now if no frame, build or load is running).</summary>
 		internal static AsyncOperation RequestLoad(int index, bool additive, bool async)
 		{
 			if (index < 0 || index >= s_SceneNames.Count)
@@ -680,7 +685,7 @@ namespace UnityEngine
 				return null;
 			}
 			AsyncOperation op = new AsyncOperation();
-			if (!async && !s_InTick)
+			if (!async && !s_InTick && s_DeferDepth == 0 && s_LoadDepth == 0)
 			{
 				LoadScene(index, additive);
 				op.Finish();
