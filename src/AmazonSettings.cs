@@ -17,6 +17,12 @@ public class AmazonSettings
 
   public bool Accelerate { get; set; }
 
+	/// <summary>
+	/// Optional endpoint of an S3-compatible server (e.g. http://127.0.0.1:5000); when set it is
+	/// used instead of the region's Amazon host, with path-style bucket addressing.
+	/// </summary>
+  public string ServiceURL { get; set; }
+
 	public RegionEndpoint GetRegionEndpoint() {
 		switch(Region)
 		{
@@ -42,7 +48,13 @@ public class AmazonSettings
 	public AmazonS3Config GetAmazonConfig() {
       var config = new AmazonS3Config();
 
-		config.RegionEndpoint = GetRegionEndpoint();
+		if (string.IsNullOrEmpty(ServiceURL)) {
+			config.RegionEndpoint = GetRegionEndpoint();
+		} else {
+			config.ServiceURL = ServiceURL;
+			config.ForcePathStyle = true;
+			config.AuthenticationRegion = RegionToUrl(Region);
+		}
 		return config;
 	}
 	public AmazonS3Client CreateClient()
@@ -53,7 +65,7 @@ public class AmazonSettings
 		{
 			return aSslPolicyErrors == SslPolicyErrors.None;
 		});
-		return new AmazonS3Client(GetCredentials(), GetRegionEndpoint());
+		return new AmazonS3Client(GetCredentials(), GetAmazonConfig());
 	}
 
 	public override string ToString ()

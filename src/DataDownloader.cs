@@ -67,7 +67,7 @@ public class DataDownloader
 		assetManager = assetManager_;
 		if (DataDownloader.kConnectionType == ConnectionType.Amazon)
 		{
-			amazonS3Helper = new AmazonS3Signer (amazonSettings.AccessKey, amazonSettings.SecretKey, amazonSettings.Region, amazonSettings.Accelerate);
+			amazonS3Helper = new AmazonS3Signer (amazonSettings.AccessKey, amazonSettings.SecretKey, amazonSettings.Region, amazonSettings.Accelerate, amazonSettings.ServiceURL);
 			amazonBucket = amazonSettings.Bucket;
 			if (string.IsNullOrEmpty (amazonBucket)) 
 			{

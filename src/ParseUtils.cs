@@ -146,6 +146,7 @@ public class ParseUtils
 
 		// limit to 100 for now.
 		bool done = false;
+		int skip = 0;
 
 		while(!done)
 		{
@@ -171,9 +172,9 @@ public class ParseUtils
 
 			if (!done)
 			{
-				// Skip is set to 100 each time, not increased, so a further page repeats the
-				// second page.
-				query = query.Skip(100);
+				// Skip sets the offset, so it grows by a page each time.
+				skip += 100;
+				query = query.Skip(skip);
 			}
 		}
 	}

@@ -305,7 +305,7 @@ public class Terrascope : MonoBehaviour {
 		public TerrainFacade.AmazonS3Signer GetAmazonS3Signer(out string amazonBucket) {
 			AmazonSettings amazonSettings = CurrentApplicationInfo.GetAmazonSettings();
 			amazonBucket = amazonSettings.Bucket;
-			return new AmazonS3Signer(amazonSettings.AccessKey,amazonSettings.SecretKey,amazonSettings.Region,amazonSettings.Accelerate);
+			return new AmazonS3Signer(amazonSettings.AccessKey,amazonSettings.SecretKey,amazonSettings.Region,amazonSettings.Accelerate,amazonSettings.ServiceURL);
 		}
 	}
 

@@ -252,7 +252,7 @@ public class FPArea
 			DownloadStatus = DownloadStatus.Paused;
 
 			//reset to update check,so we'll start again
-			ActiveDownloadInfo.ResetUpdateCheck();
+			if (IsStreaming()) StreamingDownloadInfo.ResetUpdateCheck(); else FullDataDownloadInfo.ResetUpdateCheck();
 		}
 		Progress = progress;
 	}
@@ -348,10 +348,10 @@ public class FPArea
 	
 	/// <summary>
 	/// Separate records are kept for full and streaming data; ActiveDownloadInfo picks one by
-	/// DataStatus.
+	/// DataStatus. Fields, not properties, so ResetUpdateCheck changes the stored info.
 	/// </summary>
-	private DownloadInfo FullDataDownloadInfo {get;set;}
-	private DownloadInfo StreamingDownloadInfo {get;set;}
+	private DownloadInfo FullDataDownloadInfo;
+	private DownloadInfo StreamingDownloadInfo;
 	
 	public DownloadInfo ActiveDownloadInfo {
 		get {return IsStreaming() ? StreamingDownloadInfo : FullDataDownloadInfo;}
@@ -596,8 +596,6 @@ public class FPArea
 		this.DataStatus = StreamingStatus.FullData;
 		this.Progress = 0.0f;
 
-		// These properties return struct copies, so ResetUpdateCheck changes only the copy, not
-		// the stored info.
 		FullDataDownloadInfo.ResetUpdateCheck();
 		StreamingDownloadInfo.ResetUpdateCheck();
 	}

@@ -1,0 +1,17 @@
+// Download-data scene helpers shared by the download pages.
+using AssemblyCSharp;
+
+public static class FMDownloadDataUIController
+{
+	/// <summary>
+	/// Warns, in the center popup, when the device is too weak for the maps; supportsiPhone4S
+	/// counts that older phone as supported.
+	/// </summary>
+	public static void ShowUnsupportedDeviceWarning(bool supportsiPhone4S)
+	{
+		if (ApplicationController.instance.IsUnsupportedDevice(supportsiPhone4S))
+		{
+			MenuControllerCenterPopup.instance.ShowWithText(LocalizationUtils.LabelUnsupportedDevice, LocalizationUtils.MessageUnsupportedDevice);
+		}
+	}
+}
