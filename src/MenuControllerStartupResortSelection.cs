@@ -24,6 +24,7 @@ public class MenuControllerStartupResortSelection : MenuController
 
 	private List<ListItemControllerResortSelectionMenu> listItems = new List<ListItemControllerResortSelectionMenu>();
 	private FPArea downloadingArea;
+	private int listedAreaCount = -1;
 
 	/// <summary>
 	/// Found in the scene on first access; logs and stays null when there is none.
@@ -71,6 +72,18 @@ public class MenuControllerStartupResortSelection : MenuController
 	}
 
 	/// <summary>
+	/// The area list may still be loading from Parse behind the page; the rows follow it.
+	/// </summary>
+	protected override void Update()
+	{
+		base.Update();
+		if (IsShowing() && FPManager.Instance.cacheObject.AreaList.Count != listedAreaCount)
+		{
+			RefreshAreaList();
+		}
+	}
+
+	/// <summary>
 	/// Rebuilds the rows from FPManager's area list.
 	/// </summary>
 	public void RefreshAreaList()
@@ -85,6 +98,7 @@ public class MenuControllerStartupResortSelection : MenuController
 		listItems.Clear();
 
 		var fpManager = FPManager.Instance;
+		listedAreaCount = fpManager.cacheObject.AreaList.Count;
 		var areas = fpManager.GetDownloadedAreas(false)
 			.Concat(fpManager.GetNonDownloadedAreas(false))
 			.Concat(fpManager.GetComingSoonAreas(false))
