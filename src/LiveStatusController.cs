@@ -24,9 +24,6 @@ public class LiveStatusController : MonoBehaviour
     private const int kShortUpdateIntervalProduction = 60;
     private const int kShortUpdateIntervalDevelopment = 10;
 
-    private const string kAddressDevelopment = "https://api.dev.dalvolix.com/v2/maps/{0}/statuses";
-    private const string kAddressProduction = "https://api.dalvolix.com/v2/maps/{0}/statuses";
-
     private const string kErrorTypeNoLiveStatus = "DALVOLIX::NoLiveStatus";
     private const string kErrorTypeInvalidArea = "DALVOLIX::InvalidArea";
 
@@ -67,6 +64,13 @@ public class LiveStatusController : MonoBehaviour
     public delegate void OnDataUpdated(ServerRequestStatus status_);
 
     #endregion
+
+    /// <summary>
+    /// The status feed's address, {0} standing for the area ("country-area"); set with the scene
+    /// (the host and tests point it at a local server). Left empty, every request fails.
+    /// </summary>
+    public string addressDevelopment = string.Empty;
+    public string addressProduction = string.Empty;
 
     private int sleepTimeout;
     private int retriesCount;
@@ -397,8 +401,8 @@ public class LiveStatusController : MonoBehaviour
         var country_area = FPManager.Instance.CurrentArea.CountryArea;
         area = string.Format("{0}-{1}", country_area.Country, country_area.Area);
 
-        endpoint = string.Format(CurrentApplicationInfo.IsProduction() ? kAddressProduction : 
-                                                                         kAddressDevelopment, area);
+        endpoint = string.Format(CurrentApplicationInfo.IsProduction() ? addressProduction : 
+                                                                         addressDevelopment, area);
 
         // A per-area cached flag, or the always-enabled option, lets icons show before the first
         // response arrives.

@@ -154,6 +154,9 @@ public class PeopleManager : MonoBehaviour, IObjectManager
     void CreatePersonObjectsForUserAndFriends()
     {
         CreatePersonObjectForUser();
+        // Friends come from the signed-in user's Parse friends list.
+        if (FPUserManager.Instance.IsLoggedIn())
+            CreatePersonObjectsForParseFriends();
     }
 
 	bool alreadyCreatedMyMarker = false;

@@ -1,0 +1,24 @@
+// A shared location as it travels over PubNub: who sent it and where they are.
+using System;
+
+/// <summary>
+/// One location message; it is sent as JSON (public fields), one per publish.
+/// </summary>
+[Serializable]
+public class MessageLocation
+{
+	public string parseUserId = string.Empty;
+	public float latitude;
+	public float longitude;
+
+	public MessageLocation()
+	{
+	}
+
+	public MessageLocation(string parseUserId, float latitude, float longitude)
+	{
+		this.parseUserId = parseUserId;
+		this.latitude = latitude;
+		this.longitude = longitude;
+	}
+}
