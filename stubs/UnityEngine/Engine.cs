@@ -140,6 +140,7 @@ namespace UnityEngine
 			s_Deferred.Clear();
 			s_Prefabs.Clear();
 			s_DeferDepth = 0;
+			s_LoadDepth = 0;
 			s_InTick = false;
 			s_QuitSent = false;
 			s_BuildingAsset = false;
@@ -160,7 +161,11 @@ namespace UnityEngine
 			if (s_DeferDepth > 0) s_Deferred.Add(go);
 		}
 
-		internal static void RootRemoved(GameObject go) { s_Roots.Remove(go.transform); }
+		internal static void RootRemoved(GameObject go)
+		{
+			int i = s_Roots.LastIndexOf(go.transform);
+			if (i >= 0) s_Roots.RemoveAt(i);
+		}
 
 		internal static void RootAdded(GameObject go) { if (!go.m_IsAsset && !go.m_Destroyed) s_Roots.Add(go.transform); }
 
@@ -332,7 +337,7 @@ namespace UnityEngine
 				SendDestroy(go);
 				RemoveTree(go);
 				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
-				s_Roots.Remove(go.transform);
+				s_DestroyedSinceCompact++;
 				return;
 			}
 			if (obj is Transform)
@@ -352,7 +357,7 @@ namespace UnityEngine
 						Messages.Call(mb, "OnDisable");
 					}
 					if (mb.m_Awoken) Messages.Call(mb, "OnDestroy");
-					s_Behaviours.Remove(mb);
+					s_DestroyedSinceCompact++;
 				}
 				if (c.m_GameObject != null) c.m_GameObject.m_Components.Remove(c);
 				c.OnDestroyInternal();
@@ -381,12 +386,22 @@ namespace UnityEngine
 				{
 					StopCoroutines(mb, x => true);
 					CancelInvokes(mb, null);
-					s_Behaviours.Remove(mb);
 				}
 				c.OnDestroyInternal();
 			}
 			go.OnDestroyInternal();
-			s_GameObjects.Remove(go);
+		}
+
+		static int s_DestroyedSinceCompact;
+
+		/// <summary>Drops destroyed objects from the engine's lists (done in bulk: destroying is frequent).</summary>
+		static void Compact()
+		{
+			if (s_DestroyedSinceCompact == 0) return;
+			s_DestroyedSinceCompact = 0;
+			s_GameObjects.RemoveAll(go => go.m_Destroyed);
+			s_Roots.RemoveAll(t => t.m_Destroyed);
+			s_Behaviours.RemoveAll(mb => mb.m_Destroyed);
 		}
 
 		static void ProcessDestroys()
@@ -440,6 +455,20 @@ namespace UnityEngine
 					continue;
 				}
 				if (c.Ready(endOfFrame)) c.Step();
+			}
+			// a coroutine waiting on one that finished in this pass goes on in the same frame
+			for (int pass = 0; pass < 8; pass++)
+			{
+				bool any = false;
+				foreach (Coroutine c in s_Coroutines.ToArray())
+				{
+					if (c.WaitsOnFinishedCoroutine && c.Ready(endOfFrame))
+					{
+						c.Step();
+						any = true;
+					}
+				}
+				if (!any) break;
 			}
 			s_Coroutines.RemoveAll(c => c.m_Done);
 		}
@@ -533,6 +562,12 @@ namespace UnityEngine
 			SendToAll("OnApplicationQuit", null);
 		}
 
+		/// <summary>Raised at the start of each frame, after time advanced (for stand-ins that work per frame).</summary>
+		public static event Action FrameStarted;
+
+		/// <summary>Raised at the end of each frame, after destroys and scene loads.</summary>
+		public static event Action FrameEnded;
+
 		/// <summary>Runs one frame of deltaTime seconds (real time; game time is scaled by Time.timeScale).</summary>
 		public static void Tick(float deltaTime)
 		{
@@ -541,16 +576,18 @@ namespace UnityEngine
 			{
 				Time.Advance(deltaTime);
 				Input.BeginFrame();
+				if (FrameStarted != null) FrameStarted();
 				RunStarts();
 				CallAll("FixedUpdate");
 				CallAll("Update");
 				RunInvokes();
 				RunCoroutines(false);
-				RunStarts();
 				CallAll("LateUpdate");
 				RunCoroutines(true);
 				ProcessDestroys();
 				ProcessLoads();
+				Compact();
+				if (FrameEnded != null) FrameEnded();
 				Input.EndFrame();
 			}
 			finally
@@ -610,17 +647,22 @@ namespace UnityEngine
 			}
 			int previous = s_CurrentSceneIndex;
 			s_CurrentSceneIndex = index;
+			s_LoadDepth++;
 			try
 			{
 				Build(s_SceneBuilds[name]);
+				Compact();
+				if (!additive) SendToAll("OnLevelWasLoaded", index);
+				if (SceneLoaded != null) SceneLoaded(name, index, additive);
 			}
 			finally
 			{
+				s_LoadDepth--;
 				if (additive) s_CurrentSceneIndex = previous;
 			}
-			if (!additive) SendToAll("OnLevelWasLoaded", index);
-			if (SceneLoaded != null) SceneLoaded(name, index, additive);
 		}
+
+		static int s_LoadDepth;
 
 		static int SceneIndexOrThrow(string name)
 		{
@@ -634,7 +676,7 @@ namespace UnityEngine
 			return RequestLoad(SceneIndexOrThrow(name), additive, async);
 		}
 
-		/// <summary>A load asked by the scripts: done at the end of the frame (now if no frame is running).</summary>
+		/// <summary>A load asked by the scripts: done at the end of the frame (now if no frame, build or load is running).</summary>
 		internal static AsyncOperation RequestLoad(int index, bool additive, bool async)
 		{
 			if (index < 0 || index >= s_SceneNames.Count)
@@ -643,7 +685,7 @@ namespace UnityEngine
 				return null;
 			}
 			AsyncOperation op = new AsyncOperation();
-			if (!async && !s_InTick)
+			if (!async && !s_InTick && s_DeferDepth == 0 && s_LoadDepth == 0)
 			{
 				LoadScene(index, additive);
 				op.Finish();
