@@ -31,6 +31,8 @@ public class FlyThroughController : MonoBehaviour
 	bool isInProgress;
 	bool isRecording;
 	Spline.Path path;
+	Vector3[] points;
+	float pathLength;
 	Line flyLine;
 	float startTime;
 	float duration;
@@ -113,8 +115,14 @@ public class FlyThroughController : MonoBehaviour
 		flyLine = line;
 		flyName = name;
 		flyTypeName = typeName;
-		path = new Spline.Path((Vector3[])line.Points.Clone());
-		duration = Mathf.Clamp(path.Length / Mathf.Max(speed, 0.01f), minDuration, maxDuration);
+		points = (Vector3[])line.Points.Clone();
+		path = (Spline.Path)points;
+		pathLength = 0f;
+		for (int i = 1; i < points.Length; i++)
+		{
+			pathLength += Vector3.Distance(points[i - 1], points[i]);
+		}
+		duration = Mathf.Clamp(pathLength / Mathf.Max(speed, 0.01f), minDuration, maxDuration);
 		startTime = Time.time;
 		isInProgress = true;
 
@@ -151,6 +159,7 @@ public class FlyThroughController : MonoBehaviour
 		isInProgress = false;
 		isRecording = false;
 		path = null;
+		points = null;
 		flyLine = null;
 	}
 
@@ -190,7 +199,7 @@ public class FlyThroughController : MonoBehaviour
 
 		t = Mathf.Clamp01(t);
 		float s = t * t * (3f - 2f * t);
-		float length = Mathf.Max(path.Length, 0.01f);
+		float length = Mathf.Max(pathLength, 0.01f);
 		float ahead = lookAheadDistance / length;
 
 		Vector3 onLine = Spline.InterpConstantSpeed(path, s, EasingType.CubicEaseInOut, false, false);
@@ -202,7 +211,7 @@ public class FlyThroughController : MonoBehaviour
 		else
 		{
 			// Past the end the line goes on in its last direction.
-			Vector3 last = path.points[path.points.Length - 1];
+			Vector3 last = points[points.Length - 1];
 			Vector3 beforeLast = Spline.InterpConstantSpeed(path, Mathf.Max(0f, 1f - ahead), EasingType.CubicEaseInOut, false, false);
 			Vector3 direction = last - beforeLast;
 			target = last + (direction.sqrMagnitude > 0.0001f ? direction.normalized * (s + ahead - 1f) * length : Vector3.zero);
