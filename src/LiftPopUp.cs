@@ -148,6 +148,9 @@ public class LiftPopUp : MenuController, IPopUp
 		UIMainController.instance.SetCurrentPage(this);
 		// Reformats with the stored point and lift, so Format or Init must have run before Show.
 		Format(target, managedLift);
+		// Placed next to the lift once the background has its laid-out size.
+		StopCoroutine("PositionInAFrame");
+		StartCoroutine("PositionInAFrame");
 	}
 	
 	public override void Hide ()

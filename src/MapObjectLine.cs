@@ -32,9 +32,24 @@ public class MapObjectLine : MapObjectBase {
 		UpdateVisibility();
 	}
 	
+	/// <summary>
+	/// On turns everything off, Off and Mixed turn everything on: this row's lines, or for a group
+	/// row (LineType.Other) the lines of its sub-rows.
+	/// </summary>
 	public void OnClick()
 	{
-		Debug.LogError("NOT IMPLEMENTED");
+		bool on = state != State.On;
+		if (lineType == MenuControllerMapObjects.LineType.Other)
+		{
+			foreach (MapObjectLine obj in objectsToUpdate)
+				MenuControllerMapObjects.SetLineVisible(obj.lineType, obj.useSpecificType, obj.specificType, on);
+		}
+		else
+		{
+			MenuControllerMapObjects.SetLineVisible(lineType, useSpecificType, specificType, on);
+		}
+		UpdateObjectVisibility(this);
+		UpdateVisibility();
 	}
 	
 	public void UpdateVisibility()
@@ -46,6 +61,20 @@ public class MapObjectLine : MapObjectBase {
 	// This gets called when the actual parent/main list is changed
 	public static void UpdateObjectVisibility(MapObjectLine obj)
 	{
-		Debug.LogError("NOT IMPLEMENTED");
+		int value = MenuControllerMapObjects.GetLineVisibility(obj.lineType, obj.useSpecificType, obj.specificType);
+		// A group row takes the state of its sub-rows: all on, all off, or mixed.
+		if (value < 0)
+		{
+			int on = 0, off = 0;
+			foreach (MapObjectLine sub in obj.objectsToUpdate)
+			{
+				int v = MenuControllerMapObjects.GetLineVisibility(sub.lineType, sub.useSpecificType, sub.specificType);
+				if (v == 1) on++;
+				else if (v == 0) off++;
+				else if (v == 2) { on++; off++; }
+			}
+			value = off == 0 && on > 0 ? 1 : on == 0 ? 0 : 2;
+		}
+		obj.ToggleValue(value);
 	}
 }

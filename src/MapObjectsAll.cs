@@ -18,9 +18,13 @@ public class MapObjectsAll : MapObjectBase {
 		ToggleValue(GetMapObjectsState());
 	}
 	
+	/// <summary>
+	/// On turns the symbols and labels off; Off and Mixed turn them all on.
+	/// </summary>
 	public void OnClick()
 	{
-		Debug.LogError("NOT IMPLEMENTED");
+		UpdateSymbols(state != State.On);
+		ToggleValue(GetMapObjectsState());
 	}
 	
 	private void UpdateSymbols(bool toggledOn)
@@ -42,8 +46,7 @@ public class MapObjectsAll : MapObjectBase {
 
 	private int GetMapObjectsState()
 	{
-		Debug.LogError("NOT IMPLEMENTED");
-		return -1;
+		return SymbolsOn();
 	}
 	
 	private int SymbolsOn()

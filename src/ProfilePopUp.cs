@@ -254,6 +254,9 @@ public class ProfilePopUp : MenuController, IPopUp {
 		if(managedTrack != null){
 			Format(target, managedTrack);
 		}
+		// Placed next to its target once the background has its laid-out size.
+		StopCoroutine("PositionInAFrame");
+		StartCoroutine("PositionInAFrame");
 		// The gradient texture is built only on the first showing and reused afterwards.
 		if (firstShowing)
 		{

@@ -35,6 +35,7 @@ public static class UserSettings
 	private const string kLiveStatusAvailable = kPrefix + "LiveStatusAvailable.";
 	private const string kLovedItFilter = kPrefix + "LovedItFilter";
 	private const string kFilterEnabled = kPrefix + "FilterEnabled.";
+	private const string kDoneItFilter = kPrefix + "DoneItFilter";
 	private const string kLabelsEnabled = kPrefix + "LabelsEnabled";
 	private const string kLiftsEnabled = kPrefix + "LiftsEnabled";
 	private const string kSymbolEnabled = kPrefix + "SymbolEnabled.";
@@ -260,6 +261,17 @@ public static class UserSettings
 	public static bool GetFilterEnabled(int type)
 	{
 		return LoadBool(kFilterEnabled + type, true);
+	}
+
+	public static void SetFilterEnabled(int type, bool enabled)
+	{
+		SaveBool(kFilterEnabled + type, enabled);
+	}
+
+	public static bool DoneItFilter
+	{
+		get { return LoadBool(kDoneItFilter, false); }
+		set { SaveBool(kDoneItFilter, value); }
 	}
 
 	public static bool GetLabelsEnabled()
