@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using AssemblyCSharp;
 using UnityEngine;
 
 namespace Host
@@ -11,7 +12,8 @@ namespace Host
 		/// <summary>
 		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data; default a temp folder),
 		/// --seconds N or --frames N (how long to run; default 10 seconds), --dt SECONDS (time step; default 1/30),
-		/// --app TYPE (the ApplicationType to start; default Ski).
+		/// --app TYPE (the ApplicationType to start; default Ski), --area ID (open the map of this area, already
+		/// downloaded, at start: the FPArea id the app itself keeps in UserSettings.LastLoadedAreaId).
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -39,6 +41,9 @@ namespace Host
 			Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "cache");
 			Resources.Folder = Path.Combine(Application.dataPath, "Resources");
 			Scenes.Register(options);
+			if (options.Area != null) UserSettings.LastLoadedAreaId = options.Area;
+			Scenes.Log("app " + options.AppType + ", data " + Application.dataPath + ", work " + Application.persistentDataPath
+				+ (options.Area != null ? ", area " + options.Area : ""));
 			Application.LoadLevel(Scenes.First);
 		}
 	}
@@ -50,7 +55,8 @@ namespace Host
 		public float Seconds = 10f;
 		public int Frames;
 		public float TimeStep = 1f / 30f;
-		public string App = "Ski";
+		public ApplicationType AppType = ApplicationType.Ski;
+		public string Area;
 
 		public static Options Parse(string[] args)
 		{
@@ -65,7 +71,8 @@ namespace Host
 					case "--seconds": o.Seconds = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--frames": o.Frames = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
-					case "--app": o.App = v; break;
+					case "--app": o.AppType = (ApplicationType)Enum.Parse(typeof(ApplicationType), v, true); break;
+					case "--area": o.Area = v; break;
 					default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}

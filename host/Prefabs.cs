@@ -1,0 +1,245 @@
+// The Resources prefabs the code loads by name (ApplicationInfo, person marker, map label, topology indicators) and the prefabs scenes point at.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using AssemblyCSharp;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Prefabs
+	{
+		public static void Register(Options options)
+		{
+			Engine.RegisterPrefab(CurrentApplicationInfo.kName, () => ApplicationInfo(options));
+			Engine.RegisterPrefab("Prefabs/PersonMarker", PersonMarker);
+			Engine.RegisterPrefab("Prefabs/UI/PersonLabel", () => LabelPrefab<PersonLabel>("PersonLabel"));
+			Engine.RegisterPrefab("Prefabs/UI/MapLabel", () => LabelPrefab<MapLabelController>("MapLabel"));
+			Engine.RegisterPrefab("Topology/NodeMarkerPrefab", NodeMarker);
+			Engine.RegisterPrefab("Topology/ArcIndicatorParentPrefab", ArcIndicatorParent);
+		}
+
+		/// <summary>A prefab a scene field points at (not loaded by name by the code): registered under a host path and loaded.</summary>
+		public static GameObject Asset(string path, Func<GameObject> create)
+		{
+			if (Resources.Load(path, typeof(GameObject)) == null) Engine.RegisterPrefab(path, () => Serialized.Fill(create()));
+			return (GameObject)Resources.Load(path, typeof(GameObject));
+		}
+
+		/// <summary>
+		/// The app's configuration: CurrentApplicationInfo for the --app type, its settings, skin, colour and font
+		/// schemes, the settings TextAssets from data/Resources and the scene lists.
+		/// </summary>
+		static GameObject ApplicationInfo(Options options)
+		{
+			var go = Make.Go(CurrentApplicationInfo.kName);
+			var info = go.AddComponent<CurrentApplicationInfo>();
+			info.applicationType = options.AppType;
+			info.settingsVersion = 1;
+			info.applicationVersion2Part = "1.0";
+			info.applicationVersion3Part = "1.0.0";
+			info.production = false;
+			info.defaultLanguage = "English";
+			info.applicationName = options.AppType.ToString();
+			info.bundleId = "host." + options.AppType.ToString().ToLowerInvariant();
+
+			info.amazonSettings = Settings(CurrentApplicationInfo.GetAmazonSettingsFilename(info.production));
+			info.parseSettings = Settings(CurrentApplicationInfo.GetParseSettingsFilename(info.production));
+			info.mixpanelSettings = Settings(CurrentApplicationInfo.GetMixpanelSettingsFilename(info.production));
+
+			info.sharedScenes = new[] { Scene(Scenes.First, false), Scene(Scenes.Shared, false) };
+			info.downloadDataScenes = new[] { Scene(Scenes.DownloadData, false), Scene(Scenes.DownloadDataUI, true) };
+			info.mapScenes = new[] { Scene(Scenes.Map, false), Scene(Scenes.MapUI, true) };
+			info.sharedPrefabs = new GameObject[0];
+			info.downloadDataPrefabs = new GameObject[0];
+			info.mapPrefabs = new GameObject[0];
+
+			info.settings = go.AddComponent<AppSettings>();
+			info.settings.symbolPrefab = Asset("Host/MapSymbol", MapSymbol);
+			var symbols = new List<AppSettings.SymbolSettings>();
+			int index = 0;
+			foreach (SymbolType symbol in Enum.GetValues(typeof(SymbolType)))
+				symbols.Add(new AppSettings.SymbolSettings { symbol = symbol, used = true, index = index++, icon = Make.Blank("icon_" + symbol) });
+			info.settings.symbols = symbols.ToArray();
+			info.settings.mapLabel = new AppSettings.SymbolSettingsBase { used = true, index = index, icon = Make.Blank("icon_MapLabel") };
+
+			info.appSkin = go.AddComponent<AppSkin>();
+			info.colorScheme = ColorScheme(go, options.AppType);
+			info.fontScheme = options.AppType == ApplicationType.Torlelin ? (AppFontScheme)go.AddComponent<TorlelinFontScheme>() : go.AddComponent<FMFontScheme>();
+			return Serialized.Fill(go);
+		}
+
+		static CurrentApplicationInfo.SceneInfo Scene(string name, bool integrateUI)
+		{
+			return new CurrentApplicationInfo.SceneInfo { name = name, integrateUI = integrateUI };
+		}
+
+		/// <summary>A settings XML of data/Resources (written by the sample data), as the TextAsset the inspector holds.</summary>
+		static TextAsset Settings(string fileName)
+		{
+			var asset = Resources.Load<TextAsset>(Path.GetFileNameWithoutExtension(fileName));
+			if (asset == null) Scenes.Log("no " + fileName + " in " + Resources.Folder + " (the app logs the missing setting)");
+			return asset;
+		}
+
+		static AppColorBase ColorScheme(GameObject go, ApplicationType app)
+		{
+			AppColorBase scheme;
+			if (app == ApplicationType.TordeLor) scheme = go.AddComponent<TordelorColorScheme>();
+			else if (app == ApplicationType.Torlelin) scheme = go.AddComponent<TorlelinColorScheme>();
+			else scheme = go.AddComponent<FMColorScheme>();
+
+			scheme.pisteColorsEU = PisteColors(go, "PisteColorsEU", false);
+			scheme.pisteColorsUSA = PisteColors(go, "PisteColorsUSA", true);
+
+			scheme.pathColors = Make.Child<PathColorsConfig>(go, "PathColors");
+			var paths = new List<PathColorsConfig.PathColor>();
+			foreach (PathType type in Enum.GetValues(typeof(PathType)))
+				paths.Add(new PathColorsConfig.PathColor { pathType = type, lineColor = new Color(0.55f, 0.35f, 0.2f), borderColor = Color.white });
+			scheme.pathColors.colors = paths.ToArray();
+
+			scheme.routeColors = Make.Child<RouteColorsConfig>(go, "RouteColors");
+			var routes = new List<RouteColorsConfig.RouteColor>();
+			foreach (RouteGrade grade in Enum.GetValues(typeof(RouteGrade)))
+				routes.Add(new RouteColorsConfig.RouteColor { grade = grade, used = true, lineColor = Color.magenta, filterColor = Color.magenta, borderColor = Color.white });
+			scheme.routeColors.colors = routes.ToArray();
+			return scheme;
+		}
+
+		static PisteColorsConfig PisteColors(GameObject parent, string name, bool usa)
+		{
+			var config = Make.Child<PisteColorsConfig>(parent, name);
+			var colors = new List<PisteColorsConfig.PisteColor>();
+			foreach (PisteType type in Enum.GetValues(typeof(PisteType)))
+			{
+				Color c = PisteColor(type, usa);
+				colors.Add(new PisteColorsConfig.PisteColor { pisteType = type, used = type != PisteType.Unknown, lineColor = c, filterColor = c });
+			}
+			config.colors = colors.ToArray();
+			config.colorFreerideExtreme = new PisteColorsConfig.PisteColor { pisteType = PisteType.Extreme, used = true, lineColor = Color.black, filterColor = Color.black };
+			return config;
+		}
+
+		static Color PisteColor(PisteType type, bool usa)
+		{
+			switch (type)
+			{
+				case PisteType.Green: return Color.green;
+				case PisteType.Blue: return Color.blue;
+				case PisteType.Red: return usa ? Color.blue : Color.red;
+				case PisteType.Itinerary: return new Color(1f, 0.6f, 0f);
+				case PisteType.OffPiste: return new Color(1f, 0.8f, 0f);
+				default: return Color.black;
+			}
+		}
+
+		/// <summary>AppSettings.symbolPrefab: a quad with the selectable-symbol script, occlusion and camera scaling.</summary>
+		static GameObject MapSymbol()
+		{
+			var go = GameObject.CreatePrimitive(PrimitiveType.Quad);
+			go.name = "MapSymbol";
+			go.GetComponent<Renderer>().material = Make.Material("MapSymbol");
+			go.AddComponent<HideIfBehindTerrain>();
+			go.AddComponent<ScaleRelativeToCamera>();
+			go.AddComponent<MapSymbolControllerSelectableSymbol>();
+			return go;
+		}
+
+		static GameObject PersonMarker()
+		{
+			var go = Make.Go("PersonMarker");
+			go.AddComponent<HideIfBehindTerrain>();
+			go.AddComponent<ScaleRelativeToCamera>();
+			var marker = go.AddComponent<MapSymbolControllerPersonMarker>();
+			var pin = GameObject.CreatePrimitive(PrimitiveType.Quad);
+			pin.name = "Pin";
+			pin.transform.SetParent(go.transform, false);
+			pin.GetComponent<Renderer>().material = Make.Material("PersonMarker");
+			pin.AddComponent<PersonMarkerControllerSelectableSymbol>();
+			marker.markerPinRenderer = pin.GetComponent<Renderer>();
+			return Serialized.Fill(go);
+		}
+
+		/// <summary>A map or person label: a label with two shadow labels behind it.</summary>
+		static GameObject LabelPrefab<T>(string name) where T : MonoBehaviour
+		{
+			var go = Make.Go(name);
+			var fg = go.AddComponent<UILabel>();
+			var bg1 = Make.Label(go, "LabelBG1");
+			var bg2 = Make.Label(go, "LabelBG2");
+			var c = go.AddComponent<T>();
+			if (c is MapLabelController map) { map.labelFG = fg; map.labelBG1 = bg1; map.labelBG2 = bg2; }
+			if (c is PersonLabel person) { person.labelFG = fg; person.labelBG1 = bg1; person.labelBG2 = bg2; }
+			return Serialized.Fill(go);
+		}
+
+		static GameObject NodeMarker()
+		{
+			var go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+			go.name = "NodeMarker";
+			go.GetComponent<Renderer>().material = Make.Material("NodeMarker");
+			go.AddComponent<NodeIndicator>();
+			return Serialized.Fill(go);
+		}
+
+		static GameObject ArcIndicatorParent()
+		{
+			var go = Make.Go("ArcIndicatorParent");
+			var arc = GameObject.CreatePrimitive(PrimitiveType.Quad);
+			arc.name = "ArcIndicator";
+			arc.transform.SetParent(go.transform, false);
+			arc.GetComponent<Renderer>().material = Make.Material("ArcIndicator");
+			arc.AddComponent<ArcIndicator>();
+			return Serialized.Fill(go);
+		}
+	}
+
+	/// <summary>
+	/// What Unity's serializer gives a scene object: serialized fields left null by the scene code become empty
+	/// arrays and lists, empty strings and new [Serializable] objects (never null, as loaded from a scene file).
+	/// </summary>
+	public static class Serialized
+	{
+		public static GameObject Fill(GameObject go)
+		{
+			foreach (var c in go.GetComponentsInChildren<MonoBehaviour>(true))
+				FillObject(c, 0);
+			return go;
+		}
+
+		static void FillObject(object o, int depth)
+		{
+			if (o == null || depth > 4) return;
+			for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					object value = f.GetValue(o);
+					if (value == null)
+					{
+						value = Default(f.FieldType);
+						if (value == null) continue;
+						f.SetValue(o, value);
+					}
+					if (!(value is UnityEngine.Object) && !(value is string) && !f.FieldType.IsValueType && f.FieldType.GetCustomAttribute<SerializableAttribute>() != null)
+						FillObject(value, depth + 1);
+				}
+			}
+		}
+
+		static object Default(Type type)
+		{
+			if (type == typeof(string)) return "";
+			if (type.IsArray && type.GetArrayRank() == 1) return Array.CreateInstance(type.GetElementType(), 0);
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+			if (typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
+			if (type.IsClass && type.GetCustomAttribute<SerializableAttribute>() != null && type.GetConstructor(Type.EmptyTypes) != null)
+				return Activator.CreateInstance(type);
+			return null;
+		}
+	}
+}

@@ -1,0 +1,65 @@
+// The startup scene: SceneLoader, ApplicationController and the controllers that live for the whole run.
+using UnityEngine;
+
+namespace Host
+{
+	/// <summary>
+	/// One root kept across scene loads (DontDestroy) holding ApplicationController (on a child: a second
+	/// one destroys its parent), SceneLoader with the UI root, the UI camera and the loading screen, and
+	/// the singletons the code finds by type.
+	/// </summary>
+	public static class SceneStartup
+	{
+		public static void Build(Options options)
+		{
+			var root = Make.Go("Startup");
+			root.AddComponent<DontDestroy>();
+
+			Make.Child<ApplicationController>(root, "ApplicationController");
+
+			var managers = Make.Go("Managers", root);
+			managers.AddComponent<UIMainController>();
+			managers.AddComponent<SleepTimeoutController>();
+			managers.AddComponent<AnalyticsController>();
+			managers.AddComponent<AdjustController>();
+			managers.AddComponent<InternetChecker>();
+			managers.AddComponent<ModelDataManager>();
+			managers.AddComponent<DownloadableFileCache>();
+			managers.AddComponent<DeepLinksController>();
+			managers.AddComponent<FPManager>();
+			managers.AddComponent<FPUserManager>();
+			managers.AddComponent<FPPurchaseManager>();
+			managers.AddComponent<SocialManager>();
+			managers.AddComponent<DisplayManager>();
+			managers.AddComponent<DisplaySize>();
+			managers.AddComponent<PlatformSettings>();
+
+			// The UI root: every scene's UI that SceneLoader integrates goes under its camera.
+			var uiRoot = Make.Go("UI Root", root);
+			uiRoot.layer = 5;
+			uiRoot.AddComponent<UIRoot>();
+			uiRoot.AddComponent<UIPanel>();
+			var cameraGo = Make.Go("Camera", uiRoot);
+			cameraGo.layer = 5;
+			var camera = cameraGo.AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.orthographicSize = 1f;
+			camera.depth = 1f;
+			camera.clearFlags = CameraClearFlags.Depth;
+			cameraGo.AddComponent<UICamera>();
+
+			var loadingScreen = Make.Child<LoadingScreen>(cameraGo, "LoadingScreen");
+			loadingScreen.background = Make.Panel(loadingScreen.gameObject, "Background");
+			Make.Child<UITexture>(loadingScreen.background.gameObject, "Texture");
+			loadingScreen.foreground = Make.Panel(loadingScreen.gameObject, "Foreground");
+			loadingScreen.labelStatus = Make.Label(loadingScreen.foreground.gameObject, "LabelStatus");
+			loadingScreen.labelTimer = Make.Label(loadingScreen.foreground.gameObject, "LabelTimer");
+
+			var sceneLoader = Make.Child<SceneLoader>(root, "SceneLoader");
+			sceneLoader.uiRoot = uiRoot.transform;
+			sceneLoader.uiCamera = camera;
+			sceneLoader.loadingScreen = loadingScreen;
+			Serialized.Fill(root);
+		}
+	}
+}
