@@ -138,9 +138,7 @@ namespace Host
 		/// <summary>AppSettings.symbolPrefab: a quad with the selectable-symbol script, occlusion and camera scaling.</summary>
 		static GameObject MapSymbol()
 		{
-			var go = GameObject.CreatePrimitive(PrimitiveType.Quad);
-			go.name = "MapSymbol";
-			go.GetComponent<Renderer>().material = Make.Material("MapSymbol");
+			var go = Make.Quad("MapSymbol");
 			go.AddComponent<HideIfBehindTerrain>();
 			go.AddComponent<ScaleRelativeToCamera>();
 			go.AddComponent<MapSymbolControllerSelectableSymbol>();
@@ -153,10 +151,7 @@ namespace Host
 			go.AddComponent<HideIfBehindTerrain>();
 			go.AddComponent<ScaleRelativeToCamera>();
 			var marker = go.AddComponent<MapSymbolControllerPersonMarker>();
-			var pin = GameObject.CreatePrimitive(PrimitiveType.Quad);
-			pin.name = "Pin";
-			pin.transform.SetParent(go.transform, false);
-			pin.GetComponent<Renderer>().material = Make.Material("PersonMarker");
+			var pin = Make.Quad("Pin", go);
 			pin.AddComponent<PersonMarkerControllerSelectableSymbol>();
 			marker.markerPinRenderer = pin.GetComponent<Renderer>();
 			return Serialized.Fill(go);
@@ -177,9 +172,7 @@ namespace Host
 
 		static GameObject NodeMarker()
 		{
-			var go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-			go.name = "NodeMarker";
-			go.GetComponent<Renderer>().material = Make.Material("NodeMarker");
+			var go = Make.Quad("NodeMarker");
 			go.AddComponent<NodeIndicator>();
 			return Serialized.Fill(go);
 		}
@@ -187,10 +180,7 @@ namespace Host
 		static GameObject ArcIndicatorParent()
 		{
 			var go = Make.Go("ArcIndicatorParent");
-			var arc = GameObject.CreatePrimitive(PrimitiveType.Quad);
-			arc.name = "ArcIndicator";
-			arc.transform.SetParent(go.transform, false);
-			arc.GetComponent<Renderer>().material = Make.Material("ArcIndicator");
+			var arc = Make.Quad("ArcIndicator", go);
 			arc.AddComponent<ArcIndicator>();
 			return Serialized.Fill(go);
 		}

@@ -20,7 +20,11 @@ namespace Host
 			if (IsSingleArea(options.AppType)) root.AddComponent<SingleAreaDataController>();
 			else root.AddComponent<ManyFPAreasDataController>();
 
-			var background = Make.Child<BackgroundController>(root, "Background");
+			// The animated background has its own 2D UI root (it stays behind the integrated UI).
+			var backgroundRoot = Make.Go("BackgroundUIRoot", root);
+			backgroundRoot.AddComponent<UIRoot>();
+			backgroundRoot.AddComponent<UIPanel>();
+			var background = Make.Child<BackgroundController>(backgroundRoot, "Background");
 			background.mainPanelGO = Make.Panel(background.gameObject, "MainPanel").gameObject;
 			background.screenSize = Make.Widget(background.mainPanelGO, "ScreenSize");
 			background.backgroundTextures = new[] { Make.Child<UITexture>(background.mainPanelGO, "BackgroundTexture").transform };

@@ -138,6 +138,15 @@ namespace Host
 			}
 		}
 
+		/// <summary>A flat mesh object with a renderer and a blank material (the primitives have no mesh here).</summary>
+		public static GameObject Quad(string name, GameObject parent = null)
+		{
+			var go = Go(name, parent);
+			go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+			go.AddComponent<MeshRenderer>().sharedMaterial = Material(name);
+			return go;
+		}
+
 		/// <summary>A blank texture standing for missing art.</summary>
 		public static Texture2D Blank(string name)
 		{
