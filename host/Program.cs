@@ -11,11 +11,16 @@ namespace Host
 		/// <summary>
 		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data; default a temp folder),
 		/// --seconds N or --frames N (how long to run; default 10 seconds), --dt SECONDS (time step; default 1/30),
-		/// --app TYPE (the ApplicationType to start; default Ski).
+		/// --app TYPE (the ApplicationType to start; default Ski), --make-sample DIR (writes the sample data into DIR and exits).
 		/// </summary>
 		public static int Main(string[] args)
 		{
 			var options = Options.Parse(args);
+			if (options.MakeSample != null)
+			{
+				SampleArea.Make(options.MakeSample);
+				return 0;
+			}
 			Start(options);
 			int frame = 0;
 			float elapsed = 0f;
@@ -51,6 +56,7 @@ namespace Host
 		public int Frames;
 		public float TimeStep = 1f / 30f;
 		public string App = "Ski";
+		public string MakeSample;
 
 		public static Options Parse(string[] args)
 		{
@@ -66,6 +72,7 @@ namespace Host
 					case "--frames": o.Frames = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--app": o.App = v; break;
+					case "--make-sample": o.MakeSample = v; break;
 					default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}
