@@ -73,7 +73,9 @@ namespace Host
 			WriteHeightmaps(assetManager);
 			WriteBundles(root);
 			WriteMapObjects(assetManager, metaData);
-			File.WriteAllText(Path.Combine(persistent, "Data", "Images", Country, Area, "ImageList.txt"), string.Empty);
+			string images = assetManager.GetSelectedAreaImagePath(false);
+			Directory.CreateDirectory(images);
+			File.WriteAllText(images + "/ImageList.txt", string.Empty);
 
 			WriteBucket(assetManager, Path.Combine(dir, "bucket", Bucket));
 			WriteParse(Path.Combine(dir, "parse"));
@@ -421,8 +423,8 @@ namespace Host
 			WriteLabel(am, meta, "West Ridge", MapLabelType.Summit, new Vector2(900f, 1200f), 3);
 			WriteLabel(am, meta, "Sample Village", MapLabelType.Place, new Vector2(2800f, 700f), 2);
 
-			WriteZone(am, "Moguls Bowl", ZoneType.Moguls, new Vector2(1800f, 1900f), 180f);
-			WriteZone(am, "Closed Cliffs", ZoneType.OutOfBounds, new Vector2(2500f, 2700f), 250f);
+			WriteZone(am, meta, "Moguls Bowl", ZoneType.Moguls, new Vector2(1800f, 1900f), 180f);
+			WriteZone(am, meta, "Closed Cliffs", ZoneType.OutOfBounds, new Vector2(2500f, 2700f), 250f);
 
 			var route = Named(new HikeRoute(), "r1", "Panorama Trail");
 			route.Description = "Round the peak above the forest";
@@ -485,7 +487,7 @@ namespace Host
 			BinarySerialization.SerializeToFile(label, am.GetSelectedAreaMapObjectsPath(false) + "/Labels/" + PathFormatting.FormatContentFilename(name) + ".bytes");
 		}
 
-		static void WriteZone(AssetManager am, string name, ZoneType type, Vector2 center, float radius)
+		static void WriteZone(AssetManager am, MapMetaData meta, string name, ZoneType type, Vector2 center, float radius)
 		{
 			var points = new Vector3[12];
 			for (int i = 0; i < points.Length; i++)
@@ -494,7 +496,10 @@ namespace Host
 				float x = center.x + radius * Mathf.Cos(a), z = center.y + radius * Mathf.Sin(a);
 				points[i] = new Vector3(x, Ground(x, z), z);
 			}
-			var zone = new ZonePolygonDef(new Line(NextGuid(), points), type, name) { Id = PathFormatting.FormatContentFilename(name), AreaId = AreaId };
+			// The points run clockwise seen from above; the world copy is projected with the area's metadata.
+			var zone = new ZonePolygonDef { Id = PathFormatting.FormatContentFilename(name), Name = name, AreaId = AreaId, ZoneType = type, Clockwise = true };
+			zone.ModelPolygon = new Line(NextGuid(), points);
+			zone.WorldPolygon = new WorldLine(points.Select(p => CoordinateGeometry.ModelToWorld(p, meta)).ToList());
 			// As ZoneManager saves a zone of a type with one level: MapObjects/Zones/TYPE/NAME.bytes.
 			BinarySerialization.SerializeToFile(zone, am.GetSelectedAreaMapObjectsPath(false) + "/Zones/" + type + "/" + PathFormatting.FormatContentFilename(name) + ".bytes", true);
 		}

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -91,19 +92,74 @@ public static class XmlSerialization
 				{
 					types.AddRange(extraTypes);
 				}
+				Type[] withSubclasses = types.Concat(Subclasses(type)).ToArray();
 				try
 				{
-					serializer = new XmlSerializer(type, null, types.Concat(Subclasses(type)).ToArray(), null, defaultNamespace);
+					serializer = new XmlSerializer(type, ObsoleteErrorMembers(withSubclasses.Concat(new[] { type })), withSubclasses, null, defaultNamespace);
 				}
 				catch (InvalidOperationException)
 				{
 					// A subclass XmlSerializer can't handle: the type is read without its subclasses.
-					serializer = new XmlSerializer(type, null, types.ToArray(), null, defaultNamespace);
+					serializer = new XmlSerializer(type, ObsoleteErrorMembers(types.Concat(new[] { type })), types.ToArray(), null, defaultNamespace);
 				}
 				serializers.Add(key.ToString(), serializer);
 			}
 			return serializer;
 		}
+	}
+
+	/// <summary>
+	/// Leaves out the members marked [Obsolete(..., true)] of the types and of the types they hold: .NET's
+	/// XmlSerializer refuses them (e.g. BigMapSettings.useProceduralTextures), where the files were written without
+	/// them.
+	/// </summary>
+	private static XmlAttributeOverrides ObsoleteErrorMembers(IEnumerable<Type> roots)
+	{
+		var overrides = new XmlAttributeOverrides();
+		var seen = new HashSet<Type>();
+		var queue = new Queue<Type>(roots);
+		while (queue.Count > 0)
+		{
+			Type t = queue.Dequeue();
+			if (t == null || !seen.Add(t) || t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(object))
+			{
+				continue;
+			}
+			if (t.IsArray)
+			{
+				queue.Enqueue(t.GetElementType());
+				continue;
+			}
+			if (t.IsGenericType)
+			{
+				foreach (Type argument in t.GetGenericArguments())
+				{
+					queue.Enqueue(argument);
+				}
+			}
+			if (t.Assembly == typeof(object).Assembly)
+			{
+				continue;
+			}
+			foreach (MemberInfo member in t.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			{
+				var obsolete = member.GetCustomAttribute<ObsoleteAttribute>();
+				if (obsolete != null && obsolete.IsError)
+				{
+					overrides.Add(t, member.Name, new XmlAttributes { XmlIgnore = true });
+				}
+				else if (member is FieldInfo)
+				{
+					queue.Enqueue(((FieldInfo)member).FieldType);
+				}
+				else if (member is PropertyInfo)
+				{
+					queue.Enqueue(((PropertyInfo)member).PropertyType);
+				}
+			}
+			queue.Enqueue(t.BaseType);
+		}
+		return overrides;
 	}
 
 	private static IEnumerable<Type> Subclasses(Type type)
