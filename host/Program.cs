@@ -13,11 +13,17 @@ namespace Host
 		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data; default a temp folder),
 		/// --seconds N or --frames N (how long to run; default 10 seconds), --dt SECONDS (time step; default 1/30),
 		/// --app TYPE (the ApplicationType to start; default Ski), --area ID (open the map of this area, already
-		/// downloaded, at start: the FPArea id the app itself keeps in UserSettings.LastLoadedAreaId).
+		/// downloaded, at start: the FPArea id the app itself keeps in UserSettings.LastLoadedAreaId),
+		/// --make-sample DIR (writes the sample data into DIR and exits).
 		/// </summary>
 		public static int Main(string[] args)
 		{
 			var options = Options.Parse(args);
+			if (options.MakeSample != null)
+			{
+				SampleArea.Make(options.MakeSample);
+				return 0;
+			}
 			Start(options);
 			int frame = 0;
 			float elapsed = 0f;
@@ -57,6 +63,7 @@ namespace Host
 		public float TimeStep = 1f / 30f;
 		public ApplicationType AppType = ApplicationType.Ski;
 		public string Area;
+		public string MakeSample;
 
 		public static Options Parse(string[] args)
 		{
@@ -73,6 +80,7 @@ namespace Host
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--app": o.AppType = (ApplicationType)Enum.Parse(typeof(ApplicationType), v, true); break;
 					case "--area": o.Area = v; break;
+					case "--make-sample": o.MakeSample = v; break;
 					default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}
