@@ -33,6 +33,7 @@ namespace Host
 				frame++;
 				elapsed += options.TimeStep;
 			}
+			Scenes.LogShownPages();
 			Console.WriteLine("host: ran " + frame + " frames (" + elapsed.ToString("0.0", CultureInfo.InvariantCulture) + " s of game time)" + (Engine.QuitRequested ? ", the app quit" : ""));
 			return 0;
 		}
