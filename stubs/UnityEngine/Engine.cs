@@ -576,6 +576,7 @@ namespace UnityEngine
 			{
 				Time.Advance(deltaTime);
 				Input.BeginFrame();
+				ProcessLoads();
 				if (FrameStarted != null) FrameStarted();
 				RunStarts();
 				CallAll("FixedUpdate");
