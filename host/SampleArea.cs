@@ -1,5 +1,4 @@
 // Makes data/ with the app's own classes: the settings, one small sample area, the bucket's zips and the Parse catalogue.
-#if FULLBUILD
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -625,20 +624,3 @@ namespace Host
 		}
 	}
 }
-#else
-namespace Host
-{
-	/// <summary>The sample generator needs every src class: build the host with -p:FullBuild=true.</summary>
-	public static class SampleArea
-	{
-		public static void Make(string dir)
-		{
-			throw new System.InvalidOperationException("--make-sample needs the full build: dotnet run --project host -p:FullBuild=true -- --make-sample " + dir);
-		}
-
-		public static void RegisterBundles()
-		{
-		}
-	}
-}
-#endif
