@@ -1,8 +1,11 @@
 // The program's start: plays the Unity player's part (paths, scene and prefab registry, first scene, frame loop).
 using System;
 using System.Globalization;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using AssemblyCSharp;
+using Parse;
 using UnityEngine;
 
 namespace Host
@@ -10,11 +13,12 @@ namespace Host
 	public static class Program
 	{
 		/// <summary>
-		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data; default a temp folder),
-		/// --seconds N or --frames N (how long to run; default 10 seconds), --dt SECONDS (time step; default 1/30),
-		/// --app TYPE (the ApplicationType to start; default Ski), --area ID (open the map of this area, already
-		/// downloaded, at start: the FPArea id the app itself keeps in UserSettings.LastLoadedAreaId),
-		/// --make-sample DIR (writes the sample data into DIR and exits).
+		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data, Parse store; kept
+		/// between runs; default a fresh temp folder), --seconds N or --frames N (how long to run; default 10 seconds),
+		/// --dt SECONDS (time step; default 1/30), --realtime (frames keep pace with the clock), --app TYPE (the
+		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
+		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
+		/// user clicks that area's row in the area list), --make-sample DIR (writes the sample data into DIR and exits).
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -25,16 +29,25 @@ namespace Host
 				return 0;
 			}
 			Start(options);
+			var user = new User(options);
+			var clock = Stopwatch.StartNew();
 			int frame = 0;
 			float elapsed = 0f;
 			while (!Engine.QuitRequested && (options.Frames > 0 ? frame < options.Frames : elapsed < options.Seconds))
 			{
 				Engine.Tick(options.TimeStep);
+				user.Act();
 				frame++;
 				elapsed += options.TimeStep;
+				// Texture files are read on background threads: with --realtime a frame takes at least its time step.
+				int ahead = (int)(elapsed * 1000f - clock.ElapsedMilliseconds);
+				if (options.RealTime && ahead > 0) Thread.Sleep(ahead);
 			}
-			Scenes.LogShownPages();
-			Console.WriteLine("host: ran " + frame + " frames (" + elapsed.ToString("0.0", CultureInfo.InvariantCulture) + " s of game time)" + (Engine.QuitRequested ? ", the app quit" : ""));
+			Summary.Log(user);
+			Scenes.Log("ran " + frame + " frames (" + elapsed.ToString("0.0", CultureInfo.InvariantCulture) + " s of game time, "
+				+ (clock.ElapsedMilliseconds / 1000f).ToString("0.0", CultureInfo.InvariantCulture) + " s of real time)" + (Engine.QuitRequested ? ", the app quit" : ""));
+			// The player ends here, with the downloads and retries still running on other threads.
+			Environment.Exit(0);
 			return 0;
 		}
 
@@ -42,37 +55,59 @@ namespace Host
 		public static void Start(Options options)
 		{
 			Directory.CreateDirectory(options.WorkFolder);
+			if (options.Downloaded) Copy(Path.Combine(options.DataFolder, "downloaded"), options.WorkFolder);
+			// The Parse server's store: the catalogue of data/parse, copied once into the work folder (accounts made there stay).
+			string store = Path.Combine(options.WorkFolder, "parse");
+			if (!Directory.Exists(store)) Copy(Path.Combine(options.DataFolder, "parse"), store);
+			ParseClient.StoreFolder = store;
 			Application.dataPath = Path.GetFullPath(options.DataFolder);
 			Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
 			Application.persistentDataPath = Path.GetFullPath(options.WorkFolder);
 			Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "cache");
 			Resources.Folder = Path.Combine(Application.dataPath, "Resources");
 			Scenes.Register(options);
-			if (options.Area != null) UserSettings.LastLoadedAreaId = options.Area;
+			SampleArea.RegisterBundles();
 			Scenes.Log("app " + options.AppType + ", data " + Application.dataPath + ", work " + Application.persistentDataPath
+				+ (options.Downloaded ? ", area data already downloaded" : "") + (options.SignIn != null ? ", sign-in " + options.SignIn.Split(':')[0] : "")
 				+ (options.Area != null ? ", area " + options.Area : ""));
 			Application.LoadLevel(Scenes.First);
+		}
+
+		static void Copy(string from, string to)
+		{
+			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(to, Path.GetRelativePath(from, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target, true);
+			}
 		}
 	}
 
 	public class Options
 	{
 		public string DataFolder = FindDataFolder();
-		public string WorkFolder = Path.Combine(Path.GetTempPath(), "assemblycsharp-host");
+		public string WorkFolder = Path.Combine(Path.GetTempPath(), "assemblycsharp-host-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 		public float Seconds = 10f;
 		public int Frames;
 		public float TimeStep = 1f / 30f;
 		public ApplicationType AppType = ApplicationType.Ski;
+		public bool RealTime;
+		public bool Downloaded;
+		public string SignIn;
 		public string Area;
 		public string MakeSample;
 
 		public static Options Parse(string[] args)
 		{
 			var o = new Options();
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			for (int i = 0; i < args.Length; i++)
 			{
-				string v = args[i + 1];
-				switch (args[i])
+				if (args[i] == "--realtime") { o.RealTime = true; continue; }
+				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
+				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
+				string v = args[++i];
+				switch (args[i - 1])
 				{
 					case "--data": o.DataFolder = v; break;
 					case "--work": o.WorkFolder = v; break;
@@ -80,9 +115,10 @@ namespace Host
 					case "--frames": o.Frames = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--app": o.AppType = (ApplicationType)Enum.Parse(typeof(ApplicationType), v, true); break;
+					case "--sign-in": o.SignIn = v.Contains(':') ? v : throw new ArgumentException("--sign-in EMAIL:PASSWORD"); break;
 					case "--area": o.Area = v; break;
 					case "--make-sample": o.MakeSample = v; break;
-					default: throw new ArgumentException("unknown option " + args[i]);
+					default: throw new ArgumentException("unknown option " + args[i - 1]);
 				}
 			}
 			return o;

@@ -51,6 +51,9 @@ namespace Host
 			signIn.inputPasswordConfirm = Make.Input(content, "InputPasswordConfirm");
 			signIn.inputName = Make.Input(content, "InputName");
 			signIn.labelMessage = Make.Label(content, "LabelMessage");
+			Make.Button(content, "ButtonLogin").onClick.Add(new EventDelegate(signIn, "OnButtonPressLogin"));
+			Make.Button(content, "ButtonRegister").onClick.Add(new EventDelegate(signIn, "OnButtonPressRegister"));
+			Make.Button(content, "ButtonResetPassword").onClick.Add(new EventDelegate(signIn, "OnButtonPressResetPassword"));
 
 			var progressPage = Make.Menu<SingleAreaDownloadProgressPage>(ui, "AreaDownloadProgress");
 			progressPage.labelProgress = Make.Label(Make.Content(progressPage), "LabelProgress");
@@ -93,6 +96,7 @@ namespace Host
 			go.AddComponent<UIWidget>();
 			var item = go.AddComponent<ListItemControllerResortSelectionMenu>();
 			item.spriteBg = Make.Button(go, "Background");
+			item.spriteBg.onClick.Add(new EventDelegate(item, "HandleListItemClick"));
 			item.bgPattern = Make.Go("BgPattern", go).transform;
 			foreach (string type in Enum.GetNames(typeof(MapType)))
 				Make.Sprite(item.bgPattern.gameObject, type);
@@ -101,7 +105,9 @@ namespace Host
 			item.labelSubtext = Make.Label(go, "LabelSubtext");
 			item.separator = Make.Sprite(go, "Separator");
 			item.activities = Make.Child<ActivityListGenerator>(go, "Activities");
+			item.activities.iconTemplate = Make.Sprite(item.activities.gameObject, "IconTemplate").gameObject;
 			item.buttonDelete = Make.Button(go, "ButtonDelete");
+			item.buttonDelete.onClick.Add(new EventDelegate(item, "OnDeleteButtonClick"));
 			return go;
 		}
 	}

@@ -27,6 +27,9 @@ namespace Host
 			managers.AddComponent<DownloadableFileCache>();
 			managers.AddComponent<DeepLinksController>();
 			managers.AddComponent<FPManager>();
+			managers.AddComponent<FPUpdateManager>();
+			managers.AddComponent<IAPManager>();
+			managers.AddComponent<SkiManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<FPPurchaseManager>();
 			managers.AddComponent<SocialManager>();

@@ -91,6 +91,12 @@ public class UIMainController : MonoBehaviour
 			return;
 		}
 		_instance = this;
+
+		// The shared AssetManager exists from app start: the download and map scenes point it at an area.
+		if (!AssetManager.HasInstance())
+		{
+			AssetManager.Init(false);
+		}
 	}
 
 	void OnDestroy()

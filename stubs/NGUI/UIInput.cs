@@ -93,12 +93,12 @@ public class UIInput : MonoBehaviour
 			{
 				if (selection != null) selection.isSelected = false;
 				selection = this;
-				SendMessage("OnSelect", true);
+				SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
 			}
 			else
 			{
 				selection = null;
-				SendMessage("OnSelect", false);
+				SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

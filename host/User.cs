@@ -1,0 +1,113 @@
+// The user's part of a run: reads the pages shown and types and clicks on them through the NGUI stand-in, as a person would.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Host
+{
+	/// <summary>
+	/// Called after every frame. With --sign-in it fills the sign-in page and presses log-in (and sign-up when the
+	/// log-in is refused); with --area it clicks that area's row in the area list once. It logs every page as it
+	/// is shown (a pop-up with its text) and keeps the names for the summary.
+	/// </summary>
+	public class User
+	{
+		readonly Options options;
+		readonly List<string> shown = new List<string>();
+		readonly HashSet<MenuControllerBase> showing = new HashSet<MenuControllerBase>();
+		string signInStep = "";
+		bool areaClicked;
+
+		public User(Options options)
+		{
+			this.options = options;
+		}
+
+		/// <summary>Every page shown during the run, in order.</summary>
+		public List<string> PagesShown { get { return shown; } }
+
+		public void Act()
+		{
+			foreach (MenuControllerBase page in Object.FindObjectsOfType<MenuControllerBase>())
+			{
+				bool visible = page.MainMenuPanelGO != null && page.MainMenuPanelGO.activeInHierarchy;
+				if (!visible)
+				{
+					showing.Remove(page);
+					continue;
+				}
+				if (showing.Add(page))
+				{
+					string text = page.name;
+					var popup = page as MenuControllerCenterPopup;
+					if (popup != null) text += " \"" + OneLine(popup.labelTitle.text + (popup.labelText.text != "" ? " / " + popup.labelText.text : "")) + "\"";
+					shown.Add(text);
+					Scenes.Log("page " + text + " shown at frame " + Time.frameCount);
+				}
+				if (page is MenuControllerStartupUserSignIn signIn) SignIn(signIn);
+				if (page is MenuControllerStartupResortSelection list) PickArea(list);
+			}
+		}
+
+		/// <summary>Log-in first; if the page is still there once the answer came, the account is made with sign-up.</summary>
+		void SignIn(MenuControllerStartupUserSignIn page)
+		{
+			if (options.SignIn == null || BlockerPanel.Instance.activityIndicator.activeSelf) return;
+			int colon = options.SignIn.IndexOf(':');
+			string email = options.SignIn.Substring(0, colon), password = options.SignIn.Substring(colon + 1);
+			if (signInStep == "")
+			{
+				Type(page.inputEmail, email);
+				Type(page.inputPassword, password);
+				Click(page, "ButtonLogin");
+				signInStep = "login";
+			}
+			else if (signInStep == "login")
+			{
+				Scenes.Log("sign-in: log-in answered \"" + page.labelMessage.text + "\"; signing up");
+				Type(page.inputPassword, password);
+				Type(page.inputPasswordConfirm, password);
+				Click(page, "ButtonRegister");
+				signInStep = "register";
+			}
+			else if (signInStep == "register")
+			{
+				Scenes.Log("sign-in: sign-up answered \"" + page.labelMessage.text + "\"; giving up");
+				signInStep = "done";
+			}
+		}
+
+		/// <summary>Clicks the row of the --area once it is listed.</summary>
+		void PickArea(MenuControllerStartupResortSelection page)
+		{
+			if (options.Area == null || areaClicked) return;
+			foreach (var row in page.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>())
+			{
+				if (row.areaId != options.Area) continue;
+				Scenes.Log("area list: clicking " + row.labelText.text + " (" + row.areaId + ")");
+				areaClicked = true;
+				row.spriteBg.SendMessage("OnClick");
+				return;
+			}
+		}
+
+		static string OneLine(string text)
+		{
+			text = text.Replace("\n", " ");
+			return text.Length > 80 ? text.Substring(0, 80) + "..." : text;
+		}
+
+		static void Type(UIInput input, string text)
+		{
+			input.isSelected = true;
+			input.value = "";
+			input.Insert(text);
+			input.RemoveFocus();
+		}
+
+		static void Click(MenuControllerBase page, string button)
+		{
+			Transform t = page.MainMenuPanelGO.transform.Find(button);
+			t.gameObject.SendMessage("OnClick");
+		}
+	}
+}
