@@ -15,7 +15,8 @@ namespace Host
 		/// <summary>
 		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data, Parse store; kept
 		/// between runs; default a fresh temp folder), --seconds N or --frames N (how long to run; default 10 seconds),
-		/// --dt SECONDS (time step; default 1/30), --realtime (frames keep pace with the clock), --app TYPE (the
+		/// --dt SECONDS (time step; default 1/30), --fast (frames as fast as they go; by default they keep pace with
+		/// the clock, as the app's file reads and downloads run on other threads), --app TYPE (the
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
 		/// user clicks that area's row in the area list), --make-sample DIR (writes the sample data into DIR and exits).
@@ -39,9 +40,9 @@ namespace Host
 				user.Act();
 				frame++;
 				elapsed += options.TimeStep;
-				// Texture files are read on background threads: with --realtime a frame takes at least its time step.
+				// Files are read and downloaded on other threads: unless --fast, a frame takes at least its time step.
 				int ahead = (int)(elapsed * 1000f - clock.ElapsedMilliseconds);
-				if (options.RealTime && ahead > 0) Thread.Sleep(ahead);
+				if (!options.Fast && ahead > 0) Thread.Sleep(ahead);
 			}
 			Summary.Log(user);
 			Scenes.Log("ran " + frame + " frames (" + elapsed.ToString("0.0", CultureInfo.InvariantCulture) + " s of game time, "
@@ -60,6 +61,7 @@ namespace Host
 			string store = Path.Combine(options.WorkFolder, "parse");
 			if (!Directory.Exists(store)) Copy(Path.Combine(options.DataFolder, "parse"), store);
 			ParseClient.StoreFolder = store;
+			Bucket.Start(Path.Combine(options.DataFolder, "bucket"));
 			Application.dataPath = Path.GetFullPath(options.DataFolder);
 			Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
 			Application.persistentDataPath = Path.GetFullPath(options.WorkFolder);
@@ -92,7 +94,7 @@ namespace Host
 		public int Frames;
 		public float TimeStep = 1f / 30f;
 		public ApplicationType AppType = ApplicationType.Ski;
-		public bool RealTime;
+		public bool Fast;
 		public bool Downloaded;
 		public string SignIn;
 		public string Area;
@@ -103,7 +105,7 @@ namespace Host
 			var o = new Options();
 			for (int i = 0; i < args.Length; i++)
 			{
-				if (args[i] == "--realtime") { o.RealTime = true; continue; }
+				if (args[i] == "--fast") { o.Fast = true; continue; }
 				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];

@@ -14,8 +14,10 @@ namespace Host
 		readonly Options options;
 		readonly List<string> shown = new List<string>();
 		readonly HashSet<MenuControllerBase> showing = new HashSet<MenuControllerBase>();
+		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		string signInStep = "";
 		bool areaClicked;
+		long listSeenAt = -1;
 
 		public User(Options options)
 		{
@@ -76,10 +78,15 @@ namespace Host
 			}
 		}
 
-		/// <summary>Clicks the row of the --area once it is listed.</summary>
+		/// <summary>
+		/// Clicks the row of the --area once it is listed, after looking at the list for a moment (1.5 s of real time,
+		/// while the app checks the areas' data in the background).
+		/// </summary>
 		void PickArea(MenuControllerStartupResortSelection page)
 		{
 			if (options.Area == null || areaClicked) return;
+			if (listSeenAt < 0) listSeenAt = clock.ElapsedMilliseconds;
+			if (clock.ElapsedMilliseconds - listSeenAt < 1500) return;
 			foreach (var row in page.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>())
 			{
 				if (row.areaId != options.Area) continue;
