@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using AssemblyCSharp;
 using UnityEngine;
@@ -65,7 +66,7 @@ namespace Host
 			info.settings.symbols = symbols.ToArray();
 			info.settings.mapLabel = new AppSettings.SymbolSettingsBase { used = true, index = index, icon = Make.Blank("icon_MapLabel") };
 
-			info.appSkin = go.AddComponent<AppSkin>();
+			info.appSkin = Skin(go);
 			info.colorScheme = ColorScheme(go, options.AppType);
 			info.fontScheme = options.AppType == ApplicationType.Torlelin ? (AppFontScheme)go.AddComponent<TorlelinFontScheme>() : go.AddComponent<FMFontScheme>();
 			return Serialized.Fill(go);
@@ -82,6 +83,34 @@ namespace Host
 			var asset = Resources.Load<TextAsset>(Path.GetFileNameWithoutExtension(fileName));
 			if (asset == null) Scenes.Log("no " + fileName + " in " + Resources.Folder + " (the app logs the missing setting)");
 			return asset;
+		}
+
+		/// <summary>
+		/// The map's skin: a colour per path type, the lift line, altitude bands, and the zones the app shows (shader
+		/// layers, contour zones drawn as lines, polygon zones from the area's zone meshes), one level each.
+		/// </summary>
+		static AppSkin Skin(GameObject go)
+		{
+			var skin = go.AddComponent<AppSkin>();
+			skin.LineHighlightColour = Color.yellow;
+			skin.MapSymbolHighlightColor = Color.yellow;
+			var paths = new List<AppSkin.PathColor>();
+			foreach (PathType type in Enum.GetValues(typeof(PathType)))
+				paths.Add(new AppSkin.PathColor { type = type, color = new Color(0.55f, 0.35f, 0.2f) });
+			skin.pathColors = paths.ToArray();
+			skin.Lift = new PathColorsConfig.Line { lineColor = Color.black, borderColor = Color.white, lineCap = new PathColorsConfig.LineCap() };
+			skin.altitudeColors = new Color[8];
+			for (int i = 0; i < skin.altitudeColors.Length; i++)
+				skin.altitudeColors[i] = Color.Lerp(Color.green, Color.white, i / 7f);
+			skin.shaderZones = new[] { ZoneType.Aspect, ZoneType.Gradient, ZoneType.Altitude }
+				.Select(z => new AppSkin.Zone { zoneType = z }).ToArray();
+			skin.otherShaderZones = new ZoneType[0];
+			skin.contourZones = new[] { ZoneType.Moguls, ZoneType.Crevasses, ZoneType.OutOfBounds, ZoneType.Cliffs, ZoneType.AvalancheHotSpot,
+				ZoneType.UnreliableData, ZoneType.SkiAreaBoundary, ZoneType.ProhibitedArea }
+				.Select(z => new AppSkin.ContourZone { zoneType = z, material = Make.Material("Zones-" + z) }).ToArray();
+			skin.polygonZones = new[] { ZoneType.OffPiste, ZoneType.FunPark, ZoneType.ImpenetrableForest, ZoneType.Flats, ZoneType.Beginners }
+				.Select(z => new AppSkin.PolygonZone { zoneType = z }).ToArray();
+			return skin;
 		}
 
 		static AppColorBase ColorScheme(GameObject go, ApplicationType app)

@@ -24,6 +24,9 @@ namespace Host
 			var viewLight = Light("ViewLight", LightType.Directional);
 			var outerLight = Light("OuterTerrainLight", LightType.Directional);
 
+			// Terrascope first: its Awake gives TerrainFacade the listener that BigMap's Awake asks for the area.
+			var go = Make.Go("Terrascope");
+
 			// The terrain: TerrainFacade with the BigMap it drives, and the zone stencils.
 			var terrain = Make.Go("TerrainFacade");
 			terrain.AddComponent<TerrainFacade>();
@@ -33,7 +36,6 @@ namespace Host
 			Make.Art(terrainZones);
 
 			// Terrascope and the managers it takes from its own object in Awake.
-			var go = Make.Go("Terrascope");
 			go.AddComponent<GPSDevice>();
 			go.AddComponent<TerrainManager>();
 			go.AddComponent<SymbolManager>();
@@ -45,7 +47,7 @@ namespace Host
 			go.AddComponent<HouseManager>();
 			go.AddComponent<RoadManager>();
 			go.AddComponent<RouteManager>();
-			go.AddComponent<PeopleManager>();
+			go.AddComponent<PeopleManager>().CreateGPSMarker = true;
 			var layers = go.AddComponent<LayerManager>();
 			layers.terrainZones = terrainZones;
 			layers.DefaultLight = defaultLight.gameObject;
@@ -99,6 +101,8 @@ namespace Host
 			ui.AddComponent<UIWidget>();
 			ui.AddComponent<PageSwitcher>();
 			Make.Go("PopUps", ui);
+			// The label with the user's position, found by name by PeopleManager.
+			Make.Label(ui, "TextLabelAltGPS").gameObject.AddComponent<PositionLabelUpdater>();
 			var controller = ui.AddComponent<FMMapUIController>();
 			Make.Wire(controller, 1);
 			Serialized.Fill(sceneRoot);
