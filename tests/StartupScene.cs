@@ -23,6 +23,7 @@ sealed class StartupScene
 	public MenuControllerStartupResortSelection areaList;
 	public ManyAreasDownloadUIController downloadUI;
 	public MenuControllerCenterPopup popup;
+	public MenuControllerConfirmDeleteAreaDataPanel confirmDelete;
 
 	/// <summary>The ApplicationInfo prefab (Ski, development settings) with the Amazon client pointed at serviceURL.</summary>
 	public static void RegisterApplicationInfo(string serviceURL)
@@ -115,6 +116,10 @@ sealed class StartupScene
 			s.popup.labelTitle = Child(s.popup.gameObject, "Title").AddComponent<UILabel>();
 			s.popup.labelText = Child(s.popup.gameObject, "Text").AddComponent<UILabel>();
 
+			s.confirmDelete = Page<MenuControllerConfirmDeleteAreaDataPanel>("ConfirmDelete");
+			s.confirmDelete.labelTitle = Child(s.confirmDelete.gameObject, "Title").AddComponent<UILabel>();
+			s.confirmDelete.labelText = Child(s.confirmDelete.gameObject, "Text").AddComponent<UILabel>();
+
 			s.signIn = Page<MenuControllerStartupUserSignIn>("SignIn");
 			s.signIn.inputEmail = Input(s.signIn.gameObject, "Email");
 			s.signIn.inputPassword = Input(s.signIn.gameObject, "Password");
@@ -132,6 +137,7 @@ sealed class StartupScene
 			s.downloadUI = data.AddComponent<ManyAreasDownloadUIController>();
 			s.downloadUI.areaSelectionPage = s.areaList;
 			s.downloadUI.areaDetailPage = s.areaList;
+			data.AddComponent<FPLoginUIController>().firstPage = s.signIn;
 		});
 		return s;
 	}
@@ -177,7 +183,10 @@ sealed class StartupScene
 		item.activities.iconTemplate = Child(item.activities.gameObject, "Icon");
 		item.activities.iconTemplate.AddComponent<UISprite>();
 		item.buttonDelete = Child(go, "Delete").AddComponent<UIButton>();
-		go.SetActive(false);
+		// Kept under an inactive holder, out of the scene's way, as a prefab asset is.
+		var holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		go.transform.SetParent(holder.transform, false);
 		return go;
 	}
 

@@ -9,9 +9,20 @@ using Xunit;
 
 public class StartupTests
 {
-	static void Type(UIInput input, string text)
+	static readonly DateTime Published = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+	/// <summary>A user of the Parse store with a stored session, as a previous start left it.</summary>
+	static void SignedUpUser()
 	{
-		input.value = text;
+		var user = new ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
+		user["DisplayName"] = "Ann Lee";
+		user["loginWfb"] = false;
+		user.SignUpAsync().Wait();
+	}
+
+	static void Save(params ParseObject[] rows)
+	{
+		ParseObject.SaveAllAsync(rows).Wait();
 	}
 
 	/// <summary>Sign up, log out, log in again, and a wrong password is refused: the sign-in page over FPUserManager and the Parse store.</summary>
@@ -22,13 +33,12 @@ public class StartupTests
 		{
 			ParseUtils.MaxRetries = 0;
 			var s = StartupScene.Build(world, "http://127.0.0.1:1");
-			Engine.Tick(0.1f);
-			PageSwitcher.instance.OpenPage(s.signIn, true);
+			Assert.True(StartupScene.RunUntil(() => s.signIn.IsShowing()));
 
-			Type(s.signIn.inputEmail, " Ann@Example.com ");
-			Type(s.signIn.inputPassword, "secret1");
-			Type(s.signIn.inputPasswordConfirm, "secret1");
-			Type(s.signIn.inputName, "Ann Lee");
+			s.signIn.inputEmail.value = " Ann@Example.com ";
+			s.signIn.inputPassword.value = "secret1";
+			s.signIn.inputPasswordConfirm.value = "secret1";
+			s.signIn.inputName.value = "Ann Lee";
 			s.signIn.OnButtonPressRegister();
 			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser != null && s.areaList.IsShowing()));
 			Assert.Equal("ann@example.com", ParseUser.CurrentUser.Username);
@@ -37,16 +47,53 @@ public class StartupTests
 			s.signIn.OnButtonPressLogout();
 			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser == null && s.signIn.IsShowing()));
 
-			Type(s.signIn.inputEmail, "ann@example.com");
-			Type(s.signIn.inputPassword, "wrong");
+			s.signIn.inputEmail.value = "ann@example.com";
+			s.signIn.inputPassword.value = "wrong";
 			s.signIn.OnButtonPressLogin();
 			Assert.True(StartupScene.RunUntil(() => s.signIn.labelMessage.text == LocalizationUtils.ErrorMessageLoginFailed));
 			Assert.Null(ParseUser.CurrentUser);
 
-			Type(s.signIn.inputPassword, "secret1");
+			s.signIn.inputPassword.value = "secret1";
 			s.signIn.OnButtonPressLogin();
 			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser != null && s.areaList.IsShowing()));
 			Assert.Equal(LocalizationUtils.MessageLoginSuccess, s.signIn.labelMessage.text);
+		}
+	}
+
+	/// <summary>
+	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse
+	/// (active areas only, coming-soon last); picking an area that is not downloaded asks a user
+	/// without premium to upgrade and starts no download.
+	/// </summary>
+	[Fact]
+	public void TheCatalogueListsTheActiveAreasAndPickingOneWithoutPremiumAsksForAnUpgrade()
+	{
+		using (var world = new TestWorld())
+		{
+			ParseUtils.MaxRetries = 0;
+			SignedUpUser();
+			var update = new ParseObject("TableUpdate");
+			update["Name"] = "Area";
+			update["LastUpdated"] = Published;
+			var soon = StartupScene.AreaRow("Sampleland", "Hill", "Hill");
+			soon["PreviewText"] = "Next winter";
+			var old = StartupScene.AreaRow("Sampleland", "Old", "Old");
+			old["Active"] = "Version < 2.0";
+			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old);
+
+			var s = StartupScene.Build(world, "http://127.0.0.1:1");
+			Func<ListItemControllerResortSelectionMenu[]> rows = () => s.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>();
+			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 3));
+			Assert.False(s.signIn.IsShowing());
+			Assert.Equal(new[] { "ALP", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
+
+			rows()[0].HandleListItemClick();
+			Engine.Tick(0.1f);
+			Assert.True(s.popup.IsShowing());
+			Assert.Equal(LocalizationUtils.MessageUpgradePremium, s.popup.labelTitle.text);
+			Assert.Same(rows()[0].area, UIMainController.instance.chosenArea);
+			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, rows()[0].area.DownloadStatus);
+			Assert.False(Directory.Exists(Path.Combine(world.Folder, "Data", "Packages")));
 		}
 	}
 }
