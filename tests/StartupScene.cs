@@ -204,10 +204,21 @@ sealed class StartupScene
 		return row;
 	}
 
-	/// <summary>Runs frames until the coroutine's condition holds; false when it never did.</summary>
-	public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+	/// <summary>
+	/// Runs frames of 0.1 s until the condition holds, giving the download threads a moment each
+	/// frame; false when it did not within a minute of real time.
+	/// </summary>
+	public static bool RunUntil(Func<bool> condition)
 	{
-		return Engine.RunUntil(condition, 0.1f, maxFrames);
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > 60)
+				return false;
+			Engine.Tick(0.1f);
+			Thread.Sleep(1);
+		}
+		return true;
 	}
 }
 
@@ -257,36 +268,46 @@ sealed class LocalBucket : IDisposable
 			{
 				return;
 			}
-			try
+			System.Threading.Tasks.Task.Run(() => Answer(c));
+		}
+	}
+
+	void Answer(HttpListenerContext c)
+	{
+		try
+		{
+			c.Response.KeepAlive = false;
+			string path = Path.Combine(Root, Uri.UnescapeDataString(c.Request.Url.AbsolutePath).TrimStart('/'));
+			if (!File.Exists(path))
 			{
-				string path = Path.Combine(Root, Uri.UnescapeDataString(c.Request.Url.AbsolutePath).TrimStart('/'));
-				if (!File.Exists(path))
-				{
-					c.Response.StatusCode = 404;
-					c.Response.Close();
-					continue;
-				}
-				byte[] bytes = File.ReadAllBytes(path);
-				long offset = 0;
-				string range = c.Request.Headers["Range"];
-				if (range != null && range.StartsWith("bytes="))
-				{
-					offset = long.Parse(range.Substring(6).TrimEnd('-').Split('-')[0]);
-					c.Response.StatusCode = 206;
-				}
-				c.Response.Headers["Last-Modified"] = File.GetLastWriteTimeUtc(path).ToString("R");
-				c.Response.ContentLength64 = bytes.Length - offset;
-				if (c.Request.HttpMethod == "GET")
-				{
-					Gets.AddOrUpdate(Path.GetFileName(path), 1, (k, n) => n + 1);
-					c.Response.OutputStream.Write(bytes, (int)offset, (int)(bytes.Length - offset));
-				}
+				c.Response.StatusCode = 404;
 				c.Response.Close();
+				return;
 			}
-			catch (Exception)
+			byte[] bytes = File.ReadAllBytes(path);
+			int offset = 0;
+			string range = c.Request.Headers["Range"];
+			if (range != null && range.StartsWith("bytes="))
 			{
-				try { c.Response.Abort(); } catch (Exception) { }
+				offset = int.Parse(range.Substring(6).Split('-')[0]);
+				c.Response.StatusCode = 206;
 			}
+			c.Response.Headers["Last-Modified"] = File.GetLastWriteTimeUtc(path).ToString("R");
+			if (c.Request.HttpMethod == "GET")
+			{
+				Gets.AddOrUpdate(Path.GetFileName(path), 1, (k, n) => n + 1);
+				c.Response.ContentLength64 = bytes.Length - offset;
+				c.Response.OutputStream.Write(bytes, offset, bytes.Length - offset);
+			}
+			else
+			{
+				c.Response.Headers["Content-Length"] = (bytes.Length - offset).ToString();
+			}
+			c.Response.Close();
+		}
+		catch (Exception)
+		{
+			try { c.Response.Abort(); } catch (Exception) { }
 		}
 	}
 
@@ -306,7 +327,8 @@ sealed class LocalBucket : IDisposable
 		}
 		string images = PathOf(am.GetSelectedAreaFTPImagesPath() + "/ImageList.txt");
 		Directory.CreateDirectory(Path.GetDirectoryName(images));
-		File.WriteAllText(images, "");
+		// One empty line: no images (a body of no bytes is not what S3 sends for an empty list either way).
+		File.WriteAllText(images, "\n");
 	}
 
 	/// <summary>Writes a zip of the files (name|content pairs, or names of files already in the zip's staging folder) and its metadata.</summary>

@@ -96,4 +96,152 @@ public class StartupTests
 			Assert.False(Directory.Exists(Path.Combine(world.Folder, "Data", "Packages")));
 		}
 	}
+
+	/// <summary>
+	/// A signed-in user, the scene and a bucket holding the area Sampleland/Valley (a heightmap
+	/// written with HeightmapData in Heightmaps.zip, one small file in each other zip); the area is
+	/// in FPManager's list. Downloads are asked of ModelDataManager, below the menu's premium check.
+	/// </summary>
+	sealed class AreaWorld : IDisposable
+	{
+		public readonly TestWorld World = new TestWorld();
+		public readonly LocalBucket Bucket;
+		public readonly StartupScene Scene;
+		public readonly FPArea Area = new FPArea { Id = "valley", Name = "Valley", DisplayName = "Valley", Country = "Sampleland", Season = MapSeason.Winter };
+		public readonly AssetManager Paths;
+
+		public AreaWorld()
+		{
+			ParseUtils.MaxRetries = 0;
+			SignedUpUser();
+			Bucket = new LocalBucket(Path.Combine(World.Folder, "bucket"));
+			Scene = StartupScene.Build(World, Bucket.URL);
+			Engine.Tick(0.1f);
+			Scene.fpManager.cacheObject.AreaList.Add(Area);
+			Paths = new AssetManager();
+			Paths.SetArea(Area.Country, Area.Name);
+
+			string heightmap = Path.Combine(World.Folder, "A1.bytes");
+			var hd = new HeightmapData(3);
+			hd.SetBounds(new Bounds(new Vector3(50, 100, 50), new Vector3(100, 200, 100)));
+			hd.SetHeight(1, 1, 150f);
+			hd.WriteBinary(heightmap);
+			Bucket.PutArea(Paths, t => t == BigMapResources.ZipType.Heightmaps ? new[] { heightmap } : new[] { t + ".txt|" + t }, Published);
+		}
+
+		/// <summary>Where a zip type unpacks on the device.</summary>
+		public string Unpacked(BigMapResources.ZipType type)
+		{
+			return Paths.GetSelectedAreaPersistentPath() + "/" + (BigMapResources.IsPlatformSpecificZip(type) ? AssetManager.GetPlatformDir() + "/" : "") + type;
+		}
+
+		public bool Download()
+		{
+			ModelDataManager.ITask task;
+			Assert.True(Scene.models.TryStartDownload(Area, out task));
+			Assert.True(StartupScene.RunUntil(() => !task.WaitToComplete().MoveNext()));
+			return task.IsSuccessful;
+		}
+
+		public void CheckForUpdates()
+		{
+			checkDone = false;
+			Scene.models.StartCoroutine(Check());
+			Assert.True(StartupScene.RunUntil(() => checkDone));
+		}
+
+		bool checkDone;
+
+		System.Collections.IEnumerator Check()
+		{
+			yield return Scene.models.StartCoroutine(Scene.models.CheckAreaDataForUpdates(Area, true));
+			checkDone = true;
+		}
+
+		public void Dispose()
+		{
+			Engine.Reset();
+			Bucket.Dispose();
+			World.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// The first download checks the size, then fetches every zip, unpacks it beside its
+	/// .timestamp and drops the zip; the area is complete at progress 1 and the heightmap reads back.
+	/// </summary>
+	[Fact]
+	public void DownloadingAnAreaUnpacksItsZipsAndWritesTheirTimestamps()
+	{
+		using (var w = new AreaWorld())
+		{
+			Assert.True(w.Download());
+
+			long zipBytes = Directory.GetFiles(w.Bucket.PathOf(w.Paths.GetSelectedAreaFTPZipsPath()), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			Assert.Equal(zipBytes, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+			Assert.Equal(1f, w.Area.Progress);
+			foreach (BigMapResources.ZipType type in new[] { BigMapResources.ZipType.Configs, BigMapResources.ZipType.Zones })
+			{
+				Assert.Equal(type.ToString(), File.ReadAllText(w.Unpacked(type) + "/" + type + ".txt"));
+				string[] stamp = File.ReadAllLines(w.Unpacked(type) + ".timestamp");
+				Assert.Equal(Published, DateTime.Parse(stamp[1]).ToUniversalTime());
+				Assert.Equal("True", stamp[4]);
+			}
+			var hd = new HeightmapData();
+			hd.ReadBinary(w.Unpacked(BigMapResources.ZipType.Heightmaps) + "/A1.bytes", new HeightmapData.Buffer());
+			Assert.Equal(150f, hd.GetHeightI(1, 1));
+			Assert.Empty(Directory.GetFiles(w.Paths.GetSelectedAreaTempZipsPath(), "*.zip", SearchOption.AllDirectories));
+		}
+	}
+
+	/// <summary>
+	/// A check after the download finds nothing new; when one zip changes on the server the check
+	/// reports new data of its size, and the next download fetches that zip alone.
+	/// </summary>
+	[Fact]
+	public void AnUpdateCheckFindsAChangedZipAndTheDownloadSkipsTheOthers()
+	{
+		using (var w = new AreaWorld())
+		{
+			Assert.True(w.Download());
+			w.CheckForUpdates();
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+			Assert.Equal(0, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+
+			string key = w.Paths.GetSelectedAreaFTPZipsPath() + "/Content.zip";
+			w.Bucket.PutZip(key, new[] { "Content.txt|Content v2" }, Published.AddDays(1));
+			w.CheckForUpdates();
+			Assert.Equal(ModelDataManager.DownloadStatus.NewDataAvailable, w.Area.DownloadStatus);
+			Assert.Equal(new FileInfo(w.Bucket.PathOf(key)).Length, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+
+			w.Bucket.Gets.Clear();
+			Assert.True(w.Download());
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+			Assert.Equal("Content v2", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Content) + "/Content.txt"));
+			Assert.Equal(new[] { "Content.zip" }, w.Bucket.Gets.Keys.Where(k => k.EndsWith(".zip")));
+		}
+	}
+
+	/// <summary>Deleting from the area list (row, confirm) removes the area's files and makes it downloadable again.</summary>
+	[Fact]
+	public void DeletingAnAreaRemovesItsDataAndResetsItsStatus()
+	{
+		using (var w = new AreaWorld())
+		{
+			Assert.True(w.Download());
+			PageSwitcher.instance.OpenPage(w.Scene.areaList, true);
+			Engine.Tick(0.1f);
+			var row = w.Scene.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>().Single(r => r.area == w.Area);
+			Assert.True(row.buttonDelete.gameObject.activeSelf);
+
+			row.OnDeleteButtonClick();
+			w.Scene.confirmDelete.OnButtonPressConfirm();
+			Engine.Tick(0.1f);
+
+			Assert.False(Directory.Exists(w.Paths.GetSelectedAreaPersistentPath()));
+			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, w.Area.DownloadStatus);
+			Assert.False(w.Area.ActiveDownloadInfo.HadUpdateCheck);
+		}
+	}
 }
