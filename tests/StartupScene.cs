@@ -232,6 +232,8 @@ sealed class LocalBucket : IDisposable
 	public readonly string URL;
 	readonly HttpListener listener = new HttpListener();
 	readonly Thread thread;
+	/// <summary>The byte offsets that ranged GETs asked for.</summary>
+	public readonly System.Collections.Concurrent.ConcurrentBag<int> RangeStarts = new System.Collections.Concurrent.ConcurrentBag<int>();
 	public readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> Gets = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
 
 	public LocalBucket(string root)
@@ -290,6 +292,7 @@ sealed class LocalBucket : IDisposable
 			if (range != null && range.StartsWith("bytes="))
 			{
 				offset = int.Parse(range.Substring(6).Split('-')[0]);
+				RangeStarts.Add(offset);
 				c.Response.StatusCode = 206;
 			}
 			c.Response.Headers["Last-Modified"] = File.GetLastWriteTimeUtc(path).ToString("R");

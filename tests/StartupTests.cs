@@ -244,4 +244,28 @@ public class StartupTests
 			Assert.False(w.Area.ActiveDownloadInfo.HadUpdateCheck);
 		}
 	}
+
+	/// <summary>
+	/// A zip left half-fetched by an interrupted download (its timestamp not marked complete) is
+	/// resumed from where it stopped, and unpacks whole.
+	/// </summary>
+	[Fact]
+	public void AnInterruptedZipDownloadResumesFromItsPartialFile()
+	{
+		using (var w = new AreaWorld())
+		{
+			string key = w.Paths.GetSelectedAreaFTPZipsPath() + "/Configs.zip";
+			byte[] zip = File.ReadAllBytes(w.Bucket.PathOf(key));
+			string partial = w.Paths.GetSelectedAreaTempZipsPath() + "Configs.zip";
+			Directory.CreateDirectory(Path.GetDirectoryName(partial));
+			File.WriteAllBytes(partial, zip.Take(zip.Length / 2).ToArray());
+			new RemoteFile.DownloadableZipPolicy(w.Unpacked(BigMapResources.ZipType.Configs) + ".timestamp")
+				.SaveFileInfo(partial, zip.Length, AssetManager.LoadXmlSerializedAsset<RemoteFile.MetaData>(w.Bucket.PathOf(key) + DataDownloader.kZipMetaExtension, LogLevel.Exception).modificationDate, null, false);
+
+			Assert.True(w.Download());
+			Assert.Equal(new[] { zip.Length / 2 }, w.Bucket.RangeStarts);
+			Assert.Equal("Configs", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Configs) + "/Configs.txt"));
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+		}
+	}
 }
