@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AssemblyCSharp;
+using Parse;
+using Prime31;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Buying premium: the dialog's prices, the billing stand-in's answers and the premium check.</summary>
+public class PremiumTests
+{
+	const string YearlySku = "test.premium.yearly";
+	const string MonthlySku = "test.premium.monthly";
+
+	/// <summary>The objects of the startup scene the purchase uses, the store's two products, and a signed-in user.</summary>
+	static MenuControllerBuyPremiumDialog StartApp(TestWorld world)
+	{
+		Variants.RegisterApplicationInfo(ApplicationType.Ski, info =>
+		{
+			info.iapBundleIdYearly = YearlySku;
+			info.iapBundleIdHolliday = MonthlySku;
+		});
+		Variants.ResetAssetManager(world);
+		var user = new ParseUser { Username = "skier", Password = "pw", Email = "skier@example.invalid" };
+		user.SignUpAsync().Wait();
+		GoogleIAB.TestSkus = new List<GoogleSkuInfo>
+		{
+			new GoogleSkuInfo { productId = YearlySku, price = "€29.99", priceCurrencyCode = "EUR", priceAmountMicros = 29990000 },
+			new GoogleSkuInfo { productId = MonthlySku, price = "€4.99", priceCurrencyCode = "EUR", priceAmountMicros = 4990000 },
+		};
+
+		MenuControllerBuyPremiumDialog dialog = null;
+		Engine.Build(() =>
+		{
+			var managers = new GameObject("Managers");
+			managers.AddComponent<UIMainController>();
+			managers.AddComponent<AnalyticsController>();
+			managers.AddComponent<AdjustController>();
+			managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
+			managers.AddComponent<FPUserManager>();
+			managers.AddComponent<IAPManager>();
+			managers.AddComponent<FPPurchaseManager>();
+			Variants.SharedUI();
+			var popup = Variants.Menu<MenuControllerCenterPopup>("CenterPopup");
+			popup.labelTitle = Variants.Child<UILabel>(popup.MainMenuPanelGO, "Title");
+			popup.labelText = Variants.Child<UILabel>(popup.MainMenuPanelGO, "Text");
+			dialog = Variants.Menu<MenuControllerBuyPremiumDialog>("BuyPremium");
+			dialog.labelPriceMonthly = Variants.Child<UILabel>(dialog.MainMenuPanelGO, "Monthly");
+			dialog.labelPriceYearly = Variants.Child<UILabel>(dialog.MainMenuPanelGO, "Yearly");
+			dialog.background = Variants.Child<UIWidget>(dialog.MainMenuPanelGO, "Background");
+			dialog.screenSize = Variants.Child<UIWidget>(dialog.gameObject, "ScreenSize");
+		});
+		Engine.Tick(0.1f);
+
+		// The store purchases as FPUpdateManager builds them from Parse, then the product data as FPManager asks for it.
+		FPManager.Instance.AddStorePurchases(new List<FPStorePurchase>
+		{
+			StorePurchase("spYearly", "WcLxBc2cKM", FPEdition.EditionType.YearlyNew),
+			StorePurchase("spMonthly", "BLVMeuapJH", FPEdition.EditionType.Monthly),
+		});
+		var iap = FPManager.Instance.GetComponent<IAPManager>();
+		FPManager.Instance.StartCoroutine(iap.GetProductData(FPPurchaseManager.Instance.GetStorePurchasesBundleIdsList(), FPManager.Instance.RecievedProductData));
+		Engine.Tick(0.1f);
+		return dialog;
+	}
+
+	static FPStorePurchase StorePurchase(string id, string typeId, FPEdition.EditionType edition)
+	{
+		var ed = new FPEdition { Id = "ed" + edition, Name = edition.ToString(), edition = edition };
+		return new FPStorePurchase
+		{
+			Id = id,
+			PriceTier = 1,
+			Purchase = new FPPurchase
+			{
+				Id = "p" + id,
+				Product = new FPProduct { Id = "prod" + edition, Edition = ed },
+				PurchaseType = new FPPurchaseType { Id = typeId, startEdition = new FPEdition(), endEdition = ed },
+			},
+		};
+	}
+
+	[Fact]
+	public void PurchaseFailsUnpaidAndSucceedsOnlyWhenTheTestApprovesIt()
+	{
+		using (var world = new TestWorld())
+		{
+			try
+			{
+				var dialog = StartApp(world);
+				dialog.Show();
+				Assert.Equal("€29.99", dialog.labelPriceYearly.text);
+				Assert.Equal("€4.99", dialog.labelPriceMonthly.text);
+
+				dialog.BuyYearlySubscription();
+				Engine.Tick(0.1f);
+				Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
+				Assert.True(MenuControllerCenterPopup.instance.MainMenuPanelGO.activeSelf);
+
+				IAP.TestApprovePurchase(YearlySku);
+				dialog.BuyYearlySubscription();
+				Engine.Run(1f, 0.1f);
+				Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);
+				Assert.False(dialog.MainMenuPanelGO.activeSelf);
+				var stored = ParseObject.GetQuery("UserSubscription").FindAsync().Result.Single();
+				Assert.Equal("prodYearlyNew", stored.Get<ParseObject>("Product").ObjectId);
+			}
+			finally
+			{
+				Variants.ResetBilling();
+			}
+		}
+	}
+}
