@@ -23,6 +23,7 @@ public class PremiumTests
 		});
 		Variants.ResetAssetManager(world);
 		var user = new ParseUser { Username = "skier", Password = "pw", Email = "skier@example.invalid" };
+		user["loginWfb"] = false;
 		user.SignUpAsync().Wait();
 		GoogleIAB.TestSkus = new List<GoogleSkuInfo>
 		{
