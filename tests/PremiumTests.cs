@@ -85,9 +85,9 @@ public class PremiumTests
 	[Fact]
 	public void PurchaseFailsUnpaidAndSucceedsOnlyWhenTheTestApprovesIt()
 	{
-		using (var world = new TestWorld())
+		try
 		{
-			try
+			using (var world = new TestWorld())
 			{
 				var dialog = StartApp(world);
 				dialog.Show();
@@ -101,16 +101,79 @@ public class PremiumTests
 
 				IAP.TestApprovePurchase(YearlySku);
 				dialog.BuyYearlySubscription();
-				Engine.Run(1f, 0.1f);
+				Func<IEnumerable<ParseObject>> stored = () => ParseObject.GetQuery("UserSubscription").FindAsync().Result;
+				Assert.True(Engine.RunUntil(() => stored().Any(), 0.1f, 100000));
 				Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);
 				Assert.False(dialog.MainMenuPanelGO.activeSelf);
-				var stored = ParseObject.GetQuery("UserSubscription").FindAsync().Result.Single();
-				Assert.Equal("prodYearlyNew", stored.Get<ParseObject>("Product").ObjectId);
-			}
-			finally
-			{
-				Variants.ResetBilling();
+				Assert.Equal("prodYearlyNew", stored().Single().Get<ParseObject>("Product").ObjectId);
 			}
 		}
+		finally
+		{
+			Variants.ResetBilling(YearlySku, MonthlySku);
+		}
+	}
+
+	[Fact]
+	public void APurchaseBeforeTheStoreAnsweredFailsWithoutAskingTheStore()
+	{
+		using (var world = new TestWorld())
+		{
+			Variants.RegisterApplicationInfo(ApplicationType.Ski, info => info.iapBundleIdYearly = YearlySku);
+			Variants.ResetAssetManager(world);
+			var user = new ParseUser { Username = "early", Password = "pw" };
+			user["loginWfb"] = false;
+			user.SignUpAsync().Wait();
+			Engine.Build(() =>
+			{
+				var managers = new GameObject("Managers");
+				managers.AddComponent<AnalyticsController>();
+				managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
+				managers.AddComponent<FPUserManager>();
+				managers.AddComponent<IAPManager>();
+				managers.AddComponent<FPPurchaseManager>();
+				Variants.SharedUI();
+				var popup = Variants.Menu<MenuControllerCenterPopup>("CenterPopup");
+				popup.labelText = Variants.Child<UILabel>(popup.MainMenuPanelGO, "Text");
+			});
+			Engine.Tick(0.1f);
+			FPManager.Instance.AddStorePurchases(new List<FPStorePurchase> { StorePurchase("spYearly", "WcLxBc2cKM", FPEdition.EditionType.YearlyNew) });
+			IAP.TestApprovePurchase(YearlySku);
+			bool? result = null;
+			FPPurchaseManager.Instance.PurchaseYearly(ok => result = ok);
+			Assert.False(result);
+			Assert.Equal(LocalizationUtils.PurchaseErrorNoProductData, MenuControllerCenterPopup.instance.labelText.text);
+			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
+		}
+		Variants.ResetBilling(YearlySku);
+	}
+
+	[Fact]
+	public void NoFlagDateOrOldEditionPassesThePremiumCheck()
+	{
+		using (new TestWorld())
+		{
+			// A VIP flag whose date has passed, and a VIP flag still running.
+			var parseUser = new ParseUser { ObjectId = "u1" };
+			parseUser["IsVIP"] = true;
+			parseUser["VIPExpiryDate"] = DateTime.Now.AddDays(-1);
+			Assert.False(new FPUser(parseUser).HasPremium);
+			parseUser["VIPExpiryDate"] = DateTime.Now.AddDays(1);
+			Assert.True(new FPUser(parseUser).HasPremium);
+
+			// Subscriptions: expired, of the old per-area editions, and current.
+			var user = new FPUser(new ParseUser { ObjectId = "u2" });
+			user.Subscription = Subscription(FPEdition.EditionType.Monthly, DateTime.Now.AddDays(-1));
+			Assert.False(user.HasPremium);
+			user.Subscription = Subscription(FPEdition.EditionType.Freeride, DateTime.Now.AddYears(1));
+			Assert.False(user.HasPremium);
+			user.Subscription = Subscription(FPEdition.EditionType.Monthly, DateTime.Now.AddDays(1));
+			Assert.True(user.HasPremium);
+		}
+	}
+
+	static FPUserSubscription Subscription(FPEdition.EditionType edition, DateTime expiry)
+	{
+		return new FPUserSubscription { ExpiryDate = expiry, Product = new FPProduct { Edition = new FPEdition { edition = edition } } };
 	}
 }

@@ -37,10 +37,18 @@ static class Variants
 		else AssetManager.Init(false);
 	}
 
-	/// <summary>The billing stand-in keeps its products in statics: empty them again.</summary>
-	public static void ResetBilling()
+	/// <summary>
+	/// The billing stand-in keeps its products, approvals and owned items in statics: use up any approval
+	/// left for these products, consume them and empty the product list (after the world is gone, so no
+	/// manager hears it).
+	/// </summary>
+	public static void ResetBilling(params string[] skus)
 	{
-		foreach (var sku in GoogleIAB.TestSkus) GoogleIAB.consumeProduct(sku.productId);
+		foreach (var sku in skus)
+		{
+			GoogleIAB.purchaseProduct(sku);
+			GoogleIAB.consumeProduct(sku);
+		}
 		GoogleIAB.TestSkus = new System.Collections.Generic.List<GoogleSkuInfo>();
 	}
 
