@@ -1,15 +1,8 @@
+// Test scaffolding shared by the premium, activity and SOS tests: the ApplicationInfo prefab, pages, process-wide state.
 using System;
-using System.Collections;
-using System.Reflection;
 using AssemblyCSharp;
 using Prime31;
 using UnityEngine;
-using Xunit;
-
-/// <summary>The app variants: their infos, the TordeLor gateway and popup, the single-area pages.</summary>
-public class VariantsTests
-{
-}
 
 /// <summary>What the scenes of these tests share: the ApplicationInfo prefab, pages, and the process-wide state to reset.</summary>
 static class Variants
