@@ -26,6 +26,7 @@ namespace Host
 			managers.AddComponent<ModelDataManager>();
 			managers.AddComponent<DownloadableFileCache>();
 			managers.AddComponent<DeepLinksController>();
+			managers.AddComponent<IAPManager>();
 			managers.AddComponent<FPManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<FPPurchaseManager>();
