@@ -1,0 +1,80 @@
+// The map scene for the map jobs' tests: the host's Map scene and prefabs over a copy of the sample area (data/).
+using System;
+using System.IO;
+using AssemblyCSharp;
+using UnityEngine;
+
+/// <summary>
+/// Builds the host's Map scene (Terrascope, its managers, TerrainFacade and BigMap, the camera rig) over a copy of
+/// the sample area in the test's folder, and runs frames until the terrain and the map objects are loaded.
+/// </summary>
+public static class MapScene
+{
+	public static string DataFolder
+	{
+		get
+		{
+			for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+				if (File.Exists(Path.Combine(dir.FullName, "AssemblyCSharp.sln")))
+					return Path.Combine(dir.FullName, "data");
+			throw new DirectoryNotFoundException("data/");
+		}
+	}
+
+	/// <summary>Registers the prefabs and points the AssetManager at a copy of the sample area under the test's folder.</summary>
+	public static Host.Options Prepare(TestWorld world)
+	{
+		var options = new Host.Options { DataFolder = DataFolder, WorkFolder = world.Folder };
+		Application.dataPath = options.DataFolder;
+		Resources.Folder = Path.Combine(options.DataFolder, "Resources");
+		Host.Prefabs.Register(options);
+		Host.SampleArea.RegisterBundles();
+		string persistent = Path.Combine(world.Folder, "app");
+		Copy(Path.Combine(options.DataFolder, "downloaded"), persistent);
+		if (!AssetManager.HasInstance()) AssetManager.Init(false);
+		AssetManager.OverridePersistenDataPath(persistent);
+		AssetManager.Instance.SetArea("Sampleland", "SampleValley");
+		return options;
+	}
+
+	/// <summary>The map scene with its terrain loaded.</summary>
+	public static void Load(TestWorld world)
+	{
+		var options = Prepare(world);
+		// Terrascope.Awake sets the terrain's listener; in the app it wakes before BigMap starts loading.
+		TerrainFacade.SetListener(new Terrascope.TerrainFacadeListener());
+		Engine.Build(() => { SceneLoader(); Host.SceneMap.Build(options); });
+		if (!Engine.RunUntil(() => TerrainFacade.Instance.IsHeightmapReady(), 1f / 30f, 600))
+			throw new Exception("the terrain did not load");
+	}
+
+	/// <summary>The start-up scene's SceneLoader with its UI root and loading screen (the map shows it while it loads).</summary>
+	static void SceneLoader()
+	{
+		var root = new GameObject("Startup");
+		var uiRoot = Host.Make.Go("UI Root", root);
+		uiRoot.AddComponent<UIRoot>();
+		var camera = Host.Make.Child<Camera>(uiRoot, "Camera");
+		camera.orthographic = true;
+		camera.gameObject.AddComponent<UICamera>();
+		var loadingScreen = Host.Make.Child<LoadingScreen>(camera.gameObject, "LoadingScreen");
+		loadingScreen.background = Host.Make.Panel(loadingScreen.gameObject, "Background");
+		loadingScreen.foreground = Host.Make.Panel(loadingScreen.gameObject, "Foreground");
+		loadingScreen.labelStatus = Host.Make.Label(loadingScreen.foreground.gameObject, "LabelStatus");
+		loadingScreen.labelTimer = Host.Make.Label(loadingScreen.foreground.gameObject, "LabelTimer");
+		var sceneLoader = Host.Make.Child<SceneLoader>(root, "SceneLoader");
+		sceneLoader.uiRoot = uiRoot.transform;
+		sceneLoader.uiCamera = camera;
+		sceneLoader.loadingScreen = loadingScreen;
+		Host.Serialized.Fill(root);
+	}
+
+	static void Copy(string from, string to)
+	{
+		foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+			Directory.CreateDirectory(dir.Replace(from, to));
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			File.Copy(file, file.Replace(from, to), true);
+	}
+}
