@@ -37,13 +37,13 @@ public static class MapScene
 		return options;
 	}
 
-	/// <summary>The map scene with its terrain loaded.</summary>
-	public static void Load(TestWorld world)
+	/// <summary>The map scene with its terrain loaded; scene adds to it what the test's path needs (built with it, before its Start).</summary>
+	public static void Load(TestWorld world, Action scene = null)
 	{
 		var options = Prepare(world);
 		// Terrascope.Awake sets the terrain's listener; in the app it wakes before BigMap starts loading.
 		TerrainFacade.SetListener(new Terrascope.TerrainFacadeListener());
-		Engine.Build(() => { SceneLoader(); Host.SceneMap.Build(options); });
+		Engine.Build(() => { SceneLoader(); Host.SceneMap.Build(options); if (scene != null) scene(); });
 		if (!Engine.RunUntil(() => TerrainFacade.Instance.IsHeightmapReady(), 1f / 30f, 600))
 			throw new Exception("the terrain did not load");
 	}

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Live status: the feed at the controller's address sets the lifts' and pistes' status icons.</summary>
+public class LiveStatusTests
+{
+	static LiveStatusController Map(TestWorld world, string address)
+	{
+		LiveStatusController controller = null;
+		MapScene.Load(world, () =>
+		{
+			var managers = new GameObject("Managers");
+			managers.AddComponent<FPManager>();
+			var main = managers.AddComponent<UIMainController>();
+			main.chosenArea = new FPArea { Country = "Sampleland", Name = "SampleValley" };
+			controller = Object.FindObjectOfType<LiveStatusController>();
+			controller.addressDevelopment = address + "status/{0}.json";
+		});
+		return controller;
+	}
+
+	static LiftManagedObject Lift(string id, string name)
+	{
+		var line = new Line(new[] { new Vector3(1300, 1200, 950), new Vector3(2080, 2400, 2260) });
+		var content = new LiftContent { Id = id };
+		content.Name.SetTranslation("EN", name);
+		return Terrascope.Instance.LiftManager.LoadLift(new ModelLineData(line), content);
+	}
+
+	static OccludedBillboardRenderer Icons()
+	{
+		return GameObject.Find("OccludedBillboardRenderer-LiveStatusRenderer").GetComponent<OccludedBillboardRenderer>();
+	}
+
+	[Fact]
+	public void LiftStatusIconsFollowTheFeed()
+	{
+		string feed = "{\"lifts\":[{\"id\":101,\"status\":\"open\",\"opening_time\":\"08:30\",\"closing_time\":\"16:05\"},{\"id\":102,\"status\":\"closed\"}],\"pistes\":[],\"resort_link_connections\":[]}";
+		using (var world = new TestWorld())
+		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) => { json = feed; return 200; }))
+		{
+			var controller = Map(world, server.Address);
+			var open = Lift("101", "Summit Express");
+			var closed = Lift("102", "Valley Drag");
+			var unlisted = Lift("103", "Old Chair");
+			controller.ForceRetrieveLiveStatus();
+			Assert.True(Engine.RunUntil(() => controller.IsDataRetrieved(), 1f / 30f, 600));
+
+			Assert.Contains("GET /status/Sampleland-SampleValley.json", server.Requests);
+			Assert.Equal(LiveStatusController.ServerRequestStatus.Success, controller.RequestStatus);
+			Assert.True(controller.IsLiveStatusAvailable());
+			Assert.Equal("8:30 - 16:05", controller.GetLiftInfo("101").GetFormattedWorkingHours());
+			Assert.Equal(LiveStatusUtils.LiveStatus.Closed, controller.GetLiftInfo("102").status);
+			Assert.True(Icons().ItemExists(open.Line.Uid));
+			Assert.True(Icons().ItemExists(closed.Line.Uid));
+			Assert.False(Icons().ItemExists(unlisted.Line.Uid));
+
+			// Turning live status off takes the icons away.
+			controller.LiveStatusEnabled = false;
+			Assert.False(Icons().ItemExists(open.Line.Uid));
+		}
+	}
+}
