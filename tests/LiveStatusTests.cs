@@ -63,4 +63,42 @@ public class LiveStatusTests
 			Assert.False(Icons().ItemExists(open.Line.Uid));
 		}
 	}
+
+	[Fact]
+	public void ServerAnswersWithoutStatusStopPollingAndBadFeedsAreRetried()
+	{
+		int calls = 0;
+		using (var world = new TestWorld())
+		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) =>
+		{
+			calls++;
+			if (path.Contains("Sampleland"))
+			{
+				// The first answers are not JSON; then the server says the area has no live status.
+				json = calls < 3 ? "<html>" : "";
+				if (calls < 3) return 200;
+				headers["ERROR-TYPE"] = "DALVOLIX::NoLiveStatus";
+				return 400;
+			}
+			json = "";
+			return 404;
+		}))
+		{
+			var controller = Map(world, server.Address);
+			var lift = Lift("101", "Summit Express");
+			var statuses = new List<LiveStatusController.ServerRequestStatus>();
+			controller.dataUpdateDelegates += s => statuses.Add(s);
+			controller.ForceRetrieveLiveStatus();
+			Assert.True(Engine.RunUntil(() => controller.IsDataRetrieved(), 0.25f, 400));
+
+			// Two bad feeds are retried (after 2 and 4 s) without telling the listeners; the
+			// definite answer ends the cycle.
+			Assert.Equal(3, calls);
+			Assert.Equal(new[] { LiveStatusController.ServerRequestStatus.Success }, statuses);
+			Assert.False(controller.IsLiveStatusAvailable());
+			Assert.False(Icons().ItemExists(lift.Line.Uid));
+			Engine.Run(120f, 0.5f);
+			Assert.Equal(3, calls);
+		}
+	}
 }
