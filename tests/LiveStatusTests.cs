@@ -47,7 +47,7 @@ public class LiveStatusTests
 			var closed = Lift("102", "Valley Drag");
 			var unlisted = Lift("103", "Old Chair");
 			controller.ForceRetrieveLiveStatus();
-			Assert.True(Engine.RunUntil(() => controller.IsDataRetrieved(), 1f / 30f, 600));
+			Assert.True(MapScene.RunUntil(() => controller.IsDataRetrieved()));
 
 			Assert.Contains("GET /status/Sampleland-SampleValley.json", server.Requests);
 			Assert.Equal(LiveStatusController.ServerRequestStatus.Success, controller.RequestStatus);
@@ -89,7 +89,7 @@ public class LiveStatusTests
 			var statuses = new List<LiveStatusController.ServerRequestStatus>();
 			controller.dataUpdateDelegates += s => statuses.Add(s);
 			controller.ForceRetrieveLiveStatus();
-			Assert.True(Engine.RunUntil(() => controller.IsDataRetrieved(), 0.25f, 400));
+			Assert.True(MapScene.RunUntil(() => controller.IsDataRetrieved(), 0.25f));
 
 			// Two bad feeds are retried (after 2 and 4 s) without telling the listeners; the
 			// definite answer ends the cycle.

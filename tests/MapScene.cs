@@ -48,6 +48,19 @@ public static class MapScene
 			throw new Exception("the terrain did not load");
 	}
 
+	/// <summary>Runs frames of dt until cond holds, letting real time pass for the local servers (at most 10 s).</summary>
+	public static bool RunUntil(Func<bool> cond, float dt = 1f / 30f)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!cond())
+		{
+			if (watch.Elapsed.TotalSeconds > 10) return false;
+			Engine.Tick(dt);
+			System.Threading.Thread.Sleep(2);
+		}
+		return true;
+	}
+
 	/// <summary>The start-up scene's SceneLoader with its UI root and loading screen (the map shows it while it loads).</summary>
 	static void SceneLoader()
 	{
