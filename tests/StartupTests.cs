@@ -1,0 +1,271 @@
+// The jobs of the start-up screens (issue 9): sign-in, the area catalogue, area downloads, update checks and deletes.
+using System;
+using System.IO;
+using System.Linq;
+using AssemblyCSharp;
+using Parse;
+using UnityEngine;
+using Xunit;
+
+public class StartupTests
+{
+	static readonly DateTime Published = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+	/// <summary>A user of the Parse store with a stored session, as a previous start left it.</summary>
+	static void SignedUpUser()
+	{
+		var user = new ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
+		user["DisplayName"] = "Ann Lee";
+		user["loginWfb"] = false;
+		user.SignUpAsync().Wait();
+	}
+
+	static void Save(params ParseObject[] rows)
+	{
+		ParseObject.SaveAllAsync(rows).Wait();
+	}
+
+	/// <summary>Sign up, log out, log in again, and a wrong password is refused: the sign-in page over FPUserManager and the Parse store.</summary>
+	[Fact]
+	public void SignUpLogOutLogInAndAWrongPasswordIsRefused()
+	{
+		using (var world = new TestWorld())
+		{
+			ParseUtils.MaxRetries = 0;
+			var s = StartupScene.Build(world, "http://127.0.0.1:1");
+			Assert.True(StartupScene.RunUntil(() => s.signIn.IsShowing()));
+
+			s.signIn.inputEmail.value = " Ann@Example.com ";
+			s.signIn.inputPassword.value = "secret1";
+			s.signIn.inputPasswordConfirm.value = "secret1";
+			s.signIn.inputName.value = "Ann Lee";
+			s.signIn.OnButtonPressRegister();
+			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser != null && s.areaList.IsShowing()));
+			Assert.Equal("ann@example.com", ParseUser.CurrentUser.Username);
+			Assert.Equal("Ann Lee", FPUserManager.Instance.GetUserDisplayName());
+
+			s.signIn.OnButtonPressLogout();
+			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser == null && s.signIn.IsShowing()));
+
+			s.signIn.inputEmail.value = "ann@example.com";
+			s.signIn.inputPassword.value = "wrong";
+			s.signIn.OnButtonPressLogin();
+			Assert.True(StartupScene.RunUntil(() => s.signIn.labelMessage.text == LocalizationUtils.ErrorMessageLoginFailed));
+			Assert.Null(ParseUser.CurrentUser);
+
+			s.signIn.inputPassword.value = "secret1";
+			s.signIn.OnButtonPressLogin();
+			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser != null && s.areaList.IsShowing()));
+			Assert.Equal(LocalizationUtils.MessageLoginSuccess, s.signIn.labelMessage.text);
+		}
+	}
+
+	/// <summary>
+	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse
+	/// (active areas only, coming-soon last); picking an area that is not downloaded asks a user
+	/// without premium to upgrade and starts no download.
+	/// </summary>
+	[Fact]
+	public void TheCatalogueListsTheActiveAreasAndPickingOneWithoutPremiumAsksForAnUpgrade()
+	{
+		using (var world = new TestWorld())
+		{
+			ParseUtils.MaxRetries = 0;
+			SignedUpUser();
+			var update = new ParseObject("TableUpdate");
+			update["Name"] = "Area";
+			update["LastUpdated"] = Published;
+			var soon = StartupScene.AreaRow("Sampleland", "Hill", "Hill");
+			soon["PreviewText"] = "Next winter";
+			var old = StartupScene.AreaRow("Sampleland", "Old", "Old");
+			old["Active"] = "Version < 2.0";
+			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old);
+
+			var s = StartupScene.Build(world, "http://127.0.0.1:1");
+			Func<ListItemControllerResortSelectionMenu[]> rows = () => s.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>();
+			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 3));
+			Assert.False(s.signIn.IsShowing());
+			Assert.Equal(new[] { "ALP", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
+
+			rows()[0].HandleListItemClick();
+			Engine.Tick(0.1f);
+			Assert.True(s.popup.IsShowing());
+			Assert.Equal(LocalizationUtils.MessageUpgradePremium, s.popup.labelTitle.text);
+			Assert.Same(rows()[0].area, UIMainController.instance.chosenArea);
+			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, rows()[0].area.DownloadStatus);
+			Assert.False(Directory.Exists(Path.Combine(world.Folder, "Data", "Packages")));
+		}
+	}
+
+	/// <summary>
+	/// A signed-in user, the scene and a bucket holding the area Sampleland/Valley (a heightmap
+	/// written with HeightmapData in Heightmaps.zip, one small file in each other zip); the area is
+	/// in FPManager's list. Downloads are asked of ModelDataManager, below the menu's premium check.
+	/// </summary>
+	sealed class AreaWorld : IDisposable
+	{
+		public readonly TestWorld World = new TestWorld();
+		public readonly LocalBucket Bucket;
+		public readonly StartupScene Scene;
+		public readonly FPArea Area = new FPArea { Id = "valley", Name = "Valley", DisplayName = "Valley", Country = "Sampleland", Season = MapSeason.Winter };
+		public readonly AssetManager Paths;
+
+		public AreaWorld()
+		{
+			ParseUtils.MaxRetries = 0;
+			SignedUpUser();
+			Bucket = new LocalBucket(Path.Combine(World.Folder, "bucket"));
+			Scene = StartupScene.Build(World, Bucket.URL);
+			Engine.Tick(0.1f);
+			Scene.fpManager.cacheObject.AreaList.Add(Area);
+			Paths = new AssetManager();
+			Paths.SetArea(Area.Country, Area.Name);
+
+			string heightmap = Path.Combine(World.Folder, "A1.bytes");
+			var hd = new HeightmapData(3);
+			hd.SetBounds(new Bounds(new Vector3(50, 100, 50), new Vector3(100, 200, 100)));
+			hd.SetHeight(1, 1, 150f);
+			hd.WriteBinary(heightmap);
+			Bucket.PutArea(Paths, t => t == BigMapResources.ZipType.Heightmaps ? new[] { heightmap } : new[] { t + ".txt|" + t }, Published);
+		}
+
+		/// <summary>Where a zip type unpacks on the device.</summary>
+		public string Unpacked(BigMapResources.ZipType type)
+		{
+			return Paths.GetSelectedAreaPersistentPath() + "/" + (BigMapResources.IsPlatformSpecificZip(type) ? AssetManager.GetPlatformDir() + "/" : "") + type;
+		}
+
+		public bool Download()
+		{
+			ModelDataManager.ITask task;
+			Assert.True(Scene.models.TryStartDownload(Area, out task));
+			Assert.True(StartupScene.RunUntil(() => !task.WaitToComplete().MoveNext()));
+			return task.IsSuccessful;
+		}
+
+		public void CheckForUpdates()
+		{
+			checkDone = false;
+			Scene.models.StartCoroutine(Check());
+			Assert.True(StartupScene.RunUntil(() => checkDone));
+		}
+
+		bool checkDone;
+
+		System.Collections.IEnumerator Check()
+		{
+			yield return Scene.models.StartCoroutine(Scene.models.CheckAreaDataForUpdates(Area, true));
+			checkDone = true;
+		}
+
+		public void Dispose()
+		{
+			Engine.Reset();
+			Bucket.Dispose();
+			World.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// The first download checks the size, then fetches every zip, unpacks it beside its
+	/// .timestamp and drops the zip; the area is complete at progress 1 and the heightmap reads back.
+	/// </summary>
+	[Fact]
+	public void DownloadingAnAreaUnpacksItsZipsAndWritesTheirTimestamps()
+	{
+		using (var w = new AreaWorld())
+		{
+			Assert.True(w.Download());
+
+			long zipBytes = Directory.GetFiles(w.Bucket.PathOf(w.Paths.GetSelectedAreaFTPZipsPath()), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			Assert.Equal(zipBytes, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+			Assert.Equal(1f, w.Area.Progress);
+			foreach (BigMapResources.ZipType type in new[] { BigMapResources.ZipType.Configs, BigMapResources.ZipType.Zones })
+			{
+				Assert.Equal(type.ToString(), File.ReadAllText(w.Unpacked(type) + "/" + type + ".txt"));
+				string[] stamp = File.ReadAllLines(w.Unpacked(type) + ".timestamp");
+				Assert.Equal(Published, DateTime.Parse(stamp[1]).ToUniversalTime());
+				Assert.Equal("True", stamp[4]);
+			}
+			var hd = new HeightmapData();
+			hd.ReadBinary(w.Unpacked(BigMapResources.ZipType.Heightmaps) + "/A1.bytes", new HeightmapData.Buffer());
+			Assert.Equal(150f, hd.GetHeightI(1, 1));
+			Assert.Empty(Directory.GetFiles(w.Paths.GetSelectedAreaTempZipsPath(), "*.zip", SearchOption.AllDirectories));
+		}
+	}
+
+	/// <summary>
+	/// A check after the download finds nothing new; when one zip changes on the server the check
+	/// reports new data of its size, and the next download fetches that zip alone.
+	/// </summary>
+	[Fact]
+	public void AnUpdateCheckFindsAChangedZipAndTheDownloadSkipsTheOthers()
+	{
+		using (var w = new AreaWorld())
+		{
+			Assert.True(w.Download());
+			w.CheckForUpdates();
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+			Assert.Equal(0, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+
+			string key = w.Paths.GetSelectedAreaFTPZipsPath() + "/Content.zip";
+			w.Bucket.PutZip(key, new[] { "Content.txt|Content v2" }, Published.AddDays(1));
+			w.CheckForUpdates();
+			Assert.Equal(ModelDataManager.DownloadStatus.NewDataAvailable, w.Area.DownloadStatus);
+			Assert.Equal(new FileInfo(w.Bucket.PathOf(key)).Length, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+
+			w.Bucket.Gets.Clear();
+			Assert.True(w.Download());
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+			Assert.Equal("Content v2", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Content) + "/Content.txt"));
+			Assert.Equal(new[] { "Content.zip" }, w.Bucket.Gets.Keys.Where(k => k.EndsWith(".zip")));
+		}
+	}
+
+	/// <summary>Deleting from the area list (row, confirm) removes the area's files and makes it downloadable again.</summary>
+	[Fact]
+	public void DeletingAnAreaRemovesItsDataAndResetsItsStatus()
+	{
+		using (var w = new AreaWorld())
+		{
+			Assert.True(w.Download());
+			PageSwitcher.instance.OpenPage(w.Scene.areaList, true);
+			Engine.Tick(0.1f);
+			var row = w.Scene.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>().Single(r => r.area == w.Area);
+			Assert.True(row.buttonDelete.gameObject.activeSelf);
+
+			row.OnDeleteButtonClick();
+			w.Scene.confirmDelete.OnButtonPressConfirm();
+			Engine.Tick(0.1f);
+
+			Assert.False(Directory.Exists(w.Paths.GetSelectedAreaPersistentPath()));
+			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, w.Area.DownloadStatus);
+			Assert.False(w.Area.ActiveDownloadInfo.HadUpdateCheck);
+		}
+	}
+
+	/// <summary>
+	/// A zip left half-fetched by an interrupted download (its timestamp not marked complete) is
+	/// resumed from where it stopped, and unpacks whole.
+	/// </summary>
+	[Fact]
+	public void AnInterruptedZipDownloadResumesFromItsPartialFile()
+	{
+		using (var w = new AreaWorld())
+		{
+			string key = w.Paths.GetSelectedAreaFTPZipsPath() + "/Configs.zip";
+			byte[] zip = File.ReadAllBytes(w.Bucket.PathOf(key));
+			string partial = w.Paths.GetSelectedAreaTempZipsPath() + "Configs.zip";
+			Directory.CreateDirectory(Path.GetDirectoryName(partial));
+			File.WriteAllBytes(partial, zip.Take(zip.Length / 2).ToArray());
+			new RemoteFile.DownloadableZipPolicy(w.Unpacked(BigMapResources.ZipType.Configs) + ".timestamp")
+				.SaveFileInfo(partial, zip.Length, AssetManager.LoadXmlSerializedAsset<RemoteFile.MetaData>(w.Bucket.PathOf(key) + DataDownloader.kZipMetaExtension, LogLevel.Exception).modificationDate, null, false);
+
+			Assert.True(w.Download());
+			Assert.Equal(new[] { zip.Length / 2 }, w.Bucket.RangeStarts);
+			Assert.Equal("Configs", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Configs) + "/Configs.txt"));
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
+		}
+	}
+}
