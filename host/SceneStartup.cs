@@ -29,7 +29,6 @@ namespace Host
 			managers.AddComponent<IAPManager>();
 			managers.AddComponent<FPManager>();
 			managers.AddComponent<FPUpdateManager>();
-			managers.AddComponent<IAPManager>();
 			managers.AddComponent<SkiManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<FPPurchaseManager>();

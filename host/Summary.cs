@@ -1,4 +1,5 @@
-// The run's summary: one log line per fact, read from the app's own objects (the host only reports).
+// The run's summary: one log line per fact, read from the app's own objects and lists (the host only reports).
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -7,9 +8,36 @@ namespace Host
 	{
 		public static void Log(User user)
 		{
-			Scenes.Log("summary: scene loaded: " + Engine.LoadedSceneName);
-			Scenes.Log("summary: pages shown: " + (user.PagesShown.Count > 0 ? string.Join(", ", user.PagesShown) : "none"));
+			Fact("scene loaded", Engine.LoadedSceneName);
+			Fact("pages shown", user.PagesShown.Count > 0 ? string.Join(", ", user.PagesShown) : "none");
 			Scenes.LogShownPages();
+			var map = Object.FindObjectOfType<Terrascope>();
+			if (map == null) return;
+
+			var bigMap = Object.FindObjectOfType<BigMap>();
+			var tiles = bigMap != null && bigMap.GetSortedTiles() != null ? bigMap.GetSortedTiles() : new System.Collections.Generic.List<BigMap.SortableTile>();
+			Fact("terrain tiles", tiles.Count(t => t.tile != null && t.tile.GetAdvancedHeightmap() != null) + " of " + tiles.Count + " with heightmaps, "
+				+ tiles.Count(t => t.tile != null && t.tile.quadTree != null) + " with quad trees" + (bigMap != null && bigMap.IsHeightmapReady() ? ", heightmaps ready" : ""));
+			Fact("pistes", Count(map.PisteManager.Pistes) + " (off-piste " + Count(map.PisteManager.OffPistes) + ")");
+			Fact("lifts", Count(map.LiftManager.Lifts));
+			Fact("symbols", Count(map.SymbolManager.Items));
+			Fact("labels", map.LabelManager.ManagedLabels == null ? "none" : map.LabelManager.ManagedLabels.Count.ToString());
+			Fact("zones", map.ZoneManager.ManagedZones.Count.ToString());
+			Fact("roads", Count(map.RoadManager.Items));
+			Fact("routes", Count(map.RouteManager.Items));
+			Fact("houses", Count(map.HouseManager.Items));
+			var ui = Object.FindObjectOfType<FMMapUIController>();
+			Fact("map UI", ui == null ? "none" : ui.name + ", " + Object.FindObjectsOfType<MenuControllerBase>().Length + " pages and pop-ups");
+		}
+
+		static string Count<T>(System.Collections.Generic.IEnumerable<T> items)
+		{
+			return items == null ? "none" : items.Count().ToString();
+		}
+
+		static void Fact(string name, string value)
+		{
+			Scenes.Log("summary: " + name + ": " + value);
 		}
 	}
 }
