@@ -2,34 +2,52 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 
 namespace Host
 {
 	/// <summary>
-	/// Stands for S3 at SampleArea.ServiceURL: a key BUCKET/PATH is the file data/bucket/BUCKET/PATH (the signed query is
-	/// not checked). If the port is taken (moto's server running there), that server answers instead.
+	/// Stands for S3 at the settings' address (SampleArea.ServiceURL), or at a free port when that one is taken (Url; the
+	/// host gives the app that address): a key BUCKET/PATH is the file data/bucket/BUCKET/PATH (the signed query is not checked).
 	/// </summary>
 	public static class Bucket
 	{
 		static HttpListener listener;
 
+		/// <summary>The address served, null before Start.</summary>
+		public static string Url;
+
 		public static void Start(string folder)
 		{
-			listener = new HttpListener();
-			listener.Prefixes.Add(SampleArea.ServiceURL + "/");
-			try
+			foreach (string url in new[] { SampleArea.ServiceURL, "http://127.0.0.1:" + FreePort() })
 			{
-				listener.Start();
+				listener = new HttpListener();
+				listener.Prefixes.Add(url + "/");
+				try
+				{
+					listener.Start();
+					Url = url;
+					break;
+				}
+				catch (HttpListenerException e)
+				{
+					Scenes.Log("bucket: " + url + " is taken (" + e.Message + ")");
+				}
 			}
-			catch (HttpListenerException e)
-			{
-				Scenes.Log("bucket: " + SampleArea.ServiceURL + " is taken (" + e.Message + "); the server there answers");
-				return;
-			}
-			Scenes.Log("bucket: serving " + folder + " at " + SampleArea.ServiceURL);
+			if (Url == null) return;
+			Scenes.Log("bucket: serving " + folder + " at " + Url);
 			new Thread(() => Serve(Path.GetFullPath(folder))) { IsBackground = true, Name = "Bucket" }.Start();
+		}
+
+		static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		static void Serve(string folder)

@@ -47,6 +47,9 @@ namespace Host
 			info.bundleId = "host." + options.AppType.ToString().ToLowerInvariant();
 
 			info.amazonSettings = Settings(CurrentApplicationInfo.GetAmazonSettingsFilename(info.production));
+			// The bucket's address is where the host serves it (another port when the settings' one is taken).
+			if (info.amazonSettings != null && Bucket.Url != null && Bucket.Url != SampleArea.ServiceURL)
+				info.amazonSettings = new TextAsset(info.amazonSettings.text.Replace(SampleArea.ServiceURL, Bucket.Url)) { name = info.amazonSettings.name };
 			info.parseSettings = Settings(CurrentApplicationInfo.GetParseSettingsFilename(info.production));
 			info.mixpanelSettings = Settings(CurrentApplicationInfo.GetMixpanelSettingsFilename(info.production));
 
@@ -106,9 +109,9 @@ namespace Host
 				.Select(z => new AppSkin.Zone { zoneType = z }).ToArray();
 			skin.otherShaderZones = new ZoneType[0];
 			skin.contourZones = new[] { ZoneType.Moguls, ZoneType.Crevasses, ZoneType.OutOfBounds, ZoneType.Cliffs, ZoneType.AvalancheHotSpot,
-				ZoneType.UnreliableData, ZoneType.SkiAreaBoundary, ZoneType.ProhibitedArea }
+				ZoneType.SkiAreaBoundary, ZoneType.ProhibitedArea }
 				.Select(z => new AppSkin.ContourZone { zoneType = z, material = Make.Material("Zones-" + z) }).ToArray();
-			skin.polygonZones = new[] { ZoneType.OffPiste, ZoneType.FunPark, ZoneType.ImpenetrableForest, ZoneType.Flats, ZoneType.Beginners }
+			skin.polygonZones = new[] { ZoneType.OffPiste, ZoneType.FunPark, ZoneType.ImpenetrableForest, ZoneType.Flats, ZoneType.Beginners, ZoneType.UnreliableData }
 				.Select(z => new AppSkin.PolygonZone { zoneType = z }).ToArray();
 			return skin;
 		}

@@ -63,7 +63,7 @@ namespace Host
 				Click(page, "ButtonLogin");
 				signInStep = "login";
 			}
-			else if (signInStep == "login")
+			else if (signInStep == "login" && page.labelMessage.text != LocalizationUtils.MessageLoggingIn)
 			{
 				Scenes.Log("sign-in: log-in answered \"" + page.labelMessage.text + "\"; signing up");
 				Type(page.inputPassword, password);
@@ -71,9 +71,9 @@ namespace Host
 				Click(page, "ButtonRegister");
 				signInStep = "register";
 			}
-			else if (signInStep == "register")
+			else if (signInStep == "register" && page.labelMessage.text != LocalizationUtils.MessageRegistering)
 			{
-				Scenes.Log("sign-in: sign-up answered \"" + page.labelMessage.text + "\"; giving up");
+				Scenes.Log("sign-in: sign-up answered \"" + page.labelMessage.text + "\"");
 				signInStep = "done";
 			}
 		}
