@@ -47,6 +47,12 @@ namespace Host
 			Summary.Log(user);
 			Scenes.Log("ran " + frame + " frames (" + elapsed.ToString("0.0", CultureInfo.InvariantCulture) + " s of game time, "
 				+ (clock.ElapsedMilliseconds / 1000f).ToString("0.0", CultureInfo.InvariantCulture) + " s of real time)" + (Engine.QuitRequested ? ", the app quit" : ""));
+			// A fresh temp work folder goes with the run.
+			if (options.TempWork)
+			{
+				try { Directory.Delete(options.WorkFolder, true); }
+				catch (Exception) { }
+			}
 			// The player ends here, with the downloads and retries still running on other threads.
 			Environment.Exit(0);
 			return 0;
@@ -94,6 +100,7 @@ namespace Host
 		public int Frames;
 		public float TimeStep = 1f / 30f;
 		public ApplicationType AppType = ApplicationType.Ski;
+		public bool TempWork;
 		public bool Fast;
 		public bool Downloaded;
 		public string SignIn;
@@ -102,7 +109,7 @@ namespace Host
 
 		public static Options Parse(string[] args)
 		{
-			var o = new Options();
+			var o = new Options { TempWork = true };
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--fast") { o.Fast = true; continue; }
@@ -112,7 +119,7 @@ namespace Host
 				switch (args[i - 1])
 				{
 					case "--data": o.DataFolder = v; break;
-					case "--work": o.WorkFolder = v; break;
+					case "--work": o.WorkFolder = v; o.TempWork = false; break;
 					case "--seconds": o.Seconds = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--frames": o.Frames = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
