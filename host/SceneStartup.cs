@@ -28,6 +28,9 @@ namespace Host
 			managers.AddComponent<DeepLinksController>();
 			managers.AddComponent<IAPManager>();
 			managers.AddComponent<FPManager>();
+			managers.AddComponent<FPUpdateManager>();
+			managers.AddComponent<IAPManager>();
+			managers.AddComponent<SkiManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<FPPurchaseManager>();
 			managers.AddComponent<SocialManager>();
