@@ -58,19 +58,23 @@ namespace Host
 			var progressPage = Make.Menu<SingleAreaDownloadProgressPage>(ui, "AreaDownloadProgress");
 			progressPage.labelProgress = Make.Label(Make.Content(progressPage), "LabelProgress");
 			progressPage.progressBarProgress = Make.Child<UIProgressBar>(Make.Content(progressPage), "ProgressBar");
-			var downloadPage = Make.Menu<SingleAreaDownloadPage>(ui, "AreaDownload");
+			Make.Button(Make.Content(progressPage), "ButtonCancel").onClick.Add(new EventDelegate(progressPage, "OnPressCancel"));
+			var downloadPage = SingleAreaDownloadPage(options.AppType, ui);
 			downloadPage.downloadProgressPage = progressPage;
-
-			var login = ui.AddComponent<FPLoginUIController>();
-			login.firstPage = signIn;
 
 			if (IsSingleArea(options.AppType))
 			{
 				var single = ui.AddComponent<SingleAreaDownloadUIController>();
 				single.downloadPage = downloadPage;
+				// TordeLor has no sign-in: its controller starts the data scene as soon as the scene is in.
+				if (options.AppType == ApplicationType.TordeLor) ui.AddComponent<TordelorDownloadUIController>().downloadProgressPage = progressPage;
+				else ui.AddComponent<FPLoginUIController>().firstPage = signIn;
 				Serialized.Fill(sceneRoot);
 				return;
 			}
+
+			var login = ui.AddComponent<FPLoginUIController>();
+			login.firstPage = signIn;
 
 			var areaList = Make.Menu<MenuControllerStartupResortSelection>(ui, "AreaSelection");
 			content = Make.Content(areaList);
@@ -87,6 +91,26 @@ namespace Host
 			many.areaSelectionPage = areaList;
 			many.areaDetailPage = downloadPage;
 			Serialized.Fill(sceneRoot);
+		}
+
+		/// <summary>
+		/// The page of the area's download: "download now" (and, for TordeLor, "later" and the wifi spots, buttons calling
+		/// the page as NGUI does); Torlelin's shows whether it is a first download or an update and the size to fetch.
+		/// </summary>
+		static SingleAreaDownloadPage SingleAreaDownloadPage(ApplicationType app, GameObject ui)
+		{
+			var page = app == ApplicationType.Torlelin ? Make.Menu<TorlelinDownloadPage>(ui, "AreaDownload") : Make.Menu<SingleAreaDownloadPage>(ui, "AreaDownload");
+			var content = Make.Content(page);
+			Make.Button(content, "ButtonDownloadNow").onClick.Add(new EventDelegate(page, "OnPressDownloadNow"));
+			var later = Make.Button(content, "ButtonDownloadLater");
+			later.onClick.Add(new EventDelegate(page, "OnPressDownloadLater"));
+			if (app == ApplicationType.TordeLor) Make.Button(content, "ButtonWifiSpots").onClick.Add(new EventDelegate(page, "OnPressOpenWifiSpots"));
+			var torlelin = page as TorlelinDownloadPage;
+			if (torlelin == null) return page;
+			torlelin.downloadLaterButton = later.gameObject;
+			torlelin.labelDownloadTypeText = Make.Label(content, "LabelDownloadType");
+			torlelin.labelDownloadSizeWarning = Make.Label(content, "LabelDownloadSizeWarning");
+			return torlelin;
 		}
 
 		/// <summary>One row of the area list: a child of bgPattern per map type, as InitMenuItems enables one by name.</summary>

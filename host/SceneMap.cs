@@ -77,6 +77,7 @@ namespace Host
 			Make.Go("Person Labels").AddComponent<UIPanel>();
 			Make.Go("Map Labels").AddComponent<UIPanel>();
 
+			SceneVariants.Map(options);
 			foreach (var root in new[] { rig, terrain, go, defaultLight.gameObject, fillLight.gameObject, viewLight.gameObject, outerLight.gameObject })
 				Serialized.Fill(root);
 		}
@@ -101,6 +102,7 @@ namespace Host
 			Make.Go("PopUps", ui);
 			var controller = ui.AddComponent<FMMapUIController>();
 			Make.Wire(controller, 1);
+			SceneVariants.MapUI(options, ui, controller);
 			Serialized.Fill(sceneRoot);
 		}
 	}

@@ -1,4 +1,5 @@
 // The startup scene: SceneLoader, ApplicationController and the controllers that live for the whole run.
+using AssemblyCSharp;
 using UnityEngine;
 
 namespace Host
@@ -15,7 +16,9 @@ namespace Host
 			var root = Make.Go("Startup");
 			root.AddComponent<DontDestroy>();
 
-			Make.Child<ApplicationController>(root, "ApplicationController");
+			var appController = Make.Child<ApplicationController>(root, "ApplicationController");
+			// TordeLor's gateway to the native app it is embedded in sits on the ApplicationController object.
+			if (options.AppType == ApplicationType.TordeLor) appController.gameObject.AddComponent<TordeLorNative>();
 
 			var managers = Make.Go("Managers", root);
 			managers.AddComponent<UIMainController>();
