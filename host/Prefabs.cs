@@ -44,6 +44,8 @@ namespace Host
 			info.defaultLanguage = "English";
 			info.applicationName = options.AppType.ToString();
 			info.bundleId = "host." + options.AppType.ToString().ToLowerInvariant();
+			// Adjust's events are the Ski app's only (FPUserManager, FPPurchaseManager have none for the others).
+			info.usesAdjust = options.AppType == ApplicationType.Ski;
 
 			info.amazonSettings = Settings(CurrentApplicationInfo.GetAmazonSettingsFilename(info.production));
 			info.parseSettings = Settings(CurrentApplicationInfo.GetParseSettingsFilename(info.production));
