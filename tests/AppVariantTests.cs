@@ -96,4 +96,106 @@ public class AppVariantTests
 			Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, AssetManager.Instance.GetSelectedAreaPersistentPath(), "Heightmaps")));
 		}
 	}
+
+	/// <summary>
+	/// Torlelin signs in, then shows its area's download page: a first download (no "later"), and the size to
+	/// fetch once the update check running behind the page has found it in the bucket.
+	/// </summary>
+	[Fact]
+	public void TorlelinShowsTheDownloadSizeTheUpdateCheckFound()
+	{
+		using (var run = new HostRun(ApplicationType.Torlelin, "USA/TorlelinClub", o => o.SignIn = "member@example.invalid:pw1234"))
+		{
+			Assert.True(run.RunUntil(() => HostRun.Shown<TorlelinDownloadPage>() != null));
+			var page = HostRun.Shown<TorlelinDownloadPage>();
+			Assert.Equal(TorlelinLocalizationUtils.ReadyToDownload, page.labelDownloadTypeText.text);
+			Assert.False(page.downloadLaterButton.activeSelf);
+
+			Assert.True(run.RunUntil(() => page.labelDownloadSizeWarning.gameObject.activeSelf));
+			long zips = Directory.GetFiles(run.Bucket.Root, "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			Assert.Equal(LocalizationUtils.DownloadSizeWarning(zips), page.labelDownloadSizeWarning.text);
+		}
+	}
+
+	/// <summary>
+	/// The VELLENO viewer's controller places the camera, the pylons and the water range saved for the area;
+	/// in another app it loads nothing.
+	/// </summary>
+	[Fact]
+	public void TheVellenoViewerRestoresTheAreasSavedScene()
+	{
+		foreach (var app in new[] { ApplicationType.VELLENOViewer, ApplicationType.Ski })
+		{
+			using (var world = new TestWorld())
+			{
+				Variants.RegisterApplicationInfo(app);
+				Variants.ResetAssetManager(world);
+				AssetManager.Instance.SetArea("Sampleland", "SampleValley");
+				var saved = new SceneData { minWaterHeight = 5f, maxWaterHeight = 50f, MainCameraTransform = new TransformObject(new Vector3(10, 20, 30), Vector3.zero) };
+				saved.PylonTransforms.Add(new TransformObject(new Vector3(100, 0, 100), Vector3.zero));
+				saved.PylonTransforms.Add(new TransformObject(new Vector3(200, 0, 100), Vector3.zero));
+				string folder = AssetManager.Instance.GetSelectedAreaImagePath(AssetManager.Instance.IsLocalData());
+				Directory.CreateDirectory(folder);
+				AssetManager.SaveAsBinary(saved, folder + "/SceneData.bytes");
+
+				UIController controller = null;
+				Engine.Build(() =>
+				{
+					var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+					camera.AddComponent<Camera>();
+					controller = new GameObject("UIController").AddComponent<UIController>();
+					controller.waterObject = new GameObject("Water");
+					controller.pylonPrefab = new GameObject("Pylon");
+				});
+				Engine.Tick(0.1f);
+
+				bool viewer = app == ApplicationType.VELLENOViewer;
+				Assert.Equal(viewer ? new Vector3(10, 20, 30) : Vector3.zero, Camera.main.transform.position);
+				Assert.Equal(viewer ? 2 : 0, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("Pylon(Clone)")));
+				Assert.Equal(viewer ? 50f : 0f, controller.maxWaterHeight);
+			}
+		}
+	}
+
+	/// <summary>The SOS page shows the live GPS position, with the altitude while it is over the map's terrain.</summary>
+	[Fact]
+	public void TheSosPageShowsTheLiveGpsPosition()
+	{
+		using (var world = new TestWorld())
+		{
+			MenuControllerSOSMenu sos = null;
+			MapScene.Load(world, () =>
+			{
+				var managers = new GameObject("Managers");
+				managers.AddComponent<UIMainController>().chosenArea = new FPArea { Country = "Sampleland", Name = "SampleValley" };
+				managers.AddComponent<FPManager>();
+				Variants.SharedUI();
+				sos = Variants.Menu<MenuControllerSOSMenu>("SOS");
+				sos.gpsLocationLabel = Variants.Child<UILabel>(sos.MainMenuPanelGO, "GpsLocation");
+				sos.listItemsContainerTable = Variants.Child<UITable>(sos.MainMenuPanelGO, "Rows");
+				sos.listItemsContainerGO = sos.listItemsContainerTable.gameObject;
+				sos.outerTable = Variants.Child<UITable>(sos.MainMenuPanelGO, "Table");
+				var row = new GameObject("Row");
+				row.SetActive(false);
+				var item = row.AddComponent<ListItemControllerSOSMenu>();
+				item.labelHeader = Variants.Child<UILabel>(row, "Header");
+				item.labelDescription = Variants.Child<UILabel>(row, "Description");
+				item.labelPhoneNr = Variants.Child<UILabel>(row, "PhoneNr");
+				item.labelButton = Variants.Child<UILabel>(row, "Button");
+				item.labelButton2 = Variants.Child<UILabel>(row, "Button2");
+				item.myButton = Variants.Child<UIButton>(row, "Call");
+				item.myButton2 = Variants.Child<UIButton>(row, "Call2");
+				sos.listItemPrefab = row;
+			});
+			sos.Show();
+			Engine.Tick(0.1f);
+			Assert.Equal(LocalizationUtils.MessageNotAvailable, sos.gpsLocationLabel.text);
+
+			// A fix over the middle of the sample area (its origin is 46.5 N, 8 E; 4 km square).
+			Input.location.SetFix(46.518f, 8.026f, 1900f, 5f);
+			Assert.True(MapScene.RunUntil(() => sos.gpsLocationLabel.text.Contains("\n")));
+			var location = Terrascope.Instance.GpsDevice.Location;
+			Assert.Equal(location.DisplayLatitude + "  " + location.DisplayLongitude + "\n" + LocalizationUtils.LabelAltitudeAbbr(location.DisplayAltitude), sos.gpsLocationLabel.text);
+		}
+	}
 }
