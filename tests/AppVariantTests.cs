@@ -33,6 +33,8 @@ public class AppVariantTests
 			Options = new Host.Options { AppType = app, DataFolder = data, WorkFolder = Path.Combine(World.Folder, "work") };
 			if (set != null) set(Options);
 			user = new Host.User(Options);
+			// The Resources stand-in keeps the settings TextAssets it read by name: this run reads its own.
+			Resources.UnloadUnusedAssets();
 			Host.Program.Start(Options);
 			// The shared AssetManager outlives a test: it follows this run's persistent data (UIMainController makes it if none is there).
 			if (AssetManager.HasInstance()) AssetManager.OverridePersistenDataPath(Application.persistentDataPath);
@@ -114,6 +116,22 @@ public class AppVariantTests
 			Assert.True(run.RunUntil(() => page.labelDownloadSizeWarning.gameObject.activeSelf));
 			long zips = Directory.GetFiles(run.Bucket.Root, "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
 			Assert.Equal(LocalizationUtils.DownloadSizeWarning(zips), page.labelDownloadSizeWarning.text);
+		}
+	}
+
+	/// <summary>
+	/// PrisaZo lets every user download its maps (CanDownloadMaps): an area picked without premium downloads and
+	/// opens, where the Ski app asks for an upgrade (StartupTests).
+	/// </summary>
+	[Fact]
+	public void PrisaZoDownloadsAPickedAreaWithoutPremium()
+	{
+		using (var run = new HostRun(ApplicationType.PrisaZo, null, o => { o.SignIn = "guest@example.invalid:pw1234"; o.Area = "SmplValley"; }))
+		{
+			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.Scenes.Map));
+			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
+			Assert.Equal("SampleValley", UIMainController.instance.chosenArea.Name);
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, UIMainController.instance.chosenArea.DownloadStatus);
 		}
 	}
 
