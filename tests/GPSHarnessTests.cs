@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The legacy GPS harness: tracks stored in and read from SQLite by GPSDatabase (over DBAccess), and GPS's recorder.</summary>
+public class GPSHarnessTests
+{
+	/// <summary>The harness object as its scene has it: the database, the GPS recorder and the database test screen.</summary>
+	static GPSDatabase BuildHarness(out GPS gps)
+	{
+		GPSDatabase db = null;
+		GPS g = null;
+		Engine.Build(() =>
+		{
+			var go = new GameObject("GPS");
+			db = go.AddComponent<GPSDatabase>();
+			g = go.AddComponent<GPS>();
+			g.dbGPS = db;
+			go.AddComponent<DatabaseTest>();
+		});
+		gps = g;
+		return db;
+	}
+
+	static GPSTrack Track(string name, DateTime start, int points)
+	{
+		var t = new GPSTrack { Name = name, AreaId = "valley", StartTime = start, EndTime = start.AddHours(1) };
+		for (int i = 0; i < points; i++)
+		{
+			t.WorldPoints.Add(new GPSWorldPoint { latitude = 46.5f + i * 0.001f, longitude = 7.25f, altitude = 1500 + i, verticalAccuracy = 3, horizontalAccuracy = 5, time = start.AddMinutes(i), isGPS = true, isGPSAltitude = i % 2 == 0 });
+			t.UnityPoints.Add(new GPSUnityPoint(new Vector3(i, 1500 + i, -i)));
+		}
+		return t;
+	}
+
+	[Fact]
+	public void StoredTrackReadsBackWithItsPointsFromTheDatabaseFile()
+	{
+		using (var world = new TestWorld())
+		{
+			GPS gps;
+			var db = BuildHarness(out gps);
+			var start = new DateTime(2013, 12, 12, 11, 48, 44, 250);
+			long id = db.PersistTrack(Track("Morning", start, 3));
+
+			Assert.True(File.Exists(Path.Combine(world.Folder, db.dbFileName)));
+			var read = db.GetTrack(id);
+			Assert.Equal("Morning", read.Name);
+			Assert.Equal("valley", read.AreaId);
+			Assert.Equal(start, read.StartTime);
+			Assert.Equal(3, read.WorldPoints.Count);
+			Assert.Equal(46.502f, read.WorldPoints[2].latitude, 4);
+			Assert.Equal(start.AddMinutes(2), read.WorldPoints[2].time);
+			Assert.False(read.WorldPoints[1].isGPSAltitude);
+			Assert.Equal(new Vector3(2, 1502, -2), read.UnityPoints[2].point);
+			Assert.Equal(id, db.GetLastTrackId());
+		}
+	}
+
+	[Fact]
+	public void QueriesFindTracksByQuotedNameAndWhollyInsideADateRange()
+	{
+		using (var world = new TestWorld())
+		{
+			GPS gps;
+			var db = BuildHarness(out gps);
+			var ten = new DateTime(2014, 1, 5, 10, 0, 0);
+			db.PersistTrack(Track("O'Brien", ten, 1));
+			db.PersistTrack(Track("Other", ten.AddDays(1), 1));
+
+			Assert.True(db.TrackNameExists("O'Brien"));
+			Assert.False(db.TrackNameExists("o'brien"));
+			Assert.Single(db.GetTracksByName("O'Brien"));
+			Assert.Single(db.GetTracksByDateRange(ten.AddHours(-1), ten.AddHours(2)));
+			Assert.Empty(db.GetTracksByDateRange(ten.AddMinutes(30), ten.AddHours(2)));
+			Assert.Equal(new[] { "O'Brien", "Other" }, db.GetAllTracks().ConvertAll(t => t.Name).ToArray());
+		}
+	}
+
+	[Fact]
+	public void DeletedTrackTakesItsPointsAndAnEmptyDatabaseHasNoLastId()
+	{
+		using (var world = new TestWorld())
+		{
+			GPS gps;
+			var db = BuildHarness(out gps);
+			Assert.Equal(0, db.GetLastTrackId());
+			long a = db.PersistTrack(Track("A", DateTime.Now, 2));
+			long b = db.PersistTrack(Track("B", DateTime.Now, 2));
+			db.DeleteTrack(a);
+
+			Assert.Null(db.GetTrack(a));
+			Assert.Equal(2, db.GetTrack(b).WorldPoints.Count);
+			// The ids keep counting after a delete.
+			Assert.Equal(b + 1, db.PersistTrack(Track("C", DateTime.Now, 0)));
+		}
+	}
+
+	[Fact]
+	public void GPSRecordsNothingWhenTheLocationServiceIsOffOrNeverStarts()
+	{
+		using (var world = new TestWorld())
+		{
+			Input.location.isEnabledByUser = false;
+			GPS gps;
+			var db = BuildHarness(out gps);
+			Engine.Run(1f, 0.1f);
+			gps.AddPoint();
+			gps.StopRecording();
+			Assert.Empty(db.GetAllTracks());
+
+			// A service that stays initializing times out after secondsToWaitInit seconds.
+			Input.location.isEnabledByUser = true;
+			Input.location.InitializingFrames = 100000;
+			gps.secondsToWaitInit = 2;
+			gps.StartRecording();
+			Engine.Run(3f, 0.1f);
+			Input.location.SetFix(46.5f, 7.25f, 1500, 5);
+			gps.AddPoint();
+			gps.StopRecording();
+			Assert.Empty(db.GetAllTracks());
+		}
+	}
+}
