@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using AssemblyCSharp;
+using ICSharpCode.SharpZipLib.Zip;
 using Parse;
 using UnityEngine;
 using Xunit;
@@ -39,6 +40,7 @@ public class AreaTestsTests
 				HttpListenerContext c;
 				try { c = listener.GetContext(); } catch (Exception) { return; }
 				string path = Path.Combine(root, Uri.UnescapeDataString(c.Request.Url.AbsolutePath).TrimStart('/'));
+				c.Response.SendChunked = false;
 				if (File.Exists(path))
 				{
 					byte[] bytes = File.ReadAllBytes(path);
@@ -58,15 +60,65 @@ public class AreaTestsTests
 		type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 	}
 
-	[Fact]
-	public void AreaDownloaderReportsAnAreaMissingFromTheBucketAsFailedAndKeepsTheHistory()
+	/// <summary>
+	/// The area in the bucket as the data pipeline leaves it: the main image and image list, and the winter zips with
+	/// their zipmeta; heightmap tiles written by HeightmapData, the other zips a small placeholder
+	/// each.
+	/// </summary>
+	static void PublishArea(string bucketRoot, string country, string area)
 	{
-		using (var world = new TestWorld())
-		using (var bucket = new LocalBucket(Path.Combine(world.Folder, "bucket")))
+		string data = Path.Combine(bucketRoot, "maps", "Data", "Ski", CoreAssembly.DataVersion2Part);
+		string images = Directory.CreateDirectory(Path.Combine(data, "Images", country, area)).FullName;
+		File.WriteAllText(Path.Combine(images, "ImageList.txt"), area + ".jpg\n");
+		File.WriteAllBytes(Path.Combine(images, area + ".jpg"), new Texture2D(8, 8).EncodeToJPG());
+
+		string zips = Path.Combine(data, "Zips", country, area);
+		string source = Path.Combine(bucketRoot, "source");
+		foreach (BigMapResources.ZipType type in new[] { BigMapResources.ZipType.Configs, BigMapResources.ZipType.Content, BigMapResources.ZipType.Heightmaps,
+			BigMapResources.ZipType.MapObjects, BigMapResources.ZipType.Gradients, BigMapResources.ZipType.SurroundingTerrain, BigMapResources.ZipType.Zones,
+			BigMapResources.ZipType.Textures })
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(source, type.ToString(), type.ToString())).FullName;
+			if (type == BigMapResources.ZipType.Heightmaps)
+			{
+				foreach (string tile in new[] { "A1", "B1" })
+				{
+					var hd = new HeightmapData(11);
+					hd.SetBounds(new Bounds(new Vector3(50, 100, 50), new Vector3(100, 200, 100)));
+					hd.SetHeight(5, 5, 150f);
+					hd.WriteBinary(Path.Combine(folder, "Heightmap_" + tile + ".bytes"));
+				}
+			}
+			else
+				File.WriteAllText(Path.Combine(folder, type + ".txt"), type.ToString());
+
+			string zip = Path.Combine(BigMapResources.IsPlatformSpecificZip(type) ? Path.Combine(zips, "Android") : zips, type + ".zip");
+			Directory.CreateDirectory(Path.GetDirectoryName(zip));
+			new FastZip().CreateZip(zip, Path.GetDirectoryName(folder), true, null);
+			long unzipped = 0;
+			foreach (string f in Directory.GetFiles(folder)) unzipped += new FileInfo(f).Length;
+			XmlSerialization.SerializeToFile(new RemoteFile.MetaData
+			{
+				name = type + ".zip",
+				modificationDate = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc),
+				size = new FileInfo(zip).Length,
+				unzippedSize = unzipped,
+				dataVersion = CoreAssembly.DataVersion2Part,
+				hash = type.ToString()
+			}, zip + DataDownloader.kZipMetaExtension);
+		}
+	}
+
+	/// <summary>
+	/// Runs the area tests' download pass (AreaDownloader with onlyDownload) over the areas in Parse and the bucket
+	/// served from the given folder; returns the report it writes.
+	/// </summary>
+	static string RunDownloadTests(TestWorld world, string bucketRoot)
+	{
+		using (var bucket = new LocalBucket(bucketRoot))
 		{
 			string cwd = Directory.GetCurrentDirectory();
-			string run = Path.Combine(world.Folder, "run");
-			Directory.CreateDirectory(run);
+			string run = Directory.CreateDirectory(Path.Combine(world.Folder, "run")).FullName;
 			Directory.SetCurrentDirectory(run);
 			try
 			{
@@ -74,7 +126,7 @@ public class AreaTestsTests
 					+ "<Bucket>maps</Bucket><ServiceURL>" + bucket.Url + "</ServiceURL></AmazonSettings>";
 				RecorderTests.AppInfo(ApplicationType.AreaLoadTests, i => i.amazonSettings = new TextAsset(amazon));
 				ClearStatic(typeof(FPManager), "_instance");
-				typeof(AssetManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+				ClearStatic(typeof(AssetManager), "instance");
 				AssetManager.Init(false);
 
 				var activity = new ParseObject("Activity") { ObjectId = "DvYaue9yTC" };
@@ -91,29 +143,64 @@ public class AreaTestsTests
 					managers.AddComponent<FPUpdateManager>();
 					managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
 					new GameObject("ModelDataManager").AddComponent<ModelDataManager>();
+					new GameObject("SleepTimeoutController").AddComponent<SleepTimeoutController>();
 					new GameObject("AreaTests").AddComponent<AreaDownloader>();
 				});
-				string report = Path.Combine(run, "AreaTests_DownloadResults.html");
 				// The downloads run on a thread: frames go on in real time until the report is written.
+				string report = Path.Combine(run, "AreaTests_DownloadResults.html");
 				var clock = System.Diagnostics.Stopwatch.StartNew();
 				while (!File.Exists(report) && clock.Elapsed.TotalSeconds < 60)
 				{
 					Engine.Tick(0.1f);
 					Thread.Sleep(10);
 				}
-
 				Assert.True(File.Exists(report));
-				string html = File.ReadAllText(report);
-				Assert.Contains("Testland / TestValley", html);
-				Assert.Contains("Total: 1, success: 0, failures: 0, ignored: 1", html);
-				// The history of areas that never downloaded is kept beside the data for the next run.
-				Assert.True(File.Exists(Path.Combine(AssetManager.Instance.GetPersistentDataPath(), "PreviousAreaDownloaderData.xml")));
+				return File.ReadAllText(report);
 			}
 			finally
 			{
 				AreaDownloader.onlyDownload = false;
 				Directory.SetCurrentDirectory(cwd);
 			}
+		}
+	}
+
+	static AreaDownloaderData History()
+	{
+		return AssetManager.LoadXmlSerializedAsset<AreaDownloaderData>(
+			Path.Combine(AssetManager.Instance.GetPersistentDataPath(), "PreviousAreaDownloaderData.xml"), LogLevel.Error);
+	}
+
+	[Fact]
+	public void AreaDownloaderDownloadsTheParseAreasFromTheBucketAndWritesItsResults()
+	{
+		using (var world = new TestWorld())
+		{
+			string bucketRoot = Path.Combine(world.Folder, "bucket");
+			PublishArea(bucketRoot, "Testland", "TestValley");
+			string html = RunDownloadTests(world, bucketRoot);
+
+			Assert.Contains("Testland / TestValley", html);
+			Assert.Contains("Total: 1, success: 1, failures: 0, ignored: 0", html);
+			Assert.Equal(new[] { "TestValley" }, History().downloadSuccessAreas.ToArray());
+			// The zips were unpacked into the area's folder.
+			var tile = new HeightmapData();
+			tile.ReadBinary(Path.Combine(AssetManager.Instance.GetSelectedAreaPersistentPath(), "Heightmaps", AssetManager.kHeightmapFolder, "Heightmap_B1.bytes"), new HeightmapData.Buffer());
+			Assert.Equal(150f, tile.GetHeightI(5, 5));
+		}
+	}
+
+	[Fact]
+	public void AnAreaMissingFromTheBucketFailsAndIsIgnoredUntilItFirstSucceeds()
+	{
+		using (var world = new TestWorld())
+		{
+			string html = RunDownloadTests(world, Path.Combine(world.Folder, "bucket"));
+
+			Assert.Contains("Testland / TestValley", html);
+			Assert.Contains("NEVER SUCCEEDED", html);
+			Assert.Contains("Total: 1, success: 0, failures: 0, ignored: 1", html);
+			Assert.Empty(History().downloadSuccessAreas);
 		}
 	}
 
