@@ -73,7 +73,7 @@ public class AreaTestsTests
 		File.WriteAllBytes(Path.Combine(images, area + ".jpg"), new Texture2D(8, 8).EncodeToJPG());
 
 		string zips = Path.Combine(data, "Zips", country, area);
-		string source = Path.Combine(bucketRoot, "source");
+		string source = Path.Combine(bucketRoot, "source", area);
 		foreach (BigMapResources.ZipType type in new[] { BigMapResources.ZipType.Configs, BigMapResources.ZipType.Content, BigMapResources.ZipType.Heightmaps,
 			BigMapResources.ZipType.MapObjects, BigMapResources.ZipType.Gradients, BigMapResources.ZipType.SurroundingTerrain, BigMapResources.ZipType.Zones,
 			BigMapResources.ZipType.Textures })
@@ -115,6 +115,19 @@ public class AreaTestsTests
 	/// </summary>
 	static string RunDownloadTests(TestWorld world, string bucketRoot)
 	{
+		string report = null;
+		RunDownloadPass<AreaDownloader>(world, bucketRoot, new[] { "TestValley" }, run =>
+		{
+			report = Path.Combine(run, "AreaTests_DownloadResults.html");
+			return File.Exists(report);
+		});
+		Assert.True(File.Exists(report));
+		return File.ReadAllText(report);
+	}
+
+	/// <summary>The download pass of an area test runner T over the named areas of Testland in Parse, until done(run folder).</summary>
+	static void RunDownloadPass<T>(TestWorld world, string bucketRoot, string[] areaNames, Func<string, bool> done) where T : AreaDownloaderBase
+	{
 		using (var bucket = new LocalBucket(bucketRoot))
 		{
 			string cwd = Directory.GetCurrentDirectory();
@@ -130,11 +143,14 @@ public class AreaTestsTests
 				AssetManager.Init(false);
 
 				var activity = new ParseObject("Activity") { ObjectId = "DvYaue9yTC" };
-				var area = new ParseObject("Area");
-				area["Name"] = "TestValley";
-				area["Country"] = "Testland";
-				area["Activity"] = activity;
-				area.SaveAsync().Wait();
+				foreach (string name in areaNames)
+				{
+					var area = new ParseObject("Area");
+					area["Name"] = name;
+					area["Country"] = "Testland";
+					area["Activity"] = activity;
+					area.SaveAsync().Wait();
+				}
 
 				AreaDownloader.onlyDownload = true;
 				Engine.Build(() =>
@@ -144,18 +160,15 @@ public class AreaTestsTests
 					managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
 					new GameObject("ModelDataManager").AddComponent<ModelDataManager>();
 					new GameObject("SleepTimeoutController").AddComponent<SleepTimeoutController>();
-					new GameObject("AreaTests").AddComponent<AreaDownloader>();
+					new GameObject("AreaTests").AddComponent<T>();
 				});
-				// The downloads run on a thread: frames go on in real time until the report is written.
-				string report = Path.Combine(run, "AreaTests_DownloadResults.html");
+				// The downloads run on a thread: frames go on in real time until the pass is done.
 				var clock = System.Diagnostics.Stopwatch.StartNew();
-				while (!File.Exists(report) && clock.Elapsed.TotalSeconds < 60)
+				while (!done(run) && clock.Elapsed.TotalSeconds < 60)
 				{
 					Engine.Tick(0.1f);
 					Thread.Sleep(10);
 				}
-				Assert.True(File.Exists(report));
-				return File.ReadAllText(report);
 			}
 			finally
 			{
@@ -201,6 +214,33 @@ public class AreaTestsTests
 			Assert.Contains("NEVER SUCCEEDED", html);
 			Assert.Contains("Total: 1, success: 0, failures: 0, ignored: 1", html);
 			Assert.Empty(History().downloadSuccessAreas);
+		}
+	}
+
+	[Fact]
+	public void AreaRunnerOnlyDownloadsBenNevisWhenNotStreaming()
+	{
+		using (var world = new TestWorld())
+		{
+			string bucketRoot = Path.Combine(world.Folder, "bucket");
+			PublishArea(bucketRoot, "Testland", "BenNevis");
+			PublishArea(bucketRoot, "Testland", "TestValley");
+			bool completed = false;
+			Application.LogCallback log = (text, stack, type) => completed |= text == "Completed downloading areas.";
+			Application.logMessageReceived += log;
+			try
+			{
+				RunDownloadPass<AreaRunner>(world, bucketRoot, new[] { "TestValley", "BenNevis" }, run => completed);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+
+			Assert.True(completed);
+			string packages = Path.Combine(AssetManager.Instance.GetPersistentDataPath(), "Packages", "Testland");
+			Assert.True(File.Exists(Path.Combine(packages, "BenNevis", "Heightmaps", AssetManager.kHeightmapFolder, "Heightmap_A1.bytes")));
+			Assert.False(Directory.Exists(Path.Combine(packages, "TestValley")));
 		}
 	}
 
