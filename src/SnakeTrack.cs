@@ -7,6 +7,7 @@ public class SnakeTrack {
 		TrackName = name;
 		Checkpoints = new List<SnakeCheckpoint>();
 		TrackColor = Color.green;
+		TimeScale = 1;
 	}
 
 	public string TrackName { get; private set; }

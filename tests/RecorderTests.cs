@@ -152,6 +152,68 @@ public class RecorderTests
 		}
 	}
 
+	/// <summary>
+	/// The recorder's scene with Terrascope's TrackManager holding one track, "Run": 10 m along x in 10 s (the list
+	/// made and filled as the map load's TrackManager.BuildObjects and LoadLine do, which need a loaded terrain).
+	/// </summary>
+	static SnakeTracker BuildSceneWithTrack(out Recorder recorder)
+	{
+		Engine.Build(() =>
+		{
+			var go = new GameObject("Terrascope");
+			go.AddComponent<TrackManager>().LineMaterial = new Material(Shader.Find("Unlit/Texture"));
+			// Only its managers are asked for here: its own start and frame work need a loaded map.
+			go.AddComponent<Terrascope>().enabled = false;
+		});
+		Transform rig;
+		recorder = BuildScene(out rig);
+		var start = new DateTime(2020, 1, 1, 10, 0, 0);
+		var track = new AssemblyCSharp.TrackData { Id = 1, Name = "Run" };
+		track.Points = new List<AssemblyCSharp.PointData>
+		{
+			new AssemblyCSharp.PointData { x = 0, y = 0, z = 0, Time = start },
+			new AssemblyCSharp.PointData { x = 10, y = 0, z = 0, Time = start.AddSeconds(10) }
+		};
+		Terrascope.Instance.TrackManager.ManagedTracks = new Dictionary<long, AssemblyCSharp.TrackManagedObject>();
+		Terrascope.Instance.TrackManager.ManagedTracks.Add(track.Id, new AssemblyCSharp.TrackManagedObject(track, null, 1f));
+		return SnakeTracker.Instance;
+	}
+
+	[Fact]
+	public void SnakeTrackIsSavedUnderTheAreaAndPlaysWithTheRecorderPausingAtItsCheckpoint()
+	{
+		using (var world = new TestWorld())
+		{
+			var assets = FreshAssetManager("Testland", "TestValley");
+			Recorder recorder;
+			var snake = BuildSceneWithTrack(out recorder);
+			snake.ToggleContainer();
+			Assert.Equal(new List<string> { "Run" }, snake.SnakeTrackList.items);
+			snake.SnakeTrackList.value = "Run";
+			snake.TimestampLabel.text = "1";
+			snake.DurationLabel.text = "2";
+			snake.OnNewButtonClick();
+			snake.ToggleContainer();
+			Assert.True(File.Exists(Path.Combine(assets.GetSelectedAreaRootPath(), "SnakeTracks", "Run.json")));
+
+			// The next session reads the checkpoint back and plays the track with the recorder's clock.
+			Engine.Reset();
+			snake = BuildSceneWithTrack(out recorder);
+			snake.ToggleContainer();
+			snake.SnakeTrackList.value = "Run";
+			Assert.Single(snake.SnakeCheckpointList.items);
+			Click(recorder.PlayButton);
+			var marker = GameObject.Find("TrackPoint(Clone)").transform;
+			Engine.Run(0.5f, 0.1f);
+			Assert.InRange(marker.position.x, 0.35f, 0.65f);
+			// Held at the checkpoint during its pause, then on again.
+			Engine.Run(1.5f, 0.1f);
+			Assert.Equal(1f, marker.position.x, 1);
+			Engine.Run(2f, 0.1f);
+			Assert.InRange(marker.position.x, 1.85f, 2.15f);
+		}
+	}
+
 	/// <summary>Three checkpoints 100 m apart along x, 2 s each.</summary>
 	static Record Line()
 	{
