@@ -188,6 +188,7 @@ public class AreaTestsTests
 	public void AreaDownloaderDownloadsTheParseAreasFromTheBucketAndWritesItsResults()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		{
 			string bucketRoot = Path.Combine(world.Folder, "bucket");
 			PublishArea(bucketRoot, "Testland", "TestValley");
@@ -207,6 +208,7 @@ public class AreaTestsTests
 	public void AnAreaMissingFromTheBucketFailsAndIsIgnoredUntilItFirstSucceeds()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		{
 			string html = RunDownloadTests(world, Path.Combine(world.Folder, "bucket"));
 
@@ -221,6 +223,7 @@ public class AreaTestsTests
 	public void AreaRunnerOnlyDownloadsBenNevisWhenNotStreaming()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		{
 			string bucketRoot = Path.Combine(world.Folder, "bucket");
 			PublishArea(bucketRoot, "Testland", "BenNevis");

@@ -111,6 +111,7 @@ public class DataDownloadIntegrationTests
 	public void FlushDownloadCaseRefillsTheBucketAndPassesWhenEveryFetchWritesTheWholeZipmeta()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		using (var moto = new Moto())
 		{
 			moto.CreateBucket("maps");

@@ -25,6 +25,24 @@ public class GPSHarnessTests
 		return db;
 	}
 
+	/// <summary>The device's location service back at its defaults now and on dispose (the engine's reset leaves it as it was).</summary>
+	sealed class FreshLocation : IDisposable
+	{
+		public FreshLocation() { Dispose(); }
+
+		public void Dispose()
+		{
+			Input.location.Stop();
+			Input.location.ClearQueue();
+			Input.location.isEnabledByUser = true;
+			Input.location.available = true;
+			Input.location.InitializingFrames = 1;
+			Input.location.lastData = default(LocationInfo);
+			UserSettings.GPSEnabled = false;
+			GPSDevice.gpsError = string.Empty;
+		}
+	}
+
 	static GPSTrack Track(string name, DateTime start, int points)
 	{
 		var t = new GPSTrack { Name = name, AreaId = "valley", StartTime = start, EndTime = start.AddHours(1) };
@@ -103,6 +121,7 @@ public class GPSHarnessTests
 	public void GPSRecordsNothingWhenTheLocationServiceIsOffOrNeverStarts()
 	{
 		using (var world = new TestWorld())
+		using (new FreshLocation())
 		{
 			Input.location.isEnabledByUser = false;
 			GPS gps;
@@ -122,6 +141,94 @@ public class GPSHarnessTests
 			gps.AddPoint();
 			gps.StopRecording();
 			Assert.Empty(db.GetAllTracks());
+		}
+	}
+
+	/// <summary>The map's Terrascope with its GPSDevice (its own start needs a loaded map, so it stays off) and the test-mode button.</summary>
+	static GPSTestModeButton BuildTestModeButton(bool production, out GPSDevice device)
+	{
+		RecorderTests.AppInfo(ApplicationType.Ski, i => i.production = production);
+		GPSTestModeButton button = null;
+		GPSDevice d = null;
+		Engine.Build(() =>
+		{
+			var go = new GameObject("Terrascope");
+			d = go.AddComponent<GPSDevice>();
+			go.AddComponent<Terrascope>().enabled = false;
+			var b = new GameObject("GPSTestModeButton");
+			b.AddComponent<UIButton>();
+			button = b.AddComponent<GPSTestModeButton>();
+		});
+		Engine.Tick(0.1f);
+		device = d;
+		return button;
+	}
+
+	[Fact]
+	public void TestModeButtonStartsAndStopsTheGPSAndRemembersTheMode()
+	{
+		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
+		using (new FreshLocation())
+		{
+			GPSDevice device;
+			var button = BuildTestModeButton(false, out device);
+			Assert.False(Terrascope.Instance.TestMode);
+
+			button.gameObject.SendMessage("OnClick");
+			Engine.Run(1f, 0.1f);
+			Assert.True(Terrascope.Instance.TestMode);
+			Assert.True(UserSettings.TestModeEnabled);
+			Assert.Equal(LocationServiceStatus.Running, Input.location.status);
+			Assert.True(UserSettings.GPSEnabled);
+			Assert.Equal(Color.red, button.GetComponent<UIButton>().defaultColor);
+
+			button.gameObject.SendMessage("OnClick");
+			Assert.False(UserSettings.TestModeEnabled);
+			Assert.Equal(LocationServiceStatus.Stopped, Input.location.status);
+			Assert.False(UserSettings.GPSEnabled);
+			Assert.True(UserSettings.GPSBroadcastingOff);
+			Assert.False(UserSettings.LocationBroadcastingEnabled);
+		}
+	}
+
+	[Fact]
+	public void TestModeButtonIsRemovedInProduction()
+	{
+		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
+		{
+			GPSDevice device;
+			var button = BuildTestModeButton(true, out device);
+			Assert.True(button == null);
+		}
+	}
+
+	[Fact]
+	public void GPSDeviceReportsAServiceThatFailsOrNeverStartsAndLeavesTheGPSOff()
+	{
+		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
+		using (new FreshLocation())
+		{
+			GPSDevice device;
+			BuildTestModeButton(false, out device);
+			Input.location.available = false;
+			device.StartReceiving();
+			Engine.Run(1f, 0.1f);
+			Assert.False(UserSettings.GPSEnabled);
+			Assert.False(device.enablingGPS);
+			Assert.NotEmpty(GPSDevice.gpsError);
+
+			Input.location.available = true;
+			Input.location.InitializingFrames = 100000;
+			device.InitialiseTimeOut = 2;
+			GPSDevice.gpsError = string.Empty;
+			device.StartReceiving();
+			Engine.Run(3f, 0.1f);
+			Assert.False(UserSettings.GPSEnabled);
+			Assert.False(device.enablingGPS);
+			Assert.NotEmpty(GPSDevice.gpsError);
 		}
 	}
 }

@@ -8,6 +8,20 @@ using Xunit;
 /// <summary>The camera recorder and the snake track: records and tracks saved as JSON under the area's folder and played back.</summary>
 public class RecorderTests
 {
+	/// <summary>
+	/// Undoes what AppInfo and FreshAssetManager leave in statics that outlive the engine's reset: the registered
+	/// ApplicationInfo and its cached component, the AssetManager and FPManager singletons.
+	/// </summary>
+	internal sealed class AppState : IDisposable
+	{
+		public void Dispose()
+		{
+			Engine.ClearRegistry();
+			foreach (var f in new[] { (typeof(CurrentApplicationInfo), "s_currentAppInfo"), (typeof(AssetManager), "instance"), (typeof(FPManager), "_instance") })
+				f.Item1.GetField(f.Item2, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		}
+	}
+
 	/// <summary>The ApplicationInfo prefab the code loads by name, for the given app type (its cached component outlives the engine's reset).</summary>
 	internal static CurrentApplicationInfo AppInfo(AssemblyCSharp.ApplicationType type, Action<CurrentApplicationInfo> set = null)
 	{
@@ -87,6 +101,7 @@ public class RecorderTests
 	public void RecordIsSavedUnderTheAreaAndPlaysBackThroughItsCheckpoints()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager("Testland", "TestValley");
 			Transform rig;
@@ -132,6 +147,7 @@ public class RecorderTests
 	public void RecorderSkipsAFileThatDoesNotParseAndLoadsTheOthers()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager("Testland", "TestValley");
 			string folder = Path.Combine(assets.GetSelectedAreaRootPath(), "Records");
@@ -183,6 +199,7 @@ public class RecorderTests
 	public void SnakeTrackIsSavedUnderTheAreaAndPlaysWithTheRecorderPausingAtItsCheckpoint()
 	{
 		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager("Testland", "TestValley");
 			Recorder recorder;
