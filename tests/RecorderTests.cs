@@ -231,6 +231,47 @@ public class RecorderTests
 		}
 	}
 
+	[Fact]
+	public void RecorderSettingsApplyOnCloseAndKeepWhatDoesNotParse()
+	{
+		using (var world = new TestWorld())
+		{
+			RecorderSettings settings = null;
+			Engine.Build(() =>
+			{
+				settings = new GameObject("RecorderSettings").AddComponent<RecorderSettings>();
+				settings.dialog = new GameObject("Dialog");
+				settings.speedInput = new GameObject("Speed").AddComponent<UIInput>();
+				settings.frameRateInput = new GameObject("FrameRate").AddComponent<UIInput>();
+			});
+			try
+			{
+				Assert.False(settings.dialog.activeSelf);
+				settings.ToggleDialog();
+				settings.speedInput.value = "2";
+				settings.frameRateInput.value = "30";
+				Assert.Equal(1f, Time.timeScale);
+				settings.ToggleDialog();
+				Assert.False(settings.dialog.activeSelf);
+				Assert.Equal(2f, Time.timeScale);
+				Assert.Equal(30, Application.targetFrameRate);
+				Assert.Equal(0, QualitySettings.vSyncCount);
+
+				settings.ToggleDialog();
+				settings.speedInput.value = "fast";
+				settings.frameRateInput.value = "0";
+				settings.ToggleDialog();
+				Assert.Equal(2f, Time.timeScale);
+				Assert.Equal(1, QualitySettings.vSyncCount);
+			}
+			finally
+			{
+				Application.targetFrameRate = -1;
+				QualitySettings.vSyncCount = 1;
+			}
+		}
+	}
+
 	/// <summary>Three checkpoints 100 m apart along x, 2 s each.</summary>
 	static Record Line()
 	{
