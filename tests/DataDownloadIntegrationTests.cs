@@ -71,8 +71,9 @@ public class DataDownloadIntegrationTests
 	}
 
 	/// <summary>
-	/// The case data as the test folder holds it: the area's main image and image list, and a heightmap zip of a couple
-	/// of tiles (written by HeightmapData) with its zipmeta (RemoteFile.MetaData, as the downloader reads it).
+	/// The case data as the test folder holds it: the area's main image and image list, and a heightmap zip of a few
+	/// tiles (written by HeightmapData) with its zipmeta (RemoteFile.MetaData, as the downloader reads it). The case
+	/// expects a 391-byte zipmeta: that is the writer's output for a zip and content of six-digit sizes each.
 	/// </summary>
 	static void WriteCaseData(string dir)
 	{
@@ -83,7 +84,7 @@ public class DataDownloadIntegrationTests
 		string zips = Directory.CreateDirectory(Path.Combine(dir, "Zips")).FullName;
 		string tiles = Directory.CreateDirectory(Path.Combine(dir, "Source", "Heightmaps")).FullName;
 		var random = new System.Random(7);
-		foreach (string tile in new[] { "A1", "A2", "B1", "B2", "C1" })
+		foreach (string tile in new[] { "A1", "A2", "B1", "B2", "C1", "C2" })
 		{
 			var hd = new HeightmapData(77);
 			hd.SetBounds(new Bounds(new Vector3(500, 1000, 500), new Vector3(1000, 2000, 1000)));
