@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using AssemblyCSharp;
 using ICSharpCode.SharpZipLib.Zip;
@@ -13,53 +10,6 @@ using Xunit;
 /// <summary>The area tests: AreaDownloader takes the areas from Parse, downloads each from the local bucket and writes its results file.</summary>
 public class AreaTestsTests
 {
-	/// <summary>A bucket served from a folder on 127.0.0.1, by path (signed URLs' query strings are ignored); a missing file is a 404.</summary>
-	sealed class LocalBucket : IDisposable
-	{
-		readonly HttpListener listener = new HttpListener();
-		readonly string root;
-		public readonly string Url;
-
-		public LocalBucket(string root)
-		{
-			this.root = root;
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			listener.Prefixes.Add(Url + "/");
-			listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
-		}
-
-		void Serve()
-		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext c;
-				try { c = listener.GetContext(); } catch (Exception) { return; }
-				string path = Path.Combine(root, Uri.UnescapeDataString(c.Request.Url.AbsolutePath).TrimStart('/'));
-				c.Response.SendChunked = false;
-				if (File.Exists(path))
-				{
-					byte[] bytes = File.ReadAllBytes(path);
-					c.Response.ContentLength64 = bytes.Length;
-					if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				}
-				else c.Response.StatusCode = 404;
-				c.Response.Close();
-			}
-		}
-
-		public void Dispose() { listener.Stop(); listener.Close(); }
-	}
-
-	static void ClearStatic(Type type, string field)
-	{
-		type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-	}
-
 	/// <summary>
 	/// The area in the bucket as the data pipeline leaves it: the main image and image list, and the winter zips with
 	/// their zipmeta; heightmap tiles written by HeightmapData, the other zips a small placeholder
@@ -136,11 +86,9 @@ public class AreaTestsTests
 			try
 			{
 				string amazon = "<AmazonSettings><AccessKey>local</AccessKey><SecretKey>local</SecretKey><Region>EUWest1</Region>"
-					+ "<Bucket>maps</Bucket><ServiceURL>" + bucket.Url + "</ServiceURL></AmazonSettings>";
-				RecorderTests.AppInfo(ApplicationType.AreaLoadTests, i => i.amazonSettings = new TextAsset(amazon));
-				ClearStatic(typeof(FPManager), "_instance");
-				ClearStatic(typeof(AssetManager), "instance");
-				AssetManager.Init(false);
+					+ "<Bucket>maps</Bucket><ServiceURL>" + bucket.URL + "</ServiceURL></AmazonSettings>";
+				Variants.RegisterApplicationInfo(ApplicationType.AreaLoadTests, i => i.amazonSettings = new TextAsset(amazon));
+				Variants.ResetAssetManager(world);
 
 				var activity = new ParseObject("Activity") { ObjectId = "DvYaue9yTC" };
 				foreach (string name in areaNames)

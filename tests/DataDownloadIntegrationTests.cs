@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using AssemblyCSharp;
 using ICSharpCode.SharpZipLib.Zip;
@@ -123,11 +122,11 @@ public class DataDownloadIntegrationTests
 			File.WriteAllText(Path.Combine(credentials, "AmazonDev.xml"), "<AmazonSettings><AccessKey>local</AccessKey><SecretKey>local</SecretKey>"
 				+ "<Region>EUWest1</Region><Bucket>maps</Bucket><ServiceURL>" + moto.Url + "</ServiceURL></AmazonSettings>");
 			WriteCaseData(Path.Combine(world.Folder, "Tests", "IntegrationTests", "DataDownload"));
-			Application.persistentDataPath = Path.Combine(world.Folder, "Persistent");
+			AssetManager.OverridePersistenDataPath(Path.Combine(world.Folder, "Persistent"));
 			Directory.SetCurrentDirectory(project);
 			try
 			{
-				RecorderTests.AppInfo(ApplicationType.Ski);
+				Variants.RegisterApplicationInfo(ApplicationType.Ski);
 				IntegrationTest.Results.Clear();
 				GameObject testObject = null;
 				Engine.Build(() =>

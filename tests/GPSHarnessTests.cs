@@ -147,7 +147,7 @@ public class GPSHarnessTests
 	/// <summary>The map's Terrascope with its GPSDevice (its own start needs a loaded map, so it stays off) and the test-mode button.</summary>
 	static GPSTestModeButton BuildTestModeButton(bool production, out GPSDevice device)
 	{
-		RecorderTests.AppInfo(ApplicationType.Ski, i => i.production = production);
+		Variants.RegisterApplicationInfo(ApplicationType.Ski, i => i.production = production);
 		GPSTestModeButton button = null;
 		GPSDevice d = null;
 		Engine.Build(() =>

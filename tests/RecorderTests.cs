@@ -9,42 +9,22 @@ using Xunit;
 public class RecorderTests
 {
 	/// <summary>
-	/// Undoes what AppInfo and FreshAssetManager leave in statics that outlive the engine's reset: the registered
-	/// ApplicationInfo and its cached component, the AssetManager and FPManager singletons.
+	/// The ApplicationInfo prefab registered for a test is still registered for the next one: forget it (and the
+	/// rest of the registry) when the test is done.
 	/// </summary>
 	internal sealed class AppState : IDisposable
 	{
 		public void Dispose()
 		{
 			Engine.ClearRegistry();
-			foreach (var f in new[] { (typeof(CurrentApplicationInfo), "s_currentAppInfo"), (typeof(AssetManager), "instance"), (typeof(FPManager), "_instance") })
-				f.Item1.GetField(f.Item2, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		}
 	}
 
-	/// <summary>The ApplicationInfo prefab the code loads by name, for the given app type (its cached component outlives the engine's reset).</summary>
-	internal static CurrentApplicationInfo AppInfo(AssemblyCSharp.ApplicationType type, Action<CurrentApplicationInfo> set = null)
+	/// <summary>The shared AssetManager on the test's folder with an area selected, in a Ski app.</summary>
+	internal static AssetManager FreshAssetManager(TestWorld world, string country, string area)
 	{
-		typeof(CurrentApplicationInfo).GetField("s_currentAppInfo", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		Engine.RegisterPrefab(CurrentApplicationInfo.kName, () =>
-		{
-			var go = new GameObject(CurrentApplicationInfo.kName);
-			var info = go.AddComponent<CurrentApplicationInfo>();
-			info.applicationType = type;
-			info.applicationVersion2Part = "1.2";
-			info.applicationVersion3Part = "1.2.0";
-			if (set != null) set(info);
-			return go;
-		});
-		return CurrentApplicationInfo.GetGO();
-	}
-
-	/// <summary>A fresh AssetManager on the test's folder with an area selected (its singleton outlives the engine's reset).</summary>
-	internal static AssetManager FreshAssetManager(string country, string area)
-	{
-		AppInfo(AssemblyCSharp.ApplicationType.Ski);
-		typeof(AssetManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		AssetManager.Init(false);
+		Variants.RegisterApplicationInfo(AssemblyCSharp.ApplicationType.Ski);
+		Variants.ResetAssetManager(world);
 		AssetManager.Instance.SetArea(country, area);
 		return AssetManager.Instance;
 	}
@@ -103,7 +83,7 @@ public class RecorderTests
 		using (var world = new TestWorld())
 		using (new RecorderTests.AppState())
 		{
-			var assets = FreshAssetManager("Testland", "TestValley");
+			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			Transform rig;
 			var recorder = BuildScene(out rig);
 
@@ -149,7 +129,7 @@ public class RecorderTests
 		using (var world = new TestWorld())
 		using (new RecorderTests.AppState())
 		{
-			var assets = FreshAssetManager("Testland", "TestValley");
+			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			string folder = Path.Combine(assets.GetSelectedAreaRootPath(), "Records");
 			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, "Broken.json"), "{ \"name\": \"Broken\", \"checkpoints\": [ { \"duration\": ");
@@ -201,7 +181,7 @@ public class RecorderTests
 		using (var world = new TestWorld())
 		using (new RecorderTests.AppState())
 		{
-			var assets = FreshAssetManager("Testland", "TestValley");
+			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			Recorder recorder;
 			var snake = BuildSceneWithTrack(out recorder);
 			snake.ToggleContainer();
