@@ -79,6 +79,76 @@ public class GPSHarnessTests
 	}
 
 	[Fact]
+	public void GPSRecordsFixesOnTheMapAndStoresTheTrackWhenStopped()
+	{
+		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
+		using (new FreshLocation())
+		{
+			GPS gps = null;
+			GPSDatabase db = null;
+			MapScene.Load(world, () =>
+			{
+				var go = new GameObject("GPS");
+				db = go.AddComponent<GPSDatabase>();
+				gps = go.AddComponent<GPS>();
+				gps.dbGPS = db;
+			});
+			var origin = Terrascope.Instance.TerrainManager.MapMetaData;
+			float lat = (float)origin.ProjectionOriginLatitude, lon = (float)origin.ProjectionOriginLongitude;
+			Input.location.SetFix(new LocationInfo(lat, lon, 1500, 5, 3, 86400));
+			Engine.Run(1f, 0.1f);
+			gps.AddPoint();
+			Input.location.SetFix(new LocationInfo(lat + 0.001f, lon, 1510, 5, 3, 86460));
+			gps.AddPoint();
+			gps.StopRecording();
+
+			var track = Assert.Single(db.GetAllTracks());
+			Assert.Equal(gps.user, track.Name);
+			Assert.Equal(2, track.WorldPoints.Count);
+			Assert.Equal(new DateTime(1970, 1, 2, 0, 1, 0), track.WorldPoints[1].time);
+			// 0.001 degrees of latitude is about 111 m north on the map, on the terrain.
+			Vector3 a = track.UnityPoints[0].point, b = track.UnityPoints[1].point;
+			Assert.InRange(Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z)), 105f, 117f);
+			Assert.Equal(TerrainFacade.Instance.GetAltitude(b.x, b.z), b.y, 1);
+			Assert.Equal(LocationServiceStatus.Stopped, Input.location.status);
+		}
+	}
+
+	[Fact]
+	public void TestControllerStoresATrackDrawnWithTheMouseOnTheTerrain()
+	{
+		using (var world = new TestWorld())
+		using (new RecorderTests.AppState())
+		{
+			GPSDatabase db = null;
+			MapScene.Load(world, () =>
+			{
+				var go = new GameObject("TestController");
+				db = go.AddComponent<GPSDatabase>();
+				go.AddComponent<TestController>();
+			});
+			Engine.Tick(0.1f);
+			var centre = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+			Input.SetMousePosition(centre);
+			Input.SetMouseButton(0, true);
+			for (int i = 0; i < 4; i++)
+			{
+				Engine.Tick(0.1f);
+				Input.SetMousePosition(centre + new Vector3(20 * i, 10 * i, 0));
+			}
+			Input.SetMouseButton(0, false);
+			Engine.Tick(0.1f);
+
+			var track = Assert.Single(db.GetAllTracks());
+			Assert.Equal(3, track.UnityPoints.Count);
+			Assert.Equal(track.UnityPoints.Count, track.WorldPoints.Count);
+			Vector3 p = track.UnityPoints[2].point;
+			Assert.Equal(TerrainFacade.Instance.GetAltitude(p.x, p.z), p.y, 0);
+		}
+	}
+
+	[Fact]
 	public void QueriesFindTracksByQuotedNameAndWhollyInsideADateRange()
 	{
 		using (var world = new TestWorld())
