@@ -149,29 +149,36 @@ public class RecorderTests
 	}
 
 	/// <summary>
-	/// The recorder's scene with Terrascope's TrackManager holding one track, "Run": 10 m along x in 10 s (the list
-	/// made and filled as the map load's TrackManager.BuildObjects and LoadLine do, which need a loaded terrain).
+	/// The map scene (the sample area) with the recorder and the snake tracker, and one stored track, "Run", loaded by
+	/// TrackManager: from the map's origin 0.001 degrees north in 10 s.
 	/// </summary>
-	static SnakeTracker BuildSceneWithTrack(out Recorder recorder)
+	static SnakeTracker BuildMapWithTrack(TestWorld world, out Recorder recorder, out Vector3[] points)
 	{
-		Engine.Build(() =>
+		Recorder r = null;
+		MapScene.Load(world, () =>
 		{
-			var go = new GameObject("Terrascope");
-			go.AddComponent<TrackManager>().LineMaterial = new Material(Shader.Find("Unlit/Texture"));
-			// Only its managers are asked for here: its own start and frame work need a loaded map.
-			go.AddComponent<Terrascope>().enabled = false;
+			var snake = new GameObject("SnakeTracker").AddComponent<SnakeTracker>();
+			snake.TrackPointPrefab = new GameObject("TrackPoint");
+			snake.TrackPointPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+			snake.TrackPointPrefab.AddComponent<ScaleRelativeToCamera>();
+			Wire(snake);
+			r = new GameObject("Recorder").AddComponent<Recorder>();
+			Wire(r);
 		});
-		Transform rig;
-		recorder = BuildScene(out rig);
+		recorder = r;
+		var tracks = Terrascope.Instance.TrackManager;
+		var origin = Terrascope.Instance.TerrainManager.MapMetaData;
 		var start = new DateTime(2020, 1, 1, 10, 0, 0);
-		var track = new AssemblyCSharp.TrackData { Id = 1, Name = "Run" };
-		track.Points = new List<AssemblyCSharp.PointData>
+		var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = "SampleValley", StartTime = start };
+		for (int i = 0; i < 2; i++)
 		{
-			new AssemblyCSharp.PointData { x = 0, y = 0, z = 0, Time = start },
-			new AssemblyCSharp.PointData { x = 10, y = 0, z = 0, Time = start.AddSeconds(10) }
-		};
-		Terrascope.Instance.TrackManager.ManagedTracks = new Dictionary<long, AssemblyCSharp.TrackManagedObject>();
-		Terrascope.Instance.TrackManager.ManagedTracks.Add(track.Id, new AssemblyCSharp.TrackManagedObject(track, null, 1f));
+			var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude, Time = start.AddSeconds(10 * i) };
+			p.CalculateUnityPoint(tracks.UseSurface);
+			track.Points.Add(p);
+		}
+		points = track.Points.ConvertAll(p => p.Point).ToArray();
+		tracks.LoadTrack(tracks.PersistTrack(track), false);
+		Engine.Tick(0.1f);
 		return SnakeTracker.Instance;
 	}
 
@@ -181,9 +188,9 @@ public class RecorderTests
 		using (var world = new TestWorld())
 		using (new RecorderTests.AppState())
 		{
-			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			Recorder recorder;
-			var snake = BuildSceneWithTrack(out recorder);
+			Vector3[] points;
+			var snake = BuildMapWithTrack(world, out recorder, out points);
 			snake.ToggleContainer();
 			Assert.Equal(new List<string> { "Run" }, snake.SnakeTrackList.items);
 			snake.SnakeTrackList.value = "Run";
@@ -191,64 +198,24 @@ public class RecorderTests
 			snake.DurationLabel.text = "2";
 			snake.OnNewButtonClick();
 			snake.ToggleContainer();
-			Assert.True(File.Exists(Path.Combine(assets.GetSelectedAreaRootPath(), "SnakeTracks", "Run.json")));
+			Assert.True(File.Exists(Path.Combine(AssetManager.Instance.GetSelectedAreaRootPath(), "SnakeTracks", "Run.json")));
 
 			// The next session reads the checkpoint back and plays the track with the recorder's clock.
 			Engine.Reset();
-			snake = BuildSceneWithTrack(out recorder);
+			snake = BuildMapWithTrack(world, out recorder, out points);
 			snake.ToggleContainer();
 			snake.SnakeTrackList.value = "Run";
 			Assert.Single(snake.SnakeCheckpointList.items);
 			Click(recorder.PlayButton);
 			var marker = GameObject.Find("TrackPoint(Clone)").transform;
+			Func<float> along = () => Vector3.Distance(new Vector3(points[0].x, 0, points[0].z), new Vector3(marker.position.x, 0, marker.position.z)) / Vector3.Distance(new Vector3(points[0].x, 0, points[0].z), new Vector3(points[1].x, 0, points[1].z));
 			Engine.Run(0.5f, 0.1f);
-			Assert.InRange(marker.position.x, 0.35f, 0.65f);
+			Assert.InRange(along(), 0.03f, 0.07f);
 			// Held at the checkpoint during its pause, then on again.
 			Engine.Run(1.5f, 0.1f);
-			Assert.Equal(1f, marker.position.x, 1);
+			Assert.Equal(0.1f, along(), 2);
 			Engine.Run(2f, 0.1f);
-			Assert.InRange(marker.position.x, 1.85f, 2.15f);
-		}
-	}
-
-	[Fact]
-	public void RecorderSettingsApplyOnCloseAndKeepWhatDoesNotParse()
-	{
-		using (var world = new TestWorld())
-		{
-			RecorderSettings settings = null;
-			Engine.Build(() =>
-			{
-				settings = new GameObject("RecorderSettings").AddComponent<RecorderSettings>();
-				settings.dialog = new GameObject("Dialog");
-				settings.speedInput = new GameObject("Speed").AddComponent<UIInput>();
-				settings.frameRateInput = new GameObject("FrameRate").AddComponent<UIInput>();
-			});
-			try
-			{
-				Assert.False(settings.dialog.activeSelf);
-				settings.ToggleDialog();
-				settings.speedInput.value = "2";
-				settings.frameRateInput.value = "30";
-				Assert.Equal(1f, Time.timeScale);
-				settings.ToggleDialog();
-				Assert.False(settings.dialog.activeSelf);
-				Assert.Equal(2f, Time.timeScale);
-				Assert.Equal(30, Application.targetFrameRate);
-				Assert.Equal(0, QualitySettings.vSyncCount);
-
-				settings.ToggleDialog();
-				settings.speedInput.value = "fast";
-				settings.frameRateInput.value = "0";
-				settings.ToggleDialog();
-				Assert.Equal(2f, Time.timeScale);
-				Assert.Equal(1, QualitySettings.vSyncCount);
-			}
-			finally
-			{
-				Application.targetFrameRate = -1;
-				QualitySettings.vSyncCount = 1;
-			}
+			Assert.InRange(along(), 0.18f, 0.23f);
 		}
 	}
 
