@@ -45,6 +45,8 @@ namespace Host
 			info.defaultLanguage = "English";
 			info.applicationName = options.AppType.ToString();
 			info.bundleId = "host." + options.AppType.ToString().ToLowerInvariant();
+			// Adjust's events are the Ski app's only (FPUserManager, FPPurchaseManager have none for the others).
+			info.usesAdjust = options.AppType == ApplicationType.Ski;
 
 			info.amazonSettings = Settings(CurrentApplicationInfo.GetAmazonSettingsFilename(info.production));
 			// The bucket's address is where the host serves it (another port when the settings' one is taken).

@@ -79,6 +79,7 @@ namespace Host
 			Make.Go("Person Labels").AddComponent<UIPanel>();
 			Make.Go("Map Labels").AddComponent<UIPanel>();
 
+			SceneVariants.Map(options);
 			foreach (var root in new[] { rig, terrain, go, defaultLight.gameObject, fillLight.gameObject, viewLight.gameObject, outerLight.gameObject })
 				Serialized.Fill(root);
 		}
@@ -105,6 +106,7 @@ namespace Host
 			Make.Label(ui, "TextLabelAltGPS").gameObject.AddComponent<PositionLabelUpdater>();
 			var controller = ui.AddComponent<FMMapUIController>();
 			Make.Wire(controller, 1);
+			SceneVariants.MapUI(options, ui, controller);
 			Serialized.Fill(sceneRoot);
 		}
 	}

@@ -1,0 +1,219 @@
+// The app variants as the host starts them: TordeLor, Torlelin and PrisaZo from their first page, TordeLor's deep links, the VELLENO viewer.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+public class AppVariantTests
+{
+	/// <summary>
+	/// The host started for one app type over a copy of data/ whose Amazon settings point at a local bucket
+	/// holding the sample area (under the given country/area too, for the single-area apps); the host's user
+	/// acts after every frame.
+	/// </summary>
+	sealed class HostRun : System.IDisposable
+	{
+		public readonly TestWorld World = new TestWorld();
+		public readonly LocalBucket Bucket;
+		public readonly Host.Options Options;
+		readonly Host.User user;
+
+		public HostRun(ApplicationType app, string areaPath = null, System.Action<Host.Options> set = null)
+		{
+			string data = Path.Combine(World.Folder, "data");
+			Copy(Path.Combine(MapScene.DataFolder, "Resources"), Path.Combine(data, "Resources"));
+			Copy(Path.Combine(MapScene.DataFolder, "parse"), Path.Combine(data, "parse"));
+			// The bucket keeps each app's areas under the app's name.
+			Bucket = new LocalBucket(Path.Combine(World.Folder, "bucket"));
+			Copy(Path.Combine(MapScene.DataFolder, "bucket"), Bucket.Root, "Data/Ski/", "Data/" + app + "/", "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
+			string amazon = Path.Combine(data, "Resources", "AmazonDev.xml");
+			File.WriteAllText(amazon, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(amazon), "<ServiceURL>.*</ServiceURL>", "<ServiceURL>" + Bucket.URL + "</ServiceURL>"));
+			Options = new Host.Options { AppType = app, DataFolder = data, WorkFolder = Path.Combine(World.Folder, "work") };
+			if (set != null) set(Options);
+			user = new Host.User(Options);
+			// The Resources stand-in keeps the settings TextAssets it read by name: this run reads its own.
+			Resources.UnloadUnusedAssets();
+			Host.Program.Start(Options);
+			// The shared AssetManager outlives a test: it follows this run's persistent data (UIMainController makes it if none is there).
+			if (AssetManager.HasInstance()) AssetManager.OverridePersistenDataPath(Application.persistentDataPath);
+		}
+
+		/// <summary>Frames of 0.1 s (the user acting after each) until cond holds; false after a minute of real time.</summary>
+		public bool RunUntil(System.Func<bool> cond)
+		{
+			return StartupScene.RunUntil(() => { user.Act(); return cond(); });
+		}
+
+		public static T Shown<T>() where T : MenuControllerBase
+		{
+			return Object.FindObjectsOfType<T>().FirstOrDefault(p => p.MainMenuPanelGO.activeInHierarchy);
+		}
+
+		/// <summary>Copies a folder; replace holds pairs of path parts and what they become.</summary>
+		static void Copy(string from, string to, params string[] replace)
+		{
+			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				string relative = Path.GetRelativePath(from, file);
+				for (int i = 0; i < replace.Length; i += 2) relative = relative.Replace(replace[i], replace[i + 1]);
+				string target = Path.Combine(to, relative);
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target, true);
+			}
+		}
+
+		public void Dispose()
+		{
+			Engine.Reset();
+			Bucket.Dispose();
+			World.Dispose();
+		}
+	}
+
+	static void Click(MenuControllerBase page, string button)
+	{
+		page.MainMenuPanelGO.transform.Find(button).gameObject.SendMessage("OnClick");
+	}
+
+	/// <summary>
+	/// TordeLor has no sign-in: it opens on the download page of its one area; "download now" fetches the area
+	/// from the bucket, marks the download complete and opens the map of that area.
+	/// </summary>
+	[Fact]
+	public void TordeLorOpensOnItsDownloadPageAndDownloadNowOpensTheMap()
+	{
+		using (var run = new HostRun(ApplicationType.TordeLor, "France/Pellatia"))
+		{
+			Assert.True(run.RunUntil(() => HostRun.Shown<SingleAreaDownloadPage>() != null));
+			Assert.Null(HostRun.Shown<MenuControllerStartupUserSignIn>());
+			Assert.False(SingleAreaDownloadProgressPage.HasFullDownload());
+
+			Click(HostRun.Shown<SingleAreaDownloadPage>(), "ButtonDownloadNow");
+			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.Scenes.Map));
+			Assert.True(SingleAreaDownloadProgressPage.HasFullDownload());
+			Assert.False(SingleAreaDownloadProgressPage.ShowDownloadScreen());
+			Assert.Equal("Pellatia", UIMainController.instance.chosenArea.Name);
+			Assert.True(Directory.Exists(Path.Combine(Application.persistentDataPath, AssetManager.Instance.GetSelectedAreaPersistentPath(), "Heightmaps")));
+		}
+	}
+
+	/// <summary>
+	/// Torlelin signs in, then shows its area's download page: a first download (no "later"), and the size to
+	/// fetch once the update check running behind the page has found it in the bucket.
+	/// </summary>
+	[Fact]
+	public void TorlelinShowsTheDownloadSizeTheUpdateCheckFound()
+	{
+		using (var run = new HostRun(ApplicationType.Torlelin, "USA/TorlelinClub", o => o.SignIn = "member@example.invalid:pw1234"))
+		{
+			Assert.True(run.RunUntil(() => HostRun.Shown<TorlelinDownloadPage>() != null));
+			var page = HostRun.Shown<TorlelinDownloadPage>();
+			Assert.Equal(TorlelinLocalizationUtils.ReadyToDownload, page.labelDownloadTypeText.text);
+			Assert.False(page.downloadLaterButton.activeSelf);
+
+			Assert.True(run.RunUntil(() => page.labelDownloadSizeWarning.gameObject.activeSelf));
+			long zips = Directory.GetFiles(run.Bucket.Root, "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			Assert.Equal(LocalizationUtils.DownloadSizeWarning(zips), page.labelDownloadSizeWarning.text);
+		}
+	}
+
+	/// <summary>
+	/// PrisaZo lets every user download its maps (CanDownloadMaps): an area picked without premium downloads and
+	/// opens, where the Ski app asks for an upgrade (StartupTests).
+	/// </summary>
+	[Fact]
+	public void PrisaZoDownloadsAPickedAreaWithoutPremium()
+	{
+		using (var run = new HostRun(ApplicationType.PrisaZo, null, o => { o.SignIn = "guest@example.invalid:pw1234"; o.Area = "SmplValley"; }))
+		{
+			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.Scenes.Map));
+			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
+			Assert.Equal("SampleValley", UIMainController.instance.chosenArea.Name);
+			Assert.Equal(ModelDataManager.DownloadStatus.Complete, UIMainController.instance.chosenArea.DownloadStatus);
+		}
+	}
+
+	/// <summary>
+	/// The VELLENO viewer's controller places the camera, the pylons and the water range saved for the area;
+	/// in another app it loads nothing.
+	/// </summary>
+	[Fact]
+	public void TheVellenoViewerRestoresTheAreasSavedScene()
+	{
+		foreach (var app in new[] { ApplicationType.VELLENOViewer, ApplicationType.Ski })
+		{
+			using (var world = new TestWorld())
+			{
+				Variants.RegisterApplicationInfo(app);
+				Variants.ResetAssetManager(world);
+				AssetManager.Instance.SetArea("Sampleland", "SampleValley");
+				var saved = new SceneData { minWaterHeight = 5f, maxWaterHeight = 50f, MainCameraTransform = new TransformObject(new Vector3(10, 20, 30), Vector3.zero) };
+				saved.PylonTransforms.Add(new TransformObject(new Vector3(100, 0, 100), Vector3.zero));
+				saved.PylonTransforms.Add(new TransformObject(new Vector3(200, 0, 100), Vector3.zero));
+				string folder = AssetManager.Instance.GetSelectedAreaImagePath(AssetManager.Instance.IsLocalData());
+				Directory.CreateDirectory(folder);
+				AssetManager.SaveAsBinary(saved, folder + "/SceneData.bytes");
+
+				UIController controller = null;
+				Engine.Build(() =>
+				{
+					var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+					camera.AddComponent<Camera>();
+					controller = new GameObject("UIController").AddComponent<UIController>();
+					controller.waterObject = new GameObject("Water");
+					controller.pylonPrefab = new GameObject("Pylon");
+				});
+				Engine.Tick(0.1f);
+
+				bool viewer = app == ApplicationType.VELLENOViewer;
+				Assert.Equal(viewer ? new Vector3(10, 20, 30) : Vector3.zero, Camera.main.transform.position);
+				Assert.Equal(viewer ? 2 : 0, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("Pylon(Clone)")));
+				Assert.Equal(viewer ? 50f : 0f, controller.maxWaterHeight);
+			}
+		}
+	}
+
+	/// <summary>The SOS page shows the live GPS position, with the altitude while it is over the map's terrain.</summary>
+	[Fact]
+	public void TheSosPageShowsTheLiveGpsPosition()
+	{
+		using (var world = new TestWorld())
+		{
+			MenuControllerSOSMenu sos = null;
+			MapScene.Load(world, () =>
+			{
+				var managers = new GameObject("Managers");
+				managers.AddComponent<UIMainController>().chosenArea = new FPArea { Country = "Sampleland", Name = "SampleValley" };
+				managers.AddComponent<FPManager>();
+				Variants.SharedUI();
+				sos = Variants.Menu<MenuControllerSOSMenu>("SOS");
+				sos.gpsLocationLabel = Variants.Child<UILabel>(sos.MainMenuPanelGO, "GpsLocation");
+				sos.listItemsContainerTable = Variants.Child<UITable>(sos.MainMenuPanelGO, "Rows");
+				sos.listItemsContainerGO = sos.listItemsContainerTable.gameObject;
+				sos.outerTable = Variants.Child<UITable>(sos.MainMenuPanelGO, "Table");
+				var row = new GameObject("Row");
+				row.SetActive(false);
+				var item = row.AddComponent<ListItemControllerSOSMenu>();
+				item.labelHeader = Variants.Child<UILabel>(row, "Header");
+				item.labelDescription = Variants.Child<UILabel>(row, "Description");
+				item.labelPhoneNr = Variants.Child<UILabel>(row, "PhoneNr");
+				item.labelButton = Variants.Child<UILabel>(row, "Button");
+				item.labelButton2 = Variants.Child<UILabel>(row, "Button2");
+				item.myButton = Variants.Child<UIButton>(row, "Call");
+				item.myButton2 = Variants.Child<UIButton>(row, "Call2");
+				sos.listItemPrefab = row;
+			});
+			sos.Show();
+			Engine.Tick(0.1f);
+			Assert.Equal(LocalizationUtils.MessageNotAvailable, sos.gpsLocationLabel.text);
+
+			// A fix over the middle of the sample area (its origin is 46.5 N, 8 E; 4 km square).
+			Input.location.SetFix(46.518f, 8.026f, 1900f, 5f);
+			Assert.True(MapScene.RunUntil(() => sos.gpsLocationLabel.text.Contains("\n")));
+			var location = Terrascope.Instance.GpsDevice.Location;
+			Assert.Equal(location.DisplayLatitude + "  " + location.DisplayLongitude + "\n" + LocalizationUtils.LabelAltitudeAbbr(location.DisplayAltitude), sos.gpsLocationLabel.text);
+		}
+	}
+}
