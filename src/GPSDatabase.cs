@@ -161,7 +161,7 @@ public class GPSDatabase : MonoBehaviour {
 			kDbTableWorldPoint_Time + " DATETIME NOT NULL",
 			kDbTableWorldPoint_IsGPS + " BOOLEAN NOT NULL",
 			kDbTableWorldPoint_IsGPSAltitude + " BOOLEAN NOT NULL DEFAULT FALSE",
-			"FOREIGN KEY(" + kDbTableWorldPoint_TrackID + ") REFERENCES " + kDbTableTrack + "(" + kDbTableWorldPoint_TrackID + ")" };
+			"FOREIGN KEY(" + kDbTableWorldPoint_TrackID + ") REFERENCES " + kDbTableTrack + "(" + kDbTableTrack_Id + ")" };
 
 		string[] unityPoint = new string[]{"id INTEGER PRIMARY KEY ASC AUTOINCREMENT",
 			kDbTableUnityPoint_TrackID + " INT NOT NULL",

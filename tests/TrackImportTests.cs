@@ -1,0 +1,126 @@
+// GPS tracks on the loaded sample terrain: GPX files imported into TrackManager's store, and GPSTrack's points in GPSDatabase.
+using System;
+using System.IO;
+using System.Linq;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+/// <summary>GPXImporter into TrackManager's tracks, GPSTrack.AddPoint into GPSDatabase, over the map scene's terrain.</summary>
+public class TrackImportTests
+{
+	/// <summary>
+	/// The map scene with the managers' object and the chosen area (Sample Valley), run until its map
+	/// objects are built (the sample area's three labels are among the last).
+	/// </summary>
+	internal static void Map(TestWorld world, Action scene = null)
+	{
+		MapScene.Load(world, () =>
+		{
+			// The start-up scene's controllers, kept under the map as in the app.
+			var managers = new GameObject("Managers");
+			Variants.Child<ApplicationController>(managers, "ApplicationController");
+			managers.AddComponent<FPManager>();
+			managers.AddComponent<FPUserManager>();
+			managers.AddComponent<DisplayManager>();
+			managers.AddComponent<PlatformSettings>();
+			managers.AddComponent<UIMainController>().chosenArea = new FPArea { Id = "SmplValley", Country = "Sampleland", Name = "SampleValley" };
+			if (scene != null) scene();
+		});
+		if (!Engine.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count == 3, 1f / 30f, 600))
+			throw new Exception("the map objects were not built");
+		Engine.Run(0.5f, 1f / 30f);
+	}
+
+	// Points about 1.0 to 1.6 km into the sample area; the GPS heights are off the ground on purpose.
+	const string Gpx10 = @"<?xml version=""1.0""?>
+<gpx version=""1.0"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/0"">
+  <trk><name>Morning Run</name><trkseg>
+    <trkpt lat=""46.509"" lon=""8.013""><ele>1500</ele><time>2024-01-10T09:00:00Z</time></trkpt>
+    <trkpt lat=""46.511"" lon=""8.016""><ele>1500</ele><time>2024-01-10T09:01:00Z</time></trkpt>
+    <trkpt lat=""46.513"" lon=""8.019""><ele>1500</ele><time>2024-01-10T09:02:30Z</time></trkpt>
+  </trkseg></trk>
+</gpx>";
+
+	const string Gpx11 = @"<?xml version=""1.0""?>
+<gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1"">
+  <trk><trkseg>
+    <trkpt lat=""46.514"" lon=""8.020""><ele>0</ele><time>2024-01-10T12:00:00Z</time></trkpt>
+    <trkpt lat=""46.512"" lon=""8.015""><ele>0</ele><time>2024-01-10T12:05:00Z</time></trkpt>
+  </trkseg></trk>
+</gpx>";
+
+	static string Write(TestWorld world, string name, string text)
+	{
+		string path = Path.Combine(world.Folder, name);
+		File.WriteAllText(path, text);
+		return path;
+	}
+
+	static void AssertOnTheGround(Vector3 point)
+	{
+		Assert.Equal(TerrainFacade.Instance.GetAltitude(point.x, point.z), point.y, 0);
+	}
+
+	[Fact]
+	public void GpxFilesOfBothVersionsBecomeStoredTracksOnTheTerrain()
+	{
+		using (var world = new TestWorld())
+		{
+			Map(world);
+			TrackManager tracks = Terrascope.Instance.TrackManager;
+			GPXImporter.ImportTrack(Write(world, "run.gpx", Gpx10), null, false);
+			// A track without a name is named after its file.
+			GPXImporter.ImportTrack(Write(world, "lunch-loop.gpx", Gpx11), null, false);
+			// A track off the terrain is refused and nothing is stored.
+			string far = Write(world, "far.gpx", Gpx10.Replace("lat=\"46.5", "lat=\"47.5"));
+			Assert.Equal("Line out of bounds", Assert.ThrowsAny<Exception>(() => GPXImporter.ImportTrack(far, null, false)).Message);
+
+			// Both are in TrackManager's store for the current area, and shown as read back from it.
+			var stored = new SimpleSqlDataAccess().GetAllTracks(false);
+			Assert.Equal(new[] { "Morning Run", "lunch-loop" }, stored.Select(t => t.Name));
+			Assert.All(stored, t => Assert.Equal("SmplValley", t.AreaId));
+			TrackData run = tracks.GetTrackByName("Morning Run").Track;
+			TrackData loop = tracks.GetTrackByName("lunch-loop").Track;
+			Assert.Equal(3, run.Points.Count);
+			Assert.Equal(2, loop.Points.Count);
+			Assert.Equal(46.511f, run.Points[1].Latitude, 4);
+			Assert.Equal(TimeSpan.FromSeconds(150), run.Duration);
+			// The points lie on the loaded terrain, not at the file's heights.
+			foreach (PointData p in run.Points.Concat(loop.Points))
+				AssertOnTheGround(p.Point);
+			// Three points about 320 m apart.
+			Assert.InRange(run.Length2D, 620f, 660f);
+		}
+	}
+
+	[Fact]
+	public void GpsTrackPointsGoToItsTrackDataAndThroughGpsDatabase()
+	{
+		using (var world = new TestWorld())
+		{
+			GPSDatabase database = null;
+			Map(world, () => database = new GameObject("GPS").AddComponent<GPSDatabase>());
+			var start = new DateTime(2024, 1, 10, 9, 0, 0);
+			var track = new GPSTrack { Name = "Walk", AreaId = "SmplValley", StartTime = start, EndTime = start.AddMinutes(2) };
+			track.AddPoint(new GPSWorldPoint(46.509f, 8.013f, 1500f) { time = start });
+			track.AddPoint(new GPSWorldPoint(46.511f, 8.016f, 1500f) { time = start.AddMinutes(1) });
+			track.AddPoint(new GPSWorldPoint(46.513f, 8.019f, 1500f) { time = start.AddMinutes(2) });
+
+			// Each point is kept as a world point, a point on the ground and a point of its TrackData.
+			Assert.Equal(3, track.TrackData.Points.Count);
+			Assert.Equal(track.UnityPoints.Select(p => p.point), track.TrackData.Points.Select(p => p.Point));
+			foreach (GPSUnityPoint p in track.UnityPoints)
+				AssertOnTheGround(p.point);
+
+			long id = database.PersistTrack(track);
+			GPSTrack back = database.GetTrack(id);
+			Assert.Equal("Walk", back.Name);
+			Assert.Equal(start.AddMinutes(2), back.EndTime);
+			Assert.Equal(track.WorldPoints.Select(p => p.latitude), back.WorldPoints.Select(p => p.latitude));
+			Assert.Equal(start.AddMinutes(1), back.WorldPoints[1].time);
+			Assert.Equal(track.Length3D, back.Length3D, 1);
+			Assert.Equal(new[] { "Walk" }, database.GetTracksByDateRange(start, start.AddHours(1)).Select(t => t.Name));
+		}
+	}
+}
