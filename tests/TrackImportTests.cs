@@ -10,8 +10,8 @@ using Xunit;
 public class TrackImportTests
 {
 	/// <summary>
-	/// The map scene with the managers' object and the chosen area (Sample Valley), run until its map
-	/// objects are built (the sample area's three labels are among the last).
+	/// The map scene with the start-up scene's controllers and the chosen area (Sample Valley), run until
+	/// its map objects are built (the sample area's three labels are among the last).
 	/// </summary>
 	internal static void Map(TestWorld world, Action scene = null)
 	{
@@ -25,6 +25,8 @@ public class TrackImportTests
 			managers.AddComponent<DisplayManager>();
 			managers.AddComponent<PlatformSettings>();
 			managers.AddComponent<UIMainController>().chosenArea = new FPArea { Id = "SmplValley", Country = "Sampleland", Name = "SampleValley" };
+			// Live status keys on the numeric content ids of the Atlas; the sample area's ids ("p1") are not.
+			UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<LiveStatusController>());
 			if (scene != null) scene();
 		});
 		if (!Engine.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count == 3, 1f / 30f, 600))
