@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using AssemblyCSharp;
 
@@ -50,8 +51,8 @@ public class GPXExporter
 		}
 		gpxString += "<trkseg>\n";
 		foreach (PointData point in points) {
-			gpxString += "<trkpt lat=\""+point.Latitude+"\" lon=\""+point.Longitude+"\">\n";
-			gpxString += "<ele>"+point.Altitude+"</ele>\n";
+			gpxString += "<trkpt lat=\""+point.Latitude.ToString(CultureInfo.InvariantCulture)+"\" lon=\""+point.Longitude.ToString(CultureInfo.InvariantCulture)+"\">\n";
+			gpxString += "<ele>"+point.Altitude.ToString(CultureInfo.InvariantCulture)+"</ele>\n";
 			// DateTime.MinValue means no timestamp. A time earlier than DateTimeOffset.MinValue in
 			// local time would make the DateTimeOffset constructor throw, so both cases get the
 			// fixed MinValue timestamp instead.
@@ -83,8 +84,8 @@ public class GPXExporter
             // Line points are in model space, so each is converted to world coordinates before
             // writing lat, lon and elevation.
             WorldPoint point = CoordinateGeometry.ModelToWorld(vec);
-            gpxString += "<trkpt lat=\"" + point.Latitude + "\" lon=\"" + point.Longitude + "\">\n";
-            gpxString += "<ele>" + point.Altitude + "</ele>\n";
+            gpxString += "<trkpt lat=\"" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "\" lon=\"" + point.Longitude.ToString(CultureInfo.InvariantCulture) + "\">\n";
+            gpxString += "<ele>" + point.Altitude.ToString(CultureInfo.InvariantCulture) + "</ele>\n";
             // Drawn lines carry no time, so every point gets the same MinValue timestamp and the
             // <time> element is always present.
             gpxString += "<time>" + DateTimeOffset.MinValue.ToString("O") + "</time>\n";

@@ -125,4 +125,31 @@ public class TrackImportTests
 			Assert.Equal(new[] { "Walk" }, database.GetTracksByDateRange(start, start.AddHours(1)).Select(t => t.Name));
 		}
 	}
+	[Fact]
+	public void GpxWrittenOnACommaDecimalCultureReadsBack()
+	{
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		try
+		{
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			var start = new DateTime(2024, 2, 1, 10, 0, 0, DateTimeKind.Utc);
+			var track = new TrackData { Name = "Afternoon Run" };
+			track.Points.Add(new PointData { Latitude = 46.5f, Longitude = 8.25f, Altitude = 1800.5f, Time = start });
+			var exporter = new GPXExporter("Afternoon Run");
+			exporter.AddTrack(track.Points);
+
+			// The track's own GPX (uploaded to Parse) and the exporter's file.
+			foreach (string text in new[] { track.GenerateGPX1_1(), exporter.GetGPXString() })
+			{
+				GPX1_1.wptType point = XmlSerialization.Deserialize<GPX1_1.gpxType>(text).trk[0].trkseg[0].trkpt[0];
+				Assert.Equal(46.5m, point.lat);
+				Assert.Equal(8.25m, point.lon);
+				Assert.Equal(1800.5m, point.ele);
+			}
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.IO;
@@ -743,8 +744,8 @@ namespace AssemblyCSharp
 			
 			foreach (var point in Points)
 			{
-				finalGpx += "<trkpt lat=\"" + point.Latitude + "\" lon=\"" + point.Longitude + "\">\n";
-				finalGpx += "<ele>" + point.Altitude + "</ele>\n";
+				finalGpx += "<trkpt lat=\"" + point.Latitude.ToString(CultureInfo.InvariantCulture) + "\" lon=\"" + point.Longitude.ToString(CultureInfo.InvariantCulture) + "\">\n";
+				finalGpx += "<ele>" + point.Altitude.ToString(CultureInfo.InvariantCulture) + "</ele>\n";
 				// A MinValue time is written as DateTimeOffset.MinValue, since converting MinValue
 				// through the local offset could fall outside the range DateTimeOffset accepts.
 				if (point.Time == DateTime.MinValue)
