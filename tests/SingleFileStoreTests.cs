@@ -29,37 +29,50 @@ public class SingleFileStoreTests
 		using (var world = new TestWorld())
 		{
 			AssetManager am = MapObjectStoreTests.MapScene(world);
-			// The piste loader writes the content sheet for the current area, as the app's managers object holds it.
-			Engine.Build(() =>
+			// The editors' source folder sits beside the project (dataPath/../..), here in the test's folder.
+			string dataPath = Application.dataPath;
+			Application.dataPath = Path.Combine(world.Folder, "project", "Assets");
+			am.ResetLocalPath();
+			try
 			{
-				var managers = new GameObject("Managers");
-				managers.AddComponent<FPManager>();
-				managers.AddComponent<UIMainController>().chosenArea = new FPArea { Country = am.SelectedCountry, Name = am.SelectedArea };
-			});
-			var pistes = new PisteDataLoaderBinarySingleFile(false);
-			var offPistes = new PisteDataLoaderBinarySingleFile(true);
-			pistes.SaveAll(am, new List<PisteManagedObject> { Piste("p1", "Summit Run", PisteType.Red), Piste("p2", "Valley Way", PisteType.Blue) });
-			offPistes.SaveAll(am, new List<PisteManagedObject> { Piste("o1", "Couloir", PisteType.OffPiste) });
+				Directory.CreateDirectory(am.GetSelectedAreaSourceMapObjectsPath());
+				// The piste loader writes the content sheet for the current area, as the app's managers object holds it.
+				Engine.Build(() =>
+				{
+					var managers = new GameObject("Managers");
+					managers.AddComponent<FPManager>();
+					managers.AddComponent<UIMainController>().chosenArea = new FPArea { Country = am.SelectedCountry, Name = am.SelectedArea };
+				});
+				var pistes = new PisteDataLoaderBinarySingleFile(false);
+				var offPistes = new PisteDataLoaderBinarySingleFile(true);
+				pistes.SaveAll(am, new List<PisteManagedObject> { Piste("p1", "Summit Run", PisteType.Red), Piste("p2", "Valley Way", PisteType.Blue) });
+				offPistes.SaveAll(am, new List<PisteManagedObject> { Piste("o1", "Couloir", PisteType.OffPiste) });
 
-			var back = (List<PisteData>)pistes.LoadAll(am);
-			Assert.Equal(new[] { "Summit Run", "Valley Way" }, back.Select(p => (string)p.Content.Name));
-			Assert.Equal(PisteType.Blue, back[1].Content.PisteType);
-			Assert.Equal(new Vector3(50, 110, 40), back[0].ModelLineData.Lines[0].Points[1]);
-			Assert.Equal(new[] { "o1" }, ((List<PisteData>)offPistes.LoadAll(am)).Select(p => p.Content.Id));
-			Assert.True(File.Exists(pistes.GetFilePath(am)));
+				var back = (List<PisteData>)pistes.LoadAll(am);
+				Assert.Equal(new[] { "Summit Run", "Valley Way" }, back.Select(p => (string)p.Content.Name));
+				Assert.Equal(PisteType.Blue, back[1].Content.PisteType);
+				Assert.Equal(new Vector3(50, 110, 40), back[0].ModelLineData.Lines[0].Points[1]);
+				Assert.Equal(new[] { "o1" }, ((List<PisteData>)offPistes.LoadAll(am)).Select(p => p.Content.Id));
+				Assert.True(File.Exists(pistes.GetFilePath(am)));
 
-			var lift = new LiftManagedObject();
-			var liftContent = new LiftContent { Id = "l1", Filename = "Summit Express", LiftType = LiftType.Chair };
-			liftContent.Name.SetTranslation("EN", "Summit Express");
-			var mld = new ModelLineData(Line3(0));
-			mld.Lines.Add(Line3(500));
-			lift.LoadLift(null, mld, liftContent);
-			var lifts = new LiftDataLoaderBinarySingleFile();
-			lifts.SaveAll(am, new List<LiftManagedObject> { lift });
-			LiftData liftBack = Assert.Single((List<LiftData>)lifts.LoadAll(am));
-			Assert.Equal(LiftType.Chair, liftBack.Content.LiftType);
-			// The lift line first, then the digitised line.
-			Assert.Equal(500f, liftBack.ModelLineData.Lines[1].Points[0].x);
+				var lift = new LiftManagedObject();
+				var liftContent = new LiftContent { Id = "l1", Filename = "Summit Express", LiftType = LiftType.Chair };
+				liftContent.Name.SetTranslation("EN", "Summit Express");
+				var mld = new ModelLineData(Line3(0));
+				mld.Lines.Add(Line3(500));
+				lift.LoadLift(null, mld, liftContent);
+				var lifts = new LiftDataLoaderBinarySingleFile();
+				lifts.SaveAll(am, new List<LiftManagedObject> { lift });
+				LiftData liftBack = Assert.Single((List<LiftData>)lifts.LoadAll(am));
+				Assert.Equal(LiftType.Chair, liftBack.Content.LiftType);
+				// The lift line first, then the digitised line.
+				Assert.Equal(500f, liftBack.ModelLineData.Lines[1].Points[0].x);
+			}
+			finally
+			{
+				Application.dataPath = dataPath;
+				am.ResetLocalPath();
+			}
 		}
 	}
 }

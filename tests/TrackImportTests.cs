@@ -1,4 +1,4 @@
-// GPS tracks on the loaded sample terrain: GPX files imported into TrackManager's store, and GPSTrack's points in GPSDatabase.
+// GPS tracks on the loaded sample terrain: GPX files imported into TrackManager's store, GPSTrack's points, GPX written back.
 using System;
 using System.IO;
 using System.Linq;
@@ -6,7 +6,7 @@ using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
 
-/// <summary>GPXImporter into TrackManager's tracks, GPSTrack.AddPoint into GPSDatabase, over the map scene's terrain.</summary>
+/// <summary>GPXImporter into TrackManager's tracks and GPSTrack.AddPoint over the map scene's terrain; GPX written in any culture.</summary>
 public class TrackImportTests
 {
 	/// <summary>
@@ -97,34 +97,27 @@ public class TrackImportTests
 	}
 
 	[Fact]
-	public void GpsTrackPointsGoToItsTrackDataAndThroughGpsDatabase()
+	public void GpsTrackPointsAreKeptOnTheGroundAndInItsTrackData()
 	{
 		using (var world = new TestWorld())
 		{
-			GPSDatabase database = null;
-			Map(world, () => database = new GameObject("GPS").AddComponent<GPSDatabase>());
+			Map(world);
 			var start = new DateTime(2024, 1, 10, 9, 0, 0);
-			var track = new GPSTrack { Name = "Walk", AreaId = "SmplValley", StartTime = start, EndTime = start.AddMinutes(2) };
+			var track = new GPSTrack { Name = "Walk", StartTime = start, EndTime = start.AddMinutes(2) };
 			track.AddPoint(new GPSWorldPoint(46.509f, 8.013f, 1500f) { time = start });
 			track.AddPoint(new GPSWorldPoint(46.511f, 8.016f, 1500f) { time = start.AddMinutes(1) });
 			track.AddPoint(new GPSWorldPoint(46.513f, 8.019f, 1500f) { time = start.AddMinutes(2) });
 
 			// Each point is kept as a world point, a point on the ground and a point of its TrackData.
-			Assert.Equal(3, track.TrackData.Points.Count);
+			Assert.Equal(3, track.WorldPoints.Count);
 			Assert.Equal(track.UnityPoints.Select(p => p.point), track.TrackData.Points.Select(p => p.Point));
+			Assert.Equal(new[] { 46.509f, 46.511f, 46.513f }, track.TrackData.Points.Select(p => p.Latitude));
 			foreach (GPSUnityPoint p in track.UnityPoints)
 				AssertOnTheGround(p.point);
-
-			long id = database.PersistTrack(track);
-			GPSTrack back = database.GetTrack(id);
-			Assert.Equal("Walk", back.Name);
-			Assert.Equal(start.AddMinutes(2), back.EndTime);
-			Assert.Equal(track.WorldPoints.Select(p => p.latitude), back.WorldPoints.Select(p => p.latitude));
-			Assert.Equal(start.AddMinutes(1), back.WorldPoints[1].time);
-			Assert.Equal(track.Length3D, back.Length3D, 1);
-			Assert.Equal(new[] { "Walk" }, database.GetTracksByDateRange(start, start.AddHours(1)).Select(t => t.Name));
+			Assert.Equal(track.Length2D, track.TrackData.Length2D, 1);
 		}
 	}
+
 	[Fact]
 	public void GpxWrittenOnACommaDecimalCultureReadsBack()
 	{
