@@ -21,6 +21,9 @@ namespace Host
 
 		public static void Start(string folder)
 		{
+			// A second start (another run in the same process) replaces the first server.
+			if (listener != null) listener.Close();
+			Url = null;
 			foreach (string url in new[] { SampleArea.ServiceURL, "http://127.0.0.1:" + FreePort() })
 			{
 				listener = new HttpListener();
