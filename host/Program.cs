@@ -19,7 +19,9 @@ namespace Host
 		/// the clock, as the app's file reads and downloads run on other threads), --app TYPE (the
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
-		/// user clicks that area's row in the area list), --make-sample DIR (writes the sample data into DIR and exits).
+		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
+		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits). The work folder is the
+		/// working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -30,6 +32,8 @@ namespace Host
 				return 0;
 			}
 			Start(options);
+			// The player's working directory: what the app writes by relative path (the area tests' results) goes there.
+			Directory.SetCurrentDirectory(options.WorkFolder);
 			var user = new User(options);
 			var clock = Stopwatch.StartNew();
 			int frame = 0;
@@ -61,6 +65,8 @@ namespace Host
 		/// <summary>Sets the engine's paths, registers the scenes and prefabs and loads the first scene.</summary>
 		public static void Start(Options options)
 		{
+			options.DataFolder = Path.GetFullPath(options.DataFolder);
+			options.WorkFolder = Path.GetFullPath(options.WorkFolder);
 			Directory.CreateDirectory(options.WorkFolder);
 			if (options.Downloaded) Copy(Path.Combine(options.DataFolder, "downloaded"), options.WorkFolder);
 			// The Parse server's store: the catalogue of data/parse, copied once into the work folder (accounts made there stay).
@@ -73,6 +79,9 @@ namespace Host
 			Application.persistentDataPath = Path.GetFullPath(options.WorkFolder);
 			Application.temporaryCachePath = Path.Combine(Application.persistentDataPath, "cache");
 			Resources.Folder = Path.Combine(Application.dataPath, "Resources");
+			// The area tests' own switch (a stored setting): download the areas only, without opening their maps.
+			if (options.AppType == ApplicationType.AreaLoadTests || options.AppType == ApplicationType.AreaRunTests)
+				AreaDownloaderBase.onlyDownload = options.OnlyDownload;
 			Scenes.Register(options);
 			SampleArea.RegisterBundles();
 			Scenes.Log("app " + options.AppType + ", data " + Application.dataPath + ", work " + Application.persistentDataPath
@@ -103,6 +112,7 @@ namespace Host
 		public bool TempWork;
 		public bool Fast;
 		public bool Downloaded;
+		public bool OnlyDownload;
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
@@ -114,6 +124,7 @@ namespace Host
 			{
 				if (args[i] == "--fast") { o.Fast = true; continue; }
 				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
+				if (args[i] == "--only-download") { o.OnlyDownload = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];
 				switch (args[i - 1])

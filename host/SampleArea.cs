@@ -75,6 +75,7 @@ namespace Host
 			string images = assetManager.GetSelectedAreaImagePath(false);
 			Directory.CreateDirectory(images);
 			File.WriteAllText(images + "/ImageList.txt", string.Empty);
+			File.WriteAllBytes(images + "/" + Area + ".jpg", MainImage());
 
 			WriteBucket(assetManager, Path.Combine(dir, "bucket", Bucket));
 			WriteParse(Path.Combine(dir, "parse"));
@@ -542,6 +543,18 @@ namespace Host
 			string imageList = Path.Combine(bucket, am.GetSelectedAreaFTPImagesPath(), "ImageList.txt");
 			Directory.CreateDirectory(Path.GetDirectoryName(imageList));
 			File.WriteAllText(imageList, string.Empty);
+			File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(imageList), am.SelectedArea + ".jpg"), MainImage());
+		}
+
+		/// <summary>The area's main image (the area list's picture): a small plain one.</summary>
+		static byte[] MainImage()
+		{
+			var image = new Texture2D(16, 16);
+			var pixels = new Color[16 * 16];
+			for (int i = 0; i < pixels.Length; i++)
+				pixels[i] = Color.Lerp(new Color(0.3f, 0.5f, 0.3f), Color.white, (i / 16) / 15f);
+			image.SetPixels(pixels);
+			return image.EncodeToJPG();
 		}
 
 		/// <summary>Zips a folder's files (paths relative to it, sorted, fixed dates) and returns their unzipped size.</summary>

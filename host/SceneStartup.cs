@@ -65,6 +65,11 @@ namespace Host
 			sceneLoader.uiRoot = uiRoot.transform;
 			sceneLoader.uiCamera = camera;
 			sceneLoader.loadingScreen = loadingScreen;
+
+			// The area tests' runner beside the managers it drives (FPManager, FPUpdateManager, ModelDataManager,
+			// SleepTimeoutController); it lives for the whole run, as it opens and leaves the map scene of each area.
+			if (options.AppType == ApplicationType.AreaLoadTests) Make.Child<AreaDownloader>(root, "AreaTests");
+			if (options.AppType == ApplicationType.AreaRunTests) Make.Child<AreaRunner>(root, "AreaTests");
 			Serialized.Fill(root);
 		}
 	}

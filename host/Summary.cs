@@ -11,6 +11,7 @@ namespace Host
 			Fact("scene loaded", Engine.LoadedSceneName);
 			Fact("pages shown", user.PagesShown.Count > 0 ? string.Join(", ", user.PagesShown) : "none");
 			Scenes.LogShownPages();
+			AreaTestResults();
 			var map = Object.FindObjectOfType<Terrascope>();
 			if (map == null) return;
 
@@ -28,6 +29,16 @@ namespace Host
 			Fact("houses", Count(map.HouseManager.Items));
 			var ui = Object.FindObjectOfType<FMMapUIController>();
 			Fact("map UI", ui == null ? "none" : ui.name + ", " + Object.FindObjectsOfType<MenuControllerBase>().Length + " pages and pop-ups");
+		}
+
+		/// <summary>The area tests' results file (written into the working directory), with its totals line.</summary>
+		static void AreaTestResults()
+		{
+			foreach (string file in System.IO.Directory.GetFiles(System.IO.Directory.GetCurrentDirectory(), "AreaTests_*Results.html"))
+			{
+				string totals = System.IO.File.ReadAllLines(file).FirstOrDefault(l => l.StartsWith("<h3>Total:")) ?? "";
+				Fact("area tests", file + " " + totals.Replace("<h3>", "").Replace("</h3>", ""));
+			}
 		}
 
 		static string Count<T>(System.Collections.Generic.IEnumerable<T> items)

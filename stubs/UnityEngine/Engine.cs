@@ -636,6 +636,7 @@ namespace UnityEngine
 				return;
 			}
 			string name = s_SceneNames[index];
+			bool first = LoadedSceneIndex < 0;
 			if (!additive)
 			{
 				foreach (Transform root in s_Roots.ToArray())
@@ -653,7 +654,8 @@ namespace UnityEngine
 			{
 				Build(s_SceneBuilds[name]);
 				Compact();
-				if (!additive) SendToAll("OnLevelWasLoaded", index);
+				// Not for the player's first scene: only a scene loaded after another one is "a new level".
+				if (!additive && !first) SendToAll("OnLevelWasLoaded", index);
 				if (SceneLoaded != null) SceneLoaded(name, index, additive);
 			}
 			finally

@@ -42,11 +42,13 @@ namespace UnityEngine
 			return Invoke(m, target, null);
 		}
 
+		/// <summary>Calls the method with the argument, or without it if the script's method takes none (as Unity allows).</summary>
 		internal static object Call(object target, string name, object arg)
 		{
 			MethodInfo m = FindMethod(target.GetType(), name, 1);
-			if (m == null) return null;
-			return Invoke(m, target, new object[] { arg });
+			if (m != null) return Invoke(m, target, new object[] { arg });
+			m = FindMethod(target.GetType(), name, 0);
+			return m == null ? null : Invoke(m, target, null);
 		}
 
 		internal static bool Has(object target, string name) { return FindMethod(target.GetType(), name, -1) != null; }
