@@ -79,9 +79,44 @@ namespace Host
 			Make.Go("Person Labels").AddComponent<UIPanel>();
 			Make.Go("Map Labels").AddComponent<UIPanel>();
 
+			var recorder = Recorder();
+
 			SceneVariants.Map(options);
-			foreach (var root in new[] { rig, terrain, go, defaultLight.gameObject, fillLight.gameObject, viewLight.gameObject, outerLight.gameObject })
+			foreach (var root in new[] { rig, terrain, go, defaultLight.gameObject, fillLight.gameObject, viewLight.gameObject, outerLight.gameObject, recorder })
 				Serialized.Fill(root);
+		}
+
+		/// <summary>
+		/// The dev build's camera recorder (it moves the camera rig through recorded checkpoints), its settings dialog,
+		/// and the snake tracker it drives (a stored track drawn up to the playback time), with the buttons that call them.
+		/// </summary>
+		static GameObject Recorder()
+		{
+			var root = Make.Go("Recorder");
+			var recorder = root.AddComponent<Recorder>();
+			Make.Wire(recorder, 0);
+
+			var settings = Make.Child<RecorderSettings>(root, "RecorderSettings");
+			settings.owner = recorder;
+			Make.Wire(settings, 0);
+			Make.Button(root, "ButtonSettings").onClick.Add(new EventDelegate(settings, "ToggleDialog"));
+			Make.Button(settings.dialog, "ButtonHighEnd").onClick.Add(new EventDelegate(settings, "HighEndSettings"));
+			Make.Button(settings.dialog, "ButtonPreloadAll").onClick.Add(new EventDelegate(settings, "PreloadAll"));
+
+			var snake = Make.Child<SnakeTracker>(root, "SnakeTracker");
+			snake.TrackPointPrefab = Prefabs.Asset("Host/TrackPoint", () =>
+			{
+				var point = Make.Quad("TrackPoint");
+				point.AddComponent<ScaleRelativeToCamera>();
+				return point;
+			});
+			Make.Wire(snake, 0);
+			Make.Button(root, "ButtonSnakeTracker").onClick.Add(new EventDelegate(snake, "ToggleContainer"));
+			foreach (string handler in new[] { "OnNewButtonClick", "OnUpdateButtonClick", "OnDeleteButtonClick" })
+				Make.Button(snake.ToolsContainer, handler.Replace("On", "").Replace("Click", "")).onClick.Add(new EventDelegate(snake, handler));
+			snake.ColorInput.onChange.Add(new EventDelegate(snake, "OnColorInputChanged"));
+			snake.TimeScaleInput.onChange.Add(new EventDelegate(snake, "OnTimeScaleInputChanged"));
+			return root;
 		}
 
 		static Light Light(string name, LightType type)

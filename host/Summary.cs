@@ -27,6 +27,9 @@ namespace Host
 			Fact("roads", Count(map.RoadManager.Items));
 			Fact("routes", Count(map.RouteManager.Items));
 			Fact("houses", Count(map.HouseManager.Items));
+			var recorder = Object.FindObjectOfType<Recorder>();
+			Fact("camera recorder", recorder == null ? "none" : recorder.name + " with " + string.Join(", ",
+				recorder.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is RecorderSettings || c is SnakeTracker).Select(c => c.GetType().Name)));
 			var ui = Object.FindObjectOfType<FMMapUIController>();
 			Fact("map UI", ui == null ? "none" : ui.name + ", " + Object.FindObjectsOfType<MenuControllerBase>().Length + " pages and pop-ups");
 		}

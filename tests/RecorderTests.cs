@@ -149,23 +149,13 @@ public class RecorderTests
 	}
 
 	/// <summary>
-	/// The map scene (the sample area) with the recorder and the snake tracker, and one stored track, "Run", loaded by
+	/// The map scene (the sample area) with its recorder and snake tracker, and one stored track, "Run", loaded by
 	/// TrackManager: from the map's origin 0.001 degrees north in 10 s.
 	/// </summary>
 	static SnakeTracker BuildMapWithTrack(TestWorld world, out Recorder recorder, out Vector3[] points)
 	{
-		Recorder r = null;
-		MapScene.Load(world, () =>
-		{
-			var snake = new GameObject("SnakeTracker").AddComponent<SnakeTracker>();
-			snake.TrackPointPrefab = new GameObject("TrackPoint");
-			snake.TrackPointPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-			snake.TrackPointPrefab.AddComponent<ScaleRelativeToCamera>();
-			Wire(snake);
-			r = new GameObject("Recorder").AddComponent<Recorder>();
-			Wire(r);
-		});
-		recorder = r;
+		MapScene.Load(world);
+		recorder = Recorder.Instance;
 		var tracks = Terrascope.Instance.TrackManager;
 		var origin = Terrascope.Instance.TerrainManager.MapMetaData;
 		var start = new DateTime(2020, 1, 1, 10, 0, 0);
