@@ -75,6 +75,7 @@ static class MapScene
 		Action<string, int, bool> loaded = (name, index, additive) =>
 		{
 			if (name == Host.Scenes.Map) UnityEngine.Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
+			if (name == Host.Scenes.MapUI) foreach (var menu in UnityEngine.Object.FindObjectsOfType<MenuController>()) Slide(menu);
 		};
 		Engine.SceneLoaded += loaded;
 		MenuControllerStartupResortSelection.OpenMap(Area());
@@ -87,6 +88,17 @@ static class MapScene
 		{
 			Engine.SceneLoaded -= loaded;
 		}
+	}
+
+	/// <summary>
+	/// What a page's prefab holds for MenuController's sliding (the host's pages have none yet): the anchor the slide
+	/// tweens, the scroll view of the list, and the toggle that opens the page.
+	/// </summary>
+	static void Slide(MenuController menu)
+	{
+		if (menu.panelMainAnchor == null) menu.panelMainAnchor = menu.MainMenuPanelGO.AddComponent<UIAnchor>();
+		if (menu.myScrollView == null) menu.myScrollView = Host.Make.Child<UIScrollView>(menu.MainMenuPanelGO, "ScrollView");
+		if (menu.myToggle == null) menu.myToggle = Host.Make.Child<UIToggle>(menu.gameObject, "Toggle");
 	}
 
 	/// <summary>The skin's altitude bands and zones, which the host's ApplicationInfo leaves empty (its art and inspector lists).</summary>
