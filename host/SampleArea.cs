@@ -407,16 +407,17 @@ namespace Host
 
 		static void WriteMapObjects(AssetManager am, MapMetaData meta)
 		{
+			// Content ids are numbers, as the CMS gives them (the live status looks pistes and lifts up by number).
 			// Pistes and lifts: the geometry in MapObjects/FOLDER and the content in Content/FOLDER, as their loaders save them.
-			WritePiste(am, "p1", "Summit Run", PisteType.Red, GroundLine(new Vector2(2100f, 2300f), new Vector2(1700f, 1700f), new Vector2(1300f, 1000f)));
-			WritePiste(am, "p2", "Valley Way", PisteType.Blue, GroundLine(new Vector2(2150f, 2250f), new Vector2(2600f, 1600f), new Vector2(2700f, 900f)));
-			WritePiste(am, "p3", "Ridge Line", PisteType.Black, GroundLine(new Vector2(950f, 1300f), new Vector2(800f, 800f), new Vector2(1250f, 950f)));
-			WriteLift(am, "l1", "Summit Express", LiftType.Chair, GroundLine(new Vector2(1300f, 950f), new Vector2(2080f, 2260f)));
-			WriteLift(am, "l2", "Valley Drag", LiftType.Drag, GroundLine(new Vector2(2700f, 850f), new Vector2(2450f, 1500f)));
+			WritePiste(am, "101", "Summit Run", PisteType.Red, GroundLine(new Vector2(2100f, 2300f), new Vector2(1700f, 1700f), new Vector2(1300f, 1000f)));
+			WritePiste(am, "102", "Valley Way", PisteType.Blue, GroundLine(new Vector2(2150f, 2250f), new Vector2(2600f, 1600f), new Vector2(2700f, 900f)));
+			WritePiste(am, "103", "Ridge Line", PisteType.Black, GroundLine(new Vector2(950f, 1300f), new Vector2(800f, 800f), new Vector2(1250f, 950f)));
+			WriteLift(am, "201", "Summit Express", LiftType.Chair, GroundLine(new Vector2(1300f, 950f), new Vector2(2080f, 2260f)));
+			WriteLift(am, "202", "Valley Drag", LiftType.Drag, GroundLine(new Vector2(2700f, 850f), new Vector2(2450f, 1500f)));
 
-			WriteSymbol(am, meta, "s1", "Summit Hut", SymbolType.Restaurant, new Vector2(2050f, 2200f));
-			WriteSymbol(am, meta, "s2", "Valley Cafe", SymbolType.Cafe, new Vector2(1250f, 900f));
-			WriteSymbol(am, meta, "s3", "Car Park", SymbolType.CarPark, new Vector2(2750f, 800f));
+			WriteSymbol(am, meta, "301", "Summit Hut", SymbolType.Restaurant, new Vector2(2050f, 2200f));
+			WriteSymbol(am, meta, "302", "Valley Cafe", SymbolType.Cafe, new Vector2(1250f, 900f));
+			WriteSymbol(am, meta, "303", "Car Park", SymbolType.CarPark, new Vector2(2750f, 800f));
 
 			WriteLabel(am, meta, "Sample Peak", MapLabelType.Summit, new Vector2(2100f, 2300f), 1);
 			WriteLabel(am, meta, "West Ridge", MapLabelType.Summit, new Vector2(900f, 1200f), 3);
@@ -425,7 +426,7 @@ namespace Host
 			WriteZone(am, meta, "Moguls Bowl", ZoneType.Moguls, new Vector2(1800f, 1900f), 180f);
 			WriteZone(am, meta, "Closed Cliffs", ZoneType.OutOfBounds, new Vector2(2500f, 2700f), 250f);
 
-			var route = Named(new HikeRoute(), "r1", "Panorama Trail");
+			var route = Named(new HikeRoute(), "401", "Panorama Trail");
 			route.Description = "Round the peak above the forest";
 			var routeLine = GroundLine(new Vector2(1400f, 900f), new Vector2(1500f, 2500f), new Vector2(2700f, 2900f), new Vector2(2900f, 1200f));
 			am.SaveMapObjectBinary(new ModelLineData(routeLine), RouteDataLoaderBinaryMultipleFiles.kFolder, route.Filename);

@@ -75,7 +75,11 @@ static class MapScene
 		Action<string, int, bool> loaded = (name, index, additive) =>
 		{
 			if (name == Host.Scenes.Map) UnityEngine.Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
-			if (name == Host.Scenes.MapUI) foreach (var menu in UnityEngine.Object.FindObjectsOfType<MenuController>()) Slide(menu);
+			if (name == Host.Scenes.MapUI)
+			{
+				MapMenus();
+				foreach (var menu in UnityEngine.Object.FindObjectsOfType<MenuController>()) Slide(menu);
+			}
 		};
 		Engine.SceneLoaded += loaded;
 		MenuControllerStartupResortSelection.OpenMap(Area());
@@ -88,6 +92,32 @@ static class MapScene
 		{
 			Engine.SceneLoaded -= loaded;
 		}
+	}
+
+	/// <summary>The map UI's pages that FMMapUIController does not point at (the host's map UI has only those it does).</summary>
+	static readonly Type[] kMapPages =
+	{
+		typeof(MenuControllerFreerideMenu), typeof(MenuControllerLiftsMenu), typeof(MenuControllerRestaurantCafeBarMenu),
+		typeof(MenuControllerRestaurantDetailMenu), typeof(MenuControllerCommentsMenu), typeof(MenuControllerMoreMaps),
+		typeof(MenuControllerFreerideChecklist), typeof(MenuControllerKeyAltitudeMenu), typeof(MenuControllerKeyAspectMenu),
+		typeof(MenuControllerKeyAspectOverlay), typeof(MenuControllerKeyGradientMenu), typeof(MenuControllerKeyZoneColorMenu),
+		typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu),
+	};
+
+	/// <summary>Adds the missing pages under the map UI, each wired as the host wires FMMapUIController's pages.</summary>
+	static void MapMenus()
+	{
+		var ui = GameObject.Find(Host.Scenes.MapUI);
+		Engine.Build(() =>
+		{
+			foreach (Type type in kMapPages)
+			{
+				if (UnityEngine.Object.FindObjectOfType(type) != null) continue;
+				var page = Host.Make.Menu(type, ui, type.Name);
+				Host.Make.Wire(page, 1);
+				Host.Serialized.Fill(page.gameObject);
+			}
+		});
 	}
 
 	/// <summary>

@@ -98,4 +98,128 @@ public class ShellTests
 			UnitConverter.CurrentUnits = UnitConverter.Type.Metric;
 		}
 	}
+
+	/// <summary>
+	/// On the map the nav bar opens the main menu; a menu opened from it replaces it and remembers it, its back button
+	/// brings the main menu back, and the nav bar closes what is open.
+	/// </summary>
+	[Fact]
+	public void MenusOpenFromTheMainMenuGoBackAndClose()
+	{
+		using (var world = new TestWorld())
+		{
+			MapScene.Start(world);
+			Assert.True(MapScene.Open());
+			var main = MenuControllerMapMainMenu.instance;
+			var pistes = MenuControllerTracksMenu.instance;
+			Assert.False(UIMainController.instance.IsAnyMenuShowing());
+
+			FMMapUIController.instance.ToggleBottomNavBar();
+			Assert.True(MapScene.RunUntil(() => main.IsShowing() && main.MainMenuPanelGO.activeSelf));
+			main.OnButtonTracks();
+			Assert.True(MapScene.RunUntil(() => pistes.IsShowing() && !main.IsShowing() && !main.MainMenuPanelGO.activeSelf));
+			Assert.Same(main, pistes.menuControllerPreviousMenu);
+
+			pistes.GoBackToPreviousMenu();
+			Assert.True(MapScene.RunUntil(() => main.IsShowing() && !pistes.IsShowing() && !pistes.MainMenuPanelGO.activeSelf));
+
+			FMMapUIController.instance.ToggleBottomNavBar();
+			Assert.True(MapScene.RunUntil(() => !UIMainController.instance.IsAnyMenuShowing() && !main.MainMenuPanelGO.activeSelf));
+		}
+	}
+
+	static T Page<T>(string name) where T : MenuController
+	{
+		var page = Host.Make.Menu<T>(null, name);
+		page.usePageSwitcher = true;
+		return page;
+	}
+
+	/// <summary>
+	/// PageSwitcher keeps one page showing: opening hides the one before, back walks the history (also from a page's own
+	/// back button), a history can be laid down at once, a destroyed page drops out, and closing forgets the history.
+	/// </summary>
+	[Fact]
+	public void PageSwitcherShowsOnePageAndWalksBackThroughItsHistory()
+	{
+		using (new TestWorld())
+		{
+			Host.Prefabs.Register(new Host.Options());
+			MenuControllerCenterPopup a = null, b = null, c = null;
+			PageSwitcher switcher = null;
+			Engine.Build(() =>
+			{
+				switcher = new GameObject("UI").AddComponent<PageSwitcher>();
+				new GameObject("Main").AddComponent<UIMainController>();
+				new GameObject("Shared").AddComponent<FMSharedUIController>().statusBar = new GameObject("StatusBar");
+				a = Page<MenuControllerCenterPopup>("A");
+				b = Page<MenuControllerCenterPopup>("B");
+				c = Page<MenuControllerCenterPopup>("C");
+			});
+			Engine.Tick(0.05f);
+			System.Func<bool[]> shown = () => new[] { a.MainMenuPanelGO.activeSelf, b.MainMenuPanelGO.activeSelf, c.MainMenuPanelGO.activeSelf };
+
+			switcher.OpenPage(a);
+			switcher.OpenPage(b);
+			Assert.Equal(new[] { false, true, false }, shown());
+			// Opening a page already in the history moves it to the top.
+			switcher.OpenPage(a);
+			switcher.OpenPage(c);
+			c.GoBackToPreviousMenu();
+			Assert.Equal(new[] { true, false, false }, shown());
+			switcher.GoBack();
+			Assert.Equal(new[] { false, true, false }, shown());
+			switcher.GoBack();
+			Assert.Equal(new[] { false, false, false }, shown());
+			switcher.GoBack();
+
+			switcher.OpenPageWithHistory(a, b, c);
+			Assert.Equal(new[] { false, false, true }, shown());
+			Object.DestroyImmediate(b.gameObject);
+			switcher.GoBack();
+			Assert.True(a.MainMenuPanelGO.activeSelf);
+			switcher.OpenPage(c, true);
+			switcher.GoBack();
+			Assert.False(a.MainMenuPanelGO.activeSelf || c.MainMenuPanelGO.activeSelf);
+
+			switcher.OpenPage(a);
+			switcher.OpenPage(c);
+			switcher.CloseMenu();
+			switcher.GoBack();
+			Assert.False(a.MainMenuPanelGO.activeSelf || c.MainMenuPanelGO.activeSelf);
+		}
+	}
+
+	/// <summary>
+	/// The map's pistes take their line and menu colours from the scheme's set for the area's region (the US set only in
+	/// the US), highlighted lines the skin's highlight; routes take their grade's colour.
+	/// </summary>
+	[Fact]
+	public void TheColourSchemeColoursTheMapsPistesAndRoutes()
+	{
+		using (var world = new TestWorld())
+		{
+			MapScene.Start(world);
+			Assert.True(MapScene.Open());
+			var scheme = CurrentApplicationInfo.GetColorScheme<FMColorScheme>();
+			var pistes = Terrascope.Instance.PisteManager.Pistes;
+			var summit = pistes.Single(p => p.Content.PisteType == PisteType.Red);
+			var valley = pistes.Single(p => p.Content.PisteType == PisteType.Blue);
+
+			Color red = scheme.pisteColorsEU.colors.Single(c => c.pisteType == PisteType.Red).lineColor;
+			Assert.Equal(red, summit.GetColour(false));
+			Assert.Equal(scheme.pisteColorsEU.colors.Single(c => c.pisteType == PisteType.Blue).lineColor, valley.GetColour(false));
+			Assert.Equal(CurrentApplicationInfo.GetAppSkin().LineHighlightColour, summit.GetColour(true));
+			Assert.Equal(red, summit.GetMenuColor());
+			Assert.Equal(Color.Lerp(red, Color.white, 0.3f), summit.GetMenuColorLight());
+
+			Terrascope.Instance.TerrainManager.MapMetaData.Region = Region.USA;
+			Assert.Equal(scheme.pisteColorsUSA.colors.Single(c => c.pisteType == PisteType.Red).lineColor, summit.GetColour(false));
+			Assert.NotEqual(red, summit.GetColour(false));
+
+			var route = Terrascope.Instance.RouteManager.Items.Single();
+			Assert.Equal(scheme.routeColors.colors.Single(c => c.grade == route.Content.Grade).lineColor, route.GetColour(false));
+			Assert.Equal(Color.yellow, route.GetColour(true));
+		}
+	}
 }
