@@ -1,158 +1,93 @@
-// The map of the sample area opened the way the app opens it: the host's scenes, the downloaded sample, the app's own OpenMap.
+// The map scene for the map jobs' tests: the host's Map scene and prefabs over a copy of the sample area (data/).
 using System;
 using System.IO;
-using System.Threading;
 using AssemblyCSharp;
 using UnityEngine;
 
 /// <summary>
-/// The sample area SmplValley as a download leaves it (data/downloaded copied into the test's folder,
-/// the Parse catalogue of data/parse in the test's store), the host's first scene loaded, and the map
-/// opened through MenuControllerStartupResortSelection.OpenMap, so SceneLoader loads the map scenes.
+/// Builds the host's Map scene (Terrascope, its managers, TerrainFacade and BigMap, the camera rig) over a copy of
+/// the sample area in the test's folder, and runs frames until the terrain and the map objects are loaded.
 /// </summary>
-static class MapScene
+public static class MapScene
 {
-	public const string AreaId = Host.SampleArea.AreaId;
-
-	public static string DataFolder()
+	public static string DataFolder
 	{
-		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-			if (File.Exists(Path.Combine(dir.FullName, "AssemblyCSharp.sln")))
-				return Path.Combine(dir.FullName, "data");
-		throw new DirectoryNotFoundException("data/");
+		get
+		{
+			for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+				if (File.Exists(Path.Combine(dir.FullName, "AssemblyCSharp.sln")))
+					return Path.Combine(dir.FullName, "data");
+			throw new DirectoryNotFoundException("data/");
+		}
+	}
+
+	/// <summary>Registers the prefabs and points the AssetManager at a copy of the sample area under the test's folder.</summary>
+	public static Host.Options Prepare(TestWorld world)
+	{
+		var options = new Host.Options { DataFolder = DataFolder, WorkFolder = world.Folder };
+		Application.dataPath = options.DataFolder;
+		Resources.Folder = Path.Combine(options.DataFolder, "Resources");
+		Host.Prefabs.Register(options);
+		Host.SampleArea.RegisterBundles();
+		string persistent = Path.Combine(world.Folder, "app");
+		Copy(Path.Combine(options.DataFolder, "downloaded"), persistent);
+		if (!AssetManager.HasInstance()) AssetManager.Init(false);
+		AssetManager.OverridePersistenDataPath(persistent);
+		AssetManager.Instance.SetArea("Sampleland", "SampleValley");
+		return options;
+	}
+
+	/// <summary>The map scene with its terrain loaded; scene adds to it what the test's path needs (built with it, before its Start).</summary>
+	public static void Load(TestWorld world, Action scene = null)
+	{
+		var options = Prepare(world);
+		// Terrascope.Awake sets the terrain's listener; in the app it wakes before BigMap starts loading.
+		TerrainFacade.SetListener(new Terrascope.TerrainFacadeListener());
+		Engine.Build(() => { SceneLoader(); Host.SceneMap.Build(options); if (scene != null) scene(); });
+		if (!Engine.RunUntil(() => TerrainFacade.Instance.IsHeightmapReady(), 1f / 30f, 600))
+			throw new Exception("the terrain did not load");
+	}
+
+	/// <summary>Runs frames of dt until cond holds, letting real time pass for the local servers (at most 10 s).</summary>
+	public static bool RunUntil(Func<bool> cond, float dt = 1f / 30f)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!cond())
+		{
+			if (watch.Elapsed.TotalSeconds > 10) return false;
+			Engine.Tick(dt);
+			System.Threading.Thread.Sleep(2);
+		}
+		return true;
+	}
+
+	/// <summary>The start-up scene's SceneLoader with its UI root and loading screen (the map shows it while it loads).</summary>
+	static void SceneLoader()
+	{
+		var root = new GameObject("Startup");
+		var uiRoot = Host.Make.Go("UI Root", root);
+		uiRoot.AddComponent<UIRoot>();
+		var camera = Host.Make.Child<Camera>(uiRoot, "Camera");
+		camera.orthographic = true;
+		camera.gameObject.AddComponent<UICamera>();
+		var loadingScreen = Host.Make.Child<LoadingScreen>(camera.gameObject, "LoadingScreen");
+		loadingScreen.background = Host.Make.Panel(loadingScreen.gameObject, "Background");
+		loadingScreen.foreground = Host.Make.Panel(loadingScreen.gameObject, "Foreground");
+		loadingScreen.labelStatus = Host.Make.Label(loadingScreen.foreground.gameObject, "LabelStatus");
+		loadingScreen.labelTimer = Host.Make.Label(loadingScreen.foreground.gameObject, "LabelTimer");
+		var sceneLoader = Host.Make.Child<SceneLoader>(root, "SceneLoader");
+		sceneLoader.uiRoot = uiRoot.transform;
+		sceneLoader.uiCamera = camera;
+		sceneLoader.loadingScreen = loadingScreen;
+		Host.Serialized.Fill(root);
 	}
 
 	static void Copy(string from, string to)
 	{
+		foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+			Directory.CreateDirectory(dir.Replace(from, to));
+		Directory.CreateDirectory(to);
 		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(to, Path.GetRelativePath(from, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			File.Copy(file, target, true);
-		}
-	}
-
-	/// <summary>Starts the app with the sample downloaded; returns once the first scene is up.</summary>
-	public static void Start(TestWorld world)
-	{
-		string data = DataFolder();
-		Copy(Path.Combine(data, "downloaded"), world.Folder);
-		Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
-		// A user signed up earlier: the stored session skips the sign-in page.
-		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
-		user["DisplayName"] = "Ann Lee";
-		user["loginWfb"] = false;
-		user.SignUpAsync().Wait();
-		Host.Program.Start(new Host.Options { DataFolder = data, WorkFolder = world.Folder });
-		Host.SampleArea.RegisterBundles();
-		if (!AssetManager.HasInstance()) AssetManager.Init(false);
-		AssetManager.OverridePersistenDataPath(world.Folder);
-		Engine.Run(1f, 0.1f);
-	}
-
-	/// <summary>The sample area as the catalogue describes it.</summary>
-	public static FPArea Area()
-	{
-		return new FPArea
-		{
-			Id = AreaId,
-			Name = Host.SampleArea.Area,
-			DisplayName = "Sample Valley",
-			Country = Host.SampleArea.Country,
-			Season = MapSeason.Winter,
-			Type = MapType.Destination,
-			Activities = new System.Collections.Generic.List<MapActivity> { MapActivity.Ski, MapActivity.Hike },
-		};
-	}
-
-	/// <summary>Opens the sample's map as the area list does; true once the map UI is loaded and the terrain ready.</summary>
-	public static bool Open()
-	{
-		// The listener Terrascope's Awake sets; BigMap's Awake (built first in the host's map scene) already asks it.
-		TerrainFacade.SetListener(new Terrascope.TerrainFacadeListener());
-		Skin(CurrentApplicationInfo.GetAppSkin());
-		// The user's own marker, which the map scene shows (the host's scene leaves PeopleManager's default).
-		Action<string, int, bool> loaded = (name, index, additive) =>
-		{
-			if (name == Host.Scenes.Map) UnityEngine.Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
-			if (name == Host.Scenes.MapUI)
-			{
-				MapMenus();
-				foreach (var menu in UnityEngine.Object.FindObjectsOfType<MenuController>()) Slide(menu);
-			}
-		};
-		Engine.SceneLoaded += loaded;
-		MenuControllerStartupResortSelection.OpenMap(Area());
-		try
-		{
-			return RunUntil(() => FMMapUIController.instance != null && TerrainFacade.Instance != null && TerrainFacade.Instance.IsHeightmapReady()
-			&& !TerrainFacade.Instance.IsInitialLoad() && !SceneLoader.Instance.IsLaunchingScenes());
-		}
-		finally
-		{
-			Engine.SceneLoaded -= loaded;
-		}
-	}
-
-	/// <summary>The map UI's pages that FMMapUIController does not point at (the host's map UI has only those it does).</summary>
-	static readonly Type[] kMapPages =
-	{
-		typeof(MenuControllerFreerideMenu), typeof(MenuControllerLiftsMenu), typeof(MenuControllerRestaurantCafeBarMenu),
-		typeof(MenuControllerRestaurantDetailMenu), typeof(MenuControllerCommentsMenu), typeof(MenuControllerMoreMaps),
-		typeof(MenuControllerFreerideChecklist), typeof(MenuControllerKeyAltitudeMenu), typeof(MenuControllerKeyAspectMenu),
-		typeof(MenuControllerKeyAspectOverlay), typeof(MenuControllerKeyGradientMenu), typeof(MenuControllerKeyZoneColorMenu),
-		typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu),
-	};
-
-	/// <summary>Adds the missing pages under the map UI, each wired as the host wires FMMapUIController's pages.</summary>
-	static void MapMenus()
-	{
-		var ui = GameObject.Find(Host.Scenes.MapUI);
-		Engine.Build(() =>
-		{
-			foreach (Type type in kMapPages)
-			{
-				if (UnityEngine.Object.FindObjectOfType(type) != null) continue;
-				var page = Host.Make.Menu(type, ui, type.Name);
-				Host.Make.Wire(page, 1);
-				Host.Serialized.Fill(page.gameObject);
-			}
-		});
-	}
-
-	/// <summary>
-	/// What a page's prefab holds for MenuController's sliding (the host's pages have none yet): the anchor the slide
-	/// tweens, the scroll view of the list, and the toggle that opens the page.
-	/// </summary>
-	static void Slide(MenuController menu)
-	{
-		if (menu.panelMainAnchor == null) menu.panelMainAnchor = menu.MainMenuPanelGO.AddComponent<UIAnchor>();
-		if (menu.myScrollView == null) menu.myScrollView = Host.Make.Child<UIScrollView>(menu.MainMenuPanelGO, "ScrollView");
-		if (menu.myToggle == null) menu.myToggle = Host.Make.Child<UIToggle>(menu.gameObject, "Toggle");
-	}
-
-	/// <summary>The skin's altitude bands and zones, which the host's ApplicationInfo leaves empty (its art and inspector lists).</summary>
-	static void Skin(AppSkin skin)
-	{
-		skin.altitudeColors = new[] { Color.green, Color.yellow, new Color(1f, 0.5f, 0f), Color.red, Color.magenta, Color.blue, Color.white, Color.gray };
-		var polygon = new[] { ZoneType.Moguls, ZoneType.Crevasses, ZoneType.OffPiste, ZoneType.FunPark, ZoneType.ImpenetrableForest, ZoneType.AvalancheHotSpot, ZoneType.Beginners };
-		skin.polygonZones = Array.ConvertAll(polygon, t => new AppSkin.PolygonZone { zoneType = t, levels = new[] { Color.red, Color.yellow } });
-		var shader = new[] { ZoneType.Flats, ZoneType.Aspect, ZoneType.Gradient, ZoneType.Altitude };
-		skin.shaderZones = Array.ConvertAll(shader, t => new AppSkin.Zone { zoneType = t, levels = new[] { Color.cyan } });
-		var contour = new[] { ZoneType.OutOfBounds, ZoneType.Cliffs, ZoneType.UnreliableData, ZoneType.SkiAreaBoundary, ZoneType.ProhibitedArea };
-		skin.contourZones = Array.ConvertAll(contour, t => new AppSkin.ContourZone { zoneType = t, levels = new[] { Color.red }, material = Host.Make.Material("Contour" + t) });
-		skin.otherShaderZones = new ZoneType[0];
-	}
-
-	/// <summary>Runs frames (letting real time pass for the background reads) until the condition holds.</summary>
-	public static bool RunUntil(Func<bool> condition, int maxFrames = 2000)
-	{
-		for (int i = 0; i < maxFrames; i++)
-		{
-			if (condition()) return true;
-			Engine.Tick(0.05f);
-			Thread.Sleep(2);
-		}
-		return condition();
+			File.Copy(file, file.Replace(from, to), true);
 	}
 }

@@ -33,8 +33,8 @@ public class ShellTests
 	{
 		using (var world = new TestWorld())
 		{
-			MapScene.Start(world);
-			Assert.True(MapScene.Open());
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
 			var settings = MenuControllerSettingsMenu.instance;
 			Hook(settings.toggleCrosshair, settings, "OnSelectedToggleChange", "Control_ToggleSlider_Settings_3_Crosshair");
 			Hook(settings.toggleGPS, settings, "OnSelectedToggleChange", "Control_ToggleSlider_Settings_GPS");
@@ -49,9 +49,9 @@ public class ShellTests
 			Assert.False(Terrascope.Instance.GpsDevice.IsRunning);
 
 			FMMapUIController.instance.ToggleBottomNavBar();
-			Assert.True(MapScene.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
 			MenuControllerMapMainMenu.instance.OnButtonSettings();
-			Assert.True(MapScene.RunUntil(() => settings.IsShowing() && !MenuControllerMapMainMenu.instance.IsShowing()));
+			Assert.True(MapApp.RunUntil(() => settings.IsShowing() && !MenuControllerMapMainMenu.instance.IsShowing()));
 			Engine.Run(0.5f, 0.05f);
 			Assert.True(settings.toggleMeters.value);
 			Assert.False(settings.toggleGPS.value);
@@ -67,7 +67,7 @@ public class ShellTests
 			Assert.True(UserSettings.TestModeEnabled);
 			Assert.True(settings.onlyInTestModeControlsContainer.activeSelf);
 			Click(settings.toggleGPS);
-			Assert.True(MapScene.RunUntil(() => Terrascope.Instance.GpsDevice.IsRunning, 100));
+			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.IsRunning, 100));
 			settings.sliderInnerTerrainBrightness.value = 0.25f;
 			Assert.Equal(0.25f, Terrascope.Instance.LayerManager.AmbientLightFactor);
 			// The texture budget slider spans 1..500 textures: a quarter of the way is 125.
@@ -76,11 +76,11 @@ public class ShellTests
 			Assert.Equal(125, TerrainTexturePool.InstanceSatelliteTextures.MaxTextureCount);
 
 			Click(settings.buttonCloseMenu);
-			Assert.True(MapScene.RunUntil(() => !settings.IsShowing() && !settings.MainMenuPanelGO.activeSelf));
+			Assert.True(MapApp.RunUntil(() => !settings.IsShowing() && !settings.MainMenuPanelGO.activeSelf));
 
 			// Reopened, the screen shows the choices (test mode only lasts until the first showing on a map).
 			UIMainController.instance.SwitchToMenu(settings);
-			Assert.True(MapScene.RunUntil(() => settings.IsShowing()));
+			Assert.True(MapApp.RunUntil(() => settings.IsShowing()));
 			Assert.True(settings.toggleFeet.value && !settings.toggleMeters.value);
 			Assert.True(settings.toggleFrench.value && !settings.toggleEnglish.value);
 			Assert.True(settings.toggleCrosshair.value);
@@ -108,23 +108,23 @@ public class ShellTests
 	{
 		using (var world = new TestWorld())
 		{
-			MapScene.Start(world);
-			Assert.True(MapScene.Open());
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
 			var main = MenuControllerMapMainMenu.instance;
 			var pistes = MenuControllerTracksMenu.instance;
 			Assert.False(UIMainController.instance.IsAnyMenuShowing());
 
 			FMMapUIController.instance.ToggleBottomNavBar();
-			Assert.True(MapScene.RunUntil(() => main.IsShowing() && main.MainMenuPanelGO.activeSelf));
+			Assert.True(MapApp.RunUntil(() => main.IsShowing() && main.MainMenuPanelGO.activeSelf));
 			main.OnButtonTracks();
-			Assert.True(MapScene.RunUntil(() => pistes.IsShowing() && !main.IsShowing() && !main.MainMenuPanelGO.activeSelf));
+			Assert.True(MapApp.RunUntil(() => pistes.IsShowing() && !main.IsShowing() && !main.MainMenuPanelGO.activeSelf));
 			Assert.Same(main, pistes.menuControllerPreviousMenu);
 
 			pistes.GoBackToPreviousMenu();
-			Assert.True(MapScene.RunUntil(() => main.IsShowing() && !pistes.IsShowing() && !pistes.MainMenuPanelGO.activeSelf));
+			Assert.True(MapApp.RunUntil(() => main.IsShowing() && !pistes.IsShowing() && !pistes.MainMenuPanelGO.activeSelf));
 
 			FMMapUIController.instance.ToggleBottomNavBar();
-			Assert.True(MapScene.RunUntil(() => !UIMainController.instance.IsAnyMenuShowing() && !main.MainMenuPanelGO.activeSelf));
+			Assert.True(MapApp.RunUntil(() => !UIMainController.instance.IsAnyMenuShowing() && !main.MainMenuPanelGO.activeSelf));
 		}
 	}
 
@@ -199,8 +199,8 @@ public class ShellTests
 	{
 		using (var world = new TestWorld())
 		{
-			MapScene.Start(world);
-			Assert.True(MapScene.Open());
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
 			var scheme = CurrentApplicationInfo.GetColorScheme<FMColorScheme>();
 			var pistes = Terrascope.Instance.PisteManager.Pistes;
 			var summit = pistes.Single(p => p.Content.PisteType == PisteType.Red);

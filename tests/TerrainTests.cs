@@ -34,17 +34,17 @@ public class TerrainTests
 	{
 		using (var world = new TestWorld())
 		{
-			MapScene.Start(world);
-			Assert.True(MapScene.Open());
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
 			var terrain = TerrainFacade.Instance;
 			var bigMap = terrain.GetComponent<BigMap>();
 			Assert.Equal(4, bigMap.GetSortedTiles().Count);
 
 			// From 60 km up every tile is one coarse quad; 1 km above tile A1 it is split to the finest level.
 			CameraController.instance.SetupCamera(new Vector3(2000, 60000, 2000), new Vector3(90, 0, 0));
-			Assert.True(MapScene.RunUntil(() => MaxLODs(bigMap).All(l => l == 0) && Meshes(bigMap) == 4, 300));
+			Assert.True(MapApp.RunUntil(() => MaxLODs(bigMap).All(l => l == 0) && Meshes(bigMap) == 4, 300));
 			CameraController.instance.SetupCamera(new Vector3(600, 1500, 600), new Vector3(60, 45, 0));
-			Assert.True(MapScene.RunUntil(() => bigMap.GetTile(0, 0).GetMaxActiveLODLevel() == 3 && Meshes(bigMap) > 10, 400));
+			Assert.True(MapApp.RunUntil(() => bigMap.GetTile(0, 0).GetMaxActiveLODLevel() == 3 && Meshes(bigMap) > 10, 400));
 			Assert.True(bigMap.GetTile(0, 0).GetAdvancedHeightmap().HasLOD(3));
 
 			// The peak of the sample stands about 2600 m high, the valley floor about 1100 m; a ray down hits the surface there.
@@ -57,21 +57,21 @@ public class TerrainTests
 
 			var zones = Terrascope.Instance.ZoneManager;
 			zones.ShowZones(ZoneType.Altitude);
-			Assert.True(MapScene.RunUntil(() => TerrainMaterial(bigMap).StartsWith("AltitudeMaterial"), 50));
+			Assert.True(MapApp.RunUntil(() => TerrainMaterial(bigMap).StartsWith("AltitudeMaterial"), 50));
 			Assert.Equal(BigMap.TerrainType.DSM, terrain.GetTerrainType());
 			zones.ShowZones(ZoneType.Gradient);
-			Assert.True(MapScene.RunUntil(() => TerrainMaterial(bigMap).StartsWith("GradientMaterial"), 50));
+			Assert.True(MapApp.RunUntil(() => TerrainMaterial(bigMap).StartsWith("GradientMaterial"), 50));
 			zones.ShowZones(ZoneType.Aspect);
-			Assert.True(MapScene.RunUntil(() => TerrainMaterial(bigMap).StartsWith("TexturedAspectMaterial"), 50));
+			Assert.True(MapApp.RunUntil(() => TerrainMaterial(bigMap).StartsWith("TexturedAspectMaterial"), 50));
 			zones.ShowZones(ZoneType.None);
 			// The satellite layer shows the bare ground model (DTM) once the geometry switch is through.
-			Assert.True(MapScene.RunUntil(() => TerrainMaterial(bigMap).StartsWith("TexturedTerrainMaterial") && terrain.GetTerrainType() == BigMap.TerrainType.DTM, 100));
+			Assert.True(MapApp.RunUntil(() => TerrainMaterial(bigMap).StartsWith("TexturedTerrainMaterial") && terrain.GetTerrainType() == BigMap.TerrainType.DTM, 100));
 		}
 	}
 
 	static string SampleTile()
 	{
-		return Path.Combine(MapScene.DataFolder(), "downloaded", "Data", "Packages", Host.SampleArea.Country, Host.SampleArea.Area,
+		return Path.Combine(MapApp.DataFolder(), "downloaded", "Data", "Packages", Host.SampleArea.Country, Host.SampleArea.Area,
 			"Heightmaps", "Heightmaps", "Heightmap_A1.bytes");
 	}
 
