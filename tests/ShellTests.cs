@@ -192,7 +192,7 @@ public class ShellTests
 
 	/// <summary>
 	/// The map's pistes take their line and menu colours from the scheme's set for the area's region (the US set only in
-	/// the US), highlighted lines the skin's highlight; routes take their grade's colour.
+	/// the US), highlighted lines the skin's highlight; routes in the menus take their grade's colour.
 	/// </summary>
 	[Fact]
 	public void TheColourSchemeColoursTheMapsPistesAndRoutes()
@@ -217,9 +217,12 @@ public class ShellTests
 			Assert.Equal(scheme.pisteColorsUSA.colors.Single(c => c.pisteType == PisteType.Red).lineColor, summit.GetColour(false));
 			Assert.NotEqual(red, summit.GetColour(false));
 
-			var route = Terrascope.Instance.RouteManager.Items.Single();
-			Assert.Equal(scheme.routeColors.colors.Single(c => c.grade == route.Content.Grade).lineColor, route.GetColour(false));
-			Assert.Equal(Color.yellow, route.GetColour(true));
+			// The route as the routes list shows it (RouteManagedObject keeps the set of the first ApplicationInfo in a static).
+			var routeObject = Terrascope.Instance.RouteManager.Items.Single();
+			var route = new RouteManagedObjectProxy(routeObject);
+			Color grade = scheme.routeColors.colors.Single(c => c.grade == routeObject.Content.Grade).lineColor;
+			Assert.Equal(grade, route.MenuColor);
+			Assert.Equal(Color.Lerp(grade, Color.white, 0.3f), route.MenuColorLight);
 		}
 	}
 }
