@@ -1,6 +1,7 @@
 // The sample area opened the way the app opens it: the host's scenes, the downloaded sample, the app's own OpenMap.
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using AssemblyCSharp;
 using UnityEngine;
@@ -78,7 +79,18 @@ static class MapApp
 			if (name == Host.Scenes.MapUI)
 			{
 				MapMenus();
-				foreach (var menu in UnityEngine.Object.FindObjectsOfType<MenuController>()) Slide(menu);
+				foreach (var menu in UnityEngine.Object.FindObjectsOfType<MenuController>())
+				{
+					Slide(menu);
+					foreach (var labels in menu.GetComponentsInChildren<TrackInfoLabels>(true)) Host.Make.Wire(labels, 0);
+					// The profile's gradient asset: eight colour keys, one per gradient band.
+					var profile = menu as ProfilePopUp;
+					if (profile != null && profile.gradientObject == null)
+					{
+						profile.gradient = new Gradient();
+						profile.gradient.SetKeys(Enumerable.Range(0, 8).Select(i => new GradientColorKey(Color.white, i / 7f)).ToArray(), new[] { new GradientAlphaKey(1f, 0f) });
+					}
+				}
 			}
 		};
 		Engine.SceneLoaded += loaded;
@@ -101,7 +113,7 @@ static class MapApp
 		typeof(MenuControllerRestaurantDetailMenu), typeof(MenuControllerCommentsMenu), typeof(MenuControllerMoreMaps),
 		typeof(MenuControllerFreerideChecklist), typeof(MenuControllerKeyAltitudeMenu), typeof(MenuControllerKeyAspectMenu),
 		typeof(MenuControllerKeyAspectOverlay), typeof(MenuControllerKeyGradientMenu), typeof(MenuControllerKeyZoneColorMenu),
-		typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu),
+		typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu), typeof(MenuControllerAvalancheHotspotsMenu),
 	};
 
 	/// <summary>Adds the missing pages under the map UI, each wired as the host wires FMMapUIController's pages.</summary>
@@ -116,6 +128,13 @@ static class MapApp
 				var page = Host.Make.Menu(type, ui, type.Name);
 				Host.Make.Wire(page, 1);
 				Host.Serialized.Fill(page.gameObject);
+				// The profile widget draws its curve into a mesh object of its prefab.
+				var profile = page as MenuControllerProfileWidgetDisplayMenu;
+				if (profile != null)
+				{
+					profile.profileMeshContainer.AddComponent<MeshFilter>();
+					profile.profileMeshContainer.AddComponent<MeshRenderer>();
+				}
 			}
 		});
 	}
