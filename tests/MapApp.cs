@@ -36,6 +36,10 @@ static class MapApp
 	/// <summary>Starts the app with the sample downloaded; returns once the first scene is up.</summary>
 	public static void Start(TestWorld world)
 	{
+		// A new run starts with the GPS off (UserSettings keeps it in memory only).
+		UserSettings.GPSEnabled = false;
+		Input.location.Stop();
+		Input.location.ClearQueue();
 		string data = DataFolder();
 		Copy(Path.Combine(data, "downloaded"), world.Folder);
 		Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);

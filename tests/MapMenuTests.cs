@@ -80,6 +80,8 @@ public class MapMenuTests
 			details.OnButtonPressProfile();
 			Assert.True(MapApp.RunUntil(() => ui.mapSummary_Profile.IsShowing(), 100));
 			Assert.True(MenuControllerProfileWidgetDisplayMenu.instance.profileMeshContainer.GetComponent<MeshFilter>().sharedMesh.vertexCount >= 2 * saved.Track.Points.Count);
+			Terrascope.Instance.GpsDevice.StopReceiving();
+			Input.location.ClearQueue();
 		}
 	}
 }

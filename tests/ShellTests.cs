@@ -96,6 +96,7 @@ public class ShellTests
 			Assert.Equal(0.25f, UserSettings.Brightness);
 			LocalizationUtils.SetLanguage("English");
 			UnitConverter.CurrentUnits = UnitConverter.Type.Metric;
+			Terrascope.Instance.GpsDevice.StopReceiving();
 		}
 	}
 
