@@ -84,4 +84,43 @@ public class MapMenuTests
 			Input.location.ClearQueue();
 		}
 	}
+
+	/// <summary>
+	/// Choosing a zone on the map shows the key button; its click opens that zone's legend (a colour legend for moguls,
+	/// the altitude bands), switching zones closes the open legend, the aspect legend opens by itself, and no zone
+	/// hides the button.
+	/// </summary>
+	[Fact]
+	public void TheKeyButtonShowsTheLegendOfTheChosenZone()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var keys = FMMapUIController.instance.zoneKeyButtonController;
+			var zones = Terrascope.Instance.ZoneManager;
+			var colorKey = MenuControllerKeyZoneColorMenu.instance;
+
+			zones.ShowZones(ZoneType.Moguls);
+			Assert.True(MapApp.RunUntil(() => keys.keyButton.activeSelf, 10));
+			keys.HandleKeyButtonClick();
+			Assert.True(colorKey.MainMenuPanelGO.activeSelf);
+			Assert.Equal(LocalizationUtils.LabelZoneMoguls, colorKey.labelZoneName.text);
+			Assert.Equal(CurrentApplicationInfo.GetAppSkin().GetZoneKeyColor(ZoneType.Moguls), colorKey.colorSprite.color);
+
+			zones.ShowZones(ZoneType.Altitude);
+			Assert.True(MapApp.RunUntil(() => !colorKey.MainMenuPanelGO.activeSelf, 10));
+			Assert.True(keys.keyButton.activeSelf);
+			keys.HandleKeyButtonClick();
+			Assert.True(MenuControllerKeyAltitudeMenu.instance.MainMenuPanelGO.activeSelf);
+			Assert.Equal(LocalizationUtils.MenuKeyAltitudeIntervals, MenuControllerKeyAltitudeMenu.instance.labelTitle.text);
+
+			zones.ShowZones(ZoneType.Aspect);
+			Assert.True(MapApp.RunUntil(() => MenuControllerKeyAspectOverlay.instance.MainMenuPanelGO.activeSelf, 10));
+			Assert.False(MenuControllerKeyAltitudeMenu.instance.MainMenuPanelGO.activeSelf);
+
+			zones.ShowZones(ZoneType.None);
+			Assert.True(MapApp.RunUntil(() => !keys.keyButton.activeSelf && !MenuControllerKeyAspectOverlay.instance.MainMenuPanelGO.activeSelf, 10));
+		}
+	}
 }
