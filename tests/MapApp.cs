@@ -126,6 +126,8 @@ static class MapApp
 		var ui = GameObject.Find(Host.Scenes.MapUI);
 		Engine.Build(() =>
 		{
+			// The comments cache, a manager of the start-up scene's that the host leaves out.
+			if (UnityEngine.Object.FindObjectOfType<CommentsController>() == null) GameObject.Find("Managers").AddComponent<CommentsController>();
 			foreach (Type type in kMapPages)
 			{
 				if (UnityEngine.Object.FindObjectOfType(type) != null) continue;

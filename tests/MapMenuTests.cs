@@ -123,4 +123,102 @@ public class MapMenuTests
 			Assert.True(MapApp.RunUntil(() => !keys.keyButton.activeSelf && !MenuControllerKeyAspectOverlay.instance.MainMenuPanelGO.activeSelf, 10));
 		}
 	}
+
+	/// <summary>A row prefab: the controller on a widget, its inspector references made as children.</summary>
+	static GameObject Row<T>(string name) where T : Component
+	{
+		return Host.Prefabs.Asset("Tests/" + name, () =>
+		{
+			var go = Host.Make.Go(name);
+			go.AddComponent<UIWidget>();
+			Host.Make.Wire(go.AddComponent<T>(), 0);
+			return go;
+		});
+	}
+
+	/// <summary>Opens the restaurants list from the main menu and the details of the place named.</summary>
+	static MenuControllerRestaurantDetailMenu OpenPlace(string name)
+	{
+		var list = MenuControllerRestaurantCafeBarMenu.instance;
+		list.listItemPrefab = Row<ListItemControllerRestaurantCafeBarMenu>("ListItem_Restaurant");
+		FMMapUIController.instance.ToggleBottomNavBar();
+		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+		MenuControllerMapMainMenu.instance.OnButtonRestaurants();
+		Assert.True(MapApp.RunUntil(() => list.IsShowing()));
+		var rows = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>();
+		list.HandleRestaurantMenuItemToggleOnPress(rows.Single(r => r.myManagedObject.Content.Name.ToString() == name));
+		var details = MenuControllerRestaurantDetailMenu.instance;
+		Assert.True(MapApp.RunUntil(() => details.IsShowing() && !list.IsShowing()));
+		return details;
+	}
+
+	/// <summary>
+	/// The restaurants list shows the sample's restaurant and cafe by name (not the car park); a row opens the place's
+	/// details, whose back button returns to the list.
+	/// </summary>
+	[Fact]
+	public void TheRestaurantsListOpensAPlacesDetails()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var details = OpenPlace("Summit Hut");
+			var list = MenuControllerRestaurantCafeBarMenu.instance;
+			Assert.Equal(new[] { "Summit Hut", "Valley Cafe" },
+				list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>().Select(r => r.myManagedObject.Content.Name.ToString()).ToArray());
+			Assert.Equal("Summit Hut", details.labelNameValue.text, true);
+			details.GoBackToPreviousMenu();
+			Assert.True(MapApp.RunUntil(() => list.IsShowing() && !details.IsShowing()));
+		}
+	}
+
+	/// <summary>
+	/// A place's comments page lists what others wrote (newest first) from the Parse store, and the user's own comment
+	/// is posted there and shown on top; an empty comment is not posted.
+	/// </summary>
+	[Fact]
+	public void CommentsOfAPlaceAreReadAndPosted()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			string hutId = Terrascope.Instance.SymbolManager.GetAllSymbolsOfTypes(new List<SymbolType> { SymbolType.Restaurant }).Single().Content.Id;
+			foreach (var text in new[] { "Great soup", "Busy at noon" })
+			{
+				var c = new Parse.ParseObject("Comment");
+				c["User"] = Parse.ParseUser.CurrentUser;
+				c["DisplayName"] = "Bob";
+				c["Comment"] = text;
+				c["ObjectType"] = MapObjectType.Restaurant.ToString();
+				c["ObjectId"] = hutId;
+				c.SaveAsync().Wait();
+				System.Threading.Thread.Sleep(20);
+			}
+
+			var details = OpenPlace("Summit Hut");
+			var comments = MenuControllerCommentsMenu.instance;
+			comments.listItemPrefab = Host.Prefabs.Asset("Tests/ListItem_Comment", () =>
+			{
+				var go = Host.Make.Go("ListItem_Comment");
+				Host.Make.Label(go, "Header");
+				Host.Make.Label(go, "Text");
+				return go;
+			});
+			details.OnButtonPressComments();
+			Func<string[]> shown = () => comments.listItemsContainerGO.GetComponentsInChildren<UILabel>().Where(l => l.name == "Text").Select(l => l.text).ToArray();
+			Assert.True(MapApp.RunUntil(() => comments.IsShowing() && shown().Length == 2));
+			Assert.Equal(new[] { "Busy at noon", "Great soup" }, shown());
+
+			comments.inputComment.value = "   ";
+			comments.OnButtonPressPost();
+			comments.inputComment.value = " Lovely view ";
+			comments.OnButtonPressPost();
+			Assert.True(MapApp.RunUntil(() => shown().Length == 3));
+			Assert.Equal("Lovely view", shown()[0]);
+			Assert.Equal("", comments.inputComment.value);
+			Assert.Equal(3, Parse.ParseObject.GetQuery("Comment").WhereEqualTo("ObjectId", hutId).CountAsync().Result);
+		}
+	}
 }
