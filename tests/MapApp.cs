@@ -152,7 +152,8 @@ static class MapApp
 	static void Slide(MenuController menu)
 	{
 		if (menu.panelMainAnchor == null) menu.panelMainAnchor = menu.MainMenuPanelGO.AddComponent<UIAnchor>();
-		if (menu.myScrollView == null) menu.myScrollView = Host.Make.Child<UIScrollView>(menu.MainMenuPanelGO, "ScrollView");
+		// The list scrolls with the page's panel (NGUI keeps a scroll view and its panel on one object).
+		if (menu.myScrollView == null) menu.myScrollView = menu.MainMenuPanelGO.AddComponent<UIScrollView>();
 		if (menu.myToggle == null) menu.myToggle = Host.Make.Child<UIToggle>(menu.gameObject, "Toggle");
 	}
 

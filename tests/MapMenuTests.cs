@@ -221,4 +221,69 @@ public class MapMenuTests
 			Assert.Equal(3, Parse.ParseObject.GetQuery("Comment").WhereEqualTo("ObjectId", hutId).CountAsync().Result);
 		}
 	}
+
+	static string[] Listed(MenuControllerPistesMenu menu)
+	{
+		return menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().OrderBy(r => r.transform.localPosition.y > 0 ? 0 : -r.transform.localPosition.y)
+			.Select(r => r.labelNameValue.text).ToArray();
+	}
+
+	/// <summary>
+	/// The pistes list from the main menu shows the sample's three pistes with a filter per piste colour; switching a
+	/// colour off hides its pistes, a search narrows the list by name, and a row opens the piste's details.
+	/// </summary>
+	[Fact]
+	public void PistesAreListedFilteredSearchedAndOpened()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var menu = MenuControllerPistesMenu.instance;
+			menu.filtersGenerator.prefab = Host.Prefabs.Asset("Tests/PisteFilter", () =>
+			{
+				var go = Host.Make.Go("PisteFilter");
+				Host.Make.Widget(go, "Bounds").SetDimensions(60, 60);
+				go.AddComponent<UIToggle>().onChange.Add(new EventDelegate(menu, "OnFilterChanged"));
+				Host.Make.Wire(go.AddComponent<PisteFilter>(), 0);
+				return go;
+			});
+			menu.listGenerator.prefab = Host.Prefabs.Asset("Tests/ListItem_Piste", () =>
+			{
+				var go = Host.Make.Go("ListItem_Piste");
+				go.AddComponent<UIWidget>().SetDimensions(600, 100);
+				Host.Make.Wire(go.AddComponent<ListItemControllerPistesMenu>(), 0);
+				return go;
+			});
+			Host.Make.Wire(menu.filtersGenerator, 0);
+			menu.mainPanel.clipping = UIDrawCall.Clipping.SoftClip;
+			menu.mainPanel.baseClipRegion = new Vector4(0, 0, 600, 1000);
+
+			FMMapUIController.instance.ToggleBottomNavBar();
+			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+			MenuControllerMapMainMenu.instance.OnButtonPistes();
+			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && Listed(menu).Length == 3));
+			Assert.Equal(new[] { "RIDGE LINE", "SUMMIT RUN", "VALLEY WAY" }, Listed(menu).OrderBy(n => n).ToArray());
+			var filters = menu.filtersGenerator.GetComponentsInChildren<PisteFilter>();
+			Assert.Equal(Terrascope.Instance.TerrainManager.GetPisteColors().GetUsedColors(false).Count, filters.Length);
+
+			// The red filter off: the red piste leaves the list (and the choice is kept).
+			var red = filters.Single(f => f.type == (int)PisteType.Red);
+			red.gameObject.SendMessage("OnClick");
+			Assert.True(MapApp.RunUntil(() => Listed(menu).Length == 2, 20));
+			Assert.DoesNotContain("SUMMIT RUN", Listed(menu));
+			Assert.False(UserSettings.GetFilterEnabled((int)PisteType.Red));
+
+			menu.searchInput.value = "ridge";
+			menu.OnSearchChanged();
+			Assert.True(MapApp.RunUntil(() => Listed(menu).SequenceEqual(new[] { "RIDGE LINE" }), 20));
+
+			var row = menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().Single(r => r.labelNameValue.text == "RIDGE LINE");
+			row.OnClickItem();
+			var details = MenuControllerPisteDetailsMenu.instance;
+			Assert.True(MapApp.RunUntil(() => details.IsShowing() && !menu.IsShowing()));
+			Assert.Equal("Ridge Line", details.labelNameValue.text, true);
+			UserSettings.SetFilterEnabled((int)PisteType.Red, true);
+		}
+	}
 }
