@@ -136,6 +136,35 @@ public class MapMenuTests
 		});
 	}
 
+	/// <summary>The lifts list from the main menu shows the sample's two lifts by name with their type.</summary>
+	[Fact]
+	public void TheLiftsListShowsTheAreasLifts()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var menu = MenuControllerLiftsMenu.instance;
+			menu.listGenerator.prefab = Host.Prefabs.Asset("Tests/ListItem_Lift", () =>
+			{
+				var go = Host.Make.Go("ListItem_Lift");
+				go.AddComponent<UIWidget>().SetDimensions(600, 100);
+				Host.Make.Wire(go.AddComponent<ListItemControllerLiftsMenu>(), 0);
+				return go;
+			});
+			menu.mainPanel.clipping = UIDrawCall.Clipping.SoftClip;
+			menu.mainPanel.baseClipRegion = new Vector4(0, 0, 600, 1000);
+
+			FMMapUIController.instance.ToggleBottomNavBar();
+			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+			MenuControllerMapMainMenu.instance.OnButtonLifts();
+			Func<ListItemControllerLiftsMenu[]> rows = () => menu.listGenerator.GetComponentsInChildren<ListItemControllerLiftsMenu>();
+			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && rows().Length == 2));
+			Assert.Equal(new[] { "SUMMIT EXPRESS", "VALLEY DRAG" }, rows().Select(r => r.labelNameValue.text.ToUpperInvariant()).OrderBy(n => n).ToArray());
+			Assert.All(rows(), r => Assert.NotEqual("", r.typeValue.text));
+		}
+	}
+
 	/// <summary>Opens the restaurants list from the main menu and the details of the place named.</summary>
 	static MenuControllerRestaurantDetailMenu OpenPlace(string name)
 	{
