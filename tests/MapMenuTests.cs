@@ -15,6 +15,52 @@ public class MapMenuTests
 		return new LocationInfo((float)p.Latitude, (float)p.Longitude, TerrainFacade.Instance.GetAltitude(x, z), 5f, 5f, 1700000000 + t);
 	}
 
+	static PointData Point(float x, float z, float accuracy)
+	{
+		WorldPoint p = CoordinateGeometry.ModelToWorld(new Vector3(x, 0, z));
+		return new PointData((float)p.Latitude, (float)p.Longitude, TerrainFacade.Instance.GetAltitude(x, z), DateTime.Now, accuracy, true);
+	}
+
+	/// <summary>
+	/// Which fixes a recording keeps: the first accurate one, then only those that moved a few metres; a fix worse than
+	/// 50 m or outside the map is dropped. A recording saved with fewer than two points is discarded, not saved.
+	/// </summary>
+	[Fact]
+	public void ARecordingKeepsOnlyAccurateFixesThatMovedInsideTheMap()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var tracks = Terrascope.Instance.TrackManager;
+			var rec = MenuControllerRecordingMenu.instance;
+			Input.location.SetFix(Fix(1300, 1000, 0));
+			Terrascope.Instance.GpsDevice.StartReceiving();
+			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.GPSLocation != null, 50));
+			// Starting records the present fix.
+			Assert.True(tracks.StartRecording());
+			Assert.Single(tracks.CurrentTrack.Track.Points);
+
+			Assert.False(tracks.AddPoint(Point(1400, 1100, 80f)));
+			Assert.False(tracks.AddPoint(Point(1301, 1001, 10f)));
+			Assert.False(tracks.AddPoint(Point(-3000, -3000, 10f)));
+			Assert.Single(tracks.CurrentTrack.Track.Points);
+
+			// One point is no track: saving drops the recording.
+			Assert.Equal("", rec.SaveRecordingIfNeeded());
+			Assert.Null(tracks.CurrentTrack);
+			Assert.Empty(tracks.GetAllTracks());
+
+			Assert.True(tracks.StartRecording());
+			Assert.True(tracks.AddPoint(Point(1340, 1060, 10f)));
+			string name = rec.SaveRecordingIfNeeded();
+			Assert.NotEqual("", name);
+			Assert.Equal(2, tracks.GetTrackByName(name).Track.Points.Count);
+			Terrascope.Instance.GpsDevice.StopReceiving();
+			Input.location.ClearQueue();
+		}
+	}
+
 	/// <summary>A row of the tracks list, as its prefab holds it.</summary>
 	static GameObject TrackRow()
 	{
