@@ -1,0 +1,364 @@
+// Issue 8: the map scene's menus: record a track and see it listed with its statistics and profile; the zone legends.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+public class MapMenuTests
+{
+	/// <summary>A GPS fix at a point of the map (x, z in metres), at the ground's height, timed t seconds after start.</summary>
+	static LocationInfo Fix(float x, float z, double t)
+	{
+		WorldPoint p = CoordinateGeometry.ModelToWorld(new Vector3(x, 0, z));
+		return new LocationInfo((float)p.Latitude, (float)p.Longitude, TerrainFacade.Instance.GetAltitude(x, z), 5f, 5f, 1700000000 + t);
+	}
+
+	static PointData Point(float x, float z, float accuracy)
+	{
+		WorldPoint p = CoordinateGeometry.ModelToWorld(new Vector3(x, 0, z));
+		return new PointData((float)p.Latitude, (float)p.Longitude, TerrainFacade.Instance.GetAltitude(x, z), DateTime.Now, accuracy, true);
+	}
+
+	/// <summary>
+	/// Which fixes a recording keeps: the first accurate one, then only those that moved a few metres; a fix worse than
+	/// 50 m or outside the map is dropped. A recording saved with fewer than two points is discarded, not saved.
+	/// </summary>
+	[Fact]
+	public void ARecordingKeepsOnlyAccurateFixesThatMovedInsideTheMap()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var tracks = Terrascope.Instance.TrackManager;
+			var rec = MenuControllerRecordingMenu.instance;
+			Input.location.SetFix(Fix(1300, 1000, 0));
+			Terrascope.Instance.GpsDevice.StartReceiving();
+			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.GPSLocation != null, 50));
+			// Starting records the present fix.
+			Assert.True(tracks.StartRecording());
+			Assert.Single(tracks.CurrentTrack.Track.Points);
+
+			Assert.False(tracks.AddPoint(Point(1400, 1100, 80f)));
+			Assert.False(tracks.AddPoint(Point(1301, 1001, 10f)));
+			Assert.False(tracks.AddPoint(Point(-3000, -3000, 10f)));
+			Assert.Single(tracks.CurrentTrack.Track.Points);
+
+			// One point is no track: saving drops the recording.
+			Assert.Equal("", rec.SaveRecordingIfNeeded());
+			Assert.Null(tracks.CurrentTrack);
+			Assert.Empty(tracks.GetAllTracks());
+
+			Assert.True(tracks.StartRecording());
+			Assert.True(tracks.AddPoint(Point(1340, 1060, 10f)));
+			string name = rec.SaveRecordingIfNeeded();
+			Assert.NotEqual("", name);
+			Assert.Equal(2, tracks.GetTrackByName(name).Track.Points.Count);
+			Terrascope.Instance.GpsDevice.StopReceiving();
+			Input.location.ClearQueue();
+		}
+	}
+
+	/// <summary>A row of the tracks list, as its prefab holds it.</summary>
+	static GameObject TrackRow()
+	{
+		var go = Host.Make.Go("ListItem_Track");
+		go.AddComponent<UIWidget>();
+		var row = go.AddComponent<ListItemControllerTrackMenu>();
+		Host.Make.Wire(row, 0);
+		return Host.Prefabs.Asset("Tests/ListItem_Track", () => go);
+	}
+
+	/// <summary>
+	/// With the GPS on, the record button opens the recording menu; the user starts, walks up the valley (fixes replayed),
+	/// pauses, resumes and saves the track under a name: the tracks list shows it with its figures, its details page
+	/// fills the statistics, and its profile opens.
+	/// </summary>
+	[Fact]
+	public void ARecordedTrackIsListedWithItsStatisticsAndProfile()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var ui = FMMapUIController.instance;
+			var rec = MenuControllerRecordingMenu.instance;
+			var tracks = Terrascope.Instance.TrackManager;
+			Input.location.ReplayInterval = 1f;
+			Input.location.SetFix(Fix(1300, 1000, 0));
+
+			ui.AttemptSwitchToRecordingMenu();
+			Assert.True(MapApp.RunUntil(() => rec.IsShowing(), 200));
+			rec.OnButtonStartPress();
+			Assert.True(tracks.IsRecording);
+			Input.location.QueueFixes(Enumerable.Range(1, 30).Select(i => Fix(1300 + i * 25, 1000 + i * 40, i * 10)));
+			Assert.True(MapApp.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 6, 400));
+			rec.OnButtonPausePress();
+			Assert.False(tracks.IsRecording);
+			Assert.True(rec.buttonResumeGO.activeSelf && !rec.buttonPauseGO.activeSelf);
+			rec.OnButtonResumePress();
+			Assert.True(MapApp.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 10, 400));
+			Assert.NotEqual("", rec.trackInfoLabels.labelMMValue.text);
+
+			rec.inputTrackName.value = "Valley climb";
+			rec.OnButtonSavePress();
+			Assert.False(rec.isRecording);
+			var saved = tracks.GetTrackByName("Valley climb");
+			Assert.NotNull(saved);
+			Assert.True(saved.Track.Points.Count >= 10);
+
+			var list = MenuControllerTracksMenu.instance;
+			list.listItemPrefab = TrackRow();
+			UIMainController.instance.SwitchToMenu(list);
+			Assert.True(MapApp.RunUntil(() => list.IsShowing()));
+			var row = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerTrackMenu>().Single();
+			Assert.Equal("VALLEY CLIMB", row.labelName.text);
+			Assert.Equal(saved.Track.GetDisplay_VerticalDescent(true, true), row.labelDistanceVertical.text);
+
+			row.listItemToggle.value = true;
+			var details = MenuControllerTrackDetailsMenu.instance;
+			Assert.True(MapApp.RunUntil(() => details.IsShowing()));
+			Assert.Equal("VALLEY CLIMB", details.labelName.text);
+			Assert.Equal(saved.Track.GetDisplay_VerticalAscent(true, true), details.trackInfoLabels.labelTRValue2.text);
+			Assert.Equal(saved.Track.GetDisplay_TotalLength(true, true), details.trackInfoLabels.labelRightValue3.text);
+			details.OnButtonPressProfile();
+			Assert.True(MapApp.RunUntil(() => ui.mapSummary_Profile.IsShowing(), 100));
+			Assert.True(MenuControllerProfileWidgetDisplayMenu.instance.profileMeshContainer.GetComponent<MeshFilter>().sharedMesh.vertexCount >= 2 * saved.Track.Points.Count);
+			Terrascope.Instance.GpsDevice.StopReceiving();
+			Input.location.ClearQueue();
+		}
+	}
+
+	/// <summary>
+	/// Choosing a zone on the map shows the key button; its click opens that zone's legend (a colour legend for moguls,
+	/// the altitude bands), switching zones closes the open legend, the aspect legend opens by itself, and no zone
+	/// hides the button.
+	/// </summary>
+	[Fact]
+	public void TheKeyButtonShowsTheLegendOfTheChosenZone()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var keys = FMMapUIController.instance.zoneKeyButtonController;
+			var zones = Terrascope.Instance.ZoneManager;
+			var colorKey = MenuControllerKeyZoneColorMenu.instance;
+
+			zones.ShowZones(ZoneType.Moguls);
+			Assert.True(MapApp.RunUntil(() => keys.keyButton.activeSelf, 10));
+			keys.HandleKeyButtonClick();
+			Assert.True(colorKey.MainMenuPanelGO.activeSelf);
+			Assert.Equal(LocalizationUtils.LabelZoneMoguls, colorKey.labelZoneName.text);
+			Assert.Equal(CurrentApplicationInfo.GetAppSkin().GetZoneKeyColor(ZoneType.Moguls), colorKey.colorSprite.color);
+
+			zones.ShowZones(ZoneType.Altitude);
+			Assert.True(MapApp.RunUntil(() => !colorKey.MainMenuPanelGO.activeSelf, 10));
+			Assert.True(keys.keyButton.activeSelf);
+			keys.HandleKeyButtonClick();
+			Assert.True(MenuControllerKeyAltitudeMenu.instance.MainMenuPanelGO.activeSelf);
+			Assert.Equal(LocalizationUtils.MenuKeyAltitudeIntervals, MenuControllerKeyAltitudeMenu.instance.labelTitle.text);
+
+			zones.ShowZones(ZoneType.Aspect);
+			Assert.True(MapApp.RunUntil(() => MenuControllerKeyAspectOverlay.instance.MainMenuPanelGO.activeSelf, 10));
+			Assert.False(MenuControllerKeyAltitudeMenu.instance.MainMenuPanelGO.activeSelf);
+
+			zones.ShowZones(ZoneType.None);
+			Assert.True(MapApp.RunUntil(() => !keys.keyButton.activeSelf && !MenuControllerKeyAspectOverlay.instance.MainMenuPanelGO.activeSelf, 10));
+		}
+	}
+
+	/// <summary>A row prefab: the controller on a widget, its inspector references made as children.</summary>
+	static GameObject Row<T>(string name) where T : Component
+	{
+		return Host.Prefabs.Asset("Tests/" + name, () =>
+		{
+			var go = Host.Make.Go(name);
+			go.AddComponent<UIWidget>();
+			Host.Make.Wire(go.AddComponent<T>(), 0);
+			return go;
+		});
+	}
+
+	/// <summary>The lifts list from the main menu shows the sample's two lifts by name with their type.</summary>
+	[Fact]
+	public void TheLiftsListShowsTheAreasLifts()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var menu = MenuControllerLiftsMenu.instance;
+			menu.listGenerator.prefab = Host.Prefabs.Asset("Tests/ListItem_Lift", () =>
+			{
+				var go = Host.Make.Go("ListItem_Lift");
+				go.AddComponent<UIWidget>().SetDimensions(600, 100);
+				Host.Make.Wire(go.AddComponent<ListItemControllerLiftsMenu>(), 0);
+				return go;
+			});
+			menu.mainPanel.clipping = UIDrawCall.Clipping.SoftClip;
+			menu.mainPanel.baseClipRegion = new Vector4(0, 0, 600, 1000);
+
+			FMMapUIController.instance.ToggleBottomNavBar();
+			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+			MenuControllerMapMainMenu.instance.OnButtonLifts();
+			Func<ListItemControllerLiftsMenu[]> rows = () => menu.listGenerator.GetComponentsInChildren<ListItemControllerLiftsMenu>();
+			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && rows().Length == 2));
+			Assert.Equal(new[] { "SUMMIT EXPRESS", "VALLEY DRAG" }, rows().Select(r => r.labelNameValue.text.ToUpperInvariant()).OrderBy(n => n).ToArray());
+			Assert.All(rows(), r => Assert.NotEqual("", r.typeValue.text));
+		}
+	}
+
+	/// <summary>Opens the restaurants list from the main menu and the details of the place named.</summary>
+	static MenuControllerRestaurantDetailMenu OpenPlace(string name)
+	{
+		var list = MenuControllerRestaurantCafeBarMenu.instance;
+		list.listItemPrefab = Row<ListItemControllerRestaurantCafeBarMenu>("ListItem_Restaurant");
+		FMMapUIController.instance.ToggleBottomNavBar();
+		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+		MenuControllerMapMainMenu.instance.OnButtonRestaurants();
+		Assert.True(MapApp.RunUntil(() => list.IsShowing()));
+		var rows = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>();
+		list.HandleRestaurantMenuItemToggleOnPress(rows.Single(r => r.myManagedObject.Content.Name.ToString() == name));
+		var details = MenuControllerRestaurantDetailMenu.instance;
+		Assert.True(MapApp.RunUntil(() => details.IsShowing() && !list.IsShowing()));
+		return details;
+	}
+
+	/// <summary>
+	/// The restaurants list shows the sample's restaurant and cafe by name (not the car park); a row opens the place's
+	/// details, whose back button returns to the list.
+	/// </summary>
+	[Fact]
+	public void TheRestaurantsListOpensAPlacesDetails()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var details = OpenPlace("Summit Hut");
+			var list = MenuControllerRestaurantCafeBarMenu.instance;
+			Assert.Equal(new[] { "Summit Hut", "Valley Cafe" },
+				list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>().Select(r => r.myManagedObject.Content.Name.ToString()).ToArray());
+			Assert.Equal("Summit Hut", details.labelNameValue.text, true);
+			details.GoBackToPreviousMenu();
+			Assert.True(MapApp.RunUntil(() => list.IsShowing() && !details.IsShowing()));
+		}
+	}
+
+	/// <summary>
+	/// A place's comments page lists what others wrote (newest first) from the Parse store, and the user's own comment
+	/// is posted there and shown on top; an empty comment is not posted.
+	/// </summary>
+	[Fact]
+	public void CommentsOfAPlaceAreReadAndPosted()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			string hutId = Terrascope.Instance.SymbolManager.GetAllSymbolsOfTypes(new List<SymbolType> { SymbolType.Restaurant }).Single().Content.Id;
+			foreach (var text in new[] { "Great soup", "Busy at noon" })
+			{
+				var c = new Parse.ParseObject("Comment");
+				c["User"] = Parse.ParseUser.CurrentUser;
+				c["DisplayName"] = "Bob";
+				c["Comment"] = text;
+				c["ObjectType"] = MapObjectType.Restaurant.ToString();
+				c["ObjectId"] = hutId;
+				c.SaveAsync().Wait();
+				System.Threading.Thread.Sleep(20);
+			}
+
+			var details = OpenPlace("Summit Hut");
+			var comments = MenuControllerCommentsMenu.instance;
+			comments.listItemPrefab = Host.Prefabs.Asset("Tests/ListItem_Comment", () =>
+			{
+				var go = Host.Make.Go("ListItem_Comment");
+				Host.Make.Label(go, "Header");
+				Host.Make.Label(go, "Text");
+				return go;
+			});
+			details.OnButtonPressComments();
+			Func<string[]> shown = () => comments.listItemsContainerGO.GetComponentsInChildren<UILabel>().Where(l => l.name == "Text").Select(l => l.text).ToArray();
+			Assert.True(MapApp.RunUntil(() => comments.IsShowing() && shown().Length == 2));
+			Assert.Equal(new[] { "Busy at noon", "Great soup" }, shown());
+
+			comments.inputComment.value = "   ";
+			comments.OnButtonPressPost();
+			comments.inputComment.value = " Lovely view ";
+			comments.OnButtonPressPost();
+			Assert.True(MapApp.RunUntil(() => shown().Length == 3));
+			Assert.Equal("Lovely view", shown()[0]);
+			Assert.Equal("", comments.inputComment.value);
+			Assert.Equal(3, Parse.ParseObject.GetQuery("Comment").WhereEqualTo("ObjectId", hutId).CountAsync().Result);
+		}
+	}
+
+	static string[] Listed(MenuControllerPistesMenu menu)
+	{
+		return menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().OrderBy(r => r.transform.localPosition.y > 0 ? 0 : -r.transform.localPosition.y)
+			.Select(r => r.labelNameValue.text).ToArray();
+	}
+
+	/// <summary>
+	/// The pistes list from the main menu shows the sample's three pistes with a filter per piste colour; switching a
+	/// colour off hides its pistes, a search narrows the list by name, and a row opens the piste's details.
+	/// </summary>
+	[Fact]
+	public void PistesAreListedFilteredSearchedAndOpened()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var menu = MenuControllerPistesMenu.instance;
+			menu.filtersGenerator.prefab = Host.Prefabs.Asset("Tests/PisteFilter", () =>
+			{
+				var go = Host.Make.Go("PisteFilter");
+				Host.Make.Widget(go, "Bounds").SetDimensions(60, 60);
+				go.AddComponent<UIToggle>().onChange.Add(new EventDelegate(menu, "OnFilterChanged"));
+				Host.Make.Wire(go.AddComponent<PisteFilter>(), 0);
+				return go;
+			});
+			menu.listGenerator.prefab = Host.Prefabs.Asset("Tests/ListItem_Piste", () =>
+			{
+				var go = Host.Make.Go("ListItem_Piste");
+				go.AddComponent<UIWidget>().SetDimensions(600, 100);
+				Host.Make.Wire(go.AddComponent<ListItemControllerPistesMenu>(), 0);
+				return go;
+			});
+			Host.Make.Wire(menu.filtersGenerator, 0);
+			menu.mainPanel.clipping = UIDrawCall.Clipping.SoftClip;
+			menu.mainPanel.baseClipRegion = new Vector4(0, 0, 600, 1000);
+
+			FMMapUIController.instance.ToggleBottomNavBar();
+			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+			MenuControllerMapMainMenu.instance.OnButtonPistes();
+			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && Listed(menu).Length == 3));
+			Assert.Equal(new[] { "RIDGE LINE", "SUMMIT RUN", "VALLEY WAY" }, Listed(menu).OrderBy(n => n).ToArray());
+			var filters = menu.filtersGenerator.GetComponentsInChildren<PisteFilter>();
+			Assert.Equal(Terrascope.Instance.TerrainManager.GetPisteColors().GetUsedColors(false).Count, filters.Length);
+
+			// The red filter off: the red piste leaves the list (and the choice is kept).
+			var red = filters.Single(f => f.type == (int)PisteType.Red);
+			red.gameObject.SendMessage("OnClick");
+			Assert.True(MapApp.RunUntil(() => Listed(menu).Length == 2, 20));
+			Assert.DoesNotContain("SUMMIT RUN", Listed(menu));
+			Assert.False(UserSettings.GetFilterEnabled((int)PisteType.Red));
+
+			menu.searchInput.value = "ridge";
+			menu.OnSearchChanged();
+			Assert.True(MapApp.RunUntil(() => Listed(menu).SequenceEqual(new[] { "RIDGE LINE" }), 20));
+
+			var row = menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().Single(r => r.labelNameValue.text == "RIDGE LINE");
+			row.OnClickItem();
+			var details = MenuControllerPisteDetailsMenu.instance;
+			Assert.True(MapApp.RunUntil(() => details.IsShowing() && !menu.IsShowing()));
+			Assert.Equal("Ridge Line", details.labelNameValue.text, true);
+			UserSettings.SetFilterEnabled((int)PisteType.Red, true);
+		}
+	}
+}
