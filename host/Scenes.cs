@@ -20,6 +20,8 @@ namespace Host
 		public const string Map = "Map";
 		public const string MapUI = "MapUI";
 
+		static bool s_Logging;
+
 		public static void Register(Options options)
 		{
 			// The first scene is also the download-data main scene the code takes as loaded at app start
@@ -31,6 +33,9 @@ namespace Host
 			Engine.RegisterScene(Map, () => SceneMap.Build(options));
 			Engine.RegisterScene(MapUI, () => SceneMap.BuildUI(options));
 			Prefabs.Register(options);
+			// The engine keeps its handlers for the process: a second run in it (a test's) logs through the first one's.
+			if (s_Logging) return;
+			s_Logging = true;
 			Engine.SceneLoaded += (name, index, additive) =>
 				Log("scene " + name + (additive ? " loaded additively" : " loaded") + " at frame " + Time.frameCount
 					+ " (" + Time.realtimeSinceStartup.ToString("0.0", CultureInfo.InvariantCulture) + " s)");

@@ -33,11 +33,7 @@ public class AppVariantTests
 			Options = new Host.Options { AppType = app, DataFolder = data, WorkFolder = Path.Combine(World.Folder, "work") };
 			if (set != null) set(Options);
 			user = new Host.User(Options);
-			// The Resources stand-in keeps the settings TextAssets it read by name: this run reads its own.
-			Resources.UnloadUnusedAssets();
 			Host.Program.Start(Options);
-			// The shared AssetManager outlives a test: it follows this run's persistent data (UIMainController makes it if none is there).
-			if (AssetManager.HasInstance()) AssetManager.OverridePersistenDataPath(Application.persistentDataPath);
 		}
 
 		/// <summary>Frames of 0.1 s (the user acting after each) until cond holds; false after a minute of real time.</summary>
@@ -147,7 +143,7 @@ public class AppVariantTests
 			using (var world = new TestWorld())
 			{
 				Variants.RegisterApplicationInfo(app);
-				Variants.ResetAssetManager(world);
+				AssetManager.Init(false);
 				AssetManager.Instance.SetArea("Sampleland", "SampleValley");
 				var saved = new SceneData { minWaterHeight = 5f, maxWaterHeight = 50f, MainCameraTransform = new TransformObject(new Vector3(10, 20, 30), Vector3.zero) };
 				saved.PylonTransforms.Add(new TransformObject(new Vector3(100, 0, 100), Vector3.zero));

@@ -88,7 +88,7 @@ public class AreaTestsTests
 				string amazon = "<AmazonSettings><AccessKey>local</AccessKey><SecretKey>local</SecretKey><Region>EUWest1</Region>"
 					+ "<Bucket>maps</Bucket><ServiceURL>" + bucket.URL + "</ServiceURL></AmazonSettings>";
 				Variants.RegisterApplicationInfo(ApplicationType.AreaLoadTests, i => i.amazonSettings = new TextAsset(amazon));
-				Variants.ResetAssetManager(world);
+				AssetManager.Init(false);
 
 				var activity = new ParseObject("Activity") { ObjectId = "DvYaue9yTC" };
 				foreach (string name in areaNames)
@@ -136,7 +136,6 @@ public class AreaTestsTests
 	public void AreaDownloaderDownloadsTheParseAreasFromTheBucketAndWritesItsResults()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			string bucketRoot = Path.Combine(world.Folder, "bucket");
 			PublishArea(bucketRoot, "Testland", "TestValley");
@@ -156,7 +155,6 @@ public class AreaTestsTests
 	public void AnAreaMissingFromTheBucketFailsAndIsIgnoredUntilItFirstSucceeds()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			string html = RunDownloadTests(world, Path.Combine(world.Folder, "bucket"));
 
@@ -171,7 +169,6 @@ public class AreaTestsTests
 	public void AreaRunnerOnlyDownloadsBenNevisWhenNotStreaming()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			string bucketRoot = Path.Combine(world.Folder, "bucket");
 			PublishArea(bucketRoot, "Testland", "BenNevis");

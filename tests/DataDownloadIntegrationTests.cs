@@ -111,7 +111,6 @@ public class DataDownloadIntegrationTests
 	public void FlushDownloadCaseRefillsTheBucketAndPassesWhenEveryFetchWritesTheWholeZipmeta()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		using (var moto = new Moto())
 		{
 			moto.CreateBucket("maps");

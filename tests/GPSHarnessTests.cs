@@ -25,24 +25,6 @@ public class GPSHarnessTests
 		return db;
 	}
 
-	/// <summary>The device's location service back at its defaults now and on dispose (the engine's reset leaves it as it was).</summary>
-	sealed class FreshLocation : IDisposable
-	{
-		public FreshLocation() { Dispose(); }
-
-		public void Dispose()
-		{
-			Input.location.Stop();
-			Input.location.ClearQueue();
-			Input.location.isEnabledByUser = true;
-			Input.location.available = true;
-			Input.location.InitializingFrames = 1;
-			Input.location.lastData = default(LocationInfo);
-			UserSettings.GPSEnabled = false;
-			GPSDevice.gpsError = string.Empty;
-		}
-	}
-
 	static GPSTrack Track(string name, DateTime start, int points)
 	{
 		var t = new GPSTrack { Name = name, AreaId = "valley", StartTime = start, EndTime = start.AddHours(1) };
@@ -82,8 +64,6 @@ public class GPSHarnessTests
 	public void GPSRecordsFixesOnTheMapAndStoresTheTrackWhenStopped()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
-		using (new FreshLocation())
 		{
 			GPS gps = null;
 			GPSDatabase db = null;
@@ -119,7 +99,6 @@ public class GPSHarnessTests
 	public void TestControllerStoresATrackDrawnWithTheMouseOnTheTerrain()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			GPSDatabase db = null;
 			MapScene.Load(world, () =>
@@ -191,7 +170,6 @@ public class GPSHarnessTests
 	public void GPSRecordsNothingWhenTheLocationServiceIsOffOrNeverStarts()
 	{
 		using (var world = new TestWorld())
-		using (new FreshLocation())
 		{
 			Input.location.isEnabledByUser = false;
 			GPS gps;
@@ -238,8 +216,6 @@ public class GPSHarnessTests
 	public void TestModeButtonStartsAndStopsTheGPSAndRemembersTheMode()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
-		using (new FreshLocation())
 		{
 			GPSDevice device;
 			var button = BuildTestModeButton(false, out device);
@@ -266,7 +242,6 @@ public class GPSHarnessTests
 	public void TestModeButtonIsRemovedInProduction()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			GPSDevice device;
 			var button = BuildTestModeButton(true, out device);
@@ -278,8 +253,6 @@ public class GPSHarnessTests
 	public void GPSDeviceReportsAServiceThatFailsOrNeverStartsAndLeavesTheGPSOff()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
-		using (new FreshLocation())
 		{
 			GPSDevice device;
 			BuildTestModeButton(false, out device);

@@ -36,10 +36,6 @@ static class MapApp
 	/// <summary>Starts the app with the sample downloaded; returns once the first scene is up.</summary>
 	public static void Start(TestWorld world)
 	{
-		// A new run starts with the GPS off (UserSettings keeps it in memory only).
-		UserSettings.GPSEnabled = false;
-		Input.location.Stop();
-		Input.location.ClearQueue();
 		string data = DataFolder();
 		Copy(Path.Combine(data, "downloaded"), world.Folder);
 		Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
@@ -51,7 +47,6 @@ static class MapApp
 		Host.Program.Start(new Host.Options { DataFolder = data, WorkFolder = world.Folder });
 		Host.SampleArea.RegisterBundles();
 		if (!AssetManager.HasInstance()) AssetManager.Init(false);
-		AssetManager.OverridePersistenDataPath(world.Folder);
 		Engine.Run(1f, 0.1f);
 	}
 

@@ -26,9 +26,7 @@ public class MapObjectStoreTests
 			info.settings.symbols = new[] { new AppSettings.SymbolSettings { symbol = SymbolType.Restaurant, used = true, index = 0, icon = new Texture2D(4, 4) } };
 			return go;
 		});
-		if (!AssetManager.HasInstance())
-			AssetManager.Init(false);
-		AssetManager.OverridePersistenDataPath(world.Folder);
+		AssetManager.Init(false);
 		AssetManager am = AssetManager.Instance;
 		am.SetArea("Testland", "TestValley");
 		AssetManager.SaveAsXml(new MapMetaData { ProjectionOriginLatitude = 46.0, ProjectionOriginLongitude = 7.0, LatitudeDegreeSize = 111000f, LongitudeDegreeSize = 77000f }, am.GetMapMetaDataPath());

@@ -21,7 +21,7 @@ public class PremiumTests
 			info.iapBundleIdYearly = YearlySku;
 			info.iapBundleIdHolliday = MonthlySku;
 		});
-		Variants.ResetAssetManager(world);
+		AssetManager.Init(false);
 		var user = new ParseUser { Username = "skier", Password = "pw", Email = "skier@example.invalid" };
 		user["loginWfb"] = false;
 		user.SignUpAsync().Wait();
@@ -85,32 +85,25 @@ public class PremiumTests
 	[Fact]
 	public void PurchaseFailsUnpaidAndSucceedsOnlyWhenTheTestApprovesIt()
 	{
-		try
+		using (var world = new TestWorld())
 		{
-			using (var world = new TestWorld())
-			{
-				var dialog = StartApp(world);
-				dialog.Show();
-				Assert.Equal("€29.99", dialog.labelPriceYearly.text);
-				Assert.Equal("€4.99", dialog.labelPriceMonthly.text);
+			var dialog = StartApp(world);
+			dialog.Show();
+			Assert.Equal("€29.99", dialog.labelPriceYearly.text);
+			Assert.Equal("€4.99", dialog.labelPriceMonthly.text);
 
-				dialog.BuyYearlySubscription();
-				Engine.Tick(0.1f);
-				Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
-				Assert.True(MenuControllerCenterPopup.instance.MainMenuPanelGO.activeSelf);
+			dialog.BuyYearlySubscription();
+			Engine.Tick(0.1f);
+			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
+			Assert.True(MenuControllerCenterPopup.instance.MainMenuPanelGO.activeSelf);
 
-				IAP.TestApprovePurchase(YearlySku);
-				dialog.BuyYearlySubscription();
-				Func<IEnumerable<ParseObject>> stored = () => ParseObject.GetQuery("UserSubscription").FindAsync().Result;
-				Assert.True(Engine.RunUntil(() => stored().Any(), 0.1f, 100000));
-				Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);
-				Assert.False(dialog.MainMenuPanelGO.activeSelf);
-				Assert.Equal("prodYearlyNew", stored().Single().Get<ParseObject>("Product").ObjectId);
-			}
-		}
-		finally
-		{
-			Variants.ResetBilling(YearlySku, MonthlySku);
+			IAP.TestApprovePurchase(YearlySku);
+			dialog.BuyYearlySubscription();
+			Func<IEnumerable<ParseObject>> stored = () => ParseObject.GetQuery("UserSubscription").FindAsync().Result;
+			Assert.True(Engine.RunUntil(() => stored().Any(), 0.1f, 100000));
+			Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);
+			Assert.False(dialog.MainMenuPanelGO.activeSelf);
+			Assert.Equal("prodYearlyNew", stored().Single().Get<ParseObject>("Product").ObjectId);
 		}
 	}
 
@@ -120,7 +113,7 @@ public class PremiumTests
 		using (var world = new TestWorld())
 		{
 			Variants.RegisterApplicationInfo(ApplicationType.Ski, info => info.iapBundleIdYearly = YearlySku);
-			Variants.ResetAssetManager(world);
+			AssetManager.Init(false);
 			var user = new ParseUser { Username = "early", Password = "pw" };
 			user["loginWfb"] = false;
 			user.SignUpAsync().Wait();
@@ -145,7 +138,6 @@ public class PremiumTests
 			Assert.Equal(LocalizationUtils.PurchaseErrorNoProductData, MenuControllerCenterPopup.instance.labelText.text);
 			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
 		}
-		Variants.ResetBilling(YearlySku);
 	}
 
 	[Fact]

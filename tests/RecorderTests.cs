@@ -8,23 +8,11 @@ using Xunit;
 /// <summary>The camera recorder and the snake track: records and tracks saved as JSON under the area's folder and played back.</summary>
 public class RecorderTests
 {
-	/// <summary>
-	/// The ApplicationInfo prefab registered for a test is still registered for the next one: forget it (and the
-	/// rest of the registry) when the test is done.
-	/// </summary>
-	internal sealed class AppState : IDisposable
-	{
-		public void Dispose()
-		{
-			Engine.ClearRegistry();
-		}
-	}
-
 	/// <summary>The shared AssetManager on the test's folder with an area selected, in a Ski app.</summary>
 	internal static AssetManager FreshAssetManager(TestWorld world, string country, string area)
 	{
 		Variants.RegisterApplicationInfo(AssemblyCSharp.ApplicationType.Ski);
-		Variants.ResetAssetManager(world);
+		AssetManager.Init(false);
 		AssetManager.Instance.SetArea(country, area);
 		return AssetManager.Instance;
 	}
@@ -81,7 +69,6 @@ public class RecorderTests
 	public void RecordIsSavedUnderTheAreaAndPlaysBackThroughItsCheckpoints()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			Transform rig;
@@ -127,7 +114,6 @@ public class RecorderTests
 	public void RecorderSkipsAFileThatDoesNotParseAndLoadsTheOthers()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			string folder = Path.Combine(assets.GetSelectedAreaRootPath(), "Records");
@@ -176,7 +162,6 @@ public class RecorderTests
 	public void SnakeTrackIsSavedUnderTheAreaAndPlaysWithTheRecorderPausingAtItsCheckpoint()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			Recorder recorder;
 			Vector3[] points;

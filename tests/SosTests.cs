@@ -10,7 +10,7 @@ public class SosTests
 	static FPArea ChooseArea(TestWorld world, AreaConfiguration config)
 	{
 		Variants.RegisterApplicationInfo(ApplicationType.Ski);
-		Variants.ResetAssetManager(world);
+		AssetManager.Init(false);
 		var area = new FPArea { Country = "Sampleland", Name = "SampleValley", PistePatrolDisplayNumber = "+41 27 000 00 01", PistePatrolCallNumber = "0041270000001" };
 		Engine.Build(() =>
 		{

@@ -54,11 +54,7 @@ sealed class StartupScene
 	public static StartupScene Build(TestWorld world, string serviceURL)
 	{
 		RegisterApplicationInfo(serviceURL);
-		if (!AssetManager.HasInstance())
-		{
-			AssetManager.Init(false);
-		}
-		AssetManager.OverridePersistenDataPath(world.Folder);
+		AssetManager.Init(false);
 
 		var s = new StartupScene();
 		Engine.Build(() =>

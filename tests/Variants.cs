@@ -23,28 +23,6 @@ static class Variants
 		});
 	}
 
-	/// <summary>AssetManager keeps its instance in a static: point it at this test's folder.</summary>
-	public static void ResetAssetManager(TestWorld world)
-	{
-		if (AssetManager.HasInstance()) AssetManager.OverridePersistenDataPath(world.Folder);
-		else AssetManager.Init(false);
-	}
-
-	/// <summary>
-	/// The billing stand-in keeps its products, approvals and owned items in statics: use up any approval
-	/// left for these products, consume them and empty the product list (after the world is gone, so no
-	/// manager hears it).
-	/// </summary>
-	public static void ResetBilling(params string[] skus)
-	{
-		foreach (var sku in skus)
-		{
-			GoogleIAB.purchaseProduct(sku);
-			GoogleIAB.consumeProduct(sku);
-		}
-		GoogleIAB.TestSkus = new System.Collections.Generic.List<GoogleSkuInfo>();
-	}
-
 	/// <summary>The shared scene's UI controller the pages ask about the status bar.</summary>
 	public static void SharedUI()
 	{

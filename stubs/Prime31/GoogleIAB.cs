@@ -103,6 +103,17 @@ namespace Prime31
 			}
 		}
 
+		/// <summary>For tests only: no product listed, approved or owned (no event is raised).</summary>
+		public static void TestReset()
+		{
+			lock (approved)
+			{
+				approved.Clear();
+				owned.Clear();
+			}
+			TestSkus = new List<GoogleSkuInfo>();
+		}
+
 		public static void init(string publicKey)
 		{
 			GoogleIABManager.BillingSupported();

@@ -143,6 +143,22 @@ namespace UnityEngine
 
 		public void ClearQueue() { m_Queue.Clear(); }
 
+		/// <summary>Back to a fresh device's service: enabled, available, stopped, no fix, nothing queued.</summary>
+		internal void Reset()
+		{
+			m_Queue.Clear();
+			m_NextReplay = 0f;
+			m_InitLeft = 0;
+			isEnabledByUser = true;
+			available = true;
+			status = LocationServiceStatus.Stopped;
+			lastData = default(LocationInfo);
+			desiredAccuracy = 0f;
+			updateDistance = 0f;
+			ReplayInterval = 1f;
+			InitializingFrames = 1;
+		}
+
 		internal void Frame()
 		{
 			if (status == LocationServiceStatus.Initializing)
@@ -311,6 +327,7 @@ namespace UnityEngine
 			s_Axes.Clear();
 			s_Touches = new Touch[0];
 			mousePosition = Vector3.zero;
+			location.Reset();
 		}
 	}
 }

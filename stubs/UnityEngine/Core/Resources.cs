@@ -36,8 +36,18 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		/// <summary>The folder that stands for the project's Resources folders (set by the host or a test).</summary>
-		public static string Folder { get; set; }
+		static string s_Folder;
+
+		/// <summary>The folder that stands for the project's Resources folders (set by the host or a test); another folder forgets the TextAssets read.</summary>
+		public static string Folder
+		{
+			get { return s_Folder; }
+			set
+			{
+				if (value != s_Folder) s_TextCache.Clear();
+				s_Folder = value;
+			}
+		}
 
 		/// <summary>Hook for other stand-ins (textures...): (path, requested type) -> object or null.</summary>
 		public static Func<string, Type, Object> ExtraLoader;
