@@ -63,8 +63,8 @@ public class DragNetworkLineMode : DragLineMode<NetworkManagedObject>
 
         if (!topology.ButtonToggled)
         {
-            addPoint.TryExecute(selectedObject);
-            addLine.TryExecute(selectedObject);
+            addPoint.TryExecute(selectedObject, null);
+            addLine.TryExecute(selectedObject, null);
             join.TryExecute(this, selectedObject);
             deletePoint.TryExecute(this, selectedObject);
             deleteLine.TryExecute(this, selectedObject);

@@ -72,13 +72,16 @@ public class TouchGestureListener : MonoBehaviour
 		}
 		isMoving2Fingers = isPinching = isRotating = false;
 
-		if (Input.GetMouseButtonDown (0) || Input.GetMouseButtonDown (1))
+		// While the digitiser edits, the left button is its own (it adds and drags points): only the
+		// right button moves the camera.
+		bool leftPans = !ObjectDigitiser.IsEditing;
+		if ((leftPans && Input.GetMouseButtonDown (0)) || Input.GetMouseButtonDown (1))
 		{
 			pressed = true;
 			pressPosition = lastMousePosition = Input.mousePosition;
 			return;
 		}
-		if (!pressed || !(Input.GetMouseButton (0) || Input.GetMouseButton (1)))
+		if (!pressed || !((leftPans && Input.GetMouseButton (0)) || Input.GetMouseButton (1)))
 		{
 			pressed = false;
 			isMoving = false;

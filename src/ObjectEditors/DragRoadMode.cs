@@ -59,11 +59,11 @@ namespace ObjectEditors
         {
             // While a line is being drawn, every click goes to this mode.
             this.PassAllClicks = this.addLine.Started;
-            addPoint.TryExecute(selectedObject);
+            addPoint.TryExecute(selectedObject, null);
             addNode.TryExecute(this, selectedObject);
             deletePoint.TryExecute(this, selectedObject);
             deleteLine.TryExecute(this, selectedObject);
-            addLine.TryExecute(selectedObject);
+            addLine.TryExecute(selectedObject, null);
             join.TryExecute(this, selectedObject);
             base.Update(selectedObject);
         }

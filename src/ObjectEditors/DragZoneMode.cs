@@ -40,9 +40,9 @@ namespace ObjectEditors
 		{
 			// Set every frame from the line action's drawing state.
 			PassAllClicks = addZoneLineAction.Started;
-			addZonePointAction.TryExecute(selectedObject);
+			addZonePointAction.TryExecute(selectedObject, null);
 			deleteZonePointAction.TryExecute(this, selectedObject);
-			addZoneLineAction.TryExecute(selectedObject);
+			addZoneLineAction.TryExecute(selectedObject, null);
 
 			base.Update(selectedObject);
 		}

@@ -204,8 +204,8 @@ namespace ObjectEditors
 		{
 			// While L is held or toggled, every click is passed to this mode.
 			this.PassAllClicks = addLine.Started;
-			addPoint.TryExecute(selectedObject);
-			addLine.TryExecute(selectedObject);
+			addPoint.TryExecute(selectedObject, null);
+			addLine.TryExecute(selectedObject, null);
 			deletePoint.TryExecute(this, selectedObject);
 			deleteLine.TryExecute(selectedObject);
 			base.Update(selectedObject);

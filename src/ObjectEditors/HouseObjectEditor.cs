@@ -41,9 +41,9 @@ namespace ObjectEditors
 		{
 			// While a line is being drawn, every click is passed to this mode.
 			this.PassAllClicks = addLine.Started;
-			addPoint.TryExecute(selectedObject);
+			addPoint.TryExecute(selectedObject, null);
 			deletePoint.TryExecute(this, selectedObject);			
-			addLine.TryExecute(selectedObject);
+			addLine.TryExecute(selectedObject, null);
 			base.Update(selectedObject);
 		}
 	}

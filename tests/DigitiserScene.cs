@@ -1,0 +1,269 @@
+// The digitiser's part of the map scene for the digitiser tests, and a small in-process Atlas server answering it.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using AssemblyCSharp;
+using Host;
+using UnityEngine;
+
+/// <summary>
+/// The ObjectDigitiser as the map scene holds it: its menu (edit toggle, feature/object/name lists, New and
+/// Delete), the Atlas login dialog, the edit field and action button panels with their hidden row templates,
+/// the popup prefab and the loading screen. Clicks on the map reach it through Terrascope's OnPress, as NGUI
+/// sends them; a test points the mouse at a model point first.
+/// </summary>
+public static class DigitiserScene
+{
+	public const string kAreaId = "SampleAreaId";
+
+	/// <summary>The map scene over the sample area with the digitiser, the chosen area and the Atlas address in the settings.</summary>
+	public static ObjectDigitiser Load(TestWorld world, string atlasAddress, MapSeason season = MapSeason.Winter)
+	{
+		PlayerPrefs.SetString("AtlasLoginDialog.AtlasServer", atlasAddress.TrimEnd('/'));
+		PlayerPrefs.SetString("AtlasLoginDialog.BinnacleServer", atlasAddress + "binnacle/");
+		ObjectDigitiser digitiser = null;
+		MapScene.Load(world, () =>
+		{
+			var managers = new GameObject("Managers");
+			managers.AddComponent<FPManager>();
+			managers.AddComponent<DisplayManager>();
+			var main = managers.AddComponent<UIMainController>();
+			main.chosenArea = new FPArea { Id = kAreaId, Country = "Sampleland", Name = "SampleValley", Season = season };
+			digitiser = Build();
+		});
+		return digitiser;
+	}
+
+	static ObjectDigitiser Build()
+	{
+		var root = Make.Go("ObjectDigitiser");
+		var popups = Make.Go("Popups", root);
+		var popupPrefab = Make.Go("PopupPrefab", root);
+		popupPrefab.AddComponent<UIPanel>();
+		var popup = popupPrefab.AddComponent<Popup>();
+		popup.titleLabel = Make.Label(popupPrefab, "Title");
+		popup.label = Make.Label(popupPrefab, "Text");
+		popupPrefab.SetActive(false);
+
+		var menu = Make.Go("Menu", root);
+		var login = Make.Child<AtlasLoginDialog>(root, "AtlasLoginDialog");
+		login.atlasServerInput = Make.Input(login.gameObject, "AtlasServer");
+		login.binnacleServerInput = Make.Input(login.gameObject, "BinnacleServer");
+		login.usernameInput = Make.Input(login.gameObject, "Username");
+		login.passwordInput = Make.Input(login.gameObject, "Password");
+		login.okButton = Make.Button(login.gameObject, "OK");
+		login.cancelButton = Make.Button(login.gameObject, "Cancel");
+		login.statusLabel = Make.Label(login.gameObject, "Status");
+		login.gameObject.SetActive(false);
+
+		var d = root.AddComponent<ObjectDigitiser>();
+		d.LineMaterial = Make.Material("DigitiserLine");
+		d.EditModeToggle = Make.Child<UIToggle>(root, "EditMode");
+		d.MenuContainer = menu;
+		d.FeatureTypePopupList = Make.Child<UIPopupList>(menu, "FeatureType");
+		d.FeatureTypePopupList.items = new List<string> { "-", "Point", "Line", "Area" };
+		d.ObjectTypePopupList = Make.Child<UIPopupList>(menu, "ObjectType");
+		d.FeatureNamePopupList = Make.Child<UIScrollablePopupList>(menu, "FeatureName");
+		d.SelectedObjectPanel = Make.Go("SelectedObject", menu);
+		d.NewButton = Make.Button(menu, "New");
+		d.DeleteButton = Make.Button(d.SelectedObjectPanel, "Delete");
+		d.LoadingScreen = Make.Go("Loading", root);
+		d.LoadingScreenLabel = Make.Label(d.LoadingScreen, "Label");
+		d.loginDialog = login;
+		d.ImportToAtlasButton = Make.Go("ImportToAtlas", menu);
+		d.saveToDiskButton = Make.Go("SaveToDisk", menu);
+		d.PointMarkerPrefab = Make.Quad("PointMarker", root);
+		d.PointMarkerPrefab.SetActive(false);
+		d.GoPointMarkers = Make.Go("PointMarkers");
+		d.PopupPrefab = popupPrefab;
+		d.PopupParent = popups.transform;
+
+		d.EditFields = Panel(d.SelectedObjectPanel, "EditFields");
+		var fields = d.EditFields.table.gameObject;
+		d.InputText = Row(fields, "InputText", r => r.TextInput = Make.Input(r.gameObject, "Input"));
+		d.InputToggle = Row(fields, "InputToggle", r => r.ToggleInput = Make.Child<UIToggle>(r.gameObject, "Input"));
+		d.InputList = Row(fields, "InputList", r => r.ListInput = Make.Child<UIPopupList>(r.gameObject, "Input"));
+		d.ActionButtons = Panel(d.SelectedObjectPanel, "ActionButtons");
+		d.ActionButton = Make.Button(d.ActionButtons.table.gameObject, "ActionButton");
+		Make.Label(d.ActionButton.gameObject, "Label");
+		d.ActionButton.gameObject.SetActive(false);
+		Serialized.Fill(root);
+		return d;
+	}
+
+	static AutoSizeDialog Panel(GameObject parent, string name)
+	{
+		var dialog = Make.Child<AutoSizeDialog>(parent, name);
+		dialog.background = Make.Widget(dialog.gameObject, "Background");
+		dialog.table = Make.Child<UITable>(dialog.gameObject, "Table");
+		return dialog;
+	}
+
+	static DigitiserInput Row(GameObject table, string name, Action<DigitiserInput> input)
+	{
+		var row = Make.Child<DigitiserInput>(table, name);
+		row.Label = Make.Label(row.gameObject, "Label");
+		input(row);
+		row.gameObject.SetActive(false);
+		return row;
+	}
+
+	/// <summary>Turns edit mode on and logs in through the dialog; the digitiser then loads the map from Atlas.</summary>
+	public static void EditAndLogIn(ObjectDigitiser d)
+	{
+		d.EditModeToggle.value = true;
+		if (!MapScene.RunUntil(() => d.loginDialog.gameObject.activeSelf)) throw new Exception("no login dialog");
+		d.loginDialog.usernameInput.value = "editor@example.org";
+		d.loginDialog.passwordInput.value = "secret";
+		EventDelegate.Execute(d.loginDialog.okButton.onClick);
+	}
+
+	/// <summary>Chooses feature and object type in the menu, as the user picks them from the lists.</summary>
+	public static void Choose(ObjectDigitiser d, string feature, string type)
+	{
+		d.FeatureTypePopupList.value = feature;
+		d.ObjectTypePopupList.value = type;
+	}
+
+	/// <summary>The name list entry of an object (its formatted name), for selecting it as the user does.</summary>
+	public static void Select(ObjectDigitiser d, string name)
+	{
+		d.FeatureNamePopupList.value = d.FeatureNamePopupList.items.First(i => i.Contains(name));
+	}
+
+	/// <summary>A click on the map at a model point: the mouse pressed over it and released, as NGUI sends it to the map.</summary>
+	public static void ClickAt(Vector3 model, bool shift = false)
+	{
+		DragFrom(model, shift);
+		Release();
+	}
+
+	/// <summary>The mouse pressed over a model point and held.</summary>
+	public static void DragFrom(Vector3 model, bool shift = false)
+	{
+		Input.SetKey(KeyCode.LeftShift, shift);
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(model));
+		Input.SetMouseButton(0, true);
+		Terrascope.Instance.SendMessage("OnPress", true);
+		Engine.Tick(1f / 30f);
+	}
+
+	/// <summary>The held mouse moved over another model point.</summary>
+	public static void DragTo(Vector3 model)
+	{
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(model));
+		Engine.Tick(1f / 30f);
+	}
+
+	public static void Release()
+	{
+		Input.SetMouseButton(0, false);
+		Terrascope.Instance.SendMessage("OnPress", false);
+		Engine.Tick(1f / 30f);
+		Input.SetKey(KeyCode.LeftShift, false);
+	}
+
+	/// <summary>Clicks the action button with this text among the selected object's actions.</summary>
+	public static void Action(ObjectDigitiser d, string text)
+	{
+		var button = d.ActionButton.transform.parent.GetComponentsInChildren<UIButton>(true)
+			.First(b => b != d.ActionButton && b.name == "Action-" + text);
+		EventDelegate.Execute(button.onClick);
+		Engine.Tick(1f / 30f);
+	}
+
+	/// <summary>Sets an edit field's input, as typed into the panel.</summary>
+	public static void Field(ObjectDigitiser d, string name, string value)
+	{
+		var field = d.SelectedObjectData.First(f => f.Name == name);
+		if (field.Input.TextInput != null) field.Input.TextInput.value = value;
+		else field.Input.ListInput.value = value;
+	}
+
+	/// <summary>A point on the ground of the sample area.</summary>
+	public static Vector3 Ground(float x, float z)
+	{
+		return new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z);
+	}
+
+	/// <summary>[longitude, latitude, altitude] of a model point, as Atlas sends coordinates (always with a decimal point).</summary>
+	public static string Coordinates(params Vector3[] model)
+	{
+		return "[" + string.Join(",", model.Select(p =>
+		{
+			var w = CoordinateGeometry.ModelToWorld(p);
+			return "[" + D(w.Longitude) + "," + D(w.Latitude) + "," + D(w.Altitude) + "]";
+		})) + "]";
+	}
+
+	static string D(double v)
+	{
+		string s = v.ToString("R", CultureInfo.InvariantCulture);
+		return s.Contains('.') || s.Contains('E') ? s : s + ".0";
+	}
+
+	public const string kModeration = "\"moderation\":{\"content_moderation\":{\"state\":\"approved\",\"moderator\":{\"email\":\"m@example.org\"}},\"content_proofreading\":{\"state\":\"approved\",\"moderator\":{\"email\":\"m@example.org\"}}}";
+}
+
+/// <summary>
+/// A small Atlas: POST sessions gives a token, GET maps lists the sample map, GET maps/7/KIND lists the
+/// objects of a kind, POST KIND adds one (answering its new id), PUT KIND/ID replaces one and DELETE removes it.
+/// Every body received is kept by request line.
+/// </summary>
+public sealed class AtlasServer : IDisposable
+{
+	public const int kMapId = 7;
+	public readonly Dictionary<string, string> Lists = new Dictionary<string, string>();
+	public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
+	readonly LocalHttpServer server;
+	int nextId = 500;
+
+	public AtlasServer()
+	{
+		foreach (var kind in new[] { "zones", "labels", "points_of_interest", "lifts", "freerides", "pistes", "bikes", "hikes", "path_segments" })
+			Lists[kind] = "[]";
+		server = new LocalHttpServer(Handle);
+	}
+
+	public string Address { get { return server.Address; } }
+	public List<string> Requests { get { return server.Requests; } }
+
+	int Handle(string method, string path, string body, out string json, IDictionary<string, string> headers)
+	{
+		lock (Received) Received.Add(new KeyValuePair<string, string>(method + " " + path, body));
+		json = "{}";
+		if (!path.StartsWith("/api/v1/")) { json = "[]"; return 200; }
+		string rest = path.Substring("/api/v1/".Length);
+		if (method == "POST" && rest == "sessions") { json = "{\"token\":\"T0K3N\"}"; return 200; }
+		if (method == "GET" && rest == "maps")
+		{
+			json = "[{\"id\":3,\"parse_id\":\"other\"},{\"id\":" + kMapId + ",\"parse_id\":\"" + DigitiserScene.kAreaId + "\",\"areas\":[{\"id\":11,\"name\":\"SampleValley\"}]}]";
+			return 200;
+		}
+		string prefix = "maps/" + kMapId + "/";
+		if (method == "GET" && rest.StartsWith(prefix))
+		{
+			string list;
+			if (!Lists.TryGetValue(rest.Substring(prefix.Length), out list)) return 404;
+			json = list;
+			return 200;
+		}
+		if (method == "POST") { json = "{\"id\":" + (nextId++) + "}"; return 200; }
+		if (method == "PUT") return 200;
+		if (method == "DELETE") return 204;
+		return 404;
+	}
+
+	/// <summary>The bodies received for a request line, e.g. "POST /api/v1/pistes".</summary>
+	public List<string> Bodies(string requestLine)
+	{
+		lock (Received) return Received.Where(r => r.Key == requestLine).Select(r => r.Value).ToList();
+	}
+
+	public void Dispose()
+	{
+		server.Dispose();
+	}
+}

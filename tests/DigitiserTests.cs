@@ -1,0 +1,96 @@
+using System.Linq;
+using AssemblyCSharp;
+using ObjectEditors;
+using LitJson;
+using UnityEngine;
+using Xunit;
+using static DigitiserScene;
+
+/// <summary>The digitiser: map objects loaded from Atlas, edited on the map and saved back to Atlas, to disk and to GPX.</summary>
+public class DigitiserTests
+{
+	static string Piste(int id, string name, int atlasType, params Vector3[] points)
+	{
+		return "{\"id\":" + id + ",\"name\":\"" + name + "\",\"area\":{\"id\":11},\"piste_type\":" + atlasType + ",\"lifts\":[],\"contributors\":[],\"topology_data\":null,"
+			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
+	}
+
+	static Popup LastPopup(ObjectDigitiser d)
+	{
+		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
+		return popups.Length == 0 ? null : popups[popups.Length - 1];
+	}
+
+	static bool Popped(ObjectDigitiser d, string title)
+	{
+		var popup = LastPopup(d);
+		return popup != null && popup.titleLabel.text == title;
+	}
+
+	[Fact]
+	public void PisteDrawnOnTheMapIsSavedToAtlas()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			atlas.Lists["pistes"] = "[" + Piste(21, "Summit Run", 3, Ground(2100f, 2300f), Ground(1700f, 1700f), Ground(1300f, 1000f)) + "]";
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+			var pistes = Terrascope.Instance.PisteManager;
+			Assert.Equal(new[] { "Summit Run" }, pistes.Pistes.Select(p => p.GetName()));
+
+			// A new piste: two lines drawn with "New line", the end of the first joined to the start of the second.
+			Choose(d, "Line", "Piste");
+			d.NewButtonPressed();
+			Action(d, "New line (L)");
+			ClickAt(Ground(1500f, 1500f));
+			ClickAt(Ground(1550f, 1450f));
+			ClickAt(Ground(1600f, 1400f));
+			Action(d, "New line (L)");
+			Action(d, "New line (L)");
+			ClickAt(Ground(1620f, 1380f));
+			ClickAt(Ground(1700f, 1300f));
+			ClickAt(Ground(1800f, 1200f));
+			Action(d, "New line (L)");
+			var piste = (PisteManagedObject)d.SelectedObject;
+			Assert.Equal(new[] { 3, 3 }, piste.Lines.Where(l => !AnyObjectEditor.IsTemporaryLine(l)).Select(l => l.Points.Length));
+
+			// Joined, the first line's end and the second's start are one point of a single line.
+			ClickAt(Ground(1600f, 1400f));
+			ClickAt(Ground(1620f, 1380f), shift: true);
+			Action(d, "Join points (J)");
+			var line = piste.Lines.Single(l => !AnyObjectEditor.IsTemporaryLine(l));
+			Assert.Equal(5, line.Points.Length);
+			Assert.Equal(1620f, line.Points[2].x, 0);
+
+			// A point dragged aside, another deleted.
+			DragFrom(Ground(1550f, 1450f));
+			DragTo(Ground(1530f, 1480f));
+			Release();
+			Assert.Equal(1530f, line.Points[1].x, 0);
+			Assert.Equal(1480f, line.Points[1].z, 0);
+			ClickAt(Ground(1700f, 1300f));
+			Action(d, "Delete point (Delete)");
+			Assert.Equal(new[] { 1500f, 1530f, 1620f, 1800f }, line.Points.Select(p => Mathf.Round(p.x)));
+
+			Field(d, "Name", "Forest Glade");
+			d.EnterButtonPressed();
+			Assert.Null(d.SelectedObject);
+			Assert.Equal("Forest Glade", piste.GetName());
+
+			d.SaveToAtlasPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
+			// Only the edited piste went to Atlas: new, so posted in the map's area with both lines joined.
+			var posted = atlas.Bodies("POST /api/v1/pistes").Select(JsonMapper.ToObject).Single();
+			Assert.Empty(atlas.Bodies("PUT /api/v1/pistes/21"));
+			Assert.Equal("Forest Glade", (string)posted["name"]);
+			Assert.Equal(11, (int)posted["area_id"]);
+			var coordinates = posted["geo_data"]["coordinates"];
+			Assert.Equal(1, coordinates.Count);
+			Assert.Equal(4, coordinates[0].Count);
+			Assert.Equal(CoordinateGeometry.ModelToWorld(line.Points[1]).Longitude, (double)coordinates[0][1][0], 9);
+			Assert.Equal("500", piste.Content.Id);
+		}
+	}
+}
