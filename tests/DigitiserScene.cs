@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using AssemblyCSharp;
 using Host;
+using LitJson;
 using UnityEngine;
 
 /// <summary>
@@ -18,7 +19,7 @@ public static class DigitiserScene
 {
 	public const string kAreaId = "SampleAreaId";
 
-	/// <summary>The map scene over the sample area with the digitiser, the chosen area and the Atlas address in the settings.</summary>
+	/// <summary>The map scene over the sample area with its objects, the digitiser, the chosen area and the Atlas address in the settings.</summary>
 	public static ObjectDigitiser Load(TestWorld world, string atlasAddress, MapSeason season = MapSeason.Winter)
 	{
 		PlayerPrefs.SetString("AtlasLoginDialog.AtlasServer", atlasAddress.TrimEnd('/'));
@@ -26,13 +27,21 @@ public static class DigitiserScene
 		ObjectDigitiser digitiser = null;
 		MapScene.Load(world, () =>
 		{
+			// The start-up scene's ApplicationController, which the terrain asks about the device.
+			new GameObject("ApplicationController").AddComponent<ApplicationController>();
 			var managers = new GameObject("Managers");
 			managers.AddComponent<FPManager>();
 			managers.AddComponent<DisplayManager>();
+			managers.AddComponent<PlatformSettings>();
 			var main = managers.AddComponent<UIMainController>();
 			main.chosenArea = new FPArea { Id = kAreaId, Country = "Sampleland", Name = "SampleValley", Season = season };
+			UnityEngine.Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
 			digitiser = Build();
 		});
+		// The editor starts once the map has built its labels (the first of its objects; the sample pistes'
+		// ids are not Atlas numbers, so live status stops the build at them).
+		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count > 0))
+			throw new Exception("the map objects did not load");
 		return digitiser;
 	}
 
@@ -209,8 +218,9 @@ public static class DigitiserScene
 
 /// <summary>
 /// A small Atlas: POST sessions gives a token, GET maps lists the sample map, GET maps/7/KIND lists the
-/// objects of a kind, POST KIND adds one (answering its new id), PUT KIND/ID replaces one and DELETE removes it.
-/// Every body received is kept by request line.
+/// objects of a kind, POST KIND adds one (answering its new id), PUT KIND/ID replaces one and DELETE removes
+/// it. What is stored is listed back as Atlas lists it: with its id, area, an approving moderator and the
+/// lists the server keeps (contributors, tags, lifts). Every body received is kept by request line.
 /// </summary>
 public sealed class AtlasServer : IDisposable
 {
@@ -243,17 +253,54 @@ public sealed class AtlasServer : IDisposable
 			return 200;
 		}
 		string prefix = "maps/" + kMapId + "/";
-		if (method == "GET" && rest.StartsWith(prefix))
+		lock (Lists)
 		{
-			string list;
-			if (!Lists.TryGetValue(rest.Substring(prefix.Length), out list)) return 404;
-			json = list;
-			return 200;
+			if (method == "GET" && rest.StartsWith(prefix))
+			{
+				string list;
+				if (!Lists.TryGetValue(rest.Substring(prefix.Length), out list)) return 404;
+				json = list;
+				return 200;
+			}
+			string[] parts = rest.Split('/');
+			if (!Lists.ContainsKey(parts[0])) return 404;
+			if (method == "POST")
+			{
+				int id = nextId++;
+				Store(parts[0], body, id);
+				json = "{\"id\":" + id + "}";
+				return 200;
+			}
+			if (method == "PUT") { Store(parts[0], body, int.Parse(parts[1])); return 200; }
+			if (method == "DELETE") { Remove(parts[0], int.Parse(parts[1])); return 204; }
 		}
-		if (method == "POST") { json = "{\"id\":" + (nextId++) + "}"; return 200; }
-		if (method == "PUT") return 200;
-		if (method == "DELETE") return 204;
 		return 404;
+	}
+
+	void Store(string kind, string body, int id)
+	{
+		Remove(kind, id);
+		var o = JsonMapper.ToObject(body);
+		o["id"] = id;
+		if (o.Keys.Contains("area_id")) o["area"] = JsonMapper.ToObject("{\"id\":" + (int)o["area_id"] + "}");
+		else if (!o.Keys.Contains("area")) o["area"] = null;
+		o["moderation"] = JsonMapper.ToObject("{" + DigitiserScene.kModeration + "}")["moderation"];
+		foreach (var key in new[] { "contributors", "tags", "lifts" })
+			if (!o.Keys.Contains(key)) o[key] = JsonMapper.ToObject("[]");
+		foreach (var key in new[] { "geo_data", "topology_data" })
+			if (!o.Keys.Contains(key)) o[key] = null;
+		var list = JsonMapper.ToObject(Lists[kind]);
+		list.Add(o);
+		Lists[kind] = list.ToJson();
+	}
+
+	void Remove(string kind, int id)
+	{
+		var list = JsonMapper.ToObject(Lists[kind]);
+		var kept = JsonMapper.ToObject("[]");
+		for (int i = 0; i < list.Count; i++)
+			if (!list[i].Keys.Contains("id") || !list[i]["id"].IsInt || (int)list[i]["id"] != id) kept.Add(list[i]);
+		Lists[kind] = kept.ToJson();
 	}
 
 	/// <summary>The bodies received for a request line, e.g. "POST /api/v1/pistes".</summary>

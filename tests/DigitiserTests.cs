@@ -15,6 +15,24 @@ public class DigitiserTests
 			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
 	}
 
+	static string Point(Vector3 model)
+	{
+		string c = Coordinates(model);
+		return "{\"type\":\"Point\",\"coordinates\":" + c.Substring(1, c.Length - 2) + "}";
+	}
+
+	static string Symbol(int id, string name, SymbolType type, Vector3 at)
+	{
+		return "{\"id\":" + id + ",\"name\":\"" + name + "\",\"area\":{\"id\":11},\"symbol_type\":" + (int)type
+			+ ",\"contributors\":[],\"tags\":[]," + kModeration + ",\"geo_data\":" + Point(at) + "}";
+	}
+
+	static string Label(int id, string name, MapLabelType type, string caption, Vector3 at)
+	{
+		return "{\"id\":" + id + ",\"name\":\"" + name + "\",\"label_type\":" + (int)type + ",\"caption\":\"" + caption
+			+ "\",\"display_weight\":2,\"geo_data\":" + Point(at) + "}";
+	}
+
 	static Popup LastPopup(ObjectDigitiser d)
 	{
 		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
@@ -91,6 +109,80 @@ public class DigitiserTests
 			Assert.Equal(4, coordinates[0].Count);
 			Assert.Equal(CoordinateGeometry.ModelToWorld(line.Points[1]).Longitude, (double)coordinates[0][1][0], 9);
 			Assert.Equal("500", piste.Content.Id);
+		}
+	}
+
+	[Fact]
+	public void SymbolsAndLabelsPlacedOnTheMapAreSavedToDiskAndReadBack()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			atlas.Lists["points_of_interest"] = "[" + Symbol(41, "Valley Cafe", SymbolType.Cafe, Ground(1250f, 900f)) + "]";
+			atlas.Lists["labels"] = "[" + Label(51, "Sample Peak", MapLabelType.Summit, "Sample Peak", Ground(2100f, 2300f)) + "]";
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+			var symbols = Terrascope.Instance.SymbolManager;
+			var labels = Terrascope.Instance.LabelManager;
+
+			// A new cafe needs a place before it is taken (and, not yet moderated in Atlas, is saved as new).
+			Choose(d, "Point", "Cafe");
+			d.NewButtonPressed();
+			Field(d, "Name", "Alpine Cafe");
+			d.EnterButtonPressed();
+			Assert.True(Popped(d, "Set symbol position"));
+			ClickAt(Ground(1900f, 1700f));
+			d.EnterButtonPressed();
+			Assert.Null(d.SelectedObject);
+
+			// The old cafe dragged to the car park; a new label placed, the peak's caption given its height.
+			Select(d, "Valley Cafe");
+			DragFrom(Ground(1250f, 900f));
+			DragTo(Ground(1300f, 950f));
+			Release();
+			d.EnterButtonPressed();
+			Choose(d, "Point", "Map label");
+			d.NewButtonPressed();
+			Field(d, "Name", "North Col");
+			Field(d, "Caption", "North Col 2890 m");
+			ClickAt(Ground(1600f, 2600f));
+			d.EnterButtonPressed();
+			Select(d, "Sample Peak");
+			Field(d, "Caption", "Sample Peak 3012 m");
+			d.EnterButtonPressed();
+			Assert.Equal(new[] { "North Col", "Sample Peak" }, labels.ManagedLabels.Keys.OrderBy(n => n));
+
+			// To Atlas, where the new ones are moderated, back from it, and all saved to disk and web.
+			d.SaveToAtlasPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
+			d.LoadFromAtlasPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+			d.SaveAllButtonPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Successful!")), LastPopup(d)?.label.text);
+
+			// Read back as the map reads its objects.
+			symbols.UnloadAll();
+			labels.UnloadAll();
+			symbols.ReadData(AssetManager.Instance);
+			symbols.BuildObjects();
+			labels.ReadData(AssetManager.Instance);
+			labels.BuildObjects();
+			var cafes = symbols.Items.ToDictionary(s => s.GetName());
+			Assert.Equal(new[] { "Alpine Cafe", "Valley Cafe" }, cafes.Keys.OrderBy(n => n));
+			Assert.Equal(1900f, cafes["Alpine Cafe"].Location.x, 0);
+			Assert.Equal(1700f, cafes["Alpine Cafe"].Location.z, 0);
+			Assert.Equal(1300f, cafes["Valley Cafe"].Location.x, 0);
+			Assert.Equal(950f, cafes["Valley Cafe"].Location.z, 0);
+			Assert.Equal("North Col 2890 m", labels.ManagedLabels["North Col"].Content.Caption);
+			Assert.Equal("Sample Peak 3012 m", labels.ManagedLabels["Sample Peak"].Content.Caption);
+
+			// And as the web reads them.
+			string web = AssetManager.Instance.GetSourceWebContentPath();
+			var webSymbols = JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(web, "symbols.json")));
+			Assert.Equal(new[] { "Alpine Cafe", "Valley Cafe" }, Enumerable.Range(0, webSymbols.Count).Select(i => (string)webSymbols[i]["name"]).OrderBy(n => n));
+			var webLabels = JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(web, "labels.json")));
+			Assert.Equal(new[] { "North Col 2890 m", "Sample Peak 3012 m" }, Enumerable.Range(0, webLabels.Count).Select(i => (string)webLabels[i]["caption"]).OrderBy(n => n));
 		}
 	}
 }

@@ -86,10 +86,9 @@ namespace ObjectEditors
                 var newName = name;
                 var i = 1;
                 // This appends " 1", " 2" and so on until the name is free. For example, "Peak"
-                // becomes "Peak 1" if "Peak" is taken, or "Peak 2" if both are taken. The label's
-                // current name is checked too, so re-saving an unchanged name still gets a suffix
-                // if the manager already holds it.
-                while (manager.HasLabel(newName))
+                // becomes "Peak 1" if "Peak" is taken, or "Peak 2" if both are taken. The label
+                // itself does not count, so re-saving an unchanged name keeps it.
+                while (manager.HasLabel(newName) && manager.ManagedLabels[newName] != selectedObject)
                 {
                     newName = name + " " + i;
                     i++;
