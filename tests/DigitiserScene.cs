@@ -38,6 +38,9 @@ public static class DigitiserScene
 			UnityEngine.Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
 			digitiser = Build();
 		});
+		// The editor's own data folder ("DALVOLIX Data" two levels above the project's Assets) in the test's folder.
+		Application.dataPath = System.IO.Path.Combine(world.Folder, "project", "Assets");
+		AssetManager.Instance.ResetLocalPath();
 		// The editor starts once the map has built its labels (the first of its objects; the sample pistes'
 		// ids are not Atlas numbers, so live status stops the build at them).
 		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count > 0))

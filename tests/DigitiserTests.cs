@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml.Linq;
 using AssemblyCSharp;
 using ObjectEditors;
 using LitJson;
@@ -31,6 +32,12 @@ public class DigitiserTests
 	{
 		return "{\"id\":" + id + ",\"name\":\"" + name + "\",\"label_type\":" + (int)type + ",\"caption\":\"" + caption
 			+ "\",\"display_weight\":2,\"geo_data\":" + Point(at) + "}";
+	}
+
+	static string Lift(int id, string name, params Vector3[] points)
+	{
+		return "{\"id\":" + id + ",\"name\":\"" + name + "\",\"area\":{\"id\":11},\"lift_type\":" + (int)LiftType.Chair + ",\"contributors\":[],"
+			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
 	}
 
 	static Popup LastPopup(ObjectDigitiser d)
@@ -183,6 +190,35 @@ public class DigitiserTests
 			Assert.Equal(new[] { "Alpine Cafe", "Valley Cafe" }, Enumerable.Range(0, webSymbols.Count).Select(i => (string)webSymbols[i]["name"]).OrderBy(n => n));
 			var webLabels = JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(web, "labels.json")));
 			Assert.Equal(new[] { "North Col 2890 m", "Sample Peak 3012 m" }, Enumerable.Range(0, webLabels.Count).Select(i => (string)webLabels[i]["caption"]).OrderBy(n => n));
+		}
+	}
+
+	[Fact]
+	public void PistesAndLiftsAreExportedAsGpxTracks()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			Vector3[] run = { Ground(2100f, 2300f), Ground(1700f, 1700f), Ground(1300f, 1000f) };
+			atlas.Lists["pistes"] = "[" + Piste(21, "Summit Run", 3, run) + "]";
+			atlas.Lists["lifts"] = "[" + Lift(31, "Summit Express", Ground(1300f, 950f), Ground(2080f, 2260f)) + "]";
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+
+			d.SaveToGPX();
+			Assert.True(Popped(d, "Export complete!"));
+			string folder = AssetManager.Instance.GetSelectedAreaLocalGPXPath();
+			XNamespace gpx = "http://www.topografix.com/GPX/1/1";
+			var piste = XDocument.Load(System.IO.Path.Combine(folder, "Pistes", "Summit Run.gpx"));
+			var points = piste.Descendants(gpx + "trkpt").ToList();
+			Assert.Equal(3, points.Count);
+			var start = CoordinateGeometry.ModelToWorld(run[0]);
+			Assert.Equal(start.Latitude, (double)points[0].Attribute("lat"), 5);
+			Assert.Equal(start.Longitude, (double)points[0].Attribute("lon"), 5);
+			var lift = XDocument.Load(System.IO.Path.Combine(folder, "Lifts", "Summit Express.gpx"));
+			Assert.Equal("Summit Express", (string)lift.Descendants(gpx + "name").First());
+			Assert.True(lift.Descendants(gpx + "trkpt").Count() >= 2);
 		}
 	}
 }
