@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using AssemblyCSharp;
 using Host;
@@ -14,11 +15,17 @@ public class LocationSharingTests
 	/// </summary>
 	static MenuControllerLocationSharingMenu BensMap(TestWorld world, out ParseUser anna)
 	{
+		ParseUser ben;
+		return BensMap(world, out anna, out ben);
+	}
+
+	static MenuControllerLocationSharingMenu BensMap(TestWorld world, out ParseUser anna, out ParseUser ben)
+	{
 		anna = new ParseUser { Username = "anna", Password = "pw", Email = "anna@example.invalid" };
 		anna["DisplayName"] = "Anna";
 		anna["loginWfb"] = false;
 		anna.SignUpAsync().Wait();
-		var ben = new ParseUser { Username = "ben", Password = "pw", Email = "ben@example.invalid" };
+		ben = new ParseUser { Username = "ben", Password = "pw", Email = "ben@example.invalid" };
 		ben["DisplayName"] = "Ben";
 		ben["loginWfb"] = false;
 		ben.SignUpAsync().Wait();
@@ -45,6 +52,8 @@ public class LocationSharingTests
 
 			menu = Make.Menu<MenuControllerLocationSharingMenu>(null, "LocationSharingMenu");
 			menu.friendsContainerGO = Make.Go("Friends", menu.MainMenuPanelGO);
+			menu.toggleLocationBroadcasting = Make.Child<UIToggle>(menu.MainMenuPanelGO, "Broadcasting");
+			menu.toggleLocationReceiving = Make.Child<UIToggle>(menu.MainMenuPanelGO, "Receiving");
 			var prefabs = Make.Go("Prefabs", menu.gameObject);
 			prefabs.SetActive(false);
 			var row = Make.Child<ListItemControllerLocationSharingMenuExistingFriend>(prefabs, "FriendRow");
@@ -98,6 +107,46 @@ public class LocationSharingTests
 			annasPhone.PublishLocation(At(1800f, 1200f));
 			Assert.True(MapScene.RunUntil(() => MarkerAt(annaInBen, 1800f, 1200f)));
 			Assert.Equal("broadcasting", annaInBen.broadcastingDisplayStatus);
+		}
+	}
+
+	[Fact]
+	public void MyLocationGoesOutEveryFiveSecondsWhileAFriendListensAndPausesWhenNobodyDoes()
+	{
+		using (var world = new TestWorld())
+		{
+			ParseUser anna, ben;
+			var menu = BensMap(world, out anna, out ben);
+			UserSettings.LocationBroadcastingEnabled = false;
+			UserSettings.GPSEnabled = true;
+			var fix = At(1500f, 1500f);
+			Input.location.SetFix(fix.Latitude, fix.Longitude, 2000f, 5f);
+			Assert.True(MapScene.RunUntil(() => PeopleManager.instance.People != null && PeopleManager.instance.People.ContainsKey(anna.ObjectId)));
+
+			// Anna's phone listens on Ben's channel.
+			var heard = new List<object>();
+			var annasPhone = new PubNubMessaging.Core.Pubnub("demo", "demo");
+			annasPhone.Subscribe<object>(ben.ObjectId, m => heard.Add(m), null, null);
+
+			// Ben switches broadcasting on: his position goes out at once, then every 5 s.
+			menu.Show();
+			menu.toggleLocationBroadcasting.value = true;
+			var sharing = PubnubLocationSharingController.instance;
+			Engine.Run(11f, 0.1f);
+			Assert.Equal(3, heard.Count);
+
+			// The check after a minute finds Anna listening; then she leaves, and the next one pauses publishing.
+			Engine.Run(50f, 0.25f);
+			Assert.True(sharing.IsPublishingRightNow());
+			annasPhone.EndPendingRequests();
+			Engine.Run(61f, 0.25f);
+			Assert.False(sharing.IsPublishingRightNow());
+			// A paused broadcast looks again after 90 s.
+			annasPhone.Subscribe<object>(ben.ObjectId, m => heard.Add(m), null, null);
+			int before = heard.Count;
+			Engine.Run(91f, 0.25f);
+			Assert.True(sharing.IsPublishingRightNow());
+			Assert.True(heard.Count > before);
 		}
 	}
 }
