@@ -126,6 +126,12 @@ public static class DigitiserScene
 	public static void EditAndLogIn(ObjectDigitiser d)
 	{
 		d.EditModeToggle.value = true;
+		LogIn(d);
+	}
+
+	/// <summary>Fills in and confirms the login dialog once it shows.</summary>
+	public static void LogIn(ObjectDigitiser d)
+	{
 		if (!MapScene.RunUntil(() => d.loginDialog.gameObject.activeSelf)) throw new Exception("no login dialog");
 		d.loginDialog.usernameInput.value = "editor@example.org";
 		d.loginDialog.passwordInput.value = "secret";
@@ -230,6 +236,8 @@ public sealed class AtlasServer : IDisposable
 	public const int kMapId = 7;
 	public readonly Dictionary<string, string> Lists = new Dictionary<string, string>();
 	public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
+	/// <summary>A status to refuse a request line with (e.g. "PUT /api/v1/pistes/21"), or 0 to answer it.</summary>
+	public Func<string, int> Refuse = line => 0;
 	readonly LocalHttpServer server;
 	int nextId = 500;
 
@@ -247,6 +255,8 @@ public sealed class AtlasServer : IDisposable
 	{
 		lock (Received) Received.Add(new KeyValuePair<string, string>(method + " " + path, body));
 		json = "{}";
+		int refused = Refuse(method + " " + path);
+		if (refused != 0) return refused;
 		if (!path.StartsWith("/api/v1/")) { json = "[]"; return 200; }
 		string rest = path.Substring("/api/v1/".Length);
 		if (method == "POST" && rest == "sessions") { json = "{\"token\":\"T0K3N\"}"; return 200; }

@@ -221,4 +221,43 @@ public class DigitiserTests
 			Assert.True(lift.Descendants(gpx + "trkpt").Count() >= 2);
 		}
 	}
+
+	[Fact]
+	public void AtlasRefusalsAreShownAndARefusedSaveIsSentAgainAfterLoggingInAgain()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			atlas.Lists["pistes"] = "[" + Piste(21, "Summit Run", 3, Ground(2100f, 2300f), Ground(1700f, 1700f), Ground(1300f, 1000f)) + "]";
+			// A list Atlas fails to give stops the load.
+			atlas.Refuse = line => line == "GET /api/v1/maps/7/lifts" ? 500 : 0;
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Unable to load lifts from Atlas")), LastPopup(d)?.label.text);
+			atlas.Refuse = line => 0;
+			d.LoadFromAtlasPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+
+			Choose(d, "Line", "Piste");
+			Select(d, "Summit Run");
+			Field(d, "Name", "Summit Run Top");
+			d.EnterButtonPressed();
+
+			// Atlas no longer knows the session: the save fails and the key is forgotten.
+			atlas.Refuse = line => line.StartsWith("PUT ") ? 401 : 0;
+			d.SaveToAtlasPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Unable to save pistes to Altas")), LastPopup(d)?.label.text);
+			Assert.False(d.loginDialog.HasValues);
+
+			// The next save asks for the login and sends the same edit.
+			atlas.Refuse = line => 0;
+			d.SaveToAtlasPressed();
+			LogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
+			var puts = atlas.Bodies("PUT /api/v1/pistes/21").Select(JsonMapper.ToObject).ToList();
+			Assert.Equal(2, puts.Count);
+			Assert.Equal("Summit Run Top", (string)puts[1]["name"]);
+			Assert.Equal(2, atlas.Bodies("POST /api/v1/sessions").Count);
+		}
+	}
 }
