@@ -41,9 +41,8 @@ public static class DigitiserScene
 		// The editor's own data folder ("DALVOLIX Data" two levels above the project's Assets) in the test's folder.
 		Application.dataPath = System.IO.Path.Combine(world.Folder, "project", "Assets");
 		AssetManager.Instance.ResetLocalPath();
-		// The editor starts once the map has built its labels (the first of its objects; the sample pistes'
-		// ids are not Atlas numbers, so live status stops the build at them).
-		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count > 0))
+		// The editor starts once the map has built its objects.
+		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count > 0 && Terrascope.Instance.LiftManager.Lifts.Any()))
 			throw new Exception("the map objects did not load");
 		return digitiser;
 	}
@@ -262,7 +261,7 @@ public sealed class AtlasServer : IDisposable
 		if (method == "POST" && rest == "sessions") { json = "{\"token\":\"T0K3N\"}"; return 200; }
 		if (method == "GET" && rest == "maps")
 		{
-			json = "[{\"id\":3,\"parse_id\":\"other\"},{\"id\":" + kMapId + ",\"parse_id\":\"" + DigitiserScene.kAreaId + "\",\"areas\":[{\"id\":11,\"name\":\"SampleValley\"}]}]";
+			json = "[{\"id\":3,\"parse_id\":\"other\"},{\"id\":" + kMapId + ",\"parse_id\":\"" + DigitiserScene.kAreaId + "\",\"areas\":[{\"id\":11,\"name\":\"SampleValley\"}],\"area_of_interest\":{\"type\":\"Polygon\",\"coordinates\":[[[7.98,46.49],[8.06,46.49],[8.06,46.55],[7.98,46.55],[7.98,46.49]]]}}]";
 			return 200;
 		}
 		string prefix = "maps/" + kMapId + "/";

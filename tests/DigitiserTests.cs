@@ -40,6 +40,11 @@ public class DigitiserTests
 			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
 	}
 
+	static Vector2 XZ(Vector3 p)
+	{
+		return new Vector2(p.x, p.z);
+	}
+
 	static Popup LastPopup(ObjectDigitiser d)
 	{
 		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
@@ -125,7 +130,8 @@ public class DigitiserTests
 		using (var world = new TestWorld())
 		using (var atlas = new AtlasServer())
 		{
-			var d = DigitiserScene.Load(world, atlas.Address);
+			// In summer Atlas gives the roads and routes too: everything saved comes from it.
+			var d = DigitiserScene.Load(world, atlas.Address, MapSeason.Summer);
 			atlas.Lists["points_of_interest"] = "[" + Symbol(41, "Valley Cafe", SymbolType.Cafe, Ground(1250f, 900f)) + "]";
 			atlas.Lists["labels"] = "[" + Label(51, "Sample Peak", MapLabelType.Summit, "Sample Peak", Ground(2100f, 2300f)) + "]";
 			EditAndLogIn(d);
@@ -177,10 +183,9 @@ public class DigitiserTests
 			labels.BuildObjects();
 			var cafes = symbols.Items.ToDictionary(s => s.GetName());
 			Assert.Equal(new[] { "Alpine Cafe", "Valley Cafe" }, cafes.Keys.OrderBy(n => n));
-			Assert.Equal(1900f, cafes["Alpine Cafe"].Location.x, 0);
-			Assert.Equal(1700f, cafes["Alpine Cafe"].Location.z, 0);
-			Assert.Equal(1300f, cafes["Valley Cafe"].Location.x, 0);
-			Assert.Equal(950f, cafes["Valley Cafe"].Location.z, 0);
+			// Placed, and dragged about 70 m to within a few metres (the drag keeps the screen offset of the grab).
+			Assert.InRange(Vector2.Distance(new Vector2(1900f, 1700f), XZ(cafes["Alpine Cafe"].Location)), 0f, 2f);
+			Assert.InRange(Vector2.Distance(new Vector2(1300f, 950f), XZ(cafes["Valley Cafe"].Location)), 0f, 5f);
 			Assert.Equal("North Col 2890 m", labels.ManagedLabels["North Col"].Content.Caption);
 			Assert.Equal("Sample Peak 3012 m", labels.ManagedLabels["Sample Peak"].Content.Caption);
 
@@ -258,6 +263,44 @@ public class DigitiserTests
 			Assert.Equal(2, puts.Count);
 			Assert.Equal("Summit Run Top", (string)puts[1]["name"]);
 			Assert.Equal(2, atlas.Bodies("POST /api/v1/sessions").Count);
+		}
+	}
+
+	[Fact]
+	public void ZoneDrawnOnTheMapIsSavedToAtlasAsAClosedPolygon()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+
+			Choose(d, "Area", "Moguls");
+			d.NewButtonPressed();
+			Field(d, "Name", "North Bumps");
+			d.EnterButtonPressed();
+			Assert.True(Popped(d, "Draw zone"));
+			Action(d, "New line (L)");
+			Vector3[] corners = { Ground(1700f, 1800f), Ground(1900f, 1800f), Ground(1900f, 2000f), Ground(1700f, 2000f) };
+			foreach (var corner in corners) ClickAt(corner);
+			Action(d, "New line (L)");
+			d.EnterButtonPressed();
+			Assert.Null(d.SelectedObject);
+			var zone = Terrascope.Instance.ZoneManager.ManagedZones["North Bumps"];
+			Assert.Equal(5, zone.Content.ModelPolygon.Points.Length);
+
+			d.SaveToAtlasPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
+			var posted = atlas.Bodies("POST /api/v1/zones").Select(JsonMapper.ToObject).Single();
+			Assert.Equal("North Bumps", (string)posted["name"]);
+			Assert.Equal((int)ZoneType.Moguls, (int)posted["zone_type"]);
+			Assert.Equal(11, (int)posted["area_id"]);
+			var ring = posted["geo_data"]["coordinates"][0];
+			Assert.Equal(5, ring.Count);
+			Assert.Equal(ring[0].ToJson(), ring[4].ToJson());
+			Assert.Equal(CoordinateGeometry.ModelToWorld(corners[2]).Latitude, (double)ring[2][1], 5);
+			Assert.Equal("500", zone.Content.Id);
 		}
 	}
 }
