@@ -165,10 +165,14 @@ static class MapApp
 		skin.otherShaderZones = new ZoneType[0];
 	}
 
-	/// <summary>Runs frames (letting real time pass for the background reads) until the condition holds.</summary>
-	public static bool RunUntil(Func<bool> condition, int maxFrames = 2000)
+	/// <summary>
+	/// Runs frames of 0.05 s (letting real time pass for the background reads) until the condition holds: at most
+	/// maxFrames frames if given (a bound in game time), else for at most a minute of real time.
+	/// </summary>
+	public static bool RunUntil(Func<bool> condition, int maxFrames = 0)
 	{
-		for (int i = 0; i < maxFrames; i++)
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; maxFrames > 0 ? i < maxFrames : clock.Elapsed.TotalSeconds < 60; i++)
 		{
 			if (condition()) return true;
 			Engine.Tick(0.05f);

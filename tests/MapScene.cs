@@ -44,17 +44,18 @@ public static class MapScene
 		// Terrascope.Awake sets the terrain's listener; in the app it wakes before BigMap starts loading.
 		TerrainFacade.SetListener(new Terrascope.TerrainFacadeListener());
 		Engine.Build(() => { SceneLoader(); Host.SceneMap.Build(options); if (scene != null) scene(); });
-		if (!Engine.RunUntil(() => TerrainFacade.Instance.IsHeightmapReady(), 1f / 30f, 600))
+		// The heightmaps are read on threads: frames go on in real time until they are in.
+		if (!RunUntil(() => TerrainFacade.Instance.IsHeightmapReady()))
 			throw new Exception("the terrain did not load");
 	}
 
-	/// <summary>Runs frames of dt until cond holds, letting real time pass for the local servers (at most 10 s).</summary>
+	/// <summary>Runs frames of dt until cond holds, letting real time pass for the local servers and the reading threads (at most 60 s).</summary>
 	public static bool RunUntil(Func<bool> cond, float dt = 1f / 30f)
 	{
 		var watch = System.Diagnostics.Stopwatch.StartNew();
 		while (!cond())
 		{
-			if (watch.Elapsed.TotalSeconds > 10) return false;
+			if (watch.Elapsed.TotalSeconds > 60) return false;
 			Engine.Tick(dt);
 			System.Threading.Thread.Sleep(2);
 		}

@@ -100,7 +100,7 @@ public class PremiumTests
 			IAP.TestApprovePurchase(YearlySku);
 			dialog.BuyYearlySubscription();
 			Func<IEnumerable<ParseObject>> stored = () => ParseObject.GetQuery("UserSubscription").FindAsync().Result;
-			Assert.True(Engine.RunUntil(() => stored().Any(), 0.1f, 100000));
+			Assert.True(MapScene.RunUntil(() => stored().Any(), 0.1f));
 			Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);
 			Assert.False(dialog.MainMenuPanelGO.activeSelf);
 			Assert.Equal("prodYearlyNew", stored().Single().Get<ParseObject>("Product").ObjectId);

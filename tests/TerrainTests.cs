@@ -42,9 +42,10 @@ public class TerrainTests
 
 			// From 60 km up every tile is one coarse quad; 1 km above tile A1 it is split to the finest level.
 			CameraController.instance.SetupCamera(new Vector3(2000, 60000, 2000), new Vector3(90, 0, 0));
-			Assert.True(MapApp.RunUntil(() => MaxLODs(bigMap).All(l => l == 0) && Meshes(bigMap) == 4, 300));
+			// The levels are read on threads: no bound in frames.
+			Assert.True(MapApp.RunUntil(() => MaxLODs(bigMap).All(l => l == 0) && Meshes(bigMap) == 4));
 			CameraController.instance.SetupCamera(new Vector3(600, 1500, 600), new Vector3(60, 45, 0));
-			Assert.True(MapApp.RunUntil(() => bigMap.GetTile(0, 0).GetMaxActiveLODLevel() == 3 && Meshes(bigMap) > 10, 400));
+			Assert.True(MapApp.RunUntil(() => bigMap.GetTile(0, 0).GetMaxActiveLODLevel() == 3 && Meshes(bigMap) > 10));
 			Assert.True(bigMap.GetTile(0, 0).GetAdvancedHeightmap().HasLOD(3));
 
 			// The peak of the sample stands about 2600 m high, the valley floor about 1100 m; a ray down hits the surface there.

@@ -29,7 +29,7 @@ public class TrackImportTests
 			UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<LiveStatusController>());
 			if (scene != null) scene();
 		});
-		if (!Engine.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count == 3, 1f / 30f, 600))
+		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count == 3))
 			throw new Exception("the map objects were not built");
 		Engine.Run(0.5f, 1f / 30f);
 	}
