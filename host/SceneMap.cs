@@ -1,4 +1,6 @@
 // The map scenes: the 3D map (Terrascope and its managers, the terrain, camera rig, lights) and the map UI.
+using System;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -106,8 +108,100 @@ namespace Host
 			Make.Label(ui, "TextLabelAltGPS").gameObject.AddComponent<PositionLabelUpdater>();
 			var controller = ui.AddComponent<FMMapUIController>();
 			Make.Wire(controller, 1);
+			foreach (Type type in kPages)
+			{
+				if (ui.GetComponentsInChildren<MenuControllerBase>(true).Any(type.IsInstanceOfType)) continue;
+				Make.Wire(Make.Menu(type, ui, type.Name), 1);
+			}
+			foreach (var menu in ui.GetComponentsInChildren<MenuController>(true)) Slide(menu);
+			foreach (var labels in ui.GetComponentsInChildren<TrackInfoLabels>(true)) Make.Wire(labels, 0);
+			Parts(ui);
+			Rows(ui);
 			SceneVariants.MapUI(options, ui, controller);
 			Serialized.Fill(sceneRoot);
+		}
+
+		/// <summary>The map UI's pages that FMMapUIController has no field for (the code finds them by type or .instance).</summary>
+		static readonly Type[] kPages =
+		{
+			typeof(MenuControllerFreerideMenu), typeof(MenuControllerLiftsMenu), typeof(MenuControllerRestaurantCafeBarMenu),
+			typeof(MenuControllerRestaurantDetailMenu), typeof(MenuControllerCommentsMenu), typeof(MenuControllerMoreMaps),
+			typeof(MenuControllerFreerideChecklist), typeof(MenuControllerKeyAltitudeMenu), typeof(MenuControllerKeyAspectMenu),
+			typeof(MenuControllerKeyAspectOverlay), typeof(MenuControllerKeyGradientMenu), typeof(MenuControllerKeyZoneColorMenu),
+			typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu), typeof(MenuControllerAvalancheHotspotsMenu),
+		};
+
+		/// <summary>What a page's prefab holds for MenuController's sliding: the anchor the slide tweens, the list's scroll view (on the page's panel, as NGUI keeps them), the toggle that opens the page.</summary>
+		static void Slide(MenuController menu)
+		{
+			if (menu.panelMainAnchor == null) menu.panelMainAnchor = menu.MainMenuPanelGO.AddComponent<UIAnchor>();
+			if (menu.myScrollView == null) menu.myScrollView = menu.MainMenuPanelGO.AddComponent<UIScrollView>();
+			if (menu.myToggle == null) menu.myToggle = Make.Child<UIToggle>(menu.gameObject, "Toggle");
+		}
+
+		/// <summary>Nested parts of the pages' prefabs: the profile widget's mesh object, the profile pop-up's gradient asset (a key per gradient band).</summary>
+		static void Parts(GameObject ui)
+		{
+			var widget = ui.GetComponentInChildren<MenuControllerProfileWidgetDisplayMenu>(true);
+			widget.profileMeshContainer.AddComponent<MeshFilter>();
+			widget.profileMeshContainer.AddComponent<MeshRenderer>();
+			foreach (var profile in ui.GetComponentsInChildren<ProfilePopUp>(true))
+			{
+				if (profile.gradientObject != null) continue;
+				profile.gradient = new Gradient();
+				profile.gradient.SetKeys(Enumerable.Range(0, 8).Select(i => new GradientColorKey(Color.white, i / 7f)).ToArray(), new[] { new GradientAlphaKey(1f, 0f) });
+			}
+		}
+
+		/// <summary>
+		/// The list pages' row prefabs and clipped panels: tracks, lifts, restaurants, comments, and the pistes list with
+		/// its colour filters (the filter button is a template in the page, its toggle calling the page).
+		/// </summary>
+		static void Rows(GameObject ui)
+		{
+			ui.GetComponentInChildren<MenuControllerTracksMenu>(true).listItemPrefab = Row<ListItemControllerTrackMenu>("ListItem_Track", 0);
+			ui.GetComponentInChildren<MenuControllerRestaurantCafeBarMenu>(true).listItemPrefab = Row<ListItemControllerRestaurantCafeBarMenu>("ListItem_Restaurant", 0);
+			ui.GetComponentInChildren<MenuControllerCommentsMenu>(true).listItemPrefab = Prefabs.Asset("Host/ListItem_Comment", () =>
+			{
+				var go = Make.Go("ListItem_Comment");
+				Make.Label(go, "Header");
+				Make.Label(go, "Text");
+				return go;
+			});
+
+			var lifts = ui.GetComponentInChildren<MenuControllerLiftsMenu>(true);
+			lifts.listGenerator.prefab = Row<ListItemControllerLiftsMenu>("ListItem_Lift", 100);
+			Clip(lifts.mainPanel);
+
+			var pistes = ui.GetComponentInChildren<MenuControllerPistesMenu>(true);
+			pistes.listGenerator.prefab = Row<ListItemControllerPistesMenu>("ListItem_Piste", 100);
+			Make.Wire(pistes.filtersGenerator, 0);
+			var filter = Make.Go("PisteFilter", pistes.gameObject);
+			Make.Widget(filter, "Bounds").SetDimensions(60, 60);
+			filter.AddComponent<UIToggle>().onChange.Add(new EventDelegate(pistes, "OnFilterChanged"));
+			Make.Wire(filter.AddComponent<PisteFilter>(), 0);
+			filter.SetActive(false);
+			pistes.filtersGenerator.prefab = filter;
+			Clip(pistes.mainPanel);
+		}
+
+		/// <summary>A row prefab: the controller on a widget (height 0: unsized), its inspector references made as children.</summary>
+		static GameObject Row<T>(string name, int height) where T : Component
+		{
+			return Prefabs.Asset("Host/" + name, () =>
+			{
+				var go = Make.Go(name);
+				var widget = go.AddComponent<UIWidget>();
+				if (height > 0) widget.SetDimensions(600, height);
+				Make.Wire(go.AddComponent<T>(), 0);
+				return go;
+			});
+		}
+
+		static void Clip(UIPanel panel)
+		{
+			panel.clipping = UIDrawCall.Clipping.SoftClip;
+			panel.baseClipRegion = new Vector4(0, 0, 600, 1000);
 		}
 	}
 }

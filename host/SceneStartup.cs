@@ -39,6 +39,7 @@ namespace Host
 			managers.AddComponent<DisplayManager>();
 			managers.AddComponent<DisplaySize>();
 			managers.AddComponent<PlatformSettings>();
+			managers.AddComponent<CommentsController>();
 
 			// The UI root: every scene's UI that SceneLoader integrates goes under its camera.
 			var uiRoot = Make.Go("UI Root", root);

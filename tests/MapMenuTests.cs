@@ -61,16 +61,6 @@ public class MapMenuTests
 		}
 	}
 
-	/// <summary>A row of the tracks list, as its prefab holds it.</summary>
-	static GameObject TrackRow()
-	{
-		var go = Host.Make.Go("ListItem_Track");
-		go.AddComponent<UIWidget>();
-		var row = go.AddComponent<ListItemControllerTrackMenu>();
-		Host.Make.Wire(row, 0);
-		return Host.Prefabs.Asset("Tests/ListItem_Track", () => go);
-	}
-
 	/// <summary>
 	/// With the GPS on, the record button opens the recording menu; the user starts, walks up the valley (fixes replayed),
 	/// pauses, resumes and saves the track under a name: the tracks list shows it with its figures, its details page
@@ -110,7 +100,6 @@ public class MapMenuTests
 			Assert.True(saved.Track.Points.Count >= 10);
 
 			var list = MenuControllerTracksMenu.instance;
-			list.listItemPrefab = TrackRow();
 			UIMainController.instance.SwitchToMenu(list);
 			Assert.True(MapApp.RunUntil(() => list.IsShowing()));
 			var row = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerTrackMenu>().Single();
@@ -170,18 +159,6 @@ public class MapMenuTests
 		}
 	}
 
-	/// <summary>A row prefab: the controller on a widget, its inspector references made as children.</summary>
-	static GameObject Row<T>(string name) where T : Component
-	{
-		return Host.Prefabs.Asset("Tests/" + name, () =>
-		{
-			var go = Host.Make.Go(name);
-			go.AddComponent<UIWidget>();
-			Host.Make.Wire(go.AddComponent<T>(), 0);
-			return go;
-		});
-	}
-
 	/// <summary>The lifts list from the main menu shows the sample's two lifts by name with their type.</summary>
 	[Fact]
 	public void TheLiftsListShowsTheAreasLifts()
@@ -191,15 +168,6 @@ public class MapMenuTests
 			MapApp.Start(world);
 			Assert.True(MapApp.Open());
 			var menu = MenuControllerLiftsMenu.instance;
-			menu.listGenerator.prefab = Host.Prefabs.Asset("Tests/ListItem_Lift", () =>
-			{
-				var go = Host.Make.Go("ListItem_Lift");
-				go.AddComponent<UIWidget>().SetDimensions(600, 100);
-				Host.Make.Wire(go.AddComponent<ListItemControllerLiftsMenu>(), 0);
-				return go;
-			});
-			menu.mainPanel.clipping = UIDrawCall.Clipping.SoftClip;
-			menu.mainPanel.baseClipRegion = new Vector4(0, 0, 600, 1000);
 
 			FMMapUIController.instance.ToggleBottomNavBar();
 			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
@@ -215,7 +183,6 @@ public class MapMenuTests
 	static MenuControllerRestaurantDetailMenu OpenPlace(string name)
 	{
 		var list = MenuControllerRestaurantCafeBarMenu.instance;
-		list.listItemPrefab = Row<ListItemControllerRestaurantCafeBarMenu>("ListItem_Restaurant");
 		FMMapUIController.instance.ToggleBottomNavBar();
 		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
 		MenuControllerMapMainMenu.instance.OnButtonRestaurants();
@@ -274,13 +241,6 @@ public class MapMenuTests
 
 			var details = OpenPlace("Summit Hut");
 			var comments = MenuControllerCommentsMenu.instance;
-			comments.listItemPrefab = Host.Prefabs.Asset("Tests/ListItem_Comment", () =>
-			{
-				var go = Host.Make.Go("ListItem_Comment");
-				Host.Make.Label(go, "Header");
-				Host.Make.Label(go, "Text");
-				return go;
-			});
 			details.OnButtonPressComments();
 			Func<string[]> shown = () => comments.listItemsContainerGO.GetComponentsInChildren<UILabel>().Where(l => l.name == "Text").Select(l => l.text).ToArray();
 			Assert.True(MapApp.RunUntil(() => comments.IsShowing() && shown().Length == 2));
@@ -315,24 +275,6 @@ public class MapMenuTests
 			MapApp.Start(world);
 			Assert.True(MapApp.Open());
 			var menu = MenuControllerPistesMenu.instance;
-			menu.filtersGenerator.prefab = Host.Prefabs.Asset("Tests/PisteFilter", () =>
-			{
-				var go = Host.Make.Go("PisteFilter");
-				Host.Make.Widget(go, "Bounds").SetDimensions(60, 60);
-				go.AddComponent<UIToggle>().onChange.Add(new EventDelegate(menu, "OnFilterChanged"));
-				Host.Make.Wire(go.AddComponent<PisteFilter>(), 0);
-				return go;
-			});
-			menu.listGenerator.prefab = Host.Prefabs.Asset("Tests/ListItem_Piste", () =>
-			{
-				var go = Host.Make.Go("ListItem_Piste");
-				go.AddComponent<UIWidget>().SetDimensions(600, 100);
-				Host.Make.Wire(go.AddComponent<ListItemControllerPistesMenu>(), 0);
-				return go;
-			});
-			Host.Make.Wire(menu.filtersGenerator, 0);
-			menu.mainPanel.clipping = UIDrawCall.Clipping.SoftClip;
-			menu.mainPanel.baseClipRegion = new Vector4(0, 0, 600, 1000);
 
 			FMMapUIController.instance.ToggleBottomNavBar();
 			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
