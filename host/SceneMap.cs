@@ -113,6 +113,8 @@ namespace Host
 				if (ui.GetComponentsInChildren<MenuControllerBase>(true).Any(type.IsInstanceOfType)) continue;
 				Make.Wire(Make.Menu(type, ui, type.Name), 1);
 			}
+			RootParents(ui, controller.menuControllerMapMainMenu);
+			Owners(ui);
 			foreach (var menu in ui.GetComponentsInChildren<MenuController>(true)) Slide(menu);
 			foreach (var labels in ui.GetComponentsInChildren<TrackInfoLabels>(true)) Make.Wire(labels, 0);
 			Parts(ui);
@@ -131,11 +133,45 @@ namespace Host
 			typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu), typeof(MenuControllerAvalancheHotspotsMenu),
 		};
 
+		/// <summary>The pages that go back to the root menu (settings, SOS, avalanche hot spots) point at the map's main menu, not a page of their own.</summary>
+		static void RootParents(GameObject ui, MenuController mainMenu)
+		{
+			foreach (var page in ui.GetComponentsInChildren<MenuControllerBase>(true))
+			{
+				var field = page.GetType().GetField("menuControllerRootParentMenu");
+				if (field == null || field.GetValue(page) as MenuController == mainMenu) continue;
+				var made = field.GetValue(page) as MenuController;
+				field.SetValue(page, mainMenu);
+				if (made != null) UnityEngine.Object.DestroyImmediate(made.gameObject);
+			}
+		}
+
+		/// <summary>A page's list generator reports to the page it sits in (its owner), not a page of its own.</summary>
+		static void Owners(GameObject ui)
+		{
+			foreach (var c in ui.GetComponentsInChildren<MonoBehaviour>(true))
+			{
+				var field = c.GetType().GetField("owner");
+				if (field == null || !typeof(MenuControllerBase).IsAssignableFrom(field.FieldType)) continue;
+				MenuControllerBase page = null;
+				for (Transform t = c.transform; t != null && page == null; t = t.parent)
+				{
+					var p = t.GetComponent(field.FieldType) as MenuControllerBase;
+					if (p != null && p != field.GetValue(c) as MenuControllerBase) page = p;
+				}
+				if (page == null) continue;
+				var made = field.GetValue(c) as MenuControllerBase;
+				field.SetValue(c, page);
+				if (made != null) UnityEngine.Object.DestroyImmediate(made.gameObject);
+			}
+		}
+
 		/// <summary>What a page's prefab holds for MenuController's sliding: the anchor the slide tweens, the list's scroll view (on the page's panel, as NGUI keeps them), the toggle that opens the page.</summary>
 		static void Slide(MenuController menu)
 		{
 			if (menu.panelMainAnchor == null) menu.panelMainAnchor = menu.MainMenuPanelGO.AddComponent<UIAnchor>();
-			if (menu.myScrollView == null) menu.myScrollView = menu.MainMenuPanelGO.AddComponent<UIScrollView>();
+			// A page whose prefab has a scroll view of its own (a pop-up's contents) slides that one.
+			if (menu.myScrollView == null) menu.myScrollView = menu.GetComponentInChildren<UIScrollView>(true) ?? menu.MainMenuPanelGO.AddComponent<UIScrollView>();
 			if (menu.myToggle == null) menu.myToggle = Make.Child<UIToggle>(menu.gameObject, "Toggle");
 		}
 
