@@ -8,23 +8,11 @@ using Xunit;
 /// <summary>The camera recorder and the snake track: records and tracks saved as JSON under the area's folder and played back.</summary>
 public class RecorderTests
 {
-	/// <summary>
-	/// The ApplicationInfo prefab registered for a test is still registered for the next one: forget it (and the
-	/// rest of the registry) when the test is done.
-	/// </summary>
-	internal sealed class AppState : IDisposable
-	{
-		public void Dispose()
-		{
-			Engine.ClearRegistry();
-		}
-	}
-
 	/// <summary>The shared AssetManager on the test's folder with an area selected, in a Ski app.</summary>
 	internal static AssetManager FreshAssetManager(TestWorld world, string country, string area)
 	{
 		Variants.RegisterApplicationInfo(AssemblyCSharp.ApplicationType.Ski);
-		Variants.ResetAssetManager(world);
+		AssetManager.Init(false);
 		AssetManager.Instance.SetArea(country, area);
 		return AssetManager.Instance;
 	}
@@ -81,7 +69,6 @@ public class RecorderTests
 	public void RecordIsSavedUnderTheAreaAndPlaysBackThroughItsCheckpoints()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			Transform rig;
@@ -127,7 +114,6 @@ public class RecorderTests
 	public void RecorderSkipsAFileThatDoesNotParseAndLoadsTheOthers()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			var assets = FreshAssetManager(world, "Testland", "TestValley");
 			string folder = Path.Combine(assets.GetSelectedAreaRootPath(), "Records");
@@ -149,23 +135,13 @@ public class RecorderTests
 	}
 
 	/// <summary>
-	/// The map scene (the sample area) with the recorder and the snake tracker, and one stored track, "Run", loaded by
+	/// The map scene (the sample area) with its recorder and snake tracker, and one stored track, "Run", loaded by
 	/// TrackManager: from the map's origin 0.001 degrees north in 10 s.
 	/// </summary>
 	static SnakeTracker BuildMapWithTrack(TestWorld world, out Recorder recorder, out Vector3[] points)
 	{
-		Recorder r = null;
-		MapScene.Load(world, () =>
-		{
-			var snake = new GameObject("SnakeTracker").AddComponent<SnakeTracker>();
-			snake.TrackPointPrefab = new GameObject("TrackPoint");
-			snake.TrackPointPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-			snake.TrackPointPrefab.AddComponent<ScaleRelativeToCamera>();
-			Wire(snake);
-			r = new GameObject("Recorder").AddComponent<Recorder>();
-			Wire(r);
-		});
-		recorder = r;
+		MapScene.Load(world);
+		recorder = Recorder.Instance;
 		var tracks = Terrascope.Instance.TrackManager;
 		var origin = Terrascope.Instance.TerrainManager.MapMetaData;
 		var start = new DateTime(2020, 1, 1, 10, 0, 0);
@@ -186,7 +162,6 @@ public class RecorderTests
 	public void SnakeTrackIsSavedUnderTheAreaAndPlaysWithTheRecorderPausingAtItsCheckpoint()
 	{
 		using (var world = new TestWorld())
-		using (new RecorderTests.AppState())
 		{
 			Recorder recorder;
 			Vector3[] points;
