@@ -27,8 +27,6 @@ public static class DigitiserScene
 		ObjectDigitiser digitiser = null;
 		MapScene.Load(world, () =>
 		{
-			// The start-up scene's ApplicationController, which the terrain asks about the device.
-			new GameObject("ApplicationController").AddComponent<ApplicationController>();
 			var managers = new GameObject("Managers");
 			managers.AddComponent<FPManager>();
 			managers.AddComponent<DisplayManager>();

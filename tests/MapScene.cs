@@ -43,7 +43,15 @@ public static class MapScene
 		var options = Prepare(world);
 		// Terrascope.Awake sets the terrain's listener; in the app it wakes before BigMap starts loading.
 		TerrainFacade.SetListener(new Terrascope.TerrainFacadeListener());
-		Engine.Build(() => { SceneLoader(); Host.SceneMap.Build(options); if (scene != null) scene(); });
+		Engine.Build(() =>
+		{
+			var startup = Startup();
+			Host.SceneMap.Build(options);
+			if (scene != null) scene();
+			// The start-up scene's UIMainController, unless the test's scene brings its own (with its chosen area).
+			if (UnityEngine.Object.FindObjectOfType<UIMainController>() == null) Host.Make.Go("Managers", startup).AddComponent<UIMainController>();
+			Host.Serialized.Fill(startup);
+		});
 		// The heightmaps are read on threads: frames go on in real time until they are in.
 		if (!RunUntil(() => TerrainFacade.Instance.IsHeightmapReady()))
 			throw new Exception("the terrain did not load");
@@ -62,10 +70,15 @@ public static class MapScene
 		return true;
 	}
 
-	/// <summary>The start-up scene's SceneLoader with its UI root and loading screen (the map shows it while it loads).</summary>
-	static void SceneLoader()
+	/// <summary>
+	/// The start-up scene's objects the map runs on, held as host/SceneStartup.cs holds them: ApplicationController
+	/// on its own child (the terrain asks it about the device and the foreground), SceneLoader with its UI root and
+	/// loading screen (the map shows it while it loads).
+	/// </summary>
+	static GameObject Startup()
 	{
 		var root = new GameObject("Startup");
+		Host.Make.Child<ApplicationController>(root, "ApplicationController");
 		var uiRoot = Host.Make.Go("UI Root", root);
 		uiRoot.AddComponent<UIRoot>();
 		var camera = Host.Make.Child<Camera>(uiRoot, "Camera");
@@ -80,7 +93,7 @@ public static class MapScene
 		sceneLoader.uiRoot = uiRoot.transform;
 		sceneLoader.uiCamera = camera;
 		sceneLoader.loadingScreen = loadingScreen;
-		Host.Serialized.Fill(root);
+		return root;
 	}
 
 	static void Copy(string from, string to)

@@ -19,7 +19,6 @@ public class TrackImportTests
 		{
 			// The start-up scene's controllers, kept under the map as in the app.
 			var managers = new GameObject("Managers");
-			Variants.Child<ApplicationController>(managers, "ApplicationController");
 			managers.AddComponent<FPManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<DisplayManager>();
