@@ -96,8 +96,8 @@ public class RoadManagedObject : MultiPolygonManagedObjectBase<RoadContent, Road
 		// Both renderers are cleared first so a line moving between normal and selected never
 		// draws twice; with on false it is only removed.
 		var originalLine = pathSegment.Line;
-		lineRenderer.RemoveItem(originalLine.Uid);
-		selectedLineRenderer.RemoveItem(originalLine.Uid);
+		lineRenderer.RemoveItem(originalLine.Uid, false);
+		selectedLineRenderer.RemoveItem(originalLine.Uid, false);
 		// Lines with fewer than MinPoints points, or of a hidden path type, stay removed.
 		if (on && originalLine.Points.Length >= MinPoints && IsPathSegmentVisible(pathSegment))
 		{
