@@ -1,7 +1,6 @@
 // TordeLor's deep links: a link sent by the native app before the map is up opens the map and then its page.
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
