@@ -9,13 +9,13 @@ public class DeepLinkTests
 {
 	const string kFeed = "{\"lift_openings\":[],\"track_openings\":[{\"trk_uuid\":\"12\",\"trk_name\":\"Valley Way\",\"trk_state\":\"O\",\"trk_start_time\":\"08:00\",\"trk_end_time\":\"17:00\"}]}";
 
-	/// <summary>Copies a folder; replace holds a path part and what it becomes.</summary>
+	/// <summary>Copies a folder; replace holds pairs of path parts and what they become.</summary>
 	static void Copy(string from, string to, params string[] replace)
 	{
 		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 		{
 			string relative = Path.GetRelativePath(from, file);
-			if (replace.Length == 2) relative = relative.Replace(replace[0], replace[1]);
+			for (int i = 0; i < replace.Length; i += 2) relative = relative.Replace(replace[i], replace[i + 1]);
 			string target = Path.Combine(to, relative);
 			Directory.CreateDirectory(Path.GetDirectoryName(target));
 			File.Copy(file, target, true);
@@ -25,7 +25,7 @@ public class DeepLinkTests
 	/// <summary>
 	/// TordeLor with its area fully downloaded: HighlightPiste, called through TordeLorNative while the download
 	/// page is up, is kept, takes the app straight to the map, then highlights the piste and opens its details
-	/// page with the opening status of the feed.
+	/// page with the opening status of the feed. A link to a piste the map lacks is dropped after its wait.
 	/// </summary>
 	[Fact]
 	public void APisteLinkSentBeforeTheMapOpensTheMapAndThePistesDetails()
@@ -37,7 +37,7 @@ public class DeepLinkTests
 			string data = Path.Combine(world.Folder, "data"), work = Path.Combine(world.Folder, "work");
 			Copy(Path.Combine(MapScene.DataFolder, "Resources"), Path.Combine(data, "Resources"));
 			Copy(Path.Combine(MapScene.DataFolder, "parse"), Path.Combine(data, "parse"));
-			Copy(Path.Combine(MapScene.DataFolder, "bucket"), bucket.Root, "Data/Ski/", "Data/TordeLor/");
+			Copy(Path.Combine(MapScene.DataFolder, "bucket"), bucket.Root, "Data/Ski/", "Data/TordeLor/", "Sampleland/SampleValley", "France/Pellatia");
 			string amazon = Path.Combine(data, "Resources", "AmazonDev.xml");
 			File.WriteAllText(amazon, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(amazon), "<ServiceURL>.*</ServiceURL>", "<ServiceURL>" + bucket.URL + "</ServiceURL>"));
 			Copy(Path.Combine(MapScene.DataFolder, "downloaded"), work, "Sampleland/SampleValley", "France/Pellatia");
@@ -65,6 +65,14 @@ public class DeepLinkTests
 
 			var status = details.MainMenuPanelGO.GetComponent<TordelorOpeningUI>().labelStatus;
 			Assert.True(StartupScene.RunUntil(() => status.text == LocalizationUtils.Status(true)));
+
+			// A piste the map doesn't hold is waited for, then dropped.
+			DeepLinksController.Instance.pisteLinkTimeout = 1f;
+			TordeLorNative.Instance.HighlightPiste("99");
+			Engine.Run(0.5f, 0.1f);
+			Assert.True(DeepLinksController.Instance.haveDeepLink);
+			Assert.True(StartupScene.RunUntil(() => !DeepLinksController.Instance.haveDeepLink));
+			Assert.Equal("VALLEY WAY", details.labelTitle.text);
 		}
 	}
 }
