@@ -1,0 +1,95 @@
+// Tests of the digitiser's road and house editing: lines drawn on the map, joined, thinned and saved to disk.
+using System.Collections.Generic;
+using System.Linq;
+using AssemblyCSharp;
+using ObjectEditors;
+using UnityEngine;
+using Xunit;
+using static DigitiserScene;
+
+/// <summary>The digitiser's paths (roads) and buildings: drawn on the map, edited and saved with the map objects.</summary>
+public class DigitiserRoadsAndHousesTests
+{
+	static Popup LastPopup(ObjectDigitiser d)
+	{
+		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
+		return popups.Length == 0 ? null : popups[popups.Length - 1];
+	}
+
+	static bool Popped(ObjectDigitiser d, string title)
+	{
+		var popup = LastPopup(d);
+		return popup != null && popup.titleLabel.text == title;
+	}
+
+	static Vector2 XZ(Vector3 p)
+	{
+		return new Vector2(p.x, p.z);
+	}
+
+	static ObjectDigitiser LoadAndLogIn(TestWorld world, AtlasServer atlas)
+	{
+		var d = DigitiserScene.Load(world, atlas.Address, MapSeason.Summer);
+		EditAndLogIn(d);
+		Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+		return d;
+	}
+
+	[Fact]
+	public void RoadDrawnJoinedAndThinnedOnTheMapIsSavedToDisk()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = LoadAndLogIn(world, atlas);
+			// In summer the area's road comes from Atlas, without segments.
+			var roads = Terrascope.Instance.RoadManager;
+			var road = roads.Items.Single();
+			Assert.Empty(road.Content.PathSegments);
+
+			// Two lines drawn into it with "New line".
+			Choose(d, "Line", "Path");
+			Select(d, road.GetName());
+			Action(d, "New line (L)");
+			ClickAt(Ground(1500f, 1500f));
+			ClickAt(Ground(1550f, 1450f));
+			ClickAt(Ground(1600f, 1400f));
+			Action(d, "New line (L)");
+			Action(d, "New line (L)");
+			ClickAt(Ground(1620f, 1380f));
+			ClickAt(Ground(1700f, 1350f));
+			ClickAt(Ground(1800f, 1200f));
+			Action(d, "New line (L)");
+			var lines = road.Content.PathSegments.Select(p => p.Line).ToList();
+			Assert.Equal(new[] { 3, 3 }, lines.Select(l => l.Points.Length));
+
+			// The first line's end joined onto the second's start: two lines meeting in one point.
+			ClickAt(Ground(1600f, 1400f));
+			ClickAt(Ground(1620f, 1380f), shift: true);
+			Action(d, "Join points (J)");
+			Assert.Equal(2, road.Content.PathSegments.Count);
+			Assert.Equal(lines[1].Points[0], lines[0].Points[2]);
+			Assert.Equal(1620f, lines[0].Points[2].x, 0);
+
+			// The second line's middle point deleted.
+			ClickAt(Ground(1700f, 1350f));
+			Action(d, "Delete point (Delete)");
+			Assert.Equal(new[] { 1620f, 1800f }, lines[1].Points.Select(p => Mathf.Round(p.x)));
+			d.EnterButtonPressed();
+			Assert.Null(d.SelectedObject);
+
+			// Saved with the map objects (smoothed) and read back as the map reads its roads.
+			d.SaveAllButtonPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Successful!")), LastPopup(d)?.label.text);
+			roads.UnloadAll();
+			roads.ReadData(AssetManager.Instance);
+			roads.BuildObjects();
+			var read = roads.Items.Single().Content.PathSegments.Select(p => p.Line.Points).ToList();
+			Assert.Equal(2, read.Count);
+			Assert.InRange(Vector2.Distance(new Vector2(1500f, 1500f), XZ(read[0][0])), 0f, 0.1f);
+			Assert.InRange(Vector3.Distance(read[1][0], read[0][read[0].Length - 1]), 0f, 0.01f);
+			Assert.InRange(Vector2.Distance(new Vector2(1800f, 1200f), XZ(read[1][read[1].Length - 1])), 0f, 0.1f);
+			Assert.DoesNotContain(read[1], p => Vector2.Distance(new Vector2(1700f, 1350f), XZ(p)) < 20f);
+		}
+	}
+}
