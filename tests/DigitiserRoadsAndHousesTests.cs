@@ -92,4 +92,67 @@ public class DigitiserRoadsAndHousesTests
 			Assert.DoesNotContain(read[1], p => Vector2.Distance(new Vector2(1700f, 1350f), XZ(p)) < 20f);
 		}
 	}
+
+	[Fact]
+	public void HouseOutlineDrawnOnTheMapIsSavedClosedToDisk()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = LoadAndLogIn(world, atlas);
+			var houses = Terrascope.Instance.HouseManager;
+			int before = houses.Items.Count();
+
+			// A new building needs an outline before it is taken.
+			Choose(d, "Area", "Buildings");
+			d.NewButtonPressed();
+			Field(d, "Name", "Valley Barn");
+			d.EnterButtonPressed();
+			Assert.True(Popped(d, "Draw house"));
+			Action(d, "New line (L)");
+			Vector3[] corners = { Ground(1400f, 1100f), Ground(1430f, 1100f), Ground(1430f, 1120f), Ground(1400f, 1120f) };
+			foreach (var corner in corners) ClickAt(corner);
+			Action(d, "New line (L)");
+			d.EnterButtonPressed();
+			Assert.Null(d.SelectedObject);
+
+			d.SaveAllButtonPressed();
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Successful!")), LastPopup(d)?.label.text);
+
+			// Read back as the house manager reads them (it loads none on a phone).
+			var saved = new DataLoaderBinaryMultipleMapObjectFiles<HouseManagedObject, HouseContent>("Houses").Load(AssetManager.Instance);
+			Assert.Equal(before + 1, saved.Count);
+			var outline = saved.Single(h => h.Name == "Valley Barn").Lines.Single().Points;
+			Assert.Equal(5, outline.Length);
+			Assert.Equal(outline[0], outline[4]);
+			Assert.InRange(Vector2.Distance(XZ(corners[2]), XZ(outline[2])), 0f, 0.1f);
+		}
+	}
+
+	[Fact]
+	public void ShowingARoadLineLogsNoErrorForTheRendererThatNeverHeldIt()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			DigitiserScene.Load(world, atlas.Address);
+			var road = Terrascope.Instance.RoadManager.Items.Single();
+			var segment = road.Content.PathSegments.First();
+			var errors = new List<string>();
+			Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+			Application.logMessageReceived += log;
+			try
+			{
+				// Shown unselected, hidden, shown again: the selected lines' renderer never held it.
+				road.Show(segment, true);
+				road.Show(segment, false);
+				road.Show(segment, true);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			Assert.Empty(errors);
+		}
+	}
 }
