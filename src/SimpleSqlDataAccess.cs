@@ -116,8 +116,7 @@ public class SimpleSqlDataAccess
 	/// </summary>
 	public void ValidateUnityPoints(List<TrackData> tracks, bool surface)
 	{
-		db.BeginTransaction();
-		try
+		InTransaction(() =>
 		{
 			foreach (TrackData track in tracks)
 			{
@@ -134,13 +133,7 @@ public class SimpleSqlDataAccess
 					}
 				}
 			}
-			db.Commit();
-		}
-		catch (Exception)
-		{
-			db.Rollback();
-			throw;
-		}
+		});
 	}
 
 	/// <summary>
@@ -148,19 +141,7 @@ public class SimpleSqlDataAccess
 	/// </summary>
 	public long PersistTrack(TrackData track)
 	{
-		db.BeginTransaction();
-		try
-		{
-			long id = InsertTrack(track, track.EndTime);
-			InsertPoints(id, track.Points);
-			db.Commit();
-			return id;
-		}
-		catch (Exception)
-		{
-			db.Rollback();
-			throw;
-		}
+		return InsertTrackWithPoints(track, track.EndTime);
 	}
 
 	/// <summary>
@@ -168,19 +149,18 @@ public class SimpleSqlDataAccess
 	/// </summary>
 	public long CreateTrack(TrackData track)
 	{
-		db.BeginTransaction();
-		try
+		return InsertTrackWithPoints(track, default(DateTime));
+	}
+
+	long InsertTrackWithPoints(TrackData track, DateTime endTime)
+	{
+		long id = 0;
+		InTransaction(() =>
 		{
-			long id = InsertTrack(track, default(DateTime));
+			id = InsertTrack(track, endTime);
 			InsertPoints(id, track.Points);
-			db.Commit();
-			return id;
-		}
-		catch (Exception)
-		{
-			db.Rollback();
-			throw;
-		}
+		});
+		return id;
 	}
 
 	/// <summary>
@@ -192,18 +172,11 @@ public class SimpleSqlDataAccess
 		{
 			return;
 		}
-		db.BeginTransaction();
-		try
+		InTransaction(() =>
 		{
 			InsertPoints(trackId, points);
 			db.Execute("UPDATE Track SET EndTime = ? WHERE Id = ?", points[points.Count - 1].Time.ToBinary(), trackId);
-			db.Commit();
-		}
-		catch (Exception)
-		{
-			db.Rollback();
-			throw;
-		}
+		});
 	}
 
 	/// <summary>
@@ -211,11 +184,22 @@ public class SimpleSqlDataAccess
 	/// </summary>
 	public void DeleteTrack(long id)
 	{
-		db.BeginTransaction();
-		try
+		InTransaction(() =>
 		{
 			db.Execute("DELETE FROM TrackPoint WHERE TrackId = ?", id);
 			db.Execute("DELETE FROM Track WHERE Id = ?", id);
+		});
+	}
+
+	/// <summary>
+	/// Runs the work in one transaction: committed when it ends, rolled back when it throws.
+	/// </summary>
+	void InTransaction(Action work)
+	{
+		db.BeginTransaction();
+		try
+		{
+			work();
 			db.Commit();
 		}
 		catch (Exception)
