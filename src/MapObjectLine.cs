@@ -65,15 +65,10 @@ public class MapObjectLine : MapObjectBase {
 		// A group row takes the state of its sub-rows: all on, all off, or mixed.
 		if (value < 0)
 		{
-			int on = 0, off = 0;
+			var subValues = new List<int>();
 			foreach (MapObjectLine sub in obj.objectsToUpdate)
-			{
-				int v = MenuControllerMapObjects.GetLineVisibility(sub.lineType, sub.useSpecificType, sub.specificType);
-				if (v == 1) on++;
-				else if (v == 0) off++;
-				else if (v == 2) { on++; off++; }
-			}
-			value = off == 0 && on > 0 ? 1 : on == 0 ? 0 : 2;
+				subValues.Add(MenuControllerMapObjects.GetLineVisibility(sub.lineType, sub.useSpecificType, sub.specificType));
+			value = MenuControllerMapObjects.GetGroupVisibility(subValues);
 		}
 		obj.ToggleValue(value);
 	}

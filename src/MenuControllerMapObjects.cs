@@ -61,6 +61,21 @@ public class MenuControllerMapObjects : MenuController
 	}
 
 	/// <summary>
+	/// A group row's state from its sub-rows' states: 1 when all are on, 0 when all are off, 2 when mixed.
+	/// </summary>
+	public static int GetGroupVisibility(IEnumerable<int> subRowValues)
+	{
+		int on = 0, off = 0;
+		foreach (int v in subRowValues)
+		{
+			if (v == 1) on++;
+			else if (v == 0) off++;
+			else if (v == 2) { on++; off++; }
+		}
+		return off == 0 && on > 0 ? 1 : on == 0 ? 0 : 2;
+	}
+
+	/// <summary>
 	/// 0 when none of these lines shows, 1 when all do, 2 when some do (the rows' Off/On/Mixed).
 	/// With useSpecificType, roads are only those of pathType. Other gives -1: it has no lines.
 	/// </summary>
