@@ -10,23 +10,6 @@ using static DigitiserScene;
 /// <summary>The digitiser's paths (roads) and buildings: drawn on the map, edited and saved with the map objects.</summary>
 public class DigitiserRoadsAndHousesTests
 {
-	static Popup LastPopup(ObjectDigitiser d)
-	{
-		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
-		return popups.Length == 0 ? null : popups[popups.Length - 1];
-	}
-
-	static bool Popped(ObjectDigitiser d, string title)
-	{
-		var popup = LastPopup(d);
-		return popup != null && popup.titleLabel.text == title;
-	}
-
-	static Vector2 XZ(Vector3 p)
-	{
-		return new Vector2(p.x, p.z);
-	}
-
 	static ObjectDigitiser LoadAndLogIn(TestWorld world, AtlasServer atlas)
 	{
 		var d = DigitiserScene.Load(world, atlas.Address, MapSeason.Summer);

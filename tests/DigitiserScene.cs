@@ -197,6 +197,24 @@ public static class DigitiserScene
 		else field.Input.ListInput.value = value;
 	}
 
+	/// <summary>The digitiser's newest popup, or null.</summary>
+	public static Popup LastPopup(ObjectDigitiser d)
+	{
+		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
+		return popups.Length == 0 ? null : popups[popups.Length - 1];
+	}
+
+	public static bool Popped(ObjectDigitiser d, string title)
+	{
+		var popup = LastPopup(d);
+		return popup != null && popup.titleLabel.text == title;
+	}
+
+	public static Vector2 XZ(Vector3 p)
+	{
+		return new Vector2(p.x, p.z);
+	}
+
 	/// <summary>A point on the ground of the sample area.</summary>
 	public static Vector3 Ground(float x, float z)
 	{

@@ -40,23 +40,6 @@ public class DigitiserTests
 			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
 	}
 
-	static Vector2 XZ(Vector3 p)
-	{
-		return new Vector2(p.x, p.z);
-	}
-
-	static Popup LastPopup(ObjectDigitiser d)
-	{
-		var popups = d.PopupParent.GetComponentsInChildren<Popup>(true);
-		return popups.Length == 0 ? null : popups[popups.Length - 1];
-	}
-
-	static bool Popped(ObjectDigitiser d, string title)
-	{
-		var popup = LastPopup(d);
-		return popup != null && popup.titleLabel.text == title;
-	}
-
 	[Fact]
 	public void PisteDrawnOnTheMapIsSavedToAtlas()
 	{
