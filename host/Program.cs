@@ -20,7 +20,9 @@ namespace Host
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
 		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
-		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits). The work folder is the
+		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits), --digitiser (the dev map's
+		/// digitiser, its data folder in WORK), --atlas URL (the Atlas server of the digitiser's batch mode), --publish
+		/// EMAIL:PASSWORD (the digitiser's batch publish once the map is open, see Publish). The work folder is the
 		/// working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
@@ -74,6 +76,7 @@ namespace Host
 			if (!Directory.Exists(store)) Copy(Path.Combine(options.DataFolder, "parse"), store);
 			ParseClient.StoreFolder = store;
 			Bucket.Start(Path.Combine(options.DataFolder, "bucket"));
+			if (options.Publish != null) Publish.Start(options);
 			Application.dataPath = Path.GetFullPath(options.DataFolder);
 			Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
 			Application.persistentDataPath = Path.GetFullPath(options.WorkFolder);
@@ -87,6 +90,8 @@ namespace Host
 			Scenes.Log("app " + options.AppType + ", data " + Application.dataPath + ", work " + Application.persistentDataPath
 				+ (options.Downloaded ? ", area data already downloaded" : "") + (options.SignIn != null ? ", sign-in " + options.SignIn.Split(':')[0] : "")
 				+ (options.Area != null ? ", area " + options.Area : ""));
+			// The digitiser's data folder ("DALVOLIX Data", two levels above the editor project's Assets) in the work folder.
+			if (options.Digitiser) Application.dataPath = Path.Combine(options.WorkFolder, "project", "Assets");
 			Application.LoadLevel(Scenes.First);
 		}
 
@@ -116,6 +121,9 @@ namespace Host
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
+		public bool Digitiser;
+		public string Atlas;
+		public string Publish;
 
 		public static Options Parse(string[] args)
 		{
@@ -125,6 +133,7 @@ namespace Host
 				if (args[i] == "--fast") { o.Fast = true; continue; }
 				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
 				if (args[i] == "--only-download") { o.OnlyDownload = true; continue; }
+				if (args[i] == "--digitiser") { o.Digitiser = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];
 				switch (args[i - 1])
@@ -138,6 +147,8 @@ namespace Host
 					case "--sign-in": o.SignIn = v.Contains(':') ? v : throw new ArgumentException("--sign-in EMAIL:PASSWORD"); break;
 					case "--area": o.Area = v; break;
 					case "--make-sample": o.MakeSample = v; break;
+					case "--atlas": o.Atlas = v; break;
+					case "--publish": o.Publish = v.Contains(':') ? v : throw new ArgumentException("--publish EMAIL:PASSWORD"); break;
 					default: throw new ArgumentException("unknown option " + args[i - 1]);
 				}
 			}

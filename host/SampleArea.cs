@@ -403,6 +403,9 @@ namespace Host
 			content.AreaId = AreaId;
 			content.Filename = PathFormatting.FormatContentFilename(name);
 			content.Name.SetTranslation(MultiLangString.kDefaultLanguage, name);
+			// Approved and proofread, as Atlas gives its objects (the digitiser publishes only such content).
+			content.ContentModeration = Approved();
+			content.ContentProofreading = Approved();
 			return content;
 		}
 
@@ -438,6 +441,15 @@ namespace Host
 			roads.PathSegments.Add(new PathSegment(GroundLine(new Vector2(3900f, 500f), new Vector2(3300f, 650f), new Vector2(2750f, 800f))) { Id = "road1", PathType = PathType.MinorRoad, Source = RoadContent.kDigitiserSource });
 			roads.PathSegments.Add(new PathSegment(GroundLine(new Vector2(2750f, 800f), new Vector2(2300f, 700f), new Vector2(1300f, 900f))) { Id = "road2", PathType = PathType.Track, Source = RoadContent.kOsmSource });
 			new RoadDataLoaderBinaryMultipleFiles(RoadManager.kName).SaveContent(roads, am, false, zipType => am.GetSelectedAreaPersistentZipPath(zipType));
+		}
+
+		static DalvolixContent.Moderation Approved()
+		{
+			return new DalvolixContent.Moderation
+			{
+				State = DalvolixContent.Moderation.ModerationState.Approved,
+				Moderator = new DalvolixContent.AtlasUser { Email = "moderator@example.org" },
+			};
 		}
 
 		static void WritePiste(AssetManager am, string id, string name, PisteType type, Line line)

@@ -84,6 +84,7 @@ namespace Host
 			var recorder = Recorder();
 
 			SceneVariants.Map(options);
+			if (options.Digitiser) SceneDigitiser.Build(options);
 			foreach (var root in new[] { rig, terrain, go, defaultLight.gameObject, fillLight.gameObject, viewLight.gameObject, outerLight.gameObject, recorder })
 				Serialized.Fill(root);
 		}

@@ -30,6 +30,8 @@ namespace Host
 			var recorder = Object.FindObjectOfType<Recorder>();
 			Fact("camera recorder", recorder == null ? "none" : recorder.name + " with " + string.Join(", ",
 				recorder.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c is RecorderSettings || c is SnakeTracker).Select(c => c.GetType().Name)));
+			var digitiser = Object.FindObjectOfType<ObjectDigitiser>();
+			Fact("digitiser", digitiser == null ? "none" : digitiser.name + (digitiser.EditMode ? ", editing" : ", edit mode off"));
 			var ui = Object.FindObjectOfType<FMMapUIController>();
 			Fact("map UI", ui == null ? "none" : ui.name + ", " + Object.FindObjectsOfType<MenuControllerBase>().Length + " pages and pop-ups");
 		}

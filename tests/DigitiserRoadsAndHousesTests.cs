@@ -58,11 +58,11 @@ public class DigitiserRoadsAndHousesTests
 			ClickAt(Ground(1700f, 1350f));
 			Action(d, "Delete point (Delete)");
 			Assert.Equal(new[] { 1620f, 1800f }, lines[1].Points.Select(p => Mathf.Round(p.x)));
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 
 			// Saved with the map objects (smoothed) and read back as the map reads its roads.
-			d.SaveAllButtonPressed();
+			Press(d, "SaveToDisk");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Successful!")), LastPopup(d)?.label.text);
 			roads.UnloadAll();
 			roads.ReadData(AssetManager.Instance);
@@ -88,18 +88,18 @@ public class DigitiserRoadsAndHousesTests
 
 			// A new building needs an outline before it is taken.
 			Choose(d, "Area", "Buildings");
-			d.NewButtonPressed();
+			Press(d, "New");
 			Field(d, "Name", "Valley Barn");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.True(Popped(d, "Draw house"));
 			Action(d, "New line (L)");
 			Vector3[] corners = { Ground(1400f, 1100f), Ground(1430f, 1100f), Ground(1430f, 1120f), Ground(1400f, 1120f) };
 			foreach (var corner in corners) ClickAt(corner);
 			Action(d, "New line (L)");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 
-			d.SaveAllButtonPressed();
+			Press(d, "SaveToDisk");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Successful!")), LastPopup(d)?.label.text);
 
 			// Read back as the house manager reads them (it loads none on a phone).

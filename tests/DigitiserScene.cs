@@ -1,122 +1,30 @@
-// The digitiser's part of the map scene for the digitiser tests, and a small in-process Atlas server answering it.
+// What the digitiser tests do in the host's dev map (their input and clicks), and a small in-process Atlas server answering it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using AssemblyCSharp;
-using Host;
 using LitJson;
 using UnityEngine;
 
 /// <summary>
-/// The ObjectDigitiser as the map scene holds it: its menu (edit toggle, feature/object/name lists, New and
-/// Delete), the Atlas login dialog, the edit field and action button panels with their hidden row templates,
-/// the popup prefab and the loading screen. Clicks on the map reach it through Terrascope's OnPress, as NGUI
-/// sends them; a test points the mouse at a model point first.
+/// The digitiser in the host's dev map (Host.SceneDigitiser, --digitiser), opened from the program's start over the
+/// downloaded sample, and what a test does with it: the login typed into its dialog, its buttons and lists, clicks on
+/// the map (through Terrascope's OnPress, as NGUI sends them, the mouse pointed at a model point first).
 /// </summary>
 public static class DigitiserScene
 {
-	public const string kAreaId = "SampleAreaId";
+	static string s_Atlas;
 
-	/// <summary>The map scene over the sample area with its objects, the digitiser, the chosen area and the Atlas address in the settings.</summary>
+	/// <summary>The app started with the digitiser and the sample's map opened in the season; atlasAddress is what the login dialog is given.</summary>
 	public static ObjectDigitiser Load(TestWorld world, string atlasAddress, MapSeason season = MapSeason.Winter)
 	{
-		PlayerPrefs.SetString("AtlasLoginDialog.AtlasServer", atlasAddress.TrimEnd('/'));
-		PlayerPrefs.SetString("AtlasLoginDialog.BinnacleServer", atlasAddress + "binnacle/");
-		ObjectDigitiser digitiser = null;
-		MapScene.Load(world, () =>
-		{
-			var managers = new GameObject("Managers");
-			managers.AddComponent<FPManager>();
-			managers.AddComponent<DisplayManager>();
-			managers.AddComponent<PlatformSettings>();
-			var main = managers.AddComponent<UIMainController>();
-			main.chosenArea = new FPArea { Id = kAreaId, Country = "Sampleland", Name = "SampleValley", Season = season };
-			UnityEngine.Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
-			digitiser = Build();
-		});
-		// The editor's own data folder ("DALVOLIX Data" two levels above the project's Assets) in the test's folder.
-		Application.dataPath = System.IO.Path.Combine(world.Folder, "project", "Assets");
-		AssetManager.Instance.ResetLocalPath();
-		// The editor starts once the map has built its objects.
-		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count > 0 && Terrascope.Instance.LiftManager.Lifts.Any()))
-			throw new Exception("the map objects did not load");
-		return digitiser;
-	}
-
-	static ObjectDigitiser Build()
-	{
-		var root = Make.Go("ObjectDigitiser");
-		var popups = Make.Go("Popups", root);
-		var popupPrefab = Make.Go("PopupPrefab", root);
-		popupPrefab.AddComponent<UIPanel>();
-		var popup = popupPrefab.AddComponent<Popup>();
-		popup.titleLabel = Make.Label(popupPrefab, "Title");
-		popup.label = Make.Label(popupPrefab, "Text");
-		popupPrefab.SetActive(false);
-
-		var menu = Make.Go("Menu", root);
-		var login = Make.Child<AtlasLoginDialog>(root, "AtlasLoginDialog");
-		login.atlasServerInput = Make.Input(login.gameObject, "AtlasServer");
-		login.binnacleServerInput = Make.Input(login.gameObject, "BinnacleServer");
-		login.usernameInput = Make.Input(login.gameObject, "Username");
-		login.passwordInput = Make.Input(login.gameObject, "Password");
-		login.okButton = Make.Button(login.gameObject, "OK");
-		login.cancelButton = Make.Button(login.gameObject, "Cancel");
-		login.statusLabel = Make.Label(login.gameObject, "Status");
-		login.gameObject.SetActive(false);
-
-		var d = root.AddComponent<ObjectDigitiser>();
-		d.LineMaterial = Make.Material("DigitiserLine");
-		d.EditModeToggle = Make.Child<UIToggle>(root, "EditMode");
-		d.MenuContainer = menu;
-		d.FeatureTypePopupList = Make.Child<UIPopupList>(menu, "FeatureType");
-		d.FeatureTypePopupList.items = new List<string> { "-", "Point", "Line", "Area" };
-		d.ObjectTypePopupList = Make.Child<UIPopupList>(menu, "ObjectType");
-		d.FeatureNamePopupList = Make.Child<UIScrollablePopupList>(menu, "FeatureName");
-		d.SelectedObjectPanel = Make.Go("SelectedObject", menu);
-		d.NewButton = Make.Button(menu, "New");
-		d.DeleteButton = Make.Button(d.SelectedObjectPanel, "Delete");
-		d.LoadingScreen = Make.Go("Loading", root);
-		d.LoadingScreenLabel = Make.Label(d.LoadingScreen, "Label");
-		d.loginDialog = login;
-		d.ImportToAtlasButton = Make.Go("ImportToAtlas", menu);
-		d.saveToDiskButton = Make.Go("SaveToDisk", menu);
-		d.PointMarkerPrefab = Make.Quad("PointMarker", root);
-		d.PointMarkerPrefab.SetActive(false);
-		d.GoPointMarkers = Make.Go("PointMarkers");
-		d.PopupPrefab = popupPrefab;
-		d.PopupParent = popups.transform;
-
-		d.EditFields = Panel(d.SelectedObjectPanel, "EditFields");
-		var fields = d.EditFields.table.gameObject;
-		d.InputText = Row(fields, "InputText", r => r.TextInput = Make.Input(r.gameObject, "Input"));
-		d.InputToggle = Row(fields, "InputToggle", r => r.ToggleInput = Make.Child<UIToggle>(r.gameObject, "Input"));
-		d.InputList = Row(fields, "InputList", r => r.ListInput = Make.Child<UIPopupList>(r.gameObject, "Input"));
-		d.ActionButtons = Panel(d.SelectedObjectPanel, "ActionButtons");
-		d.ActionButton = Make.Button(d.ActionButtons.table.gameObject, "ActionButton");
-		Make.Label(d.ActionButton.gameObject, "Label");
-		d.ActionButton.gameObject.SetActive(false);
-		Serialized.Fill(root);
-		return d;
-	}
-
-	static AutoSizeDialog Panel(GameObject parent, string name)
-	{
-		var dialog = Make.Child<AutoSizeDialog>(parent, name);
-		dialog.background = Make.Widget(dialog.gameObject, "Background");
-		dialog.table = Make.Child<UITable>(dialog.gameObject, "Table");
-		return dialog;
-	}
-
-	static DigitiserInput Row(GameObject table, string name, Action<DigitiserInput> input)
-	{
-		var row = Make.Child<DigitiserInput>(table, name);
-		row.Label = Make.Label(row.gameObject, "Label");
-		input(row);
-		row.gameObject.SetActive(false);
-		return row;
+		s_Atlas = atlasAddress.TrimEnd('/');
+		MapApp.Start(world, new Host.Options { Digitiser = true });
+		var area = MapApp.Area();
+		area.Season = season;
+		if (!MapApp.Open(area)) throw new Exception("the map did not open");
+		return ObjectDigitiser.Instance;
 	}
 
 	/// <summary>Turns edit mode on and logs in through the dialog; the digitiser then loads the map from Atlas.</summary>
@@ -126,13 +34,21 @@ public static class DigitiserScene
 		LogIn(d);
 	}
 
-	/// <summary>Fills in and confirms the login dialog once it shows.</summary>
+	/// <summary>Fills in (the Atlas and its path segment service under binnacle/) and confirms the login dialog once it shows.</summary>
 	public static void LogIn(ObjectDigitiser d)
 	{
 		if (!MapScene.RunUntil(() => d.loginDialog.gameObject.activeSelf)) throw new Exception("no login dialog");
+		d.loginDialog.atlasServerInput.value = s_Atlas;
+		d.loginDialog.binnacleServerInput.value = s_Atlas + "/binnacle/";
 		d.loginDialog.usernameInput.value = "editor@example.org";
 		d.loginDialog.passwordInput.value = "secret";
 		EventDelegate.Execute(d.loginDialog.okButton.onClick);
+	}
+
+	/// <summary>Presses one of the digitiser's buttons (New, Delete, Enter, Cancel, LoginToAtlas, LoadFromAtlas, SaveToAtlas, ExportGPX, SaveToDisk).</summary>
+	public static void Press(ObjectDigitiser d, string button)
+	{
+		EventDelegate.Execute(d.GetComponentsInChildren<UIButton>(true).First(b => b.name == button).onClick);
 	}
 
 	/// <summary>Chooses feature and object type in the menu, as the user picks them from the lists.</summary>
@@ -277,7 +193,7 @@ public sealed class AtlasServer : IDisposable
 		if (method == "POST" && rest == "sessions") { json = "{\"token\":\"T0K3N\"}"; return 200; }
 		if (method == "GET" && rest == "maps")
 		{
-			json = "[{\"id\":3,\"parse_id\":\"other\"},{\"id\":" + kMapId + ",\"parse_id\":\"" + DigitiserScene.kAreaId + "\",\"areas\":[{\"id\":11,\"name\":\"SampleValley\"}],\"area_of_interest\":{\"type\":\"Polygon\",\"coordinates\":[[[7.98,46.49],[8.06,46.49],[8.06,46.55],[7.98,46.55],[7.98,46.49]]]}}]";
+			json = "[{\"id\":3,\"parse_id\":\"other\"},{\"id\":" + kMapId + ",\"parse_id\":\"" + Host.SampleArea.AreaId + "\",\"areas\":[{\"id\":11,\"name\":\"SampleValley\"}],\"area_of_interest\":{\"type\":\"Polygon\",\"coordinates\":[[[7.98,46.49],[8.06,46.49],[8.06,46.55],[7.98,46.55],[7.98,46.49]]]}}]";
 			return 200;
 		}
 		string prefix = "maps/" + kMapId + "/";

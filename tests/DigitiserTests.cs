@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static DigitiserScene;
 
-/// <summary>The digitiser: map objects loaded from Atlas, edited on the map and saved back to Atlas, to disk and to GPX.</summary>
+/// <summary>The digitiser in the host's dev map: map objects loaded from Atlas, edited on the map and saved back to Atlas, to disk and to GPX; the batch publish.</summary>
 public class DigitiserTests
 {
 	static string Piste(int id, string name, int atlasType, params Vector3[] points)
@@ -55,7 +55,7 @@ public class DigitiserTests
 
 			// A new piste: two lines drawn with "New line", the end of the first joined to the start of the second.
 			Choose(d, "Line", "Piste");
-			d.NewButtonPressed();
+			Press(d, "New");
 			Action(d, "New line (L)");
 			ClickAt(Ground(1500f, 1500f));
 			ClickAt(Ground(1550f, 1450f));
@@ -88,11 +88,11 @@ public class DigitiserTests
 			Assert.Equal(new[] { 1500f, 1530f, 1620f, 1800f }, line.Points.Select(p => Mathf.Round(p.x)));
 
 			Field(d, "Name", "Forest Glade");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 			Assert.Equal("Forest Glade", piste.GetName());
 
-			d.SaveToAtlasPressed();
+			Press(d, "SaveToAtlas");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
 			// Only the edited piste went to Atlas: new, so posted in the map's area with both lines joined.
 			var posted = atlas.Bodies("POST /api/v1/pistes").Select(JsonMapper.ToObject).Single();
@@ -124,12 +124,12 @@ public class DigitiserTests
 
 			// A new cafe needs a place before it is taken (and, not yet moderated in Atlas, is saved as new).
 			Choose(d, "Point", "Cafe");
-			d.NewButtonPressed();
+			Press(d, "New");
 			Field(d, "Name", "Alpine Cafe");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.True(Popped(d, "Set symbol position"));
 			ClickAt(Ground(1900f, 1700f));
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 
 			// The old cafe dragged to the car park; a new label placed, the peak's caption given its height.
@@ -137,24 +137,24 @@ public class DigitiserTests
 			DragFrom(Ground(1250f, 900f));
 			DragTo(Ground(1300f, 950f));
 			Release();
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Choose(d, "Point", "Map label");
-			d.NewButtonPressed();
+			Press(d, "New");
 			Field(d, "Name", "North Col");
 			Field(d, "Caption", "North Col 2890 m");
 			ClickAt(Ground(1600f, 2600f));
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Select(d, "Sample Peak");
 			Field(d, "Caption", "Sample Peak 3012 m");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.Equal(new[] { "North Col", "Sample Peak" }, labels.ManagedLabels.Keys.OrderBy(n => n));
 
 			// To Atlas, where the new ones are moderated, back from it, and all saved to disk and web.
-			d.SaveToAtlasPressed();
+			Press(d, "SaveToAtlas");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
-			d.LoadFromAtlasPressed();
+			Press(d, "LoadFromAtlas");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
-			d.SaveAllButtonPressed();
+			Press(d, "SaveToDisk");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Successful!")), LastPopup(d)?.label.text);
 
 			// Read back as the map reads its objects.
@@ -194,7 +194,7 @@ public class DigitiserTests
 			EditAndLogIn(d);
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
 
-			d.SaveToGPX();
+			Press(d, "ExportGPX");
 			Assert.True(Popped(d, "Export complete!"));
 			string folder = AssetManager.Instance.GetSelectedAreaLocalGPXPath();
 			XNamespace gpx = "http://www.topografix.com/GPX/1/1";
@@ -223,23 +223,23 @@ public class DigitiserTests
 			EditAndLogIn(d);
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Unable to load lifts from Atlas")), LastPopup(d)?.label.text);
 			atlas.Refuse = line => 0;
-			d.LoadFromAtlasPressed();
+			Press(d, "LoadFromAtlas");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
 
 			Choose(d, "Line", "Piste");
 			Select(d, "Summit Run");
 			Field(d, "Name", "Summit Run Top");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 
 			// Atlas no longer knows the session: the save fails and the key is forgotten.
 			atlas.Refuse = line => line.StartsWith("PUT ") ? 401 : 0;
-			d.SaveToAtlasPressed();
+			Press(d, "SaveToAtlas");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Unable to save pistes to Altas")), LastPopup(d)?.label.text);
 			Assert.False(d.loginDialog.HasValues);
 
 			// The next save asks for the login and sends the same edit.
 			atlas.Refuse = line => 0;
-			d.SaveToAtlasPressed();
+			Press(d, "SaveToAtlas");
 			LogIn(d);
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
 			var puts = atlas.Bodies("PUT /api/v1/pistes/21").Select(JsonMapper.ToObject).ToList();
@@ -260,20 +260,20 @@ public class DigitiserTests
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
 
 			Choose(d, "Area", "Moguls");
-			d.NewButtonPressed();
+			Press(d, "New");
 			Field(d, "Name", "North Bumps");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.True(Popped(d, "Draw zone"));
 			Action(d, "New line (L)");
 			Vector3[] corners = { Ground(1700f, 1800f), Ground(1900f, 1800f), Ground(1900f, 2000f), Ground(1700f, 2000f) };
 			foreach (var corner in corners) ClickAt(corner);
 			Action(d, "New line (L)");
-			d.EnterButtonPressed();
+			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 			var zone = Terrascope.Instance.ZoneManager.ManagedZones["North Bumps"];
 			Assert.Equal(5, zone.Content.ModelPolygon.Points.Length);
 
-			d.SaveToAtlasPressed();
+			Press(d, "SaveToAtlas");
 			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
 			var posted = atlas.Bodies("POST /api/v1/zones").Select(JsonMapper.ToObject).Single();
 			Assert.Equal("North Bumps", (string)posted["name"]);
@@ -284,6 +284,31 @@ public class DigitiserTests
 			Assert.Equal(ring[0].ToJson(), ring[4].ToJson());
 			Assert.Equal(CoordinateGeometry.ModelToWorld(corners[2]).Latitude, (double)ring[2][1], 5);
 			Assert.Equal("500", zone.Content.Id);
+		}
+	}
+
+	[Fact]
+	public void BatchPublishSavesTheWinterSampleToDiskAndUploadsItsZipsToTheBucket()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			atlas.Lists["weather"] = "<p>Sunny</p>";
+			atlas.Lists["info"] = "<p>Open</p>";
+			MapApp.Start(world, new Host.Options { Atlas = atlas.Address, Publish = "editor@example.org:secret" });
+			Assert.True(MapApp.Open());
+			Assert.True(MapApp.RunUntil(() => Engine.QuitRequested));
+
+			// In winter Atlas gives no routes: the sample's own route is kept, and published as its moderation allows.
+			var am = AssetManager.Instance;
+			string source = am.GetSelectedAreaFTPSourcePath() + "/";
+			Assert.Equal(new[] { "Content.zip", "MapObjects.zip", "OSM.zip", "WebContent.zip" },
+				Host.Publish.Uploaded.Select(u => u.Substring(source.Length, u.IndexOf(' ') - source.Length)).OrderBy(k => k));
+			using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(am.GetSelectedAreaSourceZipPath(BigMapResources.ZipType.Content) + ".zip"))
+			{
+				Assert.NotNull(zip.GetEntry("Routes/Panorama Trail.bytes"));
+				Assert.NotNull(zip.GetEntry("Info/weather.html"));
+			}
 		}
 	}
 }

@@ -32,8 +32,8 @@ static class MapApp
 		}
 	}
 
-	/// <summary>Starts the app with the sample downloaded; returns once the first scene is up.</summary>
-	public static void Start(TestWorld world)
+	/// <summary>Starts the app with the sample downloaded (and the host's options, if given); returns once the first scene is up.</summary>
+	public static void Start(TestWorld world, Host.Options options = null)
 	{
 		string data = DataFolder();
 		Copy(Path.Combine(data, "downloaded"), world.Folder);
@@ -43,7 +43,10 @@ static class MapApp
 		user["DisplayName"] = "Ann Lee";
 		user["loginWfb"] = false;
 		user.SignUpAsync().Wait();
-		Host.Program.Start(new Host.Options { DataFolder = data, WorkFolder = world.Folder });
+		options = options ?? new Host.Options();
+		options.DataFolder = data;
+		options.WorkFolder = world.Folder;
+		Host.Program.Start(options);
 		Host.SampleArea.RegisterBundles();
 		if (!AssetManager.HasInstance()) AssetManager.Init(false);
 		Engine.Run(1f, 0.1f);
@@ -64,10 +67,10 @@ static class MapApp
 		};
 	}
 
-	/// <summary>Opens the sample's map as the area list does; true once the map UI is loaded and the terrain ready.</summary>
-	public static bool Open()
+	/// <summary>Opens the sample's map (or the given area's) as the area list does; true once the map UI is loaded and the terrain ready.</summary>
+	public static bool Open(FPArea area = null)
 	{
-		MenuControllerStartupResortSelection.OpenMap(Area());
+		MenuControllerStartupResortSelection.OpenMap(area ?? Area());
 		return RunUntil(() => FMMapUIController.instance != null && TerrainFacade.Instance != null && TerrainFacade.Instance.IsHeightmapReady()
 			&& !TerrainFacade.Instance.IsInitialLoad() && !SceneLoader.Instance.IsLaunchingScenes());
 	}

@@ -43,6 +43,7 @@ public sealed class TestWorld : IDisposable
 		UserSettings.GPSEnabled = false;
 		GPSDevice.gpsError = string.Empty;
 		Prime31.GoogleIAB.TestReset();
+		Application.isEditor = Application.isBatchMode = false;
 	}
 
 	/// <summary>AssetManager keeps its instance and a path override in statics: none, so the next one follows Application.persistentDataPath.</summary>
