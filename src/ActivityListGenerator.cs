@@ -1,4 +1,3 @@
-// The row of activity icons (ski, hike, climb...) on an area's row in the area selection.
 using AssemblyCSharp;
 using UnityEngine;
 

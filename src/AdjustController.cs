@@ -1,4 +1,3 @@
-// Attribution events of the ski app (registration, purchases, first map download) for the Adjust service.
 using com.adjust.sdk;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-// The Amazon S3 regions the app's buckets live in.
-
 /// <summary>
 /// S3 region of a bucket; AmazonSettings maps each to its endpoint and URL name.
 /// </summary>

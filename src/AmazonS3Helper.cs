@@ -1,4 +1,3 @@
-// Signs, uploads and deletes objects of the app's S3 bucket (the digitiser's upload, the download tests).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-// Signs the S3 URLs that the area downloads fetch: presigned GET and HEAD links, made locally.
 using System;
 using Amazon;
 using Amazon.S3;

@@ -1,4 +1,3 @@
-// Usage analytics: events, timed events, sessions and the user's people profile, in mixpanel's terms.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// Base of the app colour schemes: colours by number and the piste, path and route colour sets.
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// Base of the app font schemes: fonts by number, with a typed variant keyed by the scheme's font enum.
 using System;
 using UnityEngine;
 

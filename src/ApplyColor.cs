@@ -1,4 +1,3 @@
-// Colours the widget it sits on with a colour of the app's colour scheme.
 using UnityEngine;
 
 public class ApplyColor : MonoBehaviour

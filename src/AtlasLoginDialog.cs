@@ -1,4 +1,3 @@
-// The digitiser's Atlas login: the Atlas and path segment server settings and the session key.
 using System;
 using System.Collections;
 using UnityEngine;

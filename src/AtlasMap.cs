@@ -1,4 +1,3 @@
-// One map of the Atlas CMS as listed by its "maps" page: id, areas and the polygon of interest.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,3 @@
-// A digitiser panel that stacks its rows in a table and fits its background around them.
 using UnityEngine;
 
 public class AutoSizeDialog : MonoBehaviour

@@ -1,4 +1,3 @@
-// The app's binary file format for content, caches and settings (a reflection-based object graph).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-// A full-screen panel that swallows touches while something runs, with an optional activity indicator.
 using UnityEngine;
 
 /// <summary>

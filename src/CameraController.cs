@@ -1,4 +1,3 @@
-// Moves the map's camera rig: set-up, smooth moves to a view, standard views of points and lines, and the terrain point under the screen.
 using UnityEngine;
 using AssemblyCSharp;
 

@@ -1,4 +1,3 @@
-// An immediate-mode drop-down: a button showing the choice that opens the list of items under it.
 using System;
 using UnityEngine;
 

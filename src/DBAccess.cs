@@ -1,4 +1,3 @@
-// GPSDatabase's SQLite helper: opens a database file and runs table, insert, delete and select statements.
 using System;
 using System.Collections;
 using System.Globalization;

@@ -1,4 +1,3 @@
-// Links from the host app (open the map, a page, or one piste) kept until the map can show them.
 using AssemblyCSharp;
 using UnityEngine;
 

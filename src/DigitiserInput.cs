@@ -1,4 +1,3 @@
-// One row of the digitiser's object edit panel: a caption and a text, list or toggle input.
 using UnityEngine;
 
 public class DigitiserInput : MonoBehaviour

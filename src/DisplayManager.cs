@@ -1,4 +1,3 @@
-// Screen facts of the device the map runs on: kind of device, density, physical size, and the label fonts for it.
 using UnityEngine;
 
 public class DisplayManager : MonoBehaviour

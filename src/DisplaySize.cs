@@ -1,4 +1,3 @@
-// The ratio between the UI's layout units and screen pixels.
 using UnityEngine;
 
 public class DisplaySize : MonoBehaviour

@@ -1,4 +1,3 @@
-// Keeps its GameObject (and children) alive when a new main scene is loaded.
 using UnityEngine;
 
 public class DontDestroy : MonoBehaviour

@@ -1,4 +1,3 @@
-// Evaluates the boolean "Active" expressions stored with areas (e.g. Version >= 2.1 && IsAndroid).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-// Download-data scene helpers shared by the download pages.
 using AssemblyCSharp;
 
 public static class FMDownloadDataUIController

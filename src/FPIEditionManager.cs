@@ -1,4 +1,3 @@
-// The edition source FPManager asks for activity editions (SkiManager implements it).
 using System.Collections;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// Flies the map camera along a line (a piste, a route, a track): above its points on a smooth curve, looking ahead.
 using UnityEngine;
 using AssemblyCSharp;
 

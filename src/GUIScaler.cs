@@ -1,4 +1,3 @@
-// Scales immediate-mode GUI drawing to the screen's density, so OnGUI layouts keep their physical size.
 using UnityEngine;
 
 /// <summary>

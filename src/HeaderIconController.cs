@@ -1,4 +1,3 @@
-// The round icon in a popup or list header: the object's icon on its menu colour.
 using AssemblyCSharp;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// Hides a map marker while the terrain stands between it and the camera.
 using UnityEngine;
 
 public class HideIfBehindTerrain : MonoBehaviour

@@ -1,4 +1,3 @@
-// Content that carries a route grade (RouteContent and its kinds).
 using AssemblyCSharp;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// Scroll list of lift rows (ListItemControllerLiftsMenu), used by the lifts menu and the lifts part of a piste's details.
 using System.Collections.Generic;
 using AssemblyCSharp;
 using UnityEngine;

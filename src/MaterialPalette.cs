@@ -1,4 +1,3 @@
-// The colour steps of a gradient material (_Colour1, _Colour2...), blended for values from 0 to 1.
 using UnityEngine;
 
 public class MaterialPalette

@@ -1,4 +1,3 @@
-// Small numeric, colour and vector helpers shared by the app.
 using System;
 using System.Globalization;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// Hierarchy path helpers used in diagnostics.
 using System.Text;
 using UnityEngine;
 

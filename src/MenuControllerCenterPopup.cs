@@ -1,4 +1,3 @@
-// A message box in the middle of the screen: a title, a text and an OK button.
 using UnityEngine;
 
 public class MenuControllerCenterPopup : MenuController

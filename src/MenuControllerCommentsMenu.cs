@@ -1,4 +1,3 @@
-// The map scene's comments menu: reads the comments posted on a piste, route or place and posts a new one.
 using System.Collections;
 using System.Collections.Generic;
 using AssemblyCSharp;

@@ -1,4 +1,3 @@
-// Asks before an area's downloaded data is deleted; the area row does the deleting.
 using UnityEngine;
 
 public class MenuControllerConfirmDeleteAreaDataPanel : MenuController

@@ -1,4 +1,3 @@
-// The crevasses zone's legend.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// The freeride checklist shown once a day on entering a freeride map: the items to check before going off piste.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// The map scene's freeride menu: opens the freeride routes list and the freeride checklist.
 using UnityEngine;
 
 /// <summary>

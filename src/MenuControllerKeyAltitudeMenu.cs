@@ -1,4 +1,3 @@
-// The altitude zone's legend, and the template helpers that copy one prepared row into many (used for the activity toggles too).
 using System.Collections.Generic;
 using AssemblyCSharp;
 using UnityEngine;

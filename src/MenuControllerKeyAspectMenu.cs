@@ -1,4 +1,3 @@
-// The aspect zone's legend: which colour stands for which slope orientation.
 using UnityEngine;
 
 /// <summary>

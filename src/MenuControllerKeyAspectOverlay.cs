@@ -1,4 +1,3 @@
-// The aspect zone's compass overlay, shown by itself while the aspect zone is on.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// The gradient zone's legend: which colour stands for which slope angle.
 using UnityEngine;
 
 /// <summary>

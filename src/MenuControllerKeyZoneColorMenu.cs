@@ -1,4 +1,3 @@
-// The one-colour zones' legend (out of bounds, moguls, flats, beginners): a colour swatch and the zone's name.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// The map scene's lifts menu: the area's lifts by name, each highlighted on the map when picked.
 using System.Collections.Generic;
 using AssemblyCSharp;
 using UnityEngine;

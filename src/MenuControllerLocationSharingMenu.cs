@@ -1,4 +1,3 @@
-// The location sharing page: broadcast and receive switches, friends, friend requests and the user search.
 using System.Collections;
 using System.Collections.Generic;
 using AssemblyCSharp;

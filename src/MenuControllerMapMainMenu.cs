@@ -1,4 +1,3 @@
-// The map scene's main menu: the buttons that open the other map menus, the premium-only items and the live status button.
 using AssemblyCSharp;
 using UnityEngine;
 

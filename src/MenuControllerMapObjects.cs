@@ -1,4 +1,3 @@
-// The map scene's map objects menu: eye switches that show or hide each kind of line (pistes, off-piste, lifts, roads by type, routes, tracks) and the symbols.
 using System.Collections.Generic;
 using AssemblyCSharp;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The map scene's "more maps" menu: the areas not downloaded yet, and the way out of this map to the area selection to get one.
 using System.Collections.Generic;
 using System.Text;
 using AssemblyCSharp;

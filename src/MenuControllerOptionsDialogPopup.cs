@@ -1,4 +1,3 @@
-// A question box with a cancel and a confirm button; the answer goes to the caller's callback.
 using UnityEngine;
 
 public class MenuControllerOptionsDialogPopup : MenuController

@@ -1,4 +1,3 @@
-// The map scene's piste details menu: the full properties of one piste or route, with its profile, comments, loved and done marks.
 using AssemblyCSharp;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// The map scene's freeride routes menu: the area's off-piste routes, sorted by name, orientation, difficulty or lift, each opening its details.
 using System.Collections;
 using System.Collections.Generic;
 using AssemblyCSharp;

@@ -1,4 +1,3 @@
-// The map scene's pistes menu: the pistes (or, in summer, the routes) of the area, filtered by grade, loved and done, and searched by name.
 using System.Collections.Generic;
 using AssemblyCSharp;
 using UnityEngine;

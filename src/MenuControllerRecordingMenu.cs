@@ -1,4 +1,3 @@
-// The map scene's recording menu: starts, pauses, resumes, saves or discards the GPS track being recorded.
 using AssemblyCSharp;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// The map scene's restaurants menu: the area's restaurants, cafes, bars and huts, each opening its details.
 using System.Collections;
 using System.Collections.Generic;
 using AssemblyCSharp;

@@ -1,4 +1,3 @@
-// The map scene's restaurant details menu: one restaurant, cafe, bar or hut with its price, rating, description and comments.
 using System.Collections.Generic;
 using System.Text;
 using AssemblyCSharp;

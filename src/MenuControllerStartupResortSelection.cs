@@ -1,4 +1,3 @@
-// The start-up area list: pick an area to open, or to download first.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-// The start-up sign-in page: log in, register, reset the password and log out with the app's account.
 using System.Collections;
 using AssemblyCSharp;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The map scene's track details menu: a recorded track's statistics, its profile, and showing, framing or deleting it.
 using AssemblyCSharp;
 using UnityEngine;
 

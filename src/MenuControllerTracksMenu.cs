@@ -1,4 +1,3 @@
-// The map scene's tracks menu: one row per recorded track, with its statistics, a switch to show it on the map and a way to its details.
 using System.Collections;
 using System.Collections.Generic;
 using AssemblyCSharp;

@@ -1,4 +1,3 @@
-// A shared location as it travels over PubNub: who sent it and where they are.
 using System;
 
 /// <summary>

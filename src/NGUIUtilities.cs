@@ -1,4 +1,3 @@
-// Helpers between NGUI's centred UI coordinates and screen pixels.
 using UnityEngine;
 
 public static class NGUIUtilities

@@ -1,5 +1,3 @@
-// The binary format of the files AssetManager saves "as native" (the app's binary format, own header).
-
 /// <summary>
 /// Same object-graph format as BinarySerialization, under its own file header.
 /// </summary>

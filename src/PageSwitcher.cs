@@ -1,4 +1,3 @@
-// Opens pages one at a time and keeps the history that GoBack walks back through.
 using System.Collections.Generic;
 using UnityEngine;
 

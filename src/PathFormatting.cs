@@ -1,4 +1,3 @@
-// Turns content names into file names that are safe on every platform the app runs on.
 using System.Text;
 
 /// <summary>

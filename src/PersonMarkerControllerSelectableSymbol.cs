@@ -1,4 +1,3 @@
-// The tappable part of a person marker: a tap selects the person on the map, as a symbol tap does.
 using UnityEngine;
 using AssemblyCSharp;
 

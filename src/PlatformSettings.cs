@@ -1,4 +1,3 @@
-// Per-device settings of the map view.
 using UnityEngine;
 
 public class PlatformSettings : MonoBehaviour

@@ -1,4 +1,3 @@
-// Places a map popup next to the screen point it belongs to, kept inside the screen edges.
 using AssemblyCSharp;
 using UnityEngine;
 

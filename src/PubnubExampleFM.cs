@@ -1,4 +1,3 @@
-// The app's PubNub client for location sharing: each user publishes on the channel named by their user id, friends subscribe to it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

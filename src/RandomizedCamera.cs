@@ -1,4 +1,3 @@
-// Moves the map camera to random views of the loaded area, one after another, for soak runs (AreaRunner); each view is written to a track file.
 using System.Collections;
 using System.Globalization;
 using System.IO;

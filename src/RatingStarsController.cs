@@ -1,4 +1,3 @@
-// A row of stars showing a rating: the first ones lit in the given colour, the rest dimmed.
 using UnityEngine;
 
 public class RatingStarsController : MonoBehaviour

@@ -1,4 +1,3 @@
-// TrackManager's store of recorded tracks and their points, in the SimpleSQL database.
 using System;
 using System.Collections.Generic;
 using AssemblyCSharp;

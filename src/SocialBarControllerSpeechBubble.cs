@@ -1,4 +1,3 @@
-// The speech bubble of a popup's social bar: shows how many comments the object has.
 using AssemblyCSharp;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-// The source revision the build was made from, shown beside the version in the settings menu.
-
 /// <summary>
 /// Source revision of the build; null when the build carries none.
 /// </summary>

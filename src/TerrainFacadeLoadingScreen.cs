@@ -1,4 +1,3 @@
-// The loading-screen part of TerrainFacade: the handle a listener gives out for each loading request.
 using UnityEngine;
 
 public partial class TerrainFacade : MonoBehaviour {

@@ -1,4 +1,3 @@
-// Streams the satellite textures and the gradient textures of the terrain tiles, per quad and level of detail.
 #define DALVOLIX_DEV
 
 using System.Collections;

@@ -1,4 +1,3 @@
-// Turns touch and mouse gestures on the map into camera moves: drag pans, pinch zooms, twist turns, two-finger drag tilts.
 using UnityEngine;
 
 public class TouchGestureListener : MonoBehaviour

@@ -1,4 +1,3 @@
-// Tells taps from double taps on the map; a double tap zooms in on the tapped point.
 using UnityEngine;
 
 public class TouchscreenTapHandler : MonoBehaviour

@@ -1,4 +1,3 @@
-// Owns the tree meshes of the terrain: trees scattered over each tile, batched into a few meshes per tile.
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-// Listens to the map's on-screen camera controls while the map is shown.
 using UnityEngine;
 
 public class UICamControlInputListener : MonoBehaviour

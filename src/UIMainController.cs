@@ -1,4 +1,3 @@
-// The scene-wide UI controller: the chosen area, the current scene, the open menu and the swipes that move menus.
 using System.Collections.Generic;
 using AssemblyCSharp;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// Keeps the UI at a fixed physical size: works out how many screen pixels one layout unit takes.
 using UnityEngine;
 
 public class UIRootFixedPhysicalSizeEnforcer : MonoBehaviour

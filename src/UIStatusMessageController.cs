@@ -1,4 +1,3 @@
-// The status line at the top of the map ("waiting for GPS signal", live status...), one message per id.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// The user's persisted choices (language, map layers, GPS and sharing flags, UI scale...), kept in PlayerPrefs.
 using System.Globalization;
 using AssemblyCSharp;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// Screen visibility tests for map labels.
 using UnityEngine;
 
 /// <summary>

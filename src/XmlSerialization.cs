@@ -1,4 +1,3 @@
-// Reads and writes the app's XML files with XmlSerializer.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,3 @@
-// Version of the map data format this build reads.
-
 namespace AssemblyCSharp
 {
 	/// <summary>

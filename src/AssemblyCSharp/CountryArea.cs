@@ -1,4 +1,3 @@
-// Names an area by its country and area name ("country/area").
 using System;
 
 namespace AssemblyCSharp

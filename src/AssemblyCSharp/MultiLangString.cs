@@ -1,4 +1,3 @@
-// A text held in several languages, read in the app's current language.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -1,4 +1,3 @@
-// Content of a map symbol (point of interest): type, description, services and ratings.
 using System;
 using System.Collections.Generic;
 using System.Text;

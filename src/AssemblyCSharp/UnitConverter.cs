@@ -1,4 +1,3 @@
-// Metric/imperial conversion and display of lengths, altitudes and speeds.
 using System;
 using System.Globalization;
 using UnityEngine;

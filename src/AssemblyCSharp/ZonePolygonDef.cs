@@ -1,4 +1,3 @@
-// A map zone: a polygon with its type, level and display flags.
 using System;
 using System.Xml.Serialization;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// XmlSerializer classes for GPX 1.1 files (tracks and routes; the parts the app reads).
 using System;
 using System.Xml.Serialization;
 

@@ -1,4 +1,3 @@
-// The HTTP library's request: one HTTP/1.1 exchange over an HttpConnection, run off the main thread.
 using System;
 using System.Collections;
 using System.IO;

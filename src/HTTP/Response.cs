@@ -1,4 +1,3 @@
-// The HTTP library's response: status line, headers and body read from an HTTP/1.1 stream.
 using System;
 using System.IO;
 using System.Text;
