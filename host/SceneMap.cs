@@ -155,6 +155,8 @@ namespace Host
 			Parts(ui);
 			Rows(ui);
 			SceneVariants.MapUI(options, ui, controller);
+			// The symbol pop-ups are inactive until their Show activates them, as the scene holds them.
+			foreach (var popUp in ui.GetComponentsInChildren<SymbolPopUp>(true)) popUp.gameObject.SetActive(false);
 			Serialized.Fill(sceneRoot);
 		}
 

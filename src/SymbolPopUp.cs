@@ -501,7 +501,7 @@ public class SymbolPopUp : MenuController, IPopUp
 
 	void AdaptUIToScreenSize()
 	{
-		if(managedSymbol != null && managedSymbol.Content.SymbolType == SymbolType.WebCam && lastLoadedWebcamImageTexture != null)
+		if(managedSymbol.Content.SymbolType == SymbolType.WebCam && lastLoadedWebcamImageTexture != null)
 		{
 			SizeWebCamImageToFitToScreen();
 		}

@@ -372,8 +372,6 @@ namespace AssemblyCSharp
             newPoint.x = unityPoint.point.x;
             newPoint.y = unityPoint.point.y;
             newPoint.z = unityPoint.point.z;
-            // TrackData and its Points list must already exist, or this throws
-            // NullReferenceException.
             TrackData.Points.Add(newPoint);
         }
 

@@ -282,12 +282,12 @@ namespace AssemblyCSharp
 		public string GetDisplay_VerticalTotal(bool appendUnits, bool appendSpace = false) { return UnitConverter.ConvertToString(this.TotalAscent + this.TotalDescent, appendUnits, appendSpace); }
 
 		// Default to not appending spaces as these get too large for the screen.
-		public string GetDisplay_HorizontalTotal(bool appendUnits) { return UnitConverter.ConvertToString(this.AscentLength3D + this.DescentLength3D, UnitConverter.LengthUnits.km_mi, "0", appendUnits, localize: false); }
+		public string GetDisplay_HorizontalTotal(bool appendUnits) { return UnitConverter.ConvertToString(this.AscentLength3D + this.DescentLength3D, UnitConverter.LengthUnits.km_mi, "0", appendUnits, appendSpaces: false); }
 
 		/// <summary>
 		/// Spaces are never appended here, unlike the corrected-speed variant.
 		/// </summary>
-		public string GetDisplay_MaxSpeed(bool appendUnits) { return UnitConverter.ConvertToString(this.MaxSpeedDescent, UnitConverter.SpeedUnits.km_mi_perHour, "0.0", appendUnits, localize: false); }
+		public string GetDisplay_MaxSpeed(bool appendUnits) { return UnitConverter.ConvertToString(this.MaxSpeedDescent, UnitConverter.SpeedUnits.km_mi_perHour, "0.0", appendUnits, appendSpaces: false); }
 		public string GetDisplay_MaxSpeedCorrected(bool appendUnits, bool appendSpace = false) { return UnitConverter.ConvertToString(this.MaxSpeedCorrectedDescent, UnitConverter.SpeedUnits.km_mi_perHour, "0.0", appendUnits, appendSpace); }
 		public string GetDisplay_MaxGradient(bool appendUnits) { return this.MaxGradientDescent.ToString("F0") + (appendUnits ? " °" : string.Empty); }
 
