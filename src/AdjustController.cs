@@ -7,7 +7,6 @@ using UnityEngine;
 /// </summary>
 public class AdjustController : MonoBehaviourSingleton<AdjustController>
 {
-	public string appToken;
 	public AdjustEnvironment environment = AdjustEnvironment.Sandbox;
 
 	[Header("Ski event tokens")]

@@ -3,8 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Builds each event (its properties, the area when asked, the time since a matching
-/// LogTimeEvent) and keeps the people profile of the identified user. Nothing leaves the device:
-/// events are written to the log only.
+/// LogTimeEvent). Nothing leaves the device: events are written to the log only.
 /// </summary>
 public class AnalyticsController : MonoBehaviourSingleton<AnalyticsController>
 {
@@ -15,8 +14,6 @@ public class AnalyticsController : MonoBehaviourSingleton<AnalyticsController>
 	private string distinctId;
 
 	private readonly Dictionary<string, float> timedEvents = new Dictionary<string, float>();
-
-	private readonly Dictionary<string, object> people = new Dictionary<string, object>();
 
 	void Start()
 	{
@@ -118,78 +115,15 @@ public class AnalyticsController : MonoBehaviourSingleton<AnalyticsController>
 	public void SetUserInfo(string id, string name, string email, bool isVIP, bool freeTrialActive, bool loginWithFacebook)
 	{
 		distinctId = id;
-		People_Set("Name", name);
-		People_Set("Email", email);
-		People_Set("IsVIP", isVIP);
-		People_Set("FreeTrialActive", freeTrialActive);
-		People_Set("LoginWithFacebook", loginWithFacebook);
-	}
-
-	public void People_Set(string property, object value)
-	{
-		people[property] = value;
 	}
 
 	/// <summary>
-	/// Sets the property only when it has no value yet.
+	/// The people profile calls: taken, and nothing is kept (no profile is read on the device).
 	/// </summary>
-	public void People_SetOnce(string property, object value)
-	{
-		if (!people.ContainsKey(property))
-		{
-			people[property] = value;
-		}
-	}
-
-	public void People_Increment(string property)
-	{
-		People_Increment(property, 1f);
-	}
-
-	public void People_Increment(string property, float amount)
-	{
-		object current;
-		float value = 0f;
-		if (people.TryGetValue(property, out current) && current is float)
-		{
-			value = (float)current;
-		}
-		people[property] = value + amount;
-	}
-
-	/// <summary>
-	/// Adds the value to the property's list.
-	/// </summary>
-	public void People_Append(string property, string value)
-	{
-		GetPeopleList(property).Add(value);
-	}
-
-	/// <summary>
-	/// Adds the value to the property's list unless it is there already.
-	/// </summary>
-	public void People_Union(string property, string value)
-	{
-		List<string> list = GetPeopleList(property);
-		if (!list.Contains(value))
-		{
-			list.Add(value);
-		}
-	}
-
-	private List<string> GetPeopleList(string property)
-	{
-		object current;
-		List<string> list = null;
-		if (people.TryGetValue(property, out current))
-		{
-			list = current as List<string>;
-		}
-		if (list == null)
-		{
-			list = new List<string>();
-			people[property] = list;
-		}
-		return list;
-	}
+	public void People_Set(string property, object value) { }
+	public void People_SetOnce(string property, object value) { }
+	public void People_Increment(string property) { }
+	public void People_Increment(string property, float amount) { }
+	public void People_Append(string property, string value) { }
+	public void People_Union(string property, string value) { }
 }

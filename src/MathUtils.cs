@@ -15,11 +15,6 @@ public static class MathUtils
 		return a + (b - a) * t;
 	}
 
-	public static float Sqr(float value)
-	{
-		return value * value;
-	}
-
 	public static double Sqr(double value)
 	{
 		return value * value;

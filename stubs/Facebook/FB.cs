@@ -60,8 +60,6 @@ namespace Facebook.Unity
 	/// <summary>The SDK's entry point. Init succeeds; a log-in is cancelled; Graph calls fail.</summary>
 	public static class FB
 	{
-		public static bool IsInitialized { get; private set; }
-
 		public static bool IsLoggedIn
 		{
 			get { return false; }
@@ -69,15 +67,10 @@ namespace Facebook.Unity
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
-			IsInitialized = true;
 			if (onInitComplete != null)
 			{
 				onInitComplete();
 			}
-		}
-
-		public static void ActivateApp()
-		{
 		}
 
 		public static void LogOut()
@@ -90,11 +83,6 @@ namespace Facebook.Unity
 			{
 				callback(new Result { Cancelled = true, ResultDictionary = new Dictionary<string, object> { { "cancelled", true } }, RawResult = "{\"cancelled\":true}" });
 			}
-		}
-
-		public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
-		{
-			LogInWithReadPermissions(permissions, callback);
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)

@@ -10,17 +10,9 @@ namespace Parse
 	{
 		byte[] data;
 
-		public ParseFile(string name, byte[] data, string mimeType = null)
+		public ParseFile(string name, Stream data)
 		{
 			Name = name;
-			this.data = data;
-			MimeType = mimeType;
-		}
-
-		public ParseFile(string name, Stream data, string mimeType = null)
-		{
-			Name = name;
-			MimeType = mimeType;
 			using (var copy = new MemoryStream())
 			{
 				data.CopyTo(copy);
@@ -36,14 +28,7 @@ namespace Parse
 
 		public string Name { get; private set; }
 
-		public string MimeType { get; private set; }
-
 		public Uri Url { get; private set; }
-
-		public bool IsDirty
-		{
-			get { return Url == null; }
-		}
 
 		internal bool IsSaved
 		{
@@ -72,18 +57,6 @@ namespace Parse
 			File.WriteAllBytes(path, data ?? new byte[0]);
 			Name = stored;
 			Url = new Uri(Path.GetFullPath(path));
-		}
-
-		public Task<byte[]> GetBytesAsync()
-		{
-			return Task.Run(() =>
-			{
-				if (data == null && Url != null && Url.IsFile)
-				{
-					data = File.ReadAllBytes(Url.LocalPath);
-				}
-				return data;
-			});
 		}
 	}
 }

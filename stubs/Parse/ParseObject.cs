@@ -50,7 +50,7 @@ namespace Parse
 		/// <summary>False for an object known only by class and id (a pointer not fetched or included).</summary>
 		public bool IsDataAvailable { get; internal set; }
 
-		public bool IsDirty
+		internal bool IsDirty
 		{
 			get { return ObjectId == null || dirtyKeys.Count > 0 || removedKeys.Count > 0 || relationOps.Count > 0; }
 		}
@@ -123,14 +123,6 @@ namespace Parse
 			object value;
 			fields.TryGetValue(key, out value);
 			this[key] = value is double || value is float ? Convert.ToDouble(value) + amount : (value == null ? 0 : Convert.ToInt64(value)) + amount;
-		}
-
-		public void AddToList(string key, object value)
-		{
-			object list;
-			var items = fields.TryGetValue(key, out list) && list is IEnumerable<object> ? ((IEnumerable<object>)list).ToList() : new List<object>();
-			items.Add(value);
-			this[key] = items;
 		}
 
 		public ParseRelation<T> GetRelation<T>(string key) where T : ParseObject
@@ -217,23 +209,6 @@ namespace Parse
 					{
 						obj.SaveLocked(saved);
 					}
-				}
-			});
-		}
-
-		public Task DeleteAsync()
-		{
-			return Task.Run(() =>
-			{
-				lock (ParseStore.Lock)
-				{
-					JObject records = ParseStore.Class(className);
-					if (ObjectId == null || records[ObjectId] == null)
-					{
-						throw new ParseException(ParseException.ErrorCode.ObjectNotFound, "Object not found.");
-					}
-					records.Remove(ObjectId);
-					ParseStore.WriteClass(className);
 				}
 			});
 		}
@@ -421,11 +396,6 @@ namespace Parse
 				}
 				return obj;
 			});
-		}
-
-		public static Task<T> FetchIfNeededAsync<T>(this T obj) where T : ParseObject
-		{
-			return obj.IsDataAvailable ? Task.Run(() => obj) : obj.FetchAsync();
 		}
 	}
 }

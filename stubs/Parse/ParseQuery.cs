@@ -77,49 +77,6 @@ namespace Parse
 			return Where(obj => Matches(obj, key, v => ValuesEqual(v, value)));
 		}
 
-		public ParseQuery<T> WhereNotEqualTo(string key, object value)
-		{
-			return Where(obj => !Matches(obj, key, v => ValuesEqual(v, value)));
-		}
-
-		public ParseQuery<T> WhereContainedIn<TIn>(string key, IEnumerable<TIn> values)
-		{
-			var list = values.Cast<object>().ToList();
-			return Where(obj => Matches(obj, key, v => list.Any(x => ValuesEqual(v, x))));
-		}
-
-		public ParseQuery<T> WhereNotContainedIn<TIn>(string key, IEnumerable<TIn> values)
-		{
-			var list = values.Cast<object>().ToList();
-			return Where(obj => !Matches(obj, key, v => list.Any(x => ValuesEqual(v, x))));
-		}
-
-		public ParseQuery<T> WhereContainsAll<TIn>(string key, IEnumerable<TIn> values)
-		{
-			var list = values.Cast<object>().ToList();
-			return Where(obj =>
-			{
-				object field;
-				var items = TryField(obj, key, out field) && field is IList ? ((IList)field).Cast<object>().ToList() : new List<object>();
-				return list.All(x => items.Any(v => ValuesEqual(v, x)));
-			});
-		}
-
-		public ParseQuery<T> WhereContains(string key, string substring)
-		{
-			return Where(obj => Matches(obj, key, v => TextOf(v) != null && TextOf(v).Contains(substring)));
-		}
-
-		public ParseQuery<T> WhereStartsWith(string key, string prefix)
-		{
-			return Where(obj => Matches(obj, key, v => TextOf(v) != null && TextOf(v).StartsWith(prefix, StringComparison.Ordinal)));
-		}
-
-		public ParseQuery<T> WhereEndsWith(string key, string suffix)
-		{
-			return Where(obj => Matches(obj, key, v => TextOf(v) != null && TextOf(v).EndsWith(suffix, StringComparison.Ordinal)));
-		}
-
 		/// <summary>A regular expression on a string field (on a pointer, its object id).</summary>
 		public ParseQuery<T> WhereMatches(string key, string regex)
 		{
@@ -151,45 +108,6 @@ namespace Parse
 			});
 		}
 
-		public ParseQuery<T> WhereDoesNotMatchQuery<TOther>(string key, ParseQuery<TOther> query) where TOther : ParseObject
-		{
-			return With(() =>
-			{
-				var ids = new HashSet<string>(query.RunLocked(false, false).Select(o => o.ObjectId));
-				return obj => !Matches(obj, key, v => v is ParseObject && ids.Contains(((ParseObject)v).ObjectId));
-			});
-		}
-
-		public ParseQuery<T> WhereGreaterThan(string key, object value)
-		{
-			return Where(obj => Matches(obj, key, v => v != null && Compare(v, value) > 0));
-		}
-
-		public ParseQuery<T> WhereGreaterThanOrEqualTo(string key, object value)
-		{
-			return Where(obj => Matches(obj, key, v => v != null && Compare(v, value) >= 0));
-		}
-
-		public ParseQuery<T> WhereLessThan(string key, object value)
-		{
-			return Where(obj => Matches(obj, key, v => v != null && Compare(v, value) < 0));
-		}
-
-		public ParseQuery<T> WhereLessThanOrEqualTo(string key, object value)
-		{
-			return Where(obj => Matches(obj, key, v => v != null && Compare(v, value) <= 0));
-		}
-
-		public ParseQuery<T> WhereExists(string key)
-		{
-			return Where(obj => { object v; return TryField(obj, key, out v); });
-		}
-
-		public ParseQuery<T> WhereDoesNotExist(string key)
-		{
-			return Where(obj => { object v; return !TryField(obj, key, out v); });
-		}
-
 		public ParseQuery<T> Include(string path)
 		{
 			var query = new ParseQuery<T>(this);
@@ -205,25 +123,10 @@ namespace Parse
 			return query;
 		}
 
-		public ParseQuery<T> OrderByDescending(string key)
-		{
-			var query = new ParseQuery<T>(this);
-			query.orderings.Clear();
-			query.orderings.Add(new KeyValuePair<string, bool>(key, true));
-			return query;
-		}
-
 		public ParseQuery<T> ThenBy(string key)
 		{
 			var query = new ParseQuery<T>(this);
 			query.orderings.Add(new KeyValuePair<string, bool>(key, false));
-			return query;
-		}
-
-		public ParseQuery<T> ThenByDescending(string key)
-		{
-			var query = new ParseQuery<T>(this);
-			query.orderings.Add(new KeyValuePair<string, bool>(key, true));
 			return query;
 		}
 
@@ -238,23 +141,6 @@ namespace Parse
 		{
 			var query = new ParseQuery<T>(this);
 			query.skip = count;
-			return query;
-		}
-
-		/// <summary>Objects any of the queries find (all on the same class).</summary>
-		public static ParseQuery<T> Or(IEnumerable<ParseQuery<T>> queries)
-		{
-			var list = queries.ToList();
-			if (list.Count == 0)
-			{
-				throw new ArgumentException("Or needs at least one query.");
-			}
-			var query = new ParseQuery<T>(list[0].className);
-			query.constraints.Add(() =>
-			{
-				var tests = list.Select(q => q.constraints.Select(c => c()).ToList()).ToList();
-				return obj => tests.Any(all => all.All(test => test(obj)));
-			});
 			return query;
 		}
 
@@ -281,17 +167,6 @@ namespace Parse
 						throw new ParseException(ParseException.ErrorCode.ObjectNotFound, "No results matched the query.");
 					}
 					return first;
-				}
-			});
-		}
-
-		public Task<T> FirstOrDefaultAsync()
-		{
-			return Task.Run(() =>
-			{
-				lock (ParseStore.Lock)
-				{
-					return Limit(1).RunLocked(true).FirstOrDefault();
 				}
 			});
 		}

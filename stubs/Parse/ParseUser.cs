@@ -40,15 +40,6 @@ namespace Parse
 
 		public string SessionToken { get; internal set; }
 
-		public bool IsAuthenticated
-		{
-			get
-			{
-				ParseUser current = CurrentUser;
-				return SessionToken != null && current != null && current.ObjectId == ObjectId;
-			}
-		}
-
 		public static ParseQuery<ParseUser> Query
 		{
 			get { return new ParseQuery<ParseUser>(); }
@@ -206,26 +197,6 @@ namespace Parse
 					ParseStore.WriteClass(ParseStore.UserClass);
 					var user = (ParseUser)FromRecordLocked(ParseStore.UserClass, match.Name, record);
 					user.SessionToken = token;
-					SetCurrentUserLocked(user);
-					return user;
-				}
-			});
-		}
-
-		public static Task<ParseUser> BecomeAsync(string sessionToken)
-		{
-			return Task.Run(() =>
-			{
-				lock (ParseStore.Lock)
-				{
-					var match = ParseStore.Class(ParseStore.UserClass).Properties()
-						.FirstOrDefault(p => sessionToken != null && (string)p.Value["sessionToken"] == sessionToken);
-					if (match == null)
-					{
-						throw new ParseException(ParseException.ErrorCode.InvalidSessionToken, "invalid session token");
-					}
-					var user = (ParseUser)FromRecordLocked(ParseStore.UserClass, match.Name, (JObject)match.Value);
-					user.SessionToken = sessionToken;
 					SetCurrentUserLocked(user);
 					return user;
 				}

@@ -167,11 +167,6 @@ namespace Prime31
 			}
 		}
 
-		public static void consumeProduct(string sku)
-		{
-			consumeProducts(new[] { sku });
-		}
-
 		public static void consumeProducts(string[] skus)
 		{
 			foreach (string sku in skus)
@@ -190,14 +185,6 @@ namespace Prime31
 				{
 					GoogleIABManager.ConsumeFailed("Item not owned: " + sku + " (response " + itemNotOwned + ")");
 				}
-			}
-		}
-
-		internal static bool Owns(string sku)
-		{
-			lock (approved)
-			{
-				return owned.Any(p => p.productId == sku);
 			}
 		}
 	}

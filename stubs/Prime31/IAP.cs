@@ -69,11 +69,6 @@ namespace Prime31
 			};
 		}
 
-		public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
-		{
-			Purchase(productId, completionHandler);
-		}
-
 		public static void purchaseNonconsumableProduct(string productId, Action<bool, string> completionHandler)
 		{
 			Purchase(productId, completionHandler);
@@ -99,16 +94,6 @@ namespace Prime31
 			if (completionHandler != null)
 			{
 				completionHandler(succeeded, succeeded ? null : error);
-			}
-		}
-
-		/// <summary>Gives back the owned products (none, unless a test approved a purchase).</summary>
-		public static void restoreCompletedTransactions(Action<List<string>> completionHandler)
-		{
-			List<string> restored = GoogleIAB.TestSkus == null ? new List<string>() : GoogleIAB.TestSkus.Select(s => s.productId).Where(GoogleIAB.Owns).ToList();
-			if (completionHandler != null)
-			{
-				completionHandler(restored);
 			}
 		}
 	}

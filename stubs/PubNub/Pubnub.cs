@@ -144,11 +144,6 @@ namespace PubNubMessaging.Core
 			return true;
 		}
 
-		public bool Unsubscribe<T>(string channel, Action<T> userCallback, Action<PubnubClientError> errorCallback)
-		{
-			return Unsubscribe(channel, userCallback, null, userCallback, errorCallback);
-		}
-
 		public bool Publish<T>(string channel, object message, Action<T> userCallback, Action<PubnubClientError> errorCallback)
 		{
 			if (string.IsNullOrEmpty(channel) || channel.Contains(","))

@@ -114,8 +114,6 @@ namespace UnityEngine
 			foreach (Transform c in go.transform.m_Children) MarkAsset(c.gameObject);
 		}
 
-		public static IEnumerable<string> PrefabPaths { get { return s_PrefabBuilds.Keys; } }
-
 		/// <summary>Forgets every registered scene and prefab.</summary>
 		public static void ClearRegistry()
 		{
@@ -553,8 +551,6 @@ namespace UnityEngine
 		}
 
 		public static void SendApplicationPause(bool paused) { SendToAll("OnApplicationPause", paused); }
-		public static void SendApplicationFocus(bool focus) { SendToAll("OnApplicationFocus", focus); }
-
 		public static void SendApplicationQuit()
 		{
 			if (s_QuitSent) return;
@@ -711,13 +707,6 @@ namespace UnityEngine
 				LoadScene(p.index, p.additive);
 				p.op.Finish();
 			}
-		}
-
-		internal static AsyncOperation Completed()
-		{
-			AsyncOperation op = new AsyncOperation();
-			op.Finish();
-			return op;
 		}
 	}
 }

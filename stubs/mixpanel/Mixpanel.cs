@@ -1,7 +1,6 @@
-// Stand-in for the mixpanel Unity SDK: Mixpanel and Value; calls are taken and nothing is sent.
+// Stand-in for the mixpanel Unity SDK: Value, the events' properties (AnalyticsController logs them; nothing is sent).
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -15,7 +14,6 @@ namespace mixpanel
 	{
 		object scalar;
 		Dictionary<string, Value> members;
-		List<Value> items;
 
 		public Value()
 		{
@@ -61,25 +59,6 @@ namespace mixpanel
 			}
 		}
 
-		public void append(Value value)
-		{
-			if (items == null)
-			{
-				items = new List<Value>();
-			}
-			items.Add(value);
-		}
-
-		public int size()
-		{
-			return members != null ? members.Count : (items != null ? items.Count : 0);
-		}
-
-		public bool isMember(string key)
-		{
-			return members != null && members.ContainsKey(key);
-		}
-
 		JToken ToToken()
 		{
 			if (members != null)
@@ -90,10 +69,6 @@ namespace mixpanel
 					obj[member.Key] = member.Value.ToToken();
 				}
 				return obj;
-			}
-			if (items != null)
-			{
-				return new JArray(items.Select(i => i.ToToken()));
 			}
 			return scalar == null ? JValue.CreateNull() : new JValue(scalar);
 		}
@@ -107,49 +82,6 @@ namespace mixpanel
 		public override string ToString()
 		{
 			return ToToken().ToString(Formatting.None);
-		}
-	}
-
-	/// <summary>The tracker. Every call is taken; nothing leaves the device.</summary>
-	public static class Mixpanel
-	{
-		/// <summary>People (profile) calls.</summary>
-		public static class people
-		{
-			public static void Set(string property, Value value) { }
-			public static void Set(Value properties) { }
-			public static void SetOnce(string property, Value value) { }
-			public static void SetOnce(Value properties) { }
-			public static void Increment(string property, double amount) { }
-			public static void Append(string property, Value value) { }
-			public static void Union(string property, Value values) { }
-			public static void TrackCharge(double amount) { }
-		}
-
-		public static string DistinctId { get; private set; }
-
-		public static void Init(string token) { }
-
-		public static void Identify(string uniqueId)
-		{
-			DistinctId = uniqueId;
-		}
-
-		public static void Alias(string alias) { }
-
-		public static void Register(string key, Value value) { }
-
-		public static void Track(string eventName) { }
-
-		public static void Track(string eventName, Value properties) { }
-
-		public static void StartTimedEvent(string eventName) { }
-
-		public static void FlushQueue() { }
-
-		public static void Reset()
-		{
-			DistinctId = null;
 		}
 	}
 }

@@ -29,11 +29,6 @@ namespace UnityEngine
 		public override string ToString() { return text; }
 	}
 
-	public class ResourceRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
-	}
-
 	public static class Resources
 	{
 		static string s_Folder;
@@ -110,68 +105,6 @@ namespace UnityEngine
 			}
 			if (File.Exists(full)) return full;
 			return null;
-		}
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in LoadAll(path, typeof(T))) list.Add((T)o);
-			return list.ToArray();
-		}
-
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
-		{
-			List<Object> list = new List<Object>();
-			string prefix = path.Replace('\\', '/').Trim('/');
-			HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			foreach (string p in new List<string>(Engine.PrefabPaths))
-			{
-				string dir = p.Contains("/") ? p.Substring(0, p.LastIndexOf('/')) : "";
-				if (prefix.Length > 0 && !string.Equals(dir, prefix, StringComparison.OrdinalIgnoreCase) && !dir.StartsWith(prefix + "/", StringComparison.OrdinalIgnoreCase)) continue;
-				Object o = Load(p, systemTypeInstance);
-				if (o != null && seen.Add(p)) list.Add(o);
-			}
-			if (!string.IsNullOrEmpty(Folder))
-			{
-				string dirPath = Path.Combine(Folder, prefix.Replace('/', Path.DirectorySeparatorChar));
-				if (Directory.Exists(dirPath))
-				{
-					foreach (string f in Directory.GetFiles(dirPath, "*", SearchOption.AllDirectories))
-					{
-						if (f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase)) continue;
-						string rel = Path.GetRelativePath(Folder, f).Replace(Path.DirectorySeparatorChar, '/');
-						rel = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
-						if (!seen.Add(rel)) continue;
-						Object o = Load(rel, systemTypeInstance);
-						if (o != null) list.Add(o);
-					}
-				}
-			}
-			return list.ToArray();
-		}
-
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			ResourceRequest r = new ResourceRequest();
-			r.asset = Load(path, type);
-			r.Finish();
-			return r;
-		}
-
-		public static AsyncOperation UnloadUnusedAssets() { s_TextCache.Clear(); return Engine.Completed(); }
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			if (assetToUnload is TextAsset)
-			{
-				foreach (var pair in new List<KeyValuePair<string, TextAsset>>(s_TextCache))
-					if (ReferenceEquals(pair.Value, assetToUnload)) s_TextCache.Remove(pair.Key);
-			}
 		}
 	}
 }

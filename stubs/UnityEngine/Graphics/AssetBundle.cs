@@ -47,13 +47,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Forgets every registered bundle.</summary>
-		public static void ClearRegistry()
-		{
-			lock (s_lock)
-				s_registry.Clear();
-		}
-
 		/// <summary>Marks downloaded bytes as the content of that file (WWW does it).</summary>
 		internal static void NoteSource(byte[] bytes, string fileOrUrl)
 		{
@@ -75,22 +68,6 @@ namespace UnityEngine
 		}
 
 		// ---- loading bundles ----
-
-		/// <summary>Null (with an error logged) when the file does not exist.</summary>
-		public static AssetBundle LoadFromFile(string path)
-		{
-			if (string.IsNullOrEmpty(path) || !File.Exists(path))
-			{
-				Debug.LogError("Unable to open archive file: " + path);
-				return null;
-			}
-			return new AssetBundle(FileKey(path));
-		}
-
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-		{
-			return new AssetBundleCreateRequest(LoadFromFile(path));
-		}
 
 		/// <summary>Bytes that WWW downloaded from a bundle file; other bytes are not a bundle (null).</summary>
 		public static AssetBundle LoadFromMemory(byte[] binary)
@@ -114,46 +91,7 @@ namespace UnityEngine
 			return new AssetBundleCreateRequest(LoadFromMemory(binary));
 		}
 
-		public static AssetBundle CreateFromFile(string path) { return LoadFromFile(path); }
-		public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return LoadFromMemory(binary); }
-		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary) { return LoadFromMemoryAsync(binary); }
-
 		// ---- assets ----
-
-		public bool isStreamedSceneAssetBundle { get { return false; } }
-
-		/// <summary>The first registered asset.</summary>
-		public Object mainAsset
-		{
-			get
-			{
-				string[] names = GetAllAssetNames();
-				return names.Length > 0 ? LoadAsset(names[0]) : null;
-			}
-		}
-
-		public string[] GetAllAssetNames()
-		{
-			List<string> names = new List<string>();
-			foreach (KeyValuePair<string, Func<Object>> e in Entries())
-				names.Add(e.Key);
-			return names.ToArray();
-		}
-
-		public bool Contains(string name)
-		{
-			return Lookup(name) != null;
-		}
-
-		public Object LoadAsset(string name)
-		{
-			return LoadAsset(name, typeof(Object));
-		}
-
-		public T LoadAsset<T>(string name) where T : Object
-		{
-			return (T)LoadAsset(name, typeof(T));
-		}
 
 		/// <summary>The named asset if it is of that type, else null.</summary>
 		public Object LoadAsset(string name, Type type)
@@ -170,52 +108,9 @@ namespace UnityEngine
 			return o != null && (type == null || type.IsInstanceOfType(o)) ? o : null;
 		}
 
-		public AssetBundleRequest LoadAssetAsync(string name)
-		{
-			return new AssetBundleRequest(new[] { LoadAsset(name) });
-		}
-
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)
 		{
 			return new AssetBundleRequest(new[] { LoadAsset(name, type) });
-		}
-
-		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
-		{
-			return LoadAssetAsync(name, typeof(T));
-		}
-
-		public Object[] LoadAllAssets()
-		{
-			return LoadAllAssets(typeof(Object));
-		}
-
-		public T[] LoadAllAssets<T>() where T : Object
-		{
-			Object[] all = LoadAllAssets(typeof(T));
-			T[] r = new T[all.Length];
-			for (int i = 0; i < all.Length; i++)
-				r[i] = (T)all[i];
-			return r;
-		}
-
-		public Object[] LoadAllAssets(Type type)
-		{
-			List<Object> r = new List<Object>();
-			if (_unloaded)
-				return r.ToArray();
-			foreach (string n in GetAllAssetNames())
-			{
-				Object o = Make(n);
-				if (o != null && (type == null || type.IsInstanceOfType(o)))
-					r.Add(o);
-			}
-			return r.ToArray();
-		}
-
-		public AssetBundleRequest LoadAllAssetsAsync()
-		{
-			return new AssetBundleRequest(LoadAllAssets());
 		}
 
 		/// <summary>With unloadAllLoadedObjects, the assets taken from this bundle are destroyed too.</summary>
@@ -320,6 +215,5 @@ namespace UnityEngine
 		}
 
 		public Object asset { get { return _assets.Length > 0 ? _assets[0] : null; } }
-		public Object[] allAssets { get { return (Object[])_assets.Clone(); } }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: WWW and WWWForm, requests over HttpClient (http, https) and file:// reads.
+// Stand-in for the Unity engine: WWW, requests over HttpClient (http, https) and file:// reads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,21 +26,12 @@ namespace UnityEngine
 		Dictionary<string, string> _headers = NewHeaders();
 		long _received;
 		long _expected = -1;
-		volatile float _uploadProgress;
 		string _text;
 		Texture2D _texture;
 		AssetBundle _bundle;
 		bool _bundleTaken;
 
 		public WWW(string url) : this(url, null, (Dictionary<string, string>)null)
-		{
-		}
-
-		public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null)
-		{
-		}
-
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers)
 		{
 		}
 
@@ -66,17 +57,11 @@ namespace UnityEngine
 				return e > 0 ? Math.Min(0.99f, (float)Interlocked.Read(ref _received) / e) : 0f;
 			}
 		}
-
-		public float uploadProgress { get { return _done ? 1f : _uploadProgress; } }
-		public int bytesDownloaded { get { return (int)Interlocked.Read(ref _received); } }
-
 		/// <summary>Null when the request succeeded (or has not finished).</summary>
 		public string error { get { return _done ? _error : null; } }
 
 		/// <summary>The body; empty until done.</summary>
 		public byte[] bytes { get { return _done ? _bytes : new byte[0]; } }
-		public int size { get { return bytes.Length; } }
-
 		public string text
 		{
 			get
@@ -108,14 +93,6 @@ namespace UnityEngine
 				}
 				return _texture;
 			}
-		}
-
-		public Texture2D textureNonReadable { get { return texture; } }
-
-		public void LoadImageIntoTexture(Texture2D tex)
-		{
-			if (_done && tex != null)
-				tex.LoadImage(_bytes);
 		}
 
 		/// <summary>The bundle of the downloaded file (see AssetBundle.Register); null on error.</summary>
@@ -151,18 +128,6 @@ namespace UnityEngine
 			if (s == null)
 				return null;
 			return HttpUtility.UrlEncode(s, e);
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return UnEscapeURL(s, Encoding.UTF8);
-		}
-
-		public static string UnEscapeURL(string s, Encoding e)
-		{
-			if (s == null)
-				return null;
-			return HttpUtility.UrlDecode(s, e);
 		}
 
 		// ---- the request ----
@@ -232,10 +197,8 @@ namespace UnityEngine
 						req.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				}
 			}
-			_uploadProgress = 0.5f;
 			using (HttpResponseMessage resp = await s_client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, _cts.Token))
 			{
-				_uploadProgress = 1f;
 				string reason = string.IsNullOrEmpty(resp.ReasonPhrase) ? ((System.Net.HttpStatusCode)resp.StatusCode).ToString() : resp.ReasonPhrase;
 				int code = (int)resp.StatusCode;
 				responseHeaders["STATUS"] = "HTTP/" + resp.Version.Major + "." + resp.Version.Minor + " " + code + " " + reason;
@@ -300,98 +263,6 @@ namespace UnityEngine
 		static Dictionary<string, string> NewHeaders()
 		{
 			return new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		}
-	}
-
-	/// <summary>Form fields for a POST: url-encoded, or multipart once binary data is added.</summary>
-	public class WWWForm
-	{
-		readonly List<string> _names = new List<string>();
-		readonly List<byte[]> _values = new List<byte[]>();
-		readonly List<string> _fileNames = new List<string>();
-		readonly List<string> _types = new List<string>();
-		readonly string _boundary = Guid.NewGuid().ToString("N");
-		bool _multipart;
-
-		public void AddField(string fieldName, string value)
-		{
-			AddField(fieldName, value, Encoding.UTF8);
-		}
-
-		public void AddField(string fieldName, string value, Encoding e)
-		{
-			_names.Add(fieldName);
-			_values.Add(e.GetBytes(value ?? string.Empty));
-			_fileNames.Add(null);
-			_types.Add("text/plain; charset=\"" + e.WebName + "\"");
-		}
-
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		}
-
-		public void AddBinaryData(string fieldName, byte[] contents)
-		{
-			AddBinaryData(fieldName, contents, null, null);
-		}
-
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-		{
-			AddBinaryData(fieldName, contents, fileName, null);
-		}
-
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-		{
-			_multipart = true;
-			_names.Add(fieldName);
-			_values.Add(contents ?? new byte[0]);
-			_fileNames.Add(fileName ?? fieldName + ".dat");
-			_types.Add(mimeType ?? "application/octet-stream");
-		}
-
-		public Dictionary<string, string> headers
-		{
-			get
-			{
-				Dictionary<string, string> h = new Dictionary<string, string>();
-				h["Content-Type"] = _multipart ? "multipart/form-data; boundary=\"" + _boundary + "\"" : "application/x-www-form-urlencoded";
-				return h;
-			}
-		}
-
-		public byte[] data
-		{
-			get
-			{
-				MemoryStream ms = new MemoryStream();
-				if (!_multipart)
-				{
-					for (int i = 0; i < _names.Count; i++)
-					{
-						string part = (i > 0 ? "&" : "") + HttpUtility.UrlEncode(_names[i]) + "=" + HttpUtility.UrlEncode(_values[i]);
-						byte[] b = Encoding.ASCII.GetBytes(part);
-						ms.Write(b, 0, b.Length);
-					}
-					return ms.ToArray();
-				}
-				for (int i = 0; i < _names.Count; i++)
-				{
-					StringBuilder sb = new StringBuilder();
-					sb.Append("--").Append(_boundary).Append("\r\n");
-					sb.Append("Content-Disposition: form-data; name=\"").Append(_names[i]).Append('"');
-					if (_fileNames[i] != null)
-						sb.Append("; filename=\"").Append(_fileNames[i]).Append('"');
-					sb.Append("\r\nContent-Type: ").Append(_types[i]).Append("\r\n\r\n");
-					byte[] head = Encoding.UTF8.GetBytes(sb.ToString());
-					ms.Write(head, 0, head.Length);
-					ms.Write(_values[i], 0, _values[i].Length);
-					ms.Write(new byte[] { 13, 10 }, 0, 2);
-				}
-				byte[] tail = Encoding.ASCII.GetBytes("--" + _boundary + "--\r\n");
-				ms.Write(tail, 0, tail.Length);
-				return ms.ToArray();
-			}
 		}
 	}
 }
