@@ -61,7 +61,10 @@ public class DeepLinkTests
 			var details = DeepLinksController.Instance.pisteDetailsPage;
 			Assert.True(details.MainMenuPanelGO.activeInHierarchy);
 			Assert.Equal("VALLEY WAY", details.labelTitle.text);
-			Assert.True(Terrascope.Instance.PisteManager.GetPisteById("12", false).Highlighted);
+			var piste = Terrascope.Instance.PisteManager.GetPisteById("12", false);
+			Assert.True(piste.Highlighted);
+			// The language table's text with the piste's length in it.
+			Assert.Equal("Length " + piste.Display_Length, details.labelInfo.text);
 
 			var status = details.MainMenuPanelGO.GetComponent<TordelorOpeningUI>().labelStatus;
 			Assert.True(StartupScene.RunUntil(() => status.text == LocalizationUtils.Status(true)));

@@ -43,6 +43,8 @@ public sealed class TestWorld : IDisposable
 		UserSettings.GPSEnabled = false;
 		GPSDevice.gpsError = string.Empty;
 		Prime31.GoogleIAB.TestReset();
+		// The language table is read again, from the Resources folder of the test's run.
+		Localization.dictionary = null;
 	}
 
 	/// <summary>AssetManager keeps its instance and a path override in statics: none, so the next one follows Application.persistentDataPath.</summary>
