@@ -1,4 +1,4 @@
-// The area bucket's local server: serves data/bucket over HTTP on the settings' address (GET and HEAD, with S3's ETag).
+// The area bucket's local server: serves data/bucket over HTTP on the settings' address (GET with a byte range, and HEAD, with S3's ETag).
 using System;
 using System.IO;
 using System.Net;
@@ -19,13 +19,17 @@ namespace Host
 		/// <summary>The address served, null before Start.</summary>
 		public static string Url;
 
+		/// <summary>The address tried first, the settings' (the tests clear it: they take a free port).</summary>
+		public static string Preferred = SampleArea.ServiceURL;
+
 		public static void Start(string folder)
 		{
 			// A second start (another run in the same process) replaces the first server.
 			if (listener != null) listener.Close();
 			Url = null;
-			foreach (string url in new[] { SampleArea.ServiceURL, "http://127.0.0.1:" + FreePort() })
+			foreach (string url in new[] { Preferred, "http://127.0.0.1:" + FreePort() })
 			{
+				if (url == null) continue;
 				listener = new HttpListener();
 				listener.Prefixes.Add(url + "/");
 				try
@@ -68,12 +72,16 @@ namespace Host
 					continue;
 				}
 				byte[] bytes = File.ReadAllBytes(file);
-				c.Response.ContentLength64 = bytes.Length;
+				// A resumed download asks for the rest of the file ("bytes=N-").
+				string range = c.Request.Headers["Range"];
+				int offset = range != null && range.StartsWith("bytes=") ? int.Parse(range.Substring(6).Split('-')[0]) : 0;
+				if (range != null) c.Response.StatusCode = 206;
+				c.Response.ContentLength64 = bytes.Length - offset;
 				c.Response.AddHeader("ETag", "\"" + Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant() + "\"");
 				c.Response.AddHeader("Last-Modified", File.GetLastWriteTimeUtc(file).ToString("R"));
 				try
 				{
-					if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+					if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(bytes, offset, bytes.Length - offset);
 					c.Response.Close();
 				}
 				catch (Exception) { }

@@ -90,11 +90,14 @@ namespace Host
 			Application.LoadLevel(Scenes.First);
 		}
 
-		static void Copy(string from, string to)
+		/// <summary>Copies a folder; replace holds pairs of path parts and what they become (the tests' copies of data/).</summary>
+		public static void Copy(string from, string to, params string[] replace)
 		{
 			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 			{
-				string target = Path.Combine(to, Path.GetRelativePath(from, file));
+				string relative = Path.GetRelativePath(from, file);
+				for (int i = 0; i < replace.Length; i += 2) relative = relative.Replace(replace[i], replace[i + 1]);
+				string target = Path.Combine(to, relative);
 				Directory.CreateDirectory(Path.GetDirectoryName(target));
 				File.Copy(file, target, true);
 			}

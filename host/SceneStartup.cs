@@ -31,7 +31,8 @@ namespace Host
 			managers.AddComponent<DeepLinksController>();
 			managers.AddComponent<IAPManager>();
 			managers.AddComponent<FPManager>();
-			managers.AddComponent<FPUpdateManager>();
+			// Areas whose "Active" expression is false are not listed.
+			managers.AddComponent<FPUpdateManager>().GetOnlyActiveAreas = true;
 			managers.AddComponent<SkiManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<FPPurchaseManager>();

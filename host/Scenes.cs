@@ -41,15 +41,6 @@ namespace Host
 					+ " (" + Time.realtimeSinceStartup.ToString("0.0", CultureInfo.InvariantCulture) + " s)");
 		}
 
-		/// <summary>Logs the scene in front and the pages whose panel is shown.</summary>
-		public static void LogShownPages()
-		{
-			var shown = new System.Collections.Generic.List<string>();
-			foreach (MenuControllerBase page in UnityEngine.Object.FindObjectsOfType<MenuControllerBase>())
-				if (page.MainMenuPanelGO != null && page.MainMenuPanelGO.activeInHierarchy) shown.Add(page.name + " (" + page.GetType().Name + ")");
-			Log("scene " + Engine.LoadedSceneName + ", pages shown: " + (shown.Count > 0 ? string.Join(", ", shown) : "none"));
-		}
-
 		public static void Log(string text)
 		{
 			Console.WriteLine("host: " + text);

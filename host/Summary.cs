@@ -10,7 +10,6 @@ namespace Host
 		{
 			Fact("scene loaded", Engine.LoadedSceneName);
 			Fact("pages shown", user.PagesShown.Count > 0 ? string.Join(", ", user.PagesShown) : "none");
-			Scenes.LogShownPages();
 			AreaTestResults();
 			var map = Object.FindObjectOfType<Terrascope>();
 			if (map == null) return;

@@ -9,27 +9,23 @@ using Xunit;
 public class AppVariantTests
 {
 	/// <summary>
-	/// The host started for one app type over a copy of data/ whose Amazon settings point at a local bucket
-	/// holding the sample area (under the given country/area too, for the single-area apps); the host's user
-	/// acts after every frame.
+	/// The host started for one app type over a copy of data/ whose bucket, served by the host, holds the sample
+	/// area (under the given country/area too, for the single-area apps); set changes the options before the start
+	/// (the test's own input); the host's user acts after every frame.
 	/// </summary>
-	sealed class HostRun : System.IDisposable
+	internal sealed class HostRun : System.IDisposable
 	{
 		public readonly TestWorld World = new TestWorld();
-		public readonly LocalBucket Bucket;
 		public readonly Host.Options Options;
 		readonly Host.User user;
 
 		public HostRun(ApplicationType app, string areaPath = null, System.Action<Host.Options> set = null)
 		{
 			string data = Path.Combine(World.Folder, "data");
-			Copy(Path.Combine(MapScene.DataFolder, "Resources"), Path.Combine(data, "Resources"));
-			Copy(Path.Combine(MapScene.DataFolder, "parse"), Path.Combine(data, "parse"));
+			Host.Program.Copy(Path.Combine(MapScene.DataFolder, "Resources"), Path.Combine(data, "Resources"));
+			Host.Program.Copy(Path.Combine(MapScene.DataFolder, "parse"), Path.Combine(data, "parse"));
 			// The bucket keeps each app's areas under the app's name.
-			Bucket = new LocalBucket(Path.Combine(World.Folder, "bucket"));
-			Copy(Path.Combine(MapScene.DataFolder, "bucket"), Bucket.Root, "Data/Ski/", "Data/" + app + "/", "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
-			string amazon = Path.Combine(data, "Resources", "AmazonDev.xml");
-			File.WriteAllText(amazon, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(amazon), "<ServiceURL>.*</ServiceURL>", "<ServiceURL>" + Bucket.URL + "</ServiceURL>"));
+			Host.Program.Copy(Path.Combine(MapScene.DataFolder, "bucket"), Path.Combine(data, "bucket"), "Data/Ski/", "Data/" + app + "/", "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
 			Options = new Host.Options { AppType = app, DataFolder = data, WorkFolder = Path.Combine(World.Folder, "work") };
 			if (set != null) set(Options);
 			user = new Host.User(Options);
@@ -47,23 +43,9 @@ public class AppVariantTests
 			return Object.FindObjectsOfType<T>().FirstOrDefault(p => p.MainMenuPanelGO.activeInHierarchy);
 		}
 
-		/// <summary>Copies a folder; replace holds pairs of path parts and what they become.</summary>
-		static void Copy(string from, string to, params string[] replace)
-		{
-			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-			{
-				string relative = Path.GetRelativePath(from, file);
-				for (int i = 0; i < replace.Length; i += 2) relative = relative.Replace(replace[i], replace[i + 1]);
-				string target = Path.Combine(to, relative);
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(file, target, true);
-			}
-		}
-
 		public void Dispose()
 		{
 			Engine.Reset();
-			Bucket.Dispose();
 			World.Dispose();
 		}
 	}
@@ -110,7 +92,7 @@ public class AppVariantTests
 			Assert.False(page.downloadLaterButton.activeSelf);
 
 			Assert.True(run.RunUntil(() => page.labelDownloadSizeWarning.gameObject.activeSelf));
-			long zips = Directory.GetFiles(run.Bucket.Root, "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			long zips = Directory.GetFiles(Path.Combine(run.Options.DataFolder, "bucket"), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
 			Assert.Equal(LocalizationUtils.DownloadSizeWarning(zips), page.labelDownloadSizeWarning.text);
 		}
 	}

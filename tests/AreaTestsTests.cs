@@ -78,7 +78,7 @@ public class AreaTestsTests
 	/// <summary>The download pass of an area test runner T over the named areas of Testland in Parse, until done(run folder).</summary>
 	static void RunDownloadPass<T>(TestWorld world, string bucketRoot, string[] areaNames, Func<string, bool> done) where T : AreaDownloaderBase
 	{
-		using (var bucket = new LocalBucket(bucketRoot))
+		Host.Bucket.Start(bucketRoot);
 		{
 			string cwd = Directory.GetCurrentDirectory();
 			string run = Directory.CreateDirectory(Path.Combine(world.Folder, "run")).FullName;
@@ -86,7 +86,7 @@ public class AreaTestsTests
 			try
 			{
 				string amazon = "<AmazonSettings><AccessKey>local</AccessKey><SecretKey>local</SecretKey><Region>EUWest1</Region>"
-					+ "<Bucket>maps</Bucket><ServiceURL>" + bucket.URL + "</ServiceURL></AmazonSettings>";
+					+ "<Bucket>maps</Bucket><ServiceURL>" + Host.Bucket.Url + "</ServiceURL></AmazonSettings>";
 				Variants.RegisterApplicationInfo(ApplicationType.AreaLoadTests, i => i.amazonSettings = new TextAsset(amazon));
 				AssetManager.Init(false);
 

@@ -9,19 +9,6 @@ public class DeepLinkTests
 {
 	const string kFeed = "{\"lift_openings\":[],\"track_openings\":[{\"trk_uuid\":\"12\",\"trk_name\":\"Valley Way\",\"trk_state\":\"O\",\"trk_start_time\":\"08:00\",\"trk_end_time\":\"17:00\"}]}";
 
-	/// <summary>Copies a folder; replace holds pairs of path parts and what they become.</summary>
-	static void Copy(string from, string to, params string[] replace)
-	{
-		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-		{
-			string relative = Path.GetRelativePath(from, file);
-			for (int i = 0; i < replace.Length; i += 2) relative = relative.Replace(replace[i], replace[i + 1]);
-			string target = Path.Combine(to, relative);
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			File.Copy(file, target, true);
-		}
-	}
-
 	/// <summary>
 	/// TordeLor with its area fully downloaded: HighlightPiste, called through TordeLorNative while the download
 	/// page is up, is kept, takes the app straight to the map, then highlights the piste and opens its details
@@ -30,28 +17,20 @@ public class DeepLinkTests
 	[Fact]
 	public void APisteLinkSentBeforeTheMapOpensTheMapAndThePistesDetails()
 	{
-		using (var world = new TestWorld())
-		using (var bucket = new LocalBucket(Path.Combine(world.Folder, "bucket")))
+		using (var run = new AppVariantTests.HostRun(ApplicationType.TordeLor, "France/Pellatia",
+			o => Host.Program.Copy(Path.Combine(MapScene.DataFolder, "downloaded"), o.WorkFolder, "Sampleland/SampleValley", "France/Pellatia")))
 		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) => { json = kFeed; return 200; }))
 		{
-			string data = Path.Combine(world.Folder, "data"), work = Path.Combine(world.Folder, "work");
-			Copy(Path.Combine(MapScene.DataFolder, "Resources"), Path.Combine(data, "Resources"));
-			Copy(Path.Combine(MapScene.DataFolder, "parse"), Path.Combine(data, "parse"));
-			Copy(Path.Combine(MapScene.DataFolder, "bucket"), bucket.Root, "Data/Ski/", "Data/TordeLor/", "Sampleland/SampleValley", "France/Pellatia");
-			string amazon = Path.Combine(data, "Resources", "AmazonDev.xml");
-			File.WriteAllText(amazon, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(amazon), "<ServiceURL>.*</ServiceURL>", "<ServiceURL>" + bucket.URL + "</ServiceURL>"));
-			Copy(Path.Combine(MapScene.DataFolder, "downloaded"), work, "Sampleland/SampleValley", "France/Pellatia");
-			Host.Program.Start(new Host.Options { AppType = ApplicationType.TordeLor, DataFolder = data, WorkFolder = work });
 			PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", System.DateTime.Now.Ticks.ToString());
 
-			Assert.True(StartupScene.RunUntil(() => Object.FindObjectOfType<TordeLorNative>() != null));
+			Assert.True(run.RunUntil(() => Object.FindObjectOfType<TordeLorNative>() != null));
 			Assert.NotEqual(Host.Scenes.Map, Engine.LoadedSceneName);
 			TordeLorNative.Instance.HighlightPiste("12");
 			Assert.True(DeepLinksController.Instance.haveDeepLink);
 
 			// The openings feed is pointed at the local server as the map scene comes in.
 			TordelorOpeningsInfoController openings = null;
-			Assert.True(StartupScene.RunUntil(() =>
+			Assert.True(run.RunUntil(() =>
 			{
 				if (openings == null && (openings = Object.FindObjectOfType<TordelorOpeningsInfoController>()) != null)
 					openings.addressDevelopment = server.Address + "openings.json";
@@ -67,14 +46,14 @@ public class DeepLinkTests
 			Assert.Equal("Length " + piste.Display_Length, details.labelInfo.text);
 
 			var status = details.MainMenuPanelGO.GetComponent<TordelorOpeningUI>().labelStatus;
-			Assert.True(StartupScene.RunUntil(() => status.text == LocalizationUtils.Status(true)));
+			Assert.True(run.RunUntil(() => status.text == LocalizationUtils.Status(true)));
 
 			// A piste the map doesn't hold is waited for, then dropped.
 			DeepLinksController.Instance.pisteLinkTimeout = 1f;
 			TordeLorNative.Instance.HighlightPiste("99");
 			Engine.Run(0.5f, 0.1f);
 			Assert.True(DeepLinksController.Instance.haveDeepLink);
-			Assert.True(StartupScene.RunUntil(() => !DeepLinksController.Instance.haveDeepLink));
+			Assert.True(run.RunUntil(() => !DeepLinksController.Instance.haveDeepLink));
 			Assert.Equal("VALLEY WAY", details.labelTitle.text);
 		}
 	}

@@ -1,7 +1,6 @@
 // The sample area opened the way the app opens it: the host's scenes, the downloaded sample, the app's own OpenMap.
 using System;
 using System.IO;
-using System.Threading;
 using AssemblyCSharp;
 using UnityEngine;
 
@@ -14,30 +13,12 @@ static class MapApp
 {
 	public const string AreaId = Host.SampleArea.AreaId;
 
-	public static string DataFolder()
-	{
-		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-			if (File.Exists(Path.Combine(dir.FullName, "AssemblyCSharp.sln")))
-				return Path.Combine(dir.FullName, "data");
-		throw new DirectoryNotFoundException("data/");
-	}
-
-	static void Copy(string from, string to)
-	{
-		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(to, Path.GetRelativePath(from, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			File.Copy(file, target, true);
-		}
-	}
-
 	/// <summary>Starts the app with the sample downloaded; returns once the first scene is up.</summary>
 	public static void Start(TestWorld world)
 	{
-		string data = DataFolder();
-		Copy(Path.Combine(data, "downloaded"), world.Folder);
-		Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
+		string data = MapScene.DataFolder;
+		Host.Program.Copy(Path.Combine(data, "downloaded"), world.Folder);
+		Host.Program.Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
 		// A user signed up earlier: the stored session skips the sign-in page.
 		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
 		user["DisplayName"] = "Ann Lee";
@@ -72,19 +53,9 @@ static class MapApp
 			&& !TerrainFacade.Instance.IsInitialLoad() && !SceneLoader.Instance.IsLaunchingScenes());
 	}
 
-	/// <summary>
-	/// Runs frames of 0.05 s (letting real time pass for the background reads) until the condition holds: at most
-	/// maxFrames frames if given (a bound in game time), else for at most a minute of real time.
-	/// </summary>
+	/// <summary>Frames of 0.05 s until the condition holds: at most maxFrames frames if given, else a minute of real time.</summary>
 	public static bool RunUntil(Func<bool> condition, int maxFrames = 0)
 	{
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-		for (int i = 0; maxFrames > 0 ? i < maxFrames : clock.Elapsed.TotalSeconds < 60; i++)
-		{
-			if (condition()) return true;
-			Engine.Tick(0.05f);
-			Thread.Sleep(2);
-		}
-		return condition();
+		return MapScene.RunUntil(condition, 0.05f, maxFrames);
 	}
 }

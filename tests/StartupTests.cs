@@ -78,7 +78,7 @@ public class StartupTests
 			var soon = StartupScene.AreaRow("Sampleland", "Hill", "Hill");
 			soon["PreviewText"] = "Next winter";
 			var old = StartupScene.AreaRow("Sampleland", "Old", "Old");
-			old["Active"] = "Version < 2.0";
+			old["Active"] = "Version < 1.0";
 			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old);
 
 			var s = StartupScene.Build(world, "http://127.0.0.1:1");
@@ -105,7 +105,6 @@ public class StartupTests
 	sealed class AreaWorld : IDisposable
 	{
 		public readonly TestWorld World = new TestWorld();
-		public readonly LocalBucket Bucket;
 		public readonly StartupScene Scene;
 		public readonly FPArea Area = new FPArea { Id = "valley", Name = "Valley", DisplayName = "Valley", Country = "Sampleland", Season = MapSeason.Winter };
 		public readonly AssetManager Paths;
@@ -114,8 +113,7 @@ public class StartupTests
 		{
 			ParseUtils.MaxRetries = 0;
 			SignedUpUser();
-			Bucket = new LocalBucket(Path.Combine(World.Folder, "bucket"));
-			Scene = StartupScene.Build(World, Bucket.URL);
+			Scene = StartupScene.Build(World);
 			Engine.Tick(0.1f);
 			Scene.fpManager.cacheObject.AreaList.Add(Area);
 			Paths = new AssetManager();
@@ -126,7 +124,7 @@ public class StartupTests
 			hd.SetBounds(new Bounds(new Vector3(50, 100, 50), new Vector3(100, 200, 100)));
 			hd.SetHeight(1, 1, 150f);
 			hd.WriteBinary(heightmap);
-			Bucket.PutArea(Paths, t => t == BigMapResources.ZipType.Heightmaps ? new[] { heightmap } : new[] { t + ".txt|" + t }, Published);
+			Scene.PutArea(Paths, t => t == BigMapResources.ZipType.Heightmaps ? new[] { heightmap } : new[] { t + ".txt|" + t }, Published);
 		}
 
 		/// <summary>Where a zip type unpacks on the device.</summary>
@@ -161,7 +159,6 @@ public class StartupTests
 		public void Dispose()
 		{
 			Engine.Reset();
-			Bucket.Dispose();
 			World.Dispose();
 		}
 	}
@@ -177,7 +174,7 @@ public class StartupTests
 		{
 			Assert.True(w.Download());
 
-			long zipBytes = Directory.GetFiles(w.Bucket.PathOf(w.Paths.GetSelectedAreaFTPZipsPath()), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			long zipBytes = Directory.GetFiles(w.Scene.PathOf(w.Paths.GetSelectedAreaFTPZipsPath()), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
 			Assert.Equal(zipBytes, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
 			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
 			Assert.Equal(1f, w.Area.Progress);
@@ -210,16 +207,18 @@ public class StartupTests
 			Assert.Equal(0, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
 
 			string key = w.Paths.GetSelectedAreaFTPZipsPath() + "/Content.zip";
-			w.Bucket.PutZip(key, new[] { "Content.txt|Content v2" }, Published.AddDays(1));
+			w.Scene.PutZip(key, new[] { "Content.txt|Content v2" }, Published.AddDays(1));
 			w.CheckForUpdates();
 			Assert.Equal(ModelDataManager.DownloadStatus.NewDataAvailable, w.Area.DownloadStatus);
-			Assert.Equal(new FileInfo(w.Bucket.PathOf(key)).Length, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
+			Assert.Equal(new FileInfo(w.Scene.PathOf(key)).Length, w.Area.ActiveDownloadInfo.RemainingDownloadSize);
 
-			w.Bucket.Gets.Clear();
+			// A zip fetched again is unpacked beside a new timestamp; the others keep theirs.
+			var before = DateTime.UtcNow;
 			Assert.True(w.Download());
 			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
 			Assert.Equal("Content v2", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Content) + "/Content.txt"));
-			Assert.Equal(new[] { "Content.zip" }, w.Bucket.Gets.Keys.Where(k => k.EndsWith(".zip")));
+			Assert.Equal(new[] { "Content.timestamp" }, Directory.GetFiles(w.Paths.GetSelectedAreaPersistentPath(), "*.timestamp", SearchOption.AllDirectories)
+				.Where(f => File.GetLastWriteTimeUtc(f) >= before).Select(Path.GetFileName));
 		}
 	}
 
@@ -247,7 +246,8 @@ public class StartupTests
 
 	/// <summary>
 	/// A zip left half-fetched by an interrupted download (its timestamp not marked complete) is
-	/// resumed from where it stopped, and unpacks whole.
+	/// resumed from where it stopped, and unpacks whole: the bucket's copy of the first half no longer
+	/// matches, so only the rest asked from the partial file's end makes the zip.
 	/// </summary>
 	[Fact]
 	public void AnInterruptedZipDownloadResumesFromItsPartialFile()
@@ -255,16 +255,18 @@ public class StartupTests
 		using (var w = new AreaWorld())
 		{
 			string key = w.Paths.GetSelectedAreaFTPZipsPath() + "/Configs.zip";
-			byte[] zip = File.ReadAllBytes(w.Bucket.PathOf(key));
+			string text = string.Concat(Enumerable.Range(0, 60).Select(i => Guid.NewGuid().ToString("N")));
+			w.Scene.PutZip(key, new[] { "Configs.txt|" + text }, Published);
+			byte[] zip = File.ReadAllBytes(w.Scene.PathOf(key));
 			string partial = w.Paths.GetSelectedAreaTempZipsPath() + "Configs.zip";
 			Directory.CreateDirectory(Path.GetDirectoryName(partial));
 			File.WriteAllBytes(partial, zip.Take(zip.Length / 2).ToArray());
 			new RemoteFile.DownloadableZipPolicy(w.Unpacked(BigMapResources.ZipType.Configs) + ".timestamp")
-				.SaveFileInfo(partial, zip.Length, AssetManager.LoadXmlSerializedAsset<RemoteFile.MetaData>(w.Bucket.PathOf(key) + DataDownloader.kZipMetaExtension, LogLevel.Exception).modificationDate, null, false);
+				.SaveFileInfo(partial, zip.Length, AssetManager.LoadXmlSerializedAsset<RemoteFile.MetaData>(w.Scene.PathOf(key) + DataDownloader.kZipMetaExtension, LogLevel.Exception).modificationDate, null, false);
+			File.WriteAllBytes(w.Scene.PathOf(key), new byte[zip.Length / 2].Concat(zip.Skip(zip.Length / 2)).ToArray());
 
 			Assert.True(w.Download());
-			Assert.Equal(new[] { zip.Length / 2 }, w.Bucket.RangeStarts);
-			Assert.Equal("Configs", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Configs) + "/Configs.txt"));
+			Assert.Equal(text, File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Configs) + "/Configs.txt"));
 			Assert.Equal(ModelDataManager.DownloadStatus.Complete, w.Area.DownloadStatus);
 		}
 	}

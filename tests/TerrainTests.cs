@@ -72,7 +72,7 @@ public class TerrainTests
 
 	static string SampleTile()
 	{
-		return Path.Combine(MapApp.DataFolder(), "downloaded", "Data", "Packages", Host.SampleArea.Country, Host.SampleArea.Area,
+		return Path.Combine(MapScene.DataFolder, "downloaded", "Data", "Packages", Host.SampleArea.Country, Host.SampleArea.Area,
 			"Heightmaps", "Heightmaps", "Heightmap_A1.bytes");
 	}
 

@@ -25,6 +25,8 @@ public sealed class TestWorld : IDisposable
 		PlayerPrefs.FilePath = Path.Combine(Folder, "playerprefs.json");
 		Parse.ParseClient.StoreFolder = Path.Combine(Folder, "parse");
 		Resources.Folder = null;
+		// The host's bucket takes a free port: the tests use no fixed one.
+		Host.Bucket.Preferred = null;
 	}
 
 	public void Dispose()

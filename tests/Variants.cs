@@ -1,52 +1,39 @@
-// Test scaffolding shared by the premium, activity and SOS tests: the ApplicationInfo prefab, pages, process-wide state.
+// Test scaffolding shared by the premium, activity and SOS tests: the host's ApplicationInfo prefab, shared scene and pages.
 using System;
+using System.IO;
 using AssemblyCSharp;
-using Prime31;
 using UnityEngine;
 
-/// <summary>What the scenes of these tests share: the ApplicationInfo prefab, pages, and the process-wide state to reset.</summary>
+/// <summary>What the scenes of these tests share, as the host makes it (host/Prefabs.cs, SceneShared.cs, Scenes.cs).</summary>
 static class Variants
 {
-	/// <summary>Registers the ApplicationInfo prefab for this app type, as the app's Resources hold it.</summary>
+	/// <summary>Registers the host's ApplicationInfo prefab for this app type (its settings from data/Resources unless the test set a folder); set changes it.</summary>
 	public static void RegisterApplicationInfo(ApplicationType type, Action<CurrentApplicationInfo> set = null)
 	{
+		if (Resources.Folder == null) Resources.Folder = Path.Combine(MapScene.DataFolder, "Resources");
+		var options = new Host.Options { AppType = type };
 		Engine.RegisterPrefab(CurrentApplicationInfo.kName, () =>
 		{
-			var go = new GameObject(CurrentApplicationInfo.kName);
-			var info = go.AddComponent<CurrentApplicationInfo>();
-			info.applicationType = type;
-			info.applicationVersion2Part = "1.0";
-			info.applicationVersion3Part = "1.0.0";
-			info.mixpanelSettings = new TextAsset("<MixpanelSettings />");
-			if (set != null) set(info);
+			var go = Host.Prefabs.ApplicationInfo(options);
+			if (set != null) set(go.GetComponent<CurrentApplicationInfo>());
 			return go;
 		});
 	}
 
-	/// <summary>The shared scene's UI controller the pages ask about the status bar.</summary>
+	/// <summary>The host's shared scene: the status bar, blocker, status messages and centre popup the pages use.</summary>
 	public static void SharedUI()
 	{
-		var shared = new GameObject("SharedUI").AddComponent<FMSharedUIController>();
-		shared.statusBar = new GameObject("StatusBar");
-		shared.statusBar.transform.SetParent(shared.transform, false);
+		Host.SceneShared.Build(new Host.Options());
 	}
 
 	public static T Child<T>(GameObject parent, string name) where T : Component
 	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<T>();
+		return Host.Make.Child<T>(parent, name);
 	}
 
-	/// <summary>A page as the scenes hold it: the controller, its hidden panel with a Background widget.</summary>
+	/// <summary>A page as the host's scenes hold it: the controller, its hidden panel with a Background widget.</summary>
 	public static T Menu<T>(string name) where T : MenuControllerBase
 	{
-		var go = new GameObject(name);
-		var panel = Child<UIPanel>(go, "Panel");
-		Child<UIWidget>(panel.gameObject, "Background");
-		panel.gameObject.SetActive(false);
-		var menu = go.AddComponent<T>();
-		menu.MainMenuPanelGO = panel.gameObject;
-		return menu;
+		return Host.Make.Menu<T>(null, name);
 	}
 }
