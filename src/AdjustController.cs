@@ -1,4 +1,3 @@
-// Attribution events of the ski app (registration, purchases, first map download) for the Adjust service.
 using com.adjust.sdk;
 using UnityEngine;
 
@@ -8,7 +7,6 @@ using UnityEngine;
 /// </summary>
 public class AdjustController : MonoBehaviourSingleton<AdjustController>
 {
-	public string appToken;
 	public AdjustEnvironment environment = AdjustEnvironment.Sandbox;
 
 	[Header("Ski event tokens")]

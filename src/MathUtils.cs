@@ -1,4 +1,3 @@
-// Small numeric, colour and vector helpers shared by the app.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -14,11 +13,6 @@ public static class MathUtils
 	public static float Lerp(float a, float b, float t)
 	{
 		return a + (b - a) * t;
-	}
-
-	public static float Sqr(float value)
-	{
-		return value * value;
 	}
 
 	public static double Sqr(double value)

@@ -25,6 +25,8 @@ public sealed class TestWorld : IDisposable
 		PlayerPrefs.FilePath = Path.Combine(Folder, "playerprefs.json");
 		Parse.ParseClient.StoreFolder = Path.Combine(Folder, "parse");
 		Resources.Folder = null;
+		// The host's bucket takes a free port: the tests use no fixed one.
+		Host.Bucket.Preferred = null;
 	}
 
 	public void Dispose()
@@ -44,6 +46,8 @@ public sealed class TestWorld : IDisposable
 		GPSDevice.gpsError = string.Empty;
 		Prime31.GoogleIAB.TestReset();
 		Application.isEditor = Application.isBatchMode = false;
+		// The language table is read again, from the Resources folder of the test's run.
+		Localization.dictionary = null;
 	}
 
 	/// <summary>AssetManager keeps its instance and a path override in statics: none, so the next one follows Application.persistentDataPath.</summary>
