@@ -47,6 +47,8 @@ namespace Host
 			info.bundleId = "host." + options.AppType.ToString().ToLowerInvariant();
 			// Adjust's events are the Ski app's only (FPUserManager, FPPurchaseManager have none for the others).
 			info.usesAdjust = options.AppType == ApplicationType.Ski;
+			// TordeLor has no sign-in and no friends: its own TordelorUserController shows the user ("Me") on the map.
+			info.usesPeopleManager = options.AppType != ApplicationType.TordeLor;
 
 			info.amazonSettings = Settings(CurrentApplicationInfo.GetAmazonSettingsFilename(info.production));
 			// The bucket's address is where the host serves it (another port when the settings' one is taken).
@@ -58,6 +60,8 @@ namespace Host
 			info.sharedScenes = new[] { Scene(Scenes.First, false), Scene(Scenes.Shared, false) };
 			info.downloadDataScenes = new[] { Scene(Scenes.DownloadData, false), Scene(Scenes.DownloadDataUI, true) };
 			info.mapScenes = new[] { Scene(Scenes.Map, false), Scene(Scenes.MapUI, true) };
+			SceneViewer.SceneLists(options, info);
+			SceneHarness.SceneLists(options, info);
 			info.sharedPrefabs = new GameObject[0];
 			info.downloadDataPrefabs = new GameObject[0];
 			info.mapPrefabs = new GameObject[0];

@@ -20,8 +20,10 @@ namespace Host
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
 		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
-		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits). The work folder is the
-		/// working directory of the run.
+		/// opening their maps), --harness (the area opens into the GPS test harness: the map with the legacy GPS recorder
+		/// and its screens), --press NAME[,NAME...] (the user presses these buttons in turn: of the OnGUI screens or of
+		/// the pages shown), --link METHOD[:ARG] (the native app sends TordeLor this deep link at start), --make-sample
+		/// DIR (writes the sample data into DIR and exits). The work folder is the working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -113,9 +115,12 @@ namespace Host
 		public bool Fast;
 		public bool Downloaded;
 		public bool OnlyDownload;
+		public bool Harness;
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
+		public string Press;
+		public string Link;
 
 		public static Options Parse(string[] args)
 		{
@@ -125,6 +130,7 @@ namespace Host
 				if (args[i] == "--fast") { o.Fast = true; continue; }
 				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
 				if (args[i] == "--only-download") { o.OnlyDownload = true; continue; }
+				if (args[i] == "--harness") { o.Harness = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];
 				switch (args[i - 1])
@@ -138,6 +144,8 @@ namespace Host
 					case "--sign-in": o.SignIn = v.Contains(':') ? v : throw new ArgumentException("--sign-in EMAIL:PASSWORD"); break;
 					case "--area": o.Area = v; break;
 					case "--make-sample": o.MakeSample = v; break;
+					case "--press": o.Press = v; break;
+					case "--link": o.Link = v; break;
 					default: throw new ArgumentException("unknown option " + args[i - 1]);
 				}
 			}

@@ -78,6 +78,7 @@ namespace Host
 			File.WriteAllBytes(images + "/" + Area + ".jpg", MainImage());
 
 			WriteBucket(assetManager, Path.Combine(dir, "bucket", Bucket));
+			SceneViewer.WriteSample(assetManager, Path.Combine(dir, "bucket", Bucket));
 			WriteParse(Path.Combine(dir, "parse"));
 			Console.WriteLine("sample: wrote " + dir);
 		}

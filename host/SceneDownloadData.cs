@@ -16,6 +16,7 @@ namespace Host
 		/// <summary>downloadDataScenes[0]: loaded with LoadLevel when the user leaves the map.</summary>
 		public static void BuildMain(Options options)
 		{
+			if (SceneViewer.Is(options)) { SceneViewer.Build(options); return; }
 			var root = Make.Go(Scenes.DownloadData);
 			if (IsSingleArea(options.AppType)) root.AddComponent<SingleAreaDataController>();
 			else root.AddComponent<ManyFPAreasDataController>();

@@ -1,4 +1,4 @@
-// What the map scenes of some app variants hold beyond the common ones: TordeLor's popup, piste details and openings, the VELLENO viewer's controller.
+// What the map scenes of some app variants hold beyond the common ones: TordeLor's "Me" marker, popup, piste details and openings.
 using AssemblyCSharp;
 using UnityEngine;
 
@@ -6,17 +6,14 @@ namespace Host
 {
 	public static class SceneVariants
 	{
-		/// <summary>The VELLENO viewer's map: UIController with its water plane and pylon prefab.</summary>
+		/// <summary>
+		/// TordeLor's map: it has no users, so no PeopleManager (its ApplicationInfo says so); TordelorUserController puts
+		/// the "Me" marker under "People" and hands it to the GPS.
+		/// </summary>
 		public static void Map(Options options)
 		{
-			if (options.AppType != ApplicationType.VELLENOViewer) return;
-			var controller = Make.Child<UIController>(null, "UIController");
-			controller.waterObject = Make.Quad("Water");
-			controller.lerpTime = 0.1f;
-			controller.maxWaterHeight = 100f;
-			controller.pylonPrefab = Prefabs.Asset("Host/Pylon", () => Make.Quad("Pylon"));
-			controller.WaterMarkTexture = Make.Blank("WaterMark");
-			Serialized.Fill(controller.gameObject);
+			if (options.AppType != ApplicationType.TordeLor) return;
+			Make.Child<TordelorUserController>(null, "TordelorUser").personMarkerPrefab = (GameObject)Resources.Load("Prefabs/PersonMarker");
 		}
 
 		/// <summary>

@@ -32,6 +32,8 @@ namespace Host
 			Engine.RegisterScene(DownloadDataUI, () => SceneDownloadData.BuildUI(options));
 			Engine.RegisterScene(Map, () => SceneMap.Build(options));
 			Engine.RegisterScene(MapUI, () => SceneMap.BuildUI(options));
+			SceneViewer.Register(options);
+			SceneHarness.Register(options);
 			Prefabs.Register(options);
 			// The engine keeps its handlers for the process: a second run in it (a test's) logs through the first one's.
 			if (s_Logging) return;

@@ -12,6 +12,7 @@ namespace Host
 			Fact("pages shown", user.PagesShown.Count > 0 ? string.Join(", ", user.PagesShown) : "none");
 			Scenes.LogShownPages();
 			AreaTestResults();
+			if (GUI.Controls.Count > 0) Fact("screen (OnGUI)", string.Join(", ", GUI.Controls));
 			var map = Object.FindObjectOfType<Terrascope>();
 			if (map == null) return;
 

@@ -18,10 +18,12 @@ namespace Host
 		string signInStep = "";
 		bool areaClicked;
 		long listSeenAt = -1;
+		readonly UserPresses presses;
 
 		public User(Options options)
 		{
 			this.options = options;
+			presses = new UserPresses(options);
 		}
 
 		/// <summary>Every page shown during the run, in order.</summary>
@@ -48,6 +50,7 @@ namespace Host
 				if (page is MenuControllerStartupUserSignIn signIn) SignIn(signIn);
 				if (page is MenuControllerStartupResortSelection list) PickArea(list);
 			}
+			presses.Act();
 		}
 
 		/// <summary>Log-in first; if the page is still there once the answer came, the account is made with sign-up.</summary>

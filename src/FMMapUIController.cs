@@ -333,8 +333,9 @@ public class FMMapUIController : MonoBehaviour {
 			bottomCenterAboveNavBarControlsContainer = GameObject.Find ("AnchorBottom_withBottomBarOffset");
 		}
 		
-		// VIP users always get recording turned on, overriding any earlier EnableRecButton(false).
-		if (FPUserManager.Instance.CurrentUser.IsVIP) {
+		// VIP users always get recording turned on, overriding any earlier EnableRecButton(false);
+		// an app without sign-in (TordeLor) has no user here.
+		if (FPUserManager.Instance.IsLoggedIn() && FPUserManager.Instance.CurrentUser.IsVIP) {
 			UserSettings.RecordingEnabled = true;
 		}
 

@@ -15,8 +15,9 @@ public class TordelorDownloadUIController : MonoBehaviour
 	}
 
 	void Update() {
-		// Waits while scenes are loading, so no page opens in the middle of a scene change.
-		if (SceneLoader.Instance.IsLaunchingScenes())
+		// Waits while scenes are loading, so no page opens in the middle of a scene change; a map
+		// already asked for (waiting behind the scenes loading at start) counts as one.
+		if (SceneLoader.Instance.IsLaunchingScenes() || UIMainController.instance.IsInMapScene())
 			return;
 
 		// A pending deep link goes straight to the map only when a full download is stored; this

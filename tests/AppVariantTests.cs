@@ -13,7 +13,7 @@ public class AppVariantTests
 	/// holding the sample area (under the given country/area too, for the single-area apps); the host's user
 	/// acts after every frame.
 	/// </summary>
-	sealed class HostRun : System.IDisposable
+	internal sealed class HostRun : System.IDisposable
 	{
 		public readonly TestWorld World = new TestWorld();
 		public readonly LocalBucket Bucket;
@@ -32,6 +32,7 @@ public class AppVariantTests
 			File.WriteAllText(amazon, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(amazon), "<ServiceURL>.*</ServiceURL>", "<ServiceURL>" + Bucket.URL + "</ServiceURL>"));
 			Options = new Host.Options { AppType = app, DataFolder = data, WorkFolder = Path.Combine(World.Folder, "work") };
 			if (set != null) set(Options);
+			if (Options.Downloaded) Copy(Path.Combine(MapScene.DataFolder, "downloaded"), Path.Combine(data, "downloaded"), "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
 			user = new Host.User(Options);
 			Host.Program.Start(Options);
 		}
@@ -132,42 +133,52 @@ public class AppVariantTests
 	}
 
 	/// <summary>
-	/// The VELLENO viewer's controller places the camera, the pylons and the water range saved for the area;
-	/// in another app it loads nothing.
+	/// The VELLENO viewer opens on its own download screen (OnGUI): the area list from the bucket, "Open Area" downloads
+	/// the area and its saved scene, and its map scene places the camera, the pylons and the water range saved for it.
 	/// </summary>
 	[Fact]
-	public void TheVellenoViewerRestoresTheAreasSavedScene()
+	public void TheVellenoViewerDownloadsThePickedAreaAndOpensItsSavedScene()
 	{
-		foreach (var app in new[] { ApplicationType.VELLENOViewer, ApplicationType.Ski })
+		using (var run = new HostRun(ApplicationType.VELLENOViewer))
 		{
-			using (var world = new TestWorld())
+			Assert.True(run.RunUntil(() => GUI.Controls.Exists(c => c.text == "Open Area")));
+			Assert.Contains(GUI.Controls, c => c.text == "Sampleland - SampleValley");
+			GUI.Press("Open Area");
+			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.SceneViewer.Map && TerrainFacade.Instance != null && TerrainFacade.Instance.IsHeightmapReady()));
+			Engine.Tick(0.1f);
+			Assert.Equal(new Vector3(2000f, 3200f, -800f), Camera.main.transform.position);
+			Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Pylon(Clone)"));
+			Assert.Contains(GUI.Controls, c => c.text == "Water Level: 1100m");
+		}
+	}
+
+	/// <summary>
+	/// TordeLor with its area downloaded and a piste link sent at start: the map is opened once (the link does not
+	/// open it again while it waits behind the start's scenes), with the user's "Me" marker and no people manager.
+	/// </summary>
+	[Fact]
+	public void TordeLorOpensItsMapOnceForALinkSentAtStart()
+	{
+		int loads = 0;
+		System.Action<string, int, bool> count = (name, index, additive) => loads += name == Host.Scenes.Map ? 1 : 0;
+		Engine.SceneLoaded += count;
+		try
+		{
+			using (var run = new HostRun(ApplicationType.TordeLor, "France/Pellatia", o => { o.Downloaded = true; o.Link = "HighlightPiste:12"; }))
 			{
-				Variants.RegisterApplicationInfo(app);
-				AssetManager.Init(false);
-				AssetManager.Instance.SetArea("Sampleland", "SampleValley");
-				var saved = new SceneData { minWaterHeight = 5f, maxWaterHeight = 50f, MainCameraTransform = new TransformObject(new Vector3(10, 20, 30), Vector3.zero) };
-				saved.PylonTransforms.Add(new TransformObject(new Vector3(100, 0, 100), Vector3.zero));
-				saved.PylonTransforms.Add(new TransformObject(new Vector3(200, 0, 100), Vector3.zero));
-				string folder = AssetManager.Instance.GetSelectedAreaImagePath(AssetManager.Instance.IsLocalData());
-				Directory.CreateDirectory(folder);
-				AssetManager.SaveAsBinary(saved, folder + "/SceneData.bytes");
-
-				UIController controller = null;
-				Engine.Build(() =>
-				{
-					var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-					camera.AddComponent<Camera>();
-					controller = new GameObject("UIController").AddComponent<UIController>();
-					controller.waterObject = new GameObject("Water");
-					controller.pylonPrefab = new GameObject("Pylon");
-				});
-				Engine.Tick(0.1f);
-
-				bool viewer = app == ApplicationType.VELLENOViewer;
-				Assert.Equal(viewer ? new Vector3(10, 20, 30) : Vector3.zero, Camera.main.transform.position);
-				Assert.Equal(viewer ? 2 : 0, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("Pylon(Clone)")));
-				Assert.Equal(viewer ? 50f : 0f, controller.maxWaterHeight);
+				PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", System.DateTime.Now.Ticks.ToString());
+				Assert.True(run.RunUntil(() => HostRun.Shown<TordelorPisteDetails>() != null));
+				Engine.Run(1f, 0.1f);
+				Assert.Equal(1, loads);
+				Assert.Same(HostRun.Shown<TordelorPisteDetails>(), DeepLinksController.Instance.pisteDetailsPage);
+				Assert.NotNull(GameObject.Find("People/Person_Me"));
+				Assert.True(Terrascope.Instance.PeopleManager == null);
+				Assert.True(FMMapUIController.instance.recordMenuToggle.optionCanBeNone);
 			}
+		}
+		finally
+		{
+			Engine.SceneLoaded -= count;
 		}
 	}
 

@@ -72,9 +72,10 @@ public class DataDownloadIntegrationTests
 	/// <summary>
 	/// The case data as the test folder holds it: the area's main image and image list, and a heightmap zip of a few
 	/// tiles (written by HeightmapData) with its zipmeta (RemoteFile.MetaData, as the downloader reads it). The case
-	/// expects a 391-byte zipmeta: that is the writer's output for a zip and content of six-digit sizes each.
+	/// expects a 391-byte zipmeta: that is the writer's output for a zip and content of six-digit sizes each (a content
+	/// size of seven digits gives 392).
 	/// </summary>
-	static void WriteCaseData(string dir)
+	static void WriteCaseData(string dir, long unzippedExtra)
 	{
 		string images = Directory.CreateDirectory(Path.Combine(dir, "Images")).FullName;
 		File.WriteAllText(Path.Combine(images, "ImageList.txt"), "TestArea.jpg\n");
@@ -101,14 +102,17 @@ public class DataDownloadIntegrationTests
 			name = "Heightmaps.zip",
 			modificationDate = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc),
 			size = new FileInfo(zip).Length,
-			unzippedSize = unzipped,
+			unzippedSize = unzipped + unzippedExtra,
 			dataVersion = CoreAssembly.DataVersion2Part,
 			hash = "6012e36ab953e6812c923cf69968323d"
 		}, zip + DataDownloader.kZipMetaExtension);
 	}
 
-	[Fact]
-	public void FlushDownloadCaseRefillsTheBucketAndPassesWhenEveryFetchWritesTheWholeZipmeta()
+	/// <summary>The case passes when every fetch writes the whole zipmeta; a check that fails ends it, and no pass follows.</summary>
+	[Theory]
+	[InlineData(0L, true)]
+	[InlineData(9000000L, false)]
+	public void FlushDownloadCaseRefillsTheBucketAndPassesOnlyWhenEveryFetchWritesTheWholeZipmeta(long unzippedExtra, bool passes)
 	{
 		using (var world = new TestWorld())
 		using (var moto = new Moto())
@@ -120,9 +124,14 @@ public class DataDownloadIntegrationTests
 			string credentials = Directory.CreateDirectory(Path.Combine(project, "Assets", "_Apps", "IntegrationTests", "Credentials")).FullName;
 			File.WriteAllText(Path.Combine(credentials, "AmazonDev.xml"), "<AmazonSettings><AccessKey>local</AccessKey><SecretKey>local</SecretKey>"
 				+ "<Region>EUWest1</Region><Bucket>maps</Bucket><ServiceURL>" + moto.Url + "</ServiceURL></AmazonSettings>");
-			WriteCaseData(Path.Combine(world.Folder, "Tests", "IntegrationTests", "DataDownload"));
+			WriteCaseData(Path.Combine(world.Folder, "Tests", "IntegrationTests", "DataDownload"), unzippedExtra);
 			AssetManager.OverridePersistenDataPath(Path.Combine(world.Folder, "Persistent"));
 			Directory.SetCurrentDirectory(project);
+			// The log, read here while the download threads write to it (the synchronized writer locks itself).
+			var text = new StringWriter();
+			var log = TextWriter.Synchronized(text);
+			Func<string> logged = () => { lock (log) return text.ToString(); };
+			Engine.Log = log;
 			try
 			{
 				Variants.RegisterApplicationInfo(ApplicationType.Ski);
@@ -135,12 +144,19 @@ public class DataDownloadIntegrationTests
 				});
 				Engine.Tick(0.1f);
 				var clock = Stopwatch.StartNew();
-				while (IntegrationTest.Results.Count == 0 && Engine.CoroutineCount > 0 && clock.Elapsed.TotalSeconds < 60)
+				while (IntegrationTest.Results.Count == 0 && !logged().Contains("Values are not equal") && clock.Elapsed.TotalSeconds < 60)
 				{
 					Engine.Tick(0.1f);
 					Thread.Sleep(5);
 				}
+				Engine.Run(1f, 0.1f);
 
+				if (!passes)
+				{
+					Assert.Contains("File size: Values are not equal: 391 != 392", logged());
+					Assert.Empty(IntegrationTest.Results);
+					return;
+				}
 				var result = Assert.Single(IntegrationTest.Results);
 				Assert.True(result.passed);
 				Assert.Same(testObject, result.gameObject);
@@ -149,6 +165,7 @@ public class DataDownloadIntegrationTests
 			finally
 			{
 				Directory.SetCurrentDirectory(cwd);
+				Engine.Log = Console.Out;
 			}
 		}
 	}

@@ -36,6 +36,27 @@ public class GPSHarnessTests
 		return t;
 	}
 
+	/// <summary>
+	/// The host's --harness: the downloaded area opens into the harness, whose GPS records from its start; "CheckPoint"
+	/// takes the device's fix as a point on the terrain and "Stop GPS" stores the track.
+	/// </summary>
+	[Fact]
+	public void TheHarnessOpensWithTheAreaAndItsButtonsRecordAndStoreATrack()
+	{
+		using (var run = new AppVariantTests.HostRun(ApplicationType.Ski, null, o => { o.Downloaded = o.Harness = true; o.SignIn = "gps@example.invalid:pw1234"; o.Area = "SmplValley"; }))
+		{
+			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.SceneHarness.Name && TerrainFacade.Instance.IsHeightmapReady()));
+			Input.location.SetFix(46.518f, 8.026f, 1900f, 5f);
+			foreach (string button in new[] { "CheckPoint", "Stop GPS" })
+			{
+				GUI.Press(button);
+				Engine.Tick(0.1f);
+			}
+			var point = Assert.Single(Assert.Single(UnityEngine.Object.FindObjectOfType<GPS>().dbGPS.GetAllTracks()).UnityPoints).point;
+			Assert.Equal(TerrainFacade.Instance.GetAltitude(point.x, point.z), point.y, 0);
+		}
+	}
+
 	[Fact]
 	public void StoredTrackReadsBackWithItsPointsFromTheDatabaseFile()
 	{

@@ -150,6 +150,7 @@ namespace UnityEngine
 			LoadedSceneIndex = -1;
 			Time.Reset();
 			Input.Reset();
+			GUI.Reset();
 		}
 
 		// ---- objects ----
@@ -584,6 +585,9 @@ namespace UnityEngine
 				RunInvokes();
 				RunCoroutines(false);
 				CallAll("LateUpdate");
+				GUI.BeginFrame();
+				CallAll("OnGUI");
+				GUI.EndFrame();
 				RunCoroutines(true);
 				ProcessDestroys();
 				ProcessLoads();

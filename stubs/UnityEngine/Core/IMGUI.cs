@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin, Event); OnGUI is never called, so these keep values and return defaults.
+// Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin, Event); the frame loop calls OnGUI, and what GUI draws is kept as data a host or test reads and presses by name.
 using System;
 using System.Collections.Generic;
 
@@ -236,9 +236,55 @@ namespace UnityEngine
 		public static void ExitGUI() { }
 	}
 
+	/// <summary>A control that an OnGUI call drew: its kind (the GUI method's name), its text and its place.</summary>
+	public sealed class GUIControl
+	{
+		public string kind;
+		public string text;
+		public Rect position;
+
+		public override string ToString() { return kind + " \"" + text + "\""; }
+	}
+
 	public static class GUI
 	{
 		static GUISkin s_Skin;
+		static List<GUIControl> s_Drawing = new List<GUIControl>();
+		static readonly List<string> s_Presses = new List<string>();
+
+		/// <summary>The controls drawn by the last frame's OnGUI calls, in the order they were drawn.</summary>
+		public static List<GUIControl> Controls { get; private set; } = new List<GUIControl>();
+
+		/// <summary>Presses the button with this text in the next frame's OnGUI calls, as a tap on it would (once).</summary>
+		public static void Press(string text) { s_Presses.Add(text); }
+
+		internal static void BeginFrame() { s_Drawing = new List<GUIControl>(); }
+
+		/// <summary>The frame's controls become Controls; a press that met no button of its text is lost.</summary>
+		internal static void EndFrame()
+		{
+			Controls = s_Drawing;
+			s_Presses.Clear();
+		}
+
+		internal static void Reset()
+		{
+			s_Presses.Clear();
+			s_Drawing = new List<GUIControl>();
+			Controls = new List<GUIControl>();
+		}
+
+		static void Draw(string kind, string text, Rect position)
+		{
+			s_Drawing.Add(new GUIControl { kind = kind, text = text ?? "", position = position });
+		}
+
+		/// <summary>Draws a button: true in the pass where a press of its text is pending.</summary>
+		static bool Pressed(string text, Rect position)
+		{
+			Draw("Button", text, position);
+			return enabled && s_Presses.Remove(text ?? "");
+		}
 
 		public static GUISkin skin
 		{
@@ -255,19 +301,19 @@ namespace UnityEngine
 		public static int depth { get; set; }
 		public static string tooltip { get; set; } = "";
 
-		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void Label(Rect position, GUIContent content) { }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
+		public static void Label(Rect position, string text) { Draw("Label", text, position); }
+		public static void Label(Rect position, string text, GUIStyle style) { Draw("Label", text, position); }
+		public static void Label(Rect position, GUIContent content) { Draw("Label", content.text, position); }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw("Label", content.text, position); }
 		public static void Label(Rect position, Object image) { }
-		public static void Box(Rect position, string text) { }
-		public static void Box(Rect position, string text, GUIStyle style) { }
-		public static void Box(Rect position, GUIContent content) { }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
-		public static bool Button(Rect position, string text) { return false; }
-		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-		public static bool Button(Rect position, GUIContent content) { return false; }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
+		public static void Box(Rect position, string text) { Draw("Box", text, position); }
+		public static void Box(Rect position, string text, GUIStyle style) { Draw("Box", text, position); }
+		public static void Box(Rect position, GUIContent content) { Draw("Box", content.text, position); }
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw("Box", content.text, position); }
+		public static bool Button(Rect position, string text) { return Pressed(text, position); }
+		public static bool Button(Rect position, string text, GUIStyle style) { return Pressed(text, position); }
+		public static bool Button(Rect position, GUIContent content) { return Pressed(content.text, position); }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Pressed(content.text, position); }
 		public static bool Button(Rect position, Object image) { return false; }
 		public static bool Button(Rect position, Object image, GUIStyle style) { return false; }
 		public static bool RepeatButton(Rect position, string text) { return false; }
@@ -276,7 +322,7 @@ namespace UnityEngine
 		public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return value; }
 		public static bool Toggle(Rect position, bool value, GUIContent content) { return value; }
 		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return value; }
-		public static string TextField(Rect position, string text) { return text; }
+		public static string TextField(Rect position, string text) { Draw("TextField", text, position); return text; }
 		public static string TextField(Rect position, string text, int maxLength) { return text; }
 		public static string TextField(Rect position, string text, GUIStyle style) { return text; }
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return text; }
@@ -285,7 +331,12 @@ namespace UnityEngine
 		public static string TextArea(Rect position, string text, GUIStyle style) { return text; }
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb) { return value; }
-		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) { return value; }
+		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue)
+		{
+			value = Mathf.Clamp(value, Mathf.Min(topValue, bottomValue), Mathf.Max(topValue, bottomValue));
+			Draw("VerticalSlider", value.ToString(System.Globalization.CultureInfo.InvariantCulture), position);
+			return value;
+		}
 		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb) { return value; }
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
 		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount) { return selected; }
@@ -296,7 +347,7 @@ namespace UnityEngine
 		public static void DrawTexture(Rect position, Object image) { }
 		public static void DrawTexture(Rect position, Object image, ScaleMode scaleMode) { }
 		public static void DrawTexture(Rect position, Object image, ScaleMode scaleMode, bool alphaBlend) { }
-		public static void DrawTexture(Rect position, Object image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
+		public static void DrawTexture(Rect position, Object image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { Draw("DrawTexture", image == null ? null : image.name, position); }
 		public static void DrawTextureWithTexCoords(Rect position, Object image, Rect texCoords) { }
 		public static void BeginGroup(Rect position) { }
 		public static void BeginGroup(Rect position, GUIStyle style) { }

@@ -83,6 +83,8 @@ namespace UnityEngine
 		internal readonly string m_MethodName;
 		readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal bool m_Done;
+		/// <summary>It ended with an exception: a coroutine waiting on it never goes on, as in the engine.</summary>
+		internal bool m_Threw;
 		// what the coroutine waits on
 		int m_WaitFrame = -1;
 		float m_WaitTime = float.NegativeInfinity;
@@ -109,11 +111,11 @@ namespace UnityEngine
 		}
 
 		/// <summary>True if it waits on another coroutine that has just finished.</summary>
-		internal bool WaitsOnFinishedCoroutine { get { return !m_Done && m_WaitObject is Coroutine c && c.m_Done; } }
+		internal bool WaitsOnFinishedCoroutine { get { return !m_Done && m_WaitObject is Coroutine c && c.m_Done && !c.m_Threw; } }
 
 		static bool KeepWaiting(object o)
 		{
-			if (o is Coroutine c) return !c.m_Done;
+			if (o is Coroutine c) return !c.m_Done || c.m_Threw;
 			if (o is AsyncOperation op) return !op.isDone;
 			Type t = o.GetType();
 			PropertyInfo p = t.GetProperty("keepWaiting", BindingFlags.Public | BindingFlags.Instance);
@@ -151,6 +153,7 @@ namespace UnityEngine
 				catch (Exception e)
 				{
 					Debug.LogException(e);
+					m_Threw = true;
 					m_Done = true;
 					return;
 				}
