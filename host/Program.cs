@@ -20,10 +20,12 @@ namespace Host
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
 		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
-		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits), --digitiser (the dev map's
-		/// digitiser, its data folder in WORK), --atlas URL (the Atlas server of the digitiser's batch mode), --publish
-		/// EMAIL:PASSWORD (the digitiser's batch publish once the map is open, see Publish). The work folder is the
-		/// working directory of the run.
+		/// opening their maps), --harness (the area opens into the GPS test harness: the map with the legacy GPS recorder
+		/// and its screens), --press NAME[,NAME...] (the user presses these buttons in turn: of the OnGUI screens or of
+		/// the pages shown), --link METHOD[:ARG] (the native app sends TordeLor this deep link at start), --digitiser (the
+		/// dev map's digitiser, its data folder in WORK), --atlas URL (the Atlas server of the digitiser's batch mode),
+		/// --publish EMAIL:PASSWORD (the digitiser's batch publish once the map is open, see Publish), --make-sample DIR
+		/// (writes the sample data into DIR and exits). The work folder is the working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -121,12 +123,15 @@ namespace Host
 		public bool Fast;
 		public bool Downloaded;
 		public bool OnlyDownload;
+		public bool Harness;
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
 		public bool Digitiser;
 		public string Atlas;
 		public string Publish;
+		public string Press;
+		public string Link;
 
 		public static Options Parse(string[] args)
 		{
@@ -137,6 +142,7 @@ namespace Host
 				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
 				if (args[i] == "--only-download") { o.OnlyDownload = true; continue; }
 				if (args[i] == "--digitiser") { o.Digitiser = true; continue; }
+				if (args[i] == "--harness") { o.Harness = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];
 				switch (args[i - 1])
@@ -152,6 +158,8 @@ namespace Host
 					case "--make-sample": o.MakeSample = v; break;
 					case "--atlas": o.Atlas = v; break;
 					case "--publish": o.Publish = v.Contains(':') ? v : throw new ArgumentException("--publish EMAIL:PASSWORD"); break;
+					case "--press": o.Press = v; break;
+					case "--link": o.Link = v; break;
 					default: throw new ArgumentException("unknown option " + args[i - 1]);
 				}
 			}
