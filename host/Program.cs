@@ -15,6 +15,8 @@ namespace Host
 		/// <summary>
 		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data, Parse store; kept
 		/// between runs; default a fresh temp folder), --seconds N or --frames N (how long to run; default 10 seconds),
+		/// --gps FILE (the device's location service replays the points of this GPX file), --tap STEPS (the user's taps
+		/// in the map, see UserTaps),
 		/// --dt SECONDS (time step; default 1/30), --fast (frames as fast as they go; by default they keep pace with
 		/// the clock, as the app's file reads and downloads run on other threads), --app TYPE (the
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
@@ -113,6 +115,8 @@ namespace Host
 		public bool Fast;
 		public bool Downloaded;
 		public bool OnlyDownload;
+		public string Gps;
+		public string Tap;
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
@@ -134,6 +138,8 @@ namespace Host
 					case "--seconds": o.Seconds = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--frames": o.Frames = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
+					case "--gps": o.Gps = Path.GetFullPath(v); break;
+					case "--tap": o.Tap = v; break;
 					case "--app": o.AppType = (ApplicationType)Enum.Parse(typeof(ApplicationType), v, true); break;
 					case "--sign-in": o.SignIn = v.Contains(':') ? v : throw new ArgumentException("--sign-in EMAIL:PASSWORD"); break;
 					case "--area": o.Area = v; break;

@@ -77,6 +77,7 @@ namespace Host
 			File.WriteAllText(images + "/ImageList.txt", string.Empty);
 			File.WriteAllBytes(images + "/" + Area + ".jpg", MainImage());
 
+			StatusFeeds.WriteSample(Path.Combine(dir, "bucket"));
 			WriteBucket(assetManager, Path.Combine(dir, "bucket", Bucket));
 			WriteParse(Path.Combine(dir, "parse"));
 			Console.WriteLine("sample: wrote " + dir);

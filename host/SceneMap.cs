@@ -74,6 +74,8 @@ namespace Host
 			terrascope.DefaultLight = defaultLight;
 			terrascope.FillLight = fillLight;
 			foreach (var c in go.GetComponents<MonoBehaviour>()) Make.Art(c);
+			StatusFeeds.Point(go);
+			SceneSharing.Map();
 
 			// The folders the managers put their objects in (found by name).
 			Make.Go("Symbols");
@@ -148,6 +150,8 @@ namespace Host
 				if (ui.GetComponentsInChildren<MenuControllerBase>(true).Any(type.IsInstanceOfType)) continue;
 				Make.Wire(Make.Menu(type, ui, type.Name), 1);
 			}
+			SceneMapTracks.UI(ui, controller);
+			SceneSharing.UI(ui, controller);
 			RootParents(ui, controller.menuControllerMapMainMenu);
 			Owners(ui);
 			foreach (var menu in ui.GetComponentsInChildren<MenuController>(true)) Slide(menu);
@@ -155,6 +159,7 @@ namespace Host
 			Parts(ui);
 			Rows(ui);
 			SceneVariants.MapUI(options, ui, controller);
+			StatusFeeds.Point(ui);
 			Serialized.Fill(sceneRoot);
 		}
 

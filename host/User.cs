@@ -14,6 +14,8 @@ namespace Host
 		readonly Options options;
 		readonly List<string> shown = new List<string>();
 		readonly HashSet<MenuControllerBase> showing = new HashSet<MenuControllerBase>();
+		/// <summary>The taps in the map (--tap) and the GPS fixes (--gps), made at the first frame.</summary>
+		UserTaps taps;
 		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		string signInStep = "";
 		bool areaClicked;
@@ -48,6 +50,7 @@ namespace Host
 				if (page is MenuControllerStartupUserSignIn signIn) SignIn(signIn);
 				if (page is MenuControllerStartupResortSelection list) PickArea(list);
 			}
+			(taps ?? (taps = new UserTaps(options))).Act();
 		}
 
 		/// <summary>Log-in first; if the page is still there once the answer came, the account is made with sign-up.</summary>

@@ -233,7 +233,7 @@ public class ApplicationController : MonoBehaviour
                     float speed = float.Parse(nativeStoredCoordinateParameters[3]);
                     double satTime = float.Parse(nativeStoredCoordinateParameters[4]);
 
-                    PointData pointData = new PointData(lat, lon, acc, speed, satTime, areGPSPointsOnlineAndNotOffline, updateElevationsWhenAddingToTrackManager);
+                    PointData pointData = new PointData(0f, acc, lat, lon, satTime, areGPSPointsOnlineAndNotOffline, updateElevationsWhenAddingToTrackManager);
                     if (Terrascope.Instance.TrackManager.AddPoint(pointData))
                     {
                         Debug.Log("NATIVE point time:" + pointData.Time.ToLongTimeString());

@@ -24,6 +24,9 @@ public class LiveStatusController : MonoBehaviour
     private const int kShortUpdateIntervalProduction = 60;
     private const int kShortUpdateIntervalDevelopment = 10;
 
+    private const string kAddressDevelopment = "https://api.dev.dalvolix.com/v2/maps/{0}/statuses";
+    private const string kAddressProduction = "https://api.dalvolix.com/v2/maps/{0}/statuses";
+
     private const string kErrorTypeNoLiveStatus = "DALVOLIX::NoLiveStatus";
     private const string kErrorTypeInvalidArea = "DALVOLIX::InvalidArea";
 
@@ -66,11 +69,11 @@ public class LiveStatusController : MonoBehaviour
     #endregion
 
     /// <summary>
-    /// The status feed's address, {0} standing for the area ("country-area"); set with the scene
-    /// (the host and tests point it at a local server). Left empty, every request fails.
+    /// The status feed's address, {0} standing for the area ("country-area"); the scene may point
+    /// it elsewhere (the host and tests point it at a local server).
     /// </summary>
-    public string addressDevelopment = string.Empty;
-    public string addressProduction = string.Empty;
+    public string addressDevelopment = kAddressDevelopment;
+    public string addressProduction = kAddressProduction;
 
     private int sleepTimeout;
     private int retriesCount;

@@ -96,6 +96,7 @@ public class MenuControllerMapMainMenu : MenuController
 	public void OnButtonTracks() { OpenMenu(MenuControllerTracksMenu.instance); }
 	public void OnButtonSettings() { OpenMenu(MenuControllerSettingsMenu.instance); }
 	public void OnButtonSOS() { OpenMenu(MenuControllerSOSMenu.instance); }
+	public void OnButtonLocationSharing() { OpenMenu(MenuControllerLocationSharingMenu.instance); }
 
 	void OpenMenu(MenuController menu)
 	{

@@ -56,13 +56,16 @@ public class SimpleSqlDataAccess
 	private const string kPointColumns = "Id, TrackId, Latitude, Longitude, Altitude, VerticalAccuracy, HorizontalAccuracy, Time, IsGPS, IsGPSAltitude, x, y, z";
 
 	private readonly SimpleSQLManager db;
+	private readonly string areaId;
 
 	/// <summary>
-	/// Uses the scene's SimpleSQLManager (Terrascope's, else any in the scene; one is made when
-	/// there is none) and makes the tables when missing.
+	/// The store of one area's tracks (the tables hold every area's). Uses the scene's
+	/// SimpleSQLManager (Terrascope's, else any in the scene; one is made when there is none) and
+	/// makes the tables when missing.
 	/// </summary>
-	public SimpleSqlDataAccess()
+	public SimpleSqlDataAccess(string areaId)
 	{
+		this.areaId = areaId;
 		if (Terrascope.Instance != null && Terrascope.Instance.SimpleSqlManager != null)
 		{
 			db = Terrascope.Instance.SimpleSqlManager;
@@ -88,12 +91,12 @@ public class SimpleSqlDataAccess
 	}
 
 	/// <summary>
-	/// Every track, deleted ones included, by id; with their points when asked.
+	/// Every track of the area, deleted ones included, by id; with their points when asked.
 	/// </summary>
 	public List<TrackData> GetAllTracks(bool withPoints)
 	{
 		var tracks = new List<TrackData>();
-		foreach (TrackRow row in db.Query<TrackRow>("SELECT " + kTrackColumns + " FROM Track ORDER BY Id"))
+		foreach (TrackRow row in db.Query<TrackRow>("SELECT " + kTrackColumns + " FROM Track WHERE AreaId = ? ORDER BY Id", areaId))
 		{
 			tracks.Add(ToTrackData(row, withPoints));
 		}

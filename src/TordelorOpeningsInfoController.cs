@@ -14,6 +14,8 @@ public class TordelorOpeningsInfoController : MonoBehaviour
 	/// it every minute.
 	/// </summary>
 	const int kUpdateInterval = 900;
+	const string kAddressDevelopment = "http://app-preprod.resort.example/rest/openings";
+	const string kAddressProduction = "http://app-preprod.resort.example/rest/openings";
 	const string kLiveStatusLiftMappingsFilename = "LiveStatusLiftMappings.xml";
 	const string kLiveStatusPisteMappingsFilename = "LiveStatusPisteMappings.xml";
 	#endregion
@@ -161,11 +163,11 @@ public class TordelorOpeningsInfoController : MonoBehaviour
 
 	#region Variables
 	/// <summary>
-	/// The openings feed's address; set with the scene (the host and tests point it at a local
-	/// server). Left empty, every request fails.
+	/// The openings feed's address; the scene may point it elsewhere (the host and tests point it
+	/// at a local server).
 	/// </summary>
-	public string addressDevelopment = string.Empty;
-	public string addressProduction = string.Empty;
+	public string addressDevelopment = kAddressDevelopment;
+	public string addressProduction = kAddressProduction;
 	List<KeyValuePair<string, string>> liveStatusLiftMappings = new List<KeyValuePair<string, string>>();
 	List<KeyValuePair<string, string>> liveStatusPisteMappings = new List<KeyValuePair<string, string>>();
 	Entries lifts = new Entries();
@@ -185,6 +187,8 @@ public class TordelorOpeningsInfoController : MonoBehaviour
 
 	IEnumerator LoadStatus()
 	{
+		// Both addresses are currently the same, so the production switch has no effect on the
+		// URL.
 		WWW request = new WWW(CurrentApplicationInfo.IsProduction() ? addressProduction : addressDevelopment);
 		yield return request;
 		if (request.error != null) {

@@ -152,7 +152,7 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 			return;
 		}
 		
-		simpleSqlDataAccess = new SimpleSqlDataAccess();
+		simpleSqlDataAccess = new SimpleSqlDataAccess(FPManager.Instance.CurrentArea.Id);
 		
 		lineRenderer = LineRendererBaseT<GenericLineRenderer>.BuildLineRenderer("Tracks", LineMaterial, null);
 	}

@@ -35,32 +35,32 @@ public class LiveStatusTests
 		return GameObject.Find("OccludedBillboardRenderer-LiveStatusRenderer").GetComponent<OccludedBillboardRenderer>();
 	}
 
+	/// <summary>
+	/// The map opened from the start reads the sample's feed that the host serves (data/bucket/status): the lifts' and
+	/// pistes' statuses, and the lifts' icons; turning live status off takes them away.
+	/// </summary>
 	[Fact]
-	public void LiftStatusIconsFollowTheFeed()
+	public void TheServedFeedGivesTheMapsLiftsAndPistesTheirStatus()
 	{
-		string feed = "{\"lifts\":[{\"id\":101,\"status\":\"open\",\"opening_time\":\"08:30\",\"closing_time\":\"16:05\"},{\"id\":102,\"status\":\"closed\"}],\"pistes\":[],\"resort_link_connections\":[]}";
 		using (var world = new TestWorld())
-		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) => { json = feed; return 200; }))
 		{
-			var controller = Map(world, server.Address);
-			var open = Lift("101", "Summit Express");
-			var closed = Lift("102", "Valley Drag");
-			var unlisted = Lift("103", "Old Chair");
-			controller.ForceRetrieveLiveStatus();
-			Assert.True(MapScene.RunUntil(() => controller.IsDataRetrieved()));
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var controller = Terrascope.Instance.LiveStatusController;
+			Assert.True(MapApp.RunUntil(() => controller.IsDataRetrieved()));
 
-			Assert.Contains("GET /status/Sampleland-SampleValley.json", server.Requests);
 			Assert.Equal(LiveStatusController.ServerRequestStatus.Success, controller.RequestStatus);
 			Assert.True(controller.IsLiveStatusAvailable());
-			Assert.Equal("8:30 - 16:05", controller.GetLiftInfo("101").GetFormattedWorkingHours());
-			Assert.Equal(LiveStatusUtils.LiveStatus.Closed, controller.GetLiftInfo("102").status);
-			Assert.True(Icons().ItemExists(open.Line.Uid));
-			Assert.True(Icons().ItemExists(closed.Line.Uid));
-			Assert.False(Icons().ItemExists(unlisted.Line.Uid));
+			Assert.Equal("8:30 - 16:30", controller.GetLiftInfo("21").GetFormattedWorkingHours());
+			Assert.Equal(LiveStatusUtils.LiveStatus.Closed, controller.GetLiftInfo("22").status);
+			Assert.Equal(LiveStatusUtils.LiveStatus.Closed, controller.GetPisteInfo("13").status);
+			var lines = Terrascope.Instance.LiftManager.Lifts.Select(l => l.Line.Uid).ToList();
+			Assert.Equal(2, lines.Count);
+			Assert.All(lines, uid => Assert.True(Icons().ItemExists(uid)));
 
 			// Turning live status off takes the icons away.
 			controller.LiveStatusEnabled = false;
-			Assert.False(Icons().ItemExists(open.Line.Uid));
+			Assert.All(lines, uid => Assert.False(Icons().ItemExists(uid)));
 		}
 	}
 

@@ -1,67 +1,56 @@
 using System.Collections.Generic;
 using System.Linq;
 using AssemblyCSharp;
-using Host;
 using Parse;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Location sharing: a friend publishes their location over PubNub and their marker moves on my map.</summary>
+/// <summary>
+/// Location sharing: a friend invite sent and accepted through the server's functions, the friend seen moving on my map,
+/// removed again; my location published while a friend listens.
+/// </summary>
 public class LocationSharingTests
 {
 	/// <summary>
-	/// Anna and Ben in the Parse store, friends, Ben signed in; Ben's map scene with his own GPS marker, the
-	/// PubNub client and sharing controller, and the location sharing page with its friend row.
+	/// Ann opens the sample's map from the start with Ben in the Parse store, Ben's phone having sent her a friend invite
+	/// (the server's SendFriendInvite). She opens the location sharing page from the main menu and accepts the invite on
+	/// its row (AcceptFriendRequest): Ben gets a friend row on the page and a person on her map.
 	/// </summary>
-	static MenuControllerLocationSharingMenu BensMap(TestWorld world, out ParseUser anna)
+	static MenuControllerLocationSharingMenu AnnsMapWithBen(TestWorld world, out ParseUser ben)
 	{
-		ParseUser ben;
-		return BensMap(world, out anna, out ben);
-	}
-
-	static MenuControllerLocationSharingMenu BensMap(TestWorld world, out ParseUser anna, out ParseUser ben)
-	{
-		anna = new ParseUser { Username = "anna", Password = "pw", Email = "anna@example.invalid" };
-		anna["DisplayName"] = "Anna";
-		anna["loginWfb"] = false;
-		anna.SignUpAsync().Wait();
+		MapApp.Start(world);
 		ben = new ParseUser { Username = "ben", Password = "pw", Email = "ben@example.invalid" };
 		ben["DisplayName"] = "Ben";
 		ben["loginWfb"] = false;
 		ben.SignUpAsync().Wait();
-		ben.GetRelation<ParseUser>("friends").Add(anna);
-		ben.SaveAsync().Wait();
+		ParseCloud.CallFunctionAsync<string>("SendFriendInvite", new Dictionary<string, object> { { "userToInvite", "ann@example.com" } }).Wait();
+		ParseUser.LogInAsync("ann@example.com", "secret1").Wait();
 		UserSettings.LocationBroadcastingEnabled = true;
 		UserSettings.LocationReceivingEnabled = true;
+		Assert.True(MapApp.Open());
 
-		MenuControllerLocationSharingMenu menu = null;
-		MapScene.Load(world, () =>
-		{
-			var managers = new GameObject("Managers");
-			managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
-			managers.AddComponent<FPUserManager>();
-			managers.AddComponent<DisplayManager>();
-			managers.AddComponent<PlatformSettings>();
-			managers.AddComponent<AnalyticsController>();
-			managers.AddComponent<UIMainController>().chosenArea = new FPArea { Id = "a1", Country = "Sampleland", Name = "SampleValley" };
-			Variants.SharedUI();
-			Object.FindObjectOfType<PeopleManager>().CreateGPSMarker = true;
-			var sharing = new GameObject("LocationSharing");
-			var pubnub = sharing.AddComponent<PubnubExampleFM>();
-			sharing.AddComponent<PubnubLocationSharingController>().pubnubExampleFM = pubnub;
+		FMMapUIController.instance.ToggleBottomNavBar();
+		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
+		Click(MenuControllerMapMainMenu.instance.MainMenuPanelGO, "ButtonLocationSharing");
+		var page = MenuControllerLocationSharingMenu.instance;
+		ListItemControllerLocationSharingReceivedFriendRequest invite = null;
+		Assert.True(MapApp.RunUntil(() => (invite = page.receivedRequestsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingReceivedFriendRequest>()) != null));
+		Click(invite.gameObject, "ButtonPressAccept");
+		string benId = ben.ObjectId;
+		Assert.True(MapApp.RunUntil(() => page.friendsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingMenuExistingFriend>() != null
+			&& PeopleManager.instance.People.ContainsKey(benId)));
+		return page;
+	}
 
-			menu = Make.Menu<MenuControllerLocationSharingMenu>(null, "LocationSharingMenu");
-			menu.friendsContainerGO = Make.Go("Friends", menu.MainMenuPanelGO);
-			menu.toggleLocationBroadcasting = Make.Child<UIToggle>(menu.MainMenuPanelGO, "Broadcasting");
-			menu.toggleLocationReceiving = Make.Child<UIToggle>(menu.MainMenuPanelGO, "Receiving");
-			var prefabs = Make.Go("Prefabs", menu.gameObject);
-			prefabs.SetActive(false);
-			var row = Make.Child<ListItemControllerLocationSharingMenuExistingFriend>(prefabs, "FriendRow");
-			Make.Wire(row, 0);
-			menu.friendListItemPrefab = row.gameObject;
-			Serialized.Fill(menu.gameObject);
-		});
-		return menu;
+	static void Click(GameObject parent, string button)
+	{
+		parent.transform.Find(button).gameObject.SendMessage("OnClick");
+	}
+
+	/// <summary>The e-mails of the user's friends in the store.</summary>
+	static string[] Friends(ParseUser user)
+	{
+		return user.GetRelation<ParseUser>("friends").Query.FindAsync().Result.Select(u => u.Email).ToArray();
 	}
 
 	static WorldLocation At(float x, float z)
@@ -77,36 +66,45 @@ public class LocationSharingTests
 		return Mathf.Abs(p.x - x) < 2f && Mathf.Abs(p.z - z) < 2f;
 	}
 
+	/// <summary>
+	/// The friend accepted on the page is a friend of both in the store. Receiving from him switched on with the eye on his
+	/// row, what his phone publishes moves his marker on my map. The trash can on his row, confirmed, ends the friendship
+	/// on both sides; leaving the map then goes back to the area list.
+	/// </summary>
 	[Fact]
-	public void FriendsPublishedLocationMovesTheirMarker()
+	public void AnAcceptedFriendIsSeenMovingAndCanBeRemoved()
 	{
 		using (var world = new TestWorld())
 		{
-			ParseUser anna;
-			var menu = BensMap(world, out anna);
-			var people = PeopleManager.instance;
-			Assert.True(MapScene.RunUntil(() => people.People != null && people.People.ContainsKey(anna.ObjectId)));
+			ParseUser ben;
+			var page = AnnsMapWithBen(world, out ben);
+			var ann = ParseUser.CurrentUser;
+			Assert.Equal(new[] { "ben@example.invalid" }, Friends(ann));
+			Assert.Equal(new[] { "ann@example.com" }, Friends(ben));
+			Assert.Empty(ann.GetRelation<ParseUser>("recievedInvites").Query.FindAsync().Result);
+			var row = page.friendsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingMenuExistingFriend>();
+			Assert.Equal("BEN", row.labelUsername.text);
 
-			// Ben turns on receiving from Anna with the eye on her row.
-			menu.Show();
-			ListItemControllerLocationSharingMenuExistingFriend row = null;
-			Assert.True(MapScene.RunUntil(() => (row = menu.friendsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingMenuExistingFriend>()) != null));
 			Engine.Run(1.1f, 0.1f);
 			row.eyeToggle.value = true;
 			Assert.Same(PubnubLocationSharingController.instance.pubnubExampleFM, PubnubExampleFM.instance);
+			var bensPhone = new GameObject("BensPhone").AddComponent<PubnubExampleFM>();
+			bensPhone.InitPubnub(ben.ObjectId);
+			var benOnMap = PeopleManager.instance.People[ben.ObjectId];
+			bensPhone.PublishLocation(At(1500f, 1500f));
+			Assert.True(MapApp.RunUntil(() => MarkerAt(benOnMap, 1500f, 1500f)));
+			Assert.Equal("Person_Ben", benOnMap.personMarker.name);
+			bensPhone.PublishLocation(At(1800f, 1200f));
+			Assert.True(MapApp.RunUntil(() => MarkerAt(benOnMap, 1800f, 1200f)));
+			Assert.Equal("broadcasting", benOnMap.broadcastingDisplayStatus);
 
-			// Anna's phone publishes where she is, then where she went.
-			var annasPhone = new GameObject("AnnasPhone").AddComponent<PubnubExampleFM>();
-			annasPhone.InitPubnub(anna.ObjectId);
-			var annaInBen = people.People[anna.ObjectId];
-			annasPhone.PublishLocation(At(1500f, 1500f));
-			Assert.True(MapScene.RunUntil(() => MarkerAt(annaInBen, 1500f, 1500f)));
-			Assert.True(annaInBen.personMarker.activeSelf);
-			Assert.Equal("Person_Anna", annaInBen.personMarker.name);
+			Click(row.gameObject, "ButtonPressDeleteTrashCan");
+			MenuControllerOptionsDialogPopup.instance.buttonConfirm.SendMessage("OnClick");
+			Assert.True(MapApp.RunUntil(() => Friends(ann).Length == 0 && Friends(ben).Length == 0));
 
-			annasPhone.PublishLocation(At(1800f, 1200f));
-			Assert.True(MapScene.RunUntil(() => MarkerAt(annaInBen, 1800f, 1200f)));
-			Assert.Equal("broadcasting", annaInBen.broadcastingDisplayStatus);
+			FMMapUIController.instance.ExitMap();
+			Assert.True(MapApp.RunUntil(() => Object.FindObjectOfType<MenuControllerStartupResortSelection>() != null
+				&& Object.FindObjectOfType<MenuControllerStartupResortSelection>().IsShowing()));
 		}
 	}
 
@@ -115,34 +113,33 @@ public class LocationSharingTests
 	{
 		using (var world = new TestWorld())
 		{
-			ParseUser anna, ben;
-			var menu = BensMap(world, out anna, out ben);
-			UserSettings.LocationBroadcastingEnabled = false;
+			ParseUser ben;
+			var page = AnnsMapWithBen(world, out ben);
+			string annId = ParseUser.CurrentUser.ObjectId;
+			page.toggleLocationBroadcasting.value = false;
 			UserSettings.GPSEnabled = true;
 			var fix = At(1500f, 1500f);
 			Input.location.SetFix(fix.Latitude, fix.Longitude, 2000f, 5f);
-			Assert.True(MapScene.RunUntil(() => PeopleManager.instance.People != null && PeopleManager.instance.People.ContainsKey(anna.ObjectId)));
 
-			// Anna's phone listens on Ben's channel.
+			// Ben's phone listens on Ann's channel.
 			var heard = new List<object>();
-			var annasPhone = new PubNubMessaging.Core.Pubnub("demo", "demo");
-			annasPhone.Subscribe<object>(ben.ObjectId, m => heard.Add(m), null, null);
+			var bensPhone = new PubNubMessaging.Core.Pubnub("demo", "demo");
+			bensPhone.Subscribe<object>(annId, m => heard.Add(m), null, null);
 
-			// Ben switches broadcasting on: his position goes out at once, then every 5 s.
-			menu.Show();
-			menu.toggleLocationBroadcasting.value = true;
+			// Ann switches broadcasting on: her position goes out at once, then every 5 s.
+			page.toggleLocationBroadcasting.value = true;
 			var sharing = PubnubLocationSharingController.instance;
 			Engine.Run(11f, 0.1f);
 			Assert.Equal(3, heard.Count);
 
-			// The check after a minute finds Anna listening; then she leaves, and the next one pauses publishing.
+			// The check after a minute finds Ben listening; then he leaves, and the next one pauses publishing.
 			Engine.Run(50f, 0.25f);
 			Assert.True(sharing.IsPublishingRightNow());
-			annasPhone.EndPendingRequests();
+			bensPhone.EndPendingRequests();
 			Engine.Run(61f, 0.25f);
 			Assert.False(sharing.IsPublishingRightNow());
 			// A paused broadcast looks again after 90 s.
-			annasPhone.Subscribe<object>(ben.ObjectId, m => heard.Add(m), null, null);
+			bensPhone.Subscribe<object>(annId, m => heard.Add(m), null, null);
 			int before = heard.Count;
 			Engine.Run(91f, 0.25f);
 			Assert.True(sharing.IsPublishingRightNow());

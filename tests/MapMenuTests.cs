@@ -61,10 +61,16 @@ public class MapMenuTests
 		}
 	}
 
+	/// <summary>A click on the object, as NGUI sends it.</summary>
+	static void Click(GameObject go)
+	{
+		go.SendMessage("OnClick");
+	}
+
 	/// <summary>
-	/// With the GPS on, the record button opens the recording menu; the user starts, walks up the valley (fixes replayed),
-	/// pauses, resumes and saves the track under a name: the tracks list shows it with its figures, its details page
-	/// fills the statistics, and its profile opens.
+	/// With the GPS on, the record toggle opens the recording menu; the user presses start, walks up the valley (fixes
+	/// replayed), pauses, resumes and saves the track under a name, which closes the menu: the tracks list shows it with
+	/// its figures, its details page fills the statistics, and its profile opens.
 	/// </summary>
 	[Fact]
 	public void ARecordedTrackIsListedWithItsStatisticsAndProfile()
@@ -79,22 +85,24 @@ public class MapMenuTests
 			Input.location.ReplayInterval = 1f;
 			Input.location.SetFix(Fix(1300, 1000, 0));
 
-			ui.AttemptSwitchToRecordingMenu();
+			Click(ui.recordMenuToggle.gameObject);
 			Assert.True(MapApp.RunUntil(() => rec.IsShowing(), 200));
-			rec.OnButtonStartPress();
+			Click(rec.buttonStartGO);
 			Assert.True(tracks.IsRecording);
 			Input.location.QueueFixes(Enumerable.Range(1, 30).Select(i => Fix(1300 + i * 25, 1000 + i * 40, i * 10)));
 			Assert.True(MapApp.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 6, 400));
-			rec.OnButtonPausePress();
+			Click(rec.buttonPauseGO);
 			Assert.False(tracks.IsRecording);
 			Assert.True(rec.buttonResumeGO.activeSelf && !rec.buttonPauseGO.activeSelf);
-			rec.OnButtonResumePress();
+			Click(rec.buttonResumeGO);
 			Assert.True(MapApp.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 10, 400));
 			Assert.NotEqual("", rec.trackInfoLabels.labelMMValue.text);
 
 			rec.inputTrackName.value = "Valley climb";
-			rec.OnButtonSavePress();
+			Click(rec.buttonSaveGO);
 			Assert.False(rec.isRecording);
+			Assert.False(ui.recordMenuToggle.value);
+			Assert.True(MapApp.RunUntil(() => !rec.IsShowing() && !rec.MainMenuPanelGO.activeSelf, 100));
 			var saved = tracks.GetTrackByName("Valley climb");
 			Assert.NotNull(saved);
 			Assert.True(saved.Track.Points.Count >= 10);
@@ -117,6 +125,114 @@ public class MapMenuTests
 			Assert.True(MenuControllerProfileWidgetDisplayMenu.instance.profileMeshContainer.GetComponent<MeshFilter>().sharedMesh.vertexCount >= 2 * saved.Track.Points.Count);
 			Terrascope.Instance.GpsDevice.StopReceiving();
 			Input.location.ClearQueue();
+		}
+	}
+
+	/// <summary>The locate-me button starts the GPS and flies the camera to look at my position from 2 km away.</summary>
+	[Fact]
+	public void TheLocateButtonFliesTheCameraToMyPosition()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			Input.location.SetFix(Fix(1800, 1500, 0));
+			Click(GameObject.Find("LocateMe"));
+			var rig = CameraController.instance.transform;
+			var me = new Vector3(1800, TerrainFacade.Instance.GetAltitude(1800, 1500), 1500);
+			Assert.True(MapApp.RunUntil(() => Mathf.Abs(Vector3.Distance(rig.position, me) - 2000f) < 20f && Vector3.Angle(rig.forward, me - rig.position) < 1f, 200));
+			Terrascope.Instance.GpsDevice.StopReceiving();
+		}
+	}
+
+	static void Type(string input, string text)
+	{
+		GameObject.Find(input).GetComponent<UIInput>().value = text;
+	}
+
+	/// <summary>
+	/// The GPX page imports a file as an off-piste line; with its toggle switched it imports it as a track of the area,
+	/// under the name typed. Each import closes the page.
+	/// </summary>
+	[Fact]
+	public void AGpxFileIsImportedFromItsPageAsAnOffPisteLineOrATrack()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			string gpx = System.IO.Path.Combine(MapApp.DataFolder(), "tracks", "valley-walk.gpx");
+			Click(GameObject.Find("ButtonImportGPX"));
+			Type("InputPath", gpx);
+			Click(GameObject.Find("ButtonImport"));
+			Assert.Null(GameObject.Find("GPXImportPage"));
+			Assert.Equal("Valley Walk", Terrascope.Instance.PisteManager.OffPistes.Single().Content.Name.ToString());
+
+			Click(GameObject.Find("ButtonImportGPX"));
+			Engine.Tick(0.05f);
+			Type("InputPath", gpx);
+			Type("InputName", "Walk home");
+			Click(GameObject.Find("ToggleOffPiste"));
+			Click(GameObject.Find("ButtonImport"));
+			var track = Terrascope.Instance.TrackManager.GetTrackByName("Walk home").Track;
+			Assert.Equal(16, track.Points.Count);
+			Assert.Equal(MapApp.AreaId, track.AreaId);
+			Assert.Single(Terrascope.Instance.PisteManager.OffPistes);
+		}
+	}
+
+	/// <summary>
+	/// While a track records, the app goes to the background and back; the points the native service logged meanwhile
+	/// ("lat|lon|accuracy|speed|time", '$' between points) join the track where they were taken.
+	/// </summary>
+	[Fact]
+	public void PointsLoggedInTheBackgroundJoinTheTrack()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var tracks = Terrascope.Instance.TrackManager;
+			Input.location.SetFix(Fix(1300, 1000, 0));
+			Terrascope.Instance.GpsDevice.StartReceiving();
+			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.GPSLocation != null, 50));
+			Assert.True(tracks.StartRecording());
+			Engine.SendApplicationPause(true);
+			Engine.SendApplicationPause(false);
+			var logged = new[] { new Vector2(1400, 1150), new Vector2(1500, 1300) };
+			ApplicationController.instance.SendMessage("OnNativeLocationListPassedIn", string.Join("$", logged.Select(p =>
+			{
+				WorldPoint w = CoordinateGeometry.ModelToWorld(new Vector3(p.x, 0, p.y));
+				return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}|{1}|5|2|1700000000000", w.Latitude, w.Longitude);
+			})));
+			var points = tracks.CurrentTrack.Track.Points;
+			Assert.Equal(3, points.Count);
+			Assert.Equal(1500f, points[2].Point.x, 0);
+			Assert.Equal(1300f, points[2].Point.z, 0);
+			Terrascope.Instance.GpsDevice.StopReceiving();
+		}
+	}
+
+	/// <summary>The map lists and uploads only its own area's tracks: a stored track of another area stays out.</summary>
+	[Fact]
+	public void TheMapListsAndUploadsOnlyItsAreasTracks()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			var store = new SimpleSqlDataAccess("OtherArea");
+			foreach (var area in new[] { "OtherArea", MapApp.AreaId })
+			{
+				var track = new TrackData { Name = "Walk in " + area, AreaId = area, StartTime = DateTime.Now };
+				track.Points.Add(new PointData { Latitude = 46.509f, Longitude = 8.017f, Time = DateTime.Now });
+				track.Points.Add(new PointData { Latitude = 46.512f, Longitude = 8.020f, Time = DateTime.Now });
+				store.PersistTrack(track);
+			}
+			Assert.True(MapApp.Open());
+			var uploaded = Parse.ParseObject.GetQuery("UserTrack");
+			Assert.True(MapApp.RunUntil(() => uploaded.CountAsync().Result > 0));
+			Assert.Equal(new[] { "Walk in " + MapApp.AreaId }, uploaded.FindAsync().Result.Select(t => t.Get<string>("Name")));
+			Assert.Equal(new[] { "Walk in " + MapApp.AreaId }, Terrascope.Instance.TrackManager.GetAllTracks().Select(t => t.Track.Name));
 		}
 	}
 

@@ -140,7 +140,8 @@ public class RecorderTests
 	/// </summary>
 	static SnakeTracker BuildMapWithTrack(TestWorld world, out Recorder recorder, out Vector3[] points)
 	{
-		MapScene.Load(world);
+		// The area chosen in the start-up scene: TrackManager keeps that area's tracks.
+		MapScene.Load(world, () => new GameObject("Managers").AddComponent<FPManager>().gameObject.AddComponent<UIMainController>().chosenArea = new AssemblyCSharp.FPArea { Id = "SampleValley" });
 		recorder = Recorder.Instance;
 		var tracks = Terrascope.Instance.TrackManager;
 		var origin = Terrascope.Instance.TerrainManager.MapMetaData;

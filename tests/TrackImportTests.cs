@@ -78,7 +78,7 @@ public class TrackImportTests
 			Assert.Equal("Line out of bounds", Assert.ThrowsAny<Exception>(() => GPXImporter.ImportTrack(far, null, false)).Message);
 
 			// Both are in TrackManager's store for the current area, and shown as read back from it.
-			var stored = new SimpleSqlDataAccess().GetAllTracks(false);
+			var stored = new SimpleSqlDataAccess("SmplValley").GetAllTracks(false);
 			Assert.Equal(new[] { "Morning Run", "lunch-loop" }, stored.Select(t => t.Name));
 			Assert.All(stored, t => Assert.Equal("SmplValley", t.AreaId));
 			TrackData run = tracks.GetTrackByName("Morning Run").Track;

@@ -19,7 +19,7 @@ public class TrackStoreTests
 			track.Points.Add(new PointData { Latitude = 46.2f, Longitude = 7.2f, Altitude = 1700f, Time = start.AddMinutes(3) });
 			track.StartTime = start;
 
-			var store = new SimpleSqlDataAccess();
+			var store = new SimpleSqlDataAccess("area1");
 			long id = store.PersistTrack(track);
 			Assert.Equal(id, store.GetLastTrackId());
 			Assert.True(store.TrackNameExists("Morning Run"));
