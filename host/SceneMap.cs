@@ -74,6 +74,8 @@ namespace Host
 			terrascope.DefaultLight = defaultLight;
 			terrascope.FillLight = fillLight;
 			foreach (var c in go.GetComponents<MonoBehaviour>()) Make.Art(c);
+			StatusFeeds.Point(go);
+			SceneSharing.Map();
 
 			// The folders the managers put their objects in (found by name).
 			Make.Go("Symbols");
@@ -149,6 +151,8 @@ namespace Host
 				if (ui.GetComponentsInChildren<MenuControllerBase>(true).Any(type.IsInstanceOfType)) continue;
 				Make.Wire(Make.Menu(type, ui, type.Name), 1);
 			}
+			SceneMapTracks.UI(ui, controller);
+			SceneSharing.UI(ui, controller);
 			RootParents(ui, controller.menuControllerMapMainMenu);
 			Owners(ui);
 			foreach (var menu in ui.GetComponentsInChildren<MenuController>(true)) Slide(menu);
@@ -158,6 +162,7 @@ namespace Host
 			SceneVariants.MapUI(options, ui, controller);
 			// The symbol pop-ups are inactive until their Show activates them, as the scene holds them.
 			foreach (var popUp in ui.GetComponentsInChildren<SymbolPopUp>(true)) popUp.gameObject.SetActive(false);
+			StatusFeeds.Point(ui);
 			Serialized.Fill(sceneRoot);
 		}
 
