@@ -45,6 +45,8 @@ namespace Host
 			info.defaultLanguage = "English";
 			info.applicationName = options.AppType.ToString();
 			info.bundleId = "host." + options.AppType.ToString().ToLowerInvariant();
+			info.iapBundleIdYearly = SampleArea.YearlyProductId;
+			info.iapBundleIdHolliday = SampleArea.MonthlyProductId;
 			// Adjust's events are the Ski app's only (FPUserManager, FPPurchaseManager have none for the others).
 			info.usesAdjust = options.AppType == ApplicationType.Ski;
 

@@ -19,9 +19,10 @@ namespace Host
 		/// the clock, as the app's file reads and downloads run on other threads), --app TYPE (the
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
-		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
-		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits). The work folder is the
-		/// working directory of the run.
+		/// user clicks that area's row in the area list, or "download now" in a single-area app), --only-download (the
+		/// area tests download the areas without opening their maps), --buy (the user presses the area list's upgrade
+		/// button and buys the yearly premium), --make-sample DIR (writes the sample data into DIR and exits). The work
+		/// folder is the working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -74,6 +75,9 @@ namespace Host
 			if (!Directory.Exists(store)) Copy(Path.Combine(options.DataFolder, "parse"), store);
 			ParseClient.StoreFolder = store;
 			Bucket.Start(Path.Combine(options.DataFolder, "bucket"));
+			// The billing store lists the app's products with their prices (data/billing); it still answers every purchase unpaid.
+			string products = Path.Combine(options.DataFolder, "billing", "products.json");
+			if (File.Exists(products)) Prime31.GoogleIAB.Skus = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<Prime31.GoogleSkuInfo>>(File.ReadAllText(products));
 			Application.dataPath = Path.GetFullPath(options.DataFolder);
 			Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
 			Application.persistentDataPath = Path.GetFullPath(options.WorkFolder);
@@ -113,6 +117,7 @@ namespace Host
 		public bool Fast;
 		public bool Downloaded;
 		public bool OnlyDownload;
+		public bool Buy;
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
@@ -125,6 +130,7 @@ namespace Host
 				if (args[i] == "--fast") { o.Fast = true; continue; }
 				if (args[i] == "--downloaded") { o.Downloaded = true; continue; }
 				if (args[i] == "--only-download") { o.OnlyDownload = true; continue; }
+				if (args[i] == "--buy") { o.Buy = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];
 				switch (args[i - 1])

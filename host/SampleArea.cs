@@ -19,9 +19,10 @@ namespace Host
 	/// The sample area "Sampleland/SampleValley": a synthetic mountain of 2x2 tiles of 2 km, with a few pistes, lifts,
 	/// symbols, labels, zones, roads and routes, written in its plainest form (not encrypted). What it writes into DIR:
 	/// Resources/ (the settings TextAssets), downloaded/ (a persistent data folder that holds the area as a download
-	/// leaves it), bucket/BUCKET/ (the keys DataDownloader asks for) and parse/ (the area catalogue of the Parse store).
+	/// leaves it), bucket/BUCKET/ (the keys DataDownloader asks for), parse/ (the area and premium catalogue of the Parse
+	/// store) and billing/ (the billing store's products).
 	/// </summary>
-	public static class SampleArea
+	public static partial class SampleArea
 	{
 		public const string Country = "Sampleland";
 		public const string Area = "SampleValley";
@@ -51,7 +52,7 @@ namespace Host
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 			dir = Path.GetFullPath(dir);
-			foreach (string sub in new[] { "Resources", "downloaded", "bucket", "parse" })
+			foreach (string sub in new[] { "Resources", "downloaded", "bucket", "parse", "billing" })
 			{
 				if (Directory.Exists(Path.Combine(dir, sub)))
 					Directory.Delete(Path.Combine(dir, sub), true);
@@ -79,6 +80,7 @@ namespace Host
 
 			WriteBucket(assetManager, Path.Combine(dir, "bucket", Bucket));
 			WriteParse(Path.Combine(dir, "parse"));
+			WriteStore(dir);
 			Console.WriteLine("sample: wrote " + dir);
 		}
 

@@ -82,6 +82,7 @@ namespace Host
 			areaList.listItemsContainerGO = areaList.listItemsContainerTable.gameObject;
 			areaList.listItemPrefab = Prefabs.Asset("Host/ListItemResortSelection", ListItemResortSelection);
 			areaList.labelStatus = Make.Label(content, "LabelStatus");
+			ScenePremium.Button(content);
 
 			var confirmDelete = Make.Menu<MenuControllerConfirmDeleteAreaDataPanel>(ui, "ConfirmDeleteAreaData");
 			confirmDelete.labelTitle = Make.Label(Make.Content(confirmDelete), "LabelTitle");

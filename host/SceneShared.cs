@@ -1,4 +1,4 @@
-// The shared scene: the UI that every other scene uses (blocker, status messages, status bar, centre popup).
+// The shared scene: the UI that every other scene uses (blocker, status messages, status bar, centre popup, premium dialog).
 using UnityEngine;
 
 namespace Host
@@ -28,6 +28,7 @@ namespace Host
 			var popup = Make.Menu<MenuControllerCenterPopup>(root, "CenterPopup");
 			popup.labelTitle = Make.Label(Make.Content(popup), "LabelTitle");
 			popup.labelText = Make.Label(Make.Content(popup), "LabelText");
+			ScenePremium.Dialog(root);
 			Serialized.Fill(root);
 		}
 	}

@@ -31,7 +31,8 @@ namespace Host
 			managers.AddComponent<DeepLinksController>();
 			managers.AddComponent<IAPManager>();
 			managers.AddComponent<FPManager>();
-			managers.AddComponent<FPUpdateManager>();
+			// The area list holds only the areas whose "Active" expression holds for this app, version and platform.
+			managers.AddComponent<FPUpdateManager>().GetOnlyActiveAreas = true;
 			managers.AddComponent<SkiManager>();
 			managers.AddComponent<FPUserManager>();
 			managers.AddComponent<FPPurchaseManager>();

@@ -6,7 +6,8 @@ namespace Host
 {
 	/// <summary>
 	/// Called after every frame. With --sign-in it fills the sign-in page and presses log-in (and sign-up when the
-	/// log-in is refused); with --area it clicks that area's row in the area list once. It logs every page as it
+	/// log-in is refused); with --area it clicks that area's row in the area list once (a single-area app's "download
+	/// now"); with --buy it presses the area list's upgrade button and buys the yearly premium. It logs every page as it
 	/// is shown (a pop-up with its text) and keeps the names for the summary.
 	/// </summary>
 	public class User
@@ -17,6 +18,7 @@ namespace Host
 		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		string signInStep = "";
 		bool areaClicked;
+		string buyStep = "";
 		long listSeenAt = -1;
 
 		public User(Options options)
@@ -46,7 +48,9 @@ namespace Host
 					Scenes.Log("page " + text + " shown at frame " + Time.frameCount);
 				}
 				if (page is MenuControllerStartupUserSignIn signIn) SignIn(signIn);
-				if (page is MenuControllerStartupResortSelection list) PickArea(list);
+				if (page is MenuControllerStartupResortSelection list) { PickArea(list); Upgrade(list); }
+				if (page is MenuControllerBuyPremiumDialog dialog) BuyYearly(dialog);
+				if (page is SingleAreaDownloadPage download) DownloadNow(download);
 			}
 		}
 
@@ -84,9 +88,7 @@ namespace Host
 		/// </summary>
 		void PickArea(MenuControllerStartupResortSelection page)
 		{
-			if (options.Area == null || areaClicked) return;
-			if (listSeenAt < 0) listSeenAt = clock.ElapsedMilliseconds;
-			if (clock.ElapsedMilliseconds - listSeenAt < 1500) return;
+			if (options.Area == null || areaClicked || !LookedAtList()) return;
 			foreach (var row in page.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>())
 			{
 				if (row.areaId != options.Area) continue;
@@ -95,6 +97,40 @@ namespace Host
 				row.spriteBg.SendMessage("OnClick");
 				return;
 			}
+		}
+
+		bool LookedAtList()
+		{
+			if (listSeenAt < 0) listSeenAt = clock.ElapsedMilliseconds;
+			return clock.ElapsedMilliseconds - listSeenAt >= 1500;
+		}
+
+		/// <summary>With --buy, presses the upgrade button of the area list once, after the same look at the list (a premium user has none).</summary>
+		void Upgrade(MenuControllerStartupResortSelection page)
+		{
+			if (!options.Buy || buyStep != "" || !LookedAtList()) return;
+			var button = page.GetComponentInChildren<ButtonUpgradePremium>();
+			buyStep = button == null ? "premium" : "upgrade";
+			Scenes.Log("area list: " + (button == null ? "no upgrade button" : "pressing \"" + button.labelTitle.text + "\""));
+			if (button != null) button.SendMessage("OnClick");
+		}
+
+		/// <summary>Then, in the premium dialog the button opened, reads the prices and presses "buy yearly" once.</summary>
+		void BuyYearly(MenuControllerBuyPremiumDialog dialog)
+		{
+			if (buyStep != "upgrade") return;
+			buyStep = "buy";
+			Scenes.Log("premium dialog: yearly " + dialog.labelPriceYearly.text + ", monthly " + dialog.labelPriceMonthly.text + "; pressing buy yearly");
+			Click(dialog, "ButtonYearly");
+		}
+
+		/// <summary>With --area, presses "download now" once on a single-area app's download page (the app's one area).</summary>
+		void DownloadNow(SingleAreaDownloadPage page)
+		{
+			if (options.Area == null || areaClicked) return;
+			Scenes.Log("download page: pressing download now");
+			areaClicked = true;
+			Click(page, "ButtonDownloadNow");
 		}
 
 		static string OneLine(string text)

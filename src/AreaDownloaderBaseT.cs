@@ -179,6 +179,11 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 	abstract protected IEnumerator OnAreaLoaded (T res);
 
 	private IEnumerator OpenMapScenesCo () {
+		// OnLevelWasLoaded comes with the download scenes' main scene, while SceneLoader still loads the others: their UI
+		// reloads FPManager's cache when it starts, which clears the chosen area. The next map waits for them and their Start.
+		while (SceneLoader.Instance.IsLaunchingScenes()) {
+			yield return null;
+		}
 		yield return null;
 		state = State.OpenArea;
 		if (launchAreaIndex >= results.Count) { 
@@ -262,6 +267,8 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 		
 		Application.logMessageReceived -= LogCallback;
 
+		// Leaving the map as FMMapUIController.ExitMap does: otherwise the download scenes reopen the area just tested.
+		UserSettings.LastLoadedAreaId = string.Empty;
 		SceneLoader.Instance.LaunchDownloadDataScenes();
 	}
 

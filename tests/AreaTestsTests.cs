@@ -192,6 +192,36 @@ public class AreaTestsTests
 		}
 	}
 
+	/// <summary>
+	/// The area tests from the host's start (AreaDownloader in the startup scene, the download scenes' UI beside it) with
+	/// three areas in the catalogue (more rows for the sample's data): each map is opened and tested in turn, the next one
+	/// once the download scenes are back, the results name them all, and the tests end on the area list.
+	/// </summary>
+	[Fact]
+	public void TheHostsAreaLoadTestsOpenEveryAreaAndWriteTheirResults()
+	{
+		using (var world = new TestWorld())
+		{
+			string cwd = Directory.GetCurrentDirectory();
+			Directory.SetCurrentDirectory(world.Folder);
+			try
+			{
+				HostStart.Start(world, ApplicationType.AreaLoadTests, StartupScene.AreaRow(Host.SampleArea.Country, Host.SampleArea.Area, "Again"),
+					StartupScene.AreaRow(Host.SampleArea.Country, Host.SampleArea.Area, "Once more"));
+				string results = Path.Combine(world.Folder, "AreaTests_LoadResults.html");
+				Assert.True(MapApp.RunUntil(() => File.Exists(results)));
+				Assert.Contains("Total: 3,", File.ReadAllText(results));
+				// Left as the app leaves a map: back on the area list, no tested area reopened.
+				Assert.True(MapApp.RunUntil(() => HostStart.AreaRows() != null));
+				Assert.Equal(Host.Scenes.DownloadData, Engine.LoadedSceneName);
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(cwd);
+			}
+		}
+	}
+
 	[Fact]
 	public void HistoryIgnoresOnlyFailuresOfAreasThatNeverSucceeded()
 	{

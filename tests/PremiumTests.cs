@@ -11,60 +11,6 @@ using Xunit;
 public class PremiumTests
 {
 	const string YearlySku = "test.premium.yearly";
-	const string MonthlySku = "test.premium.monthly";
-
-	/// <summary>The objects of the startup scene the purchase uses, the store's two products, and a signed-in user.</summary>
-	static MenuControllerBuyPremiumDialog StartApp(TestWorld world)
-	{
-		Variants.RegisterApplicationInfo(ApplicationType.Ski, info =>
-		{
-			info.iapBundleIdYearly = YearlySku;
-			info.iapBundleIdHolliday = MonthlySku;
-		});
-		AssetManager.Init(false);
-		var user = new ParseUser { Username = "skier", Password = "pw", Email = "skier@example.invalid" };
-		user["loginWfb"] = false;
-		user.SignUpAsync().Wait();
-		GoogleIAB.TestSkus = new List<GoogleSkuInfo>
-		{
-			new GoogleSkuInfo { productId = YearlySku, price = "€29.99", priceCurrencyCode = "EUR", priceAmountMicros = 29990000 },
-			new GoogleSkuInfo { productId = MonthlySku, price = "€4.99", priceCurrencyCode = "EUR", priceAmountMicros = 4990000 },
-		};
-
-		MenuControllerBuyPremiumDialog dialog = null;
-		Engine.Build(() =>
-		{
-			var managers = new GameObject("Managers");
-			managers.AddComponent<UIMainController>();
-			managers.AddComponent<AnalyticsController>();
-			managers.AddComponent<AdjustController>();
-			managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
-			managers.AddComponent<FPUserManager>();
-			managers.AddComponent<IAPManager>();
-			managers.AddComponent<FPPurchaseManager>();
-			Variants.SharedUI();
-			var popup = Variants.Menu<MenuControllerCenterPopup>("CenterPopup");
-			popup.labelTitle = Variants.Child<UILabel>(popup.MainMenuPanelGO, "Title");
-			popup.labelText = Variants.Child<UILabel>(popup.MainMenuPanelGO, "Text");
-			dialog = Variants.Menu<MenuControllerBuyPremiumDialog>("BuyPremium");
-			dialog.labelPriceMonthly = Variants.Child<UILabel>(dialog.MainMenuPanelGO, "Monthly");
-			dialog.labelPriceYearly = Variants.Child<UILabel>(dialog.MainMenuPanelGO, "Yearly");
-			dialog.background = Variants.Child<UIWidget>(dialog.MainMenuPanelGO, "Background");
-			dialog.screenSize = Variants.Child<UIWidget>(dialog.gameObject, "ScreenSize");
-		});
-		Engine.Tick(0.1f);
-
-		// The store purchases as FPUpdateManager builds them from Parse, then the product data as FPManager asks for it.
-		FPManager.Instance.AddStorePurchases(new List<FPStorePurchase>
-		{
-			StorePurchase("spYearly", "WcLxBc2cKM", FPEdition.EditionType.YearlyNew),
-			StorePurchase("spMonthly", "BLVMeuapJH", FPEdition.EditionType.Monthly),
-		});
-		var iap = FPManager.Instance.GetComponent<IAPManager>();
-		FPManager.Instance.StartCoroutine(iap.GetProductData(FPPurchaseManager.Instance.GetStorePurchasesBundleIdsList(), FPManager.Instance.RecievedProductData));
-		Engine.Tick(0.1f);
-		return dialog;
-	}
 
 	static FPStorePurchase StorePurchase(string id, string typeId, FPEdition.EditionType edition)
 	{
@@ -82,27 +28,36 @@ public class PremiumTests
 		};
 	}
 
+	/// <summary>
+	/// From the host's area list: the upgrade button opens the premium dialog with the billing store's prices for the
+	/// app's products (data/billing, the catalogue of data/parse); buying fails unpaid, and succeeds only once the test
+	/// approved the purchase on the billing stand-in.
+	/// </summary>
 	[Fact]
 	public void PurchaseFailsUnpaidAndSucceedsOnlyWhenTheTestApprovesIt()
 	{
 		using (var world = new TestWorld())
 		{
-			var dialog = StartApp(world);
-			dialog.Show();
+			HostStart.Start(world, ApplicationType.Ski);
+			Assert.True(MapApp.RunUntil(() => HostStart.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
+			Engine.Tick(0.1f);
+			UnityEngine.Object.FindObjectOfType<ButtonUpgradePremium>().SendMessage("OnClick");
+			var dialog = MenuControllerBuyPremiumDialog.instance;
+			Assert.True(dialog.IsShowing());
 			Assert.Equal("€29.99", dialog.labelPriceYearly.text);
 			Assert.Equal("€4.99", dialog.labelPriceMonthly.text);
 
-			dialog.BuyYearlySubscription();
+			HostStart.Click(dialog, "ButtonYearly");
 			Engine.Tick(0.1f);
 			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
-			Assert.True(MenuControllerCenterPopup.instance.MainMenuPanelGO.activeSelf);
+			Assert.True(MenuControllerCenterPopup.instance.IsShowing());
 
-			IAP.TestApprovePurchase(YearlySku);
-			dialog.BuyYearlySubscription();
+			IAP.TestApprovePurchase(Host.SampleArea.YearlyProductId);
+			HostStart.Click(dialog, "ButtonYearly");
 			Func<IEnumerable<ParseObject>> stored = () => ParseObject.GetQuery("UserSubscription").FindAsync().Result;
-			Assert.True(MapScene.RunUntil(() => stored().Any(), 0.1f));
+			Assert.True(MapApp.RunUntil(() => stored().Any()));
 			Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);
-			Assert.False(dialog.MainMenuPanelGO.activeSelf);
+			Assert.False(dialog.IsShowing());
 			Assert.Equal("prodYearlyNew", stored().Single().Get<ParseObject>("Product").ObjectId);
 		}
 	}

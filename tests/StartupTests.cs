@@ -97,6 +97,50 @@ public class StartupTests
 		}
 	}
 
+	/// <summary>The host's start lists only the areas whose "Active" expression holds: one for an older version of the app is left out.</summary>
+	[Fact]
+	public void TheHostsAreaListLeavesOutInactiveAreas()
+	{
+		using (var world = new TestWorld())
+		{
+			var old = StartupScene.AreaRow("Sampleland", "OldValley", "Old Valley");
+			old["Active"] = "Version < 1.0";
+			HostStart.Start(world, ApplicationType.Ski, old);
+			Assert.True(MapApp.RunUntil(() => HostStart.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
+			Assert.Equal(new[] { MapApp.AreaId }, HostStart.AreaRows().Select(r => r.areaId));
+		}
+	}
+
+	/// <summary>
+	/// Torlelin downloads its area from the host's bucket, which serves the sample under Torlelin's own folder and area
+	/// (Data/Torlelin/.../USA/TorlelinClub); a zip left half-fetched by an interrupted download is resumed from where it
+	/// stopped (the bucket answers the range with the rest) and unpacks whole.
+	/// </summary>
+	[Fact]
+	public void TorlelinDownloadsFromTheHostsBucketAndResumesAHalfFetchedZip()
+	{
+		using (var world = new TestWorld())
+		{
+			HostStart.Start(world, ApplicationType.Torlelin);
+			var paths = new AssetManager();
+			paths.SetArea("USA", "TorlelinClub");
+			string zip = Path.Combine(MapApp.DataFolder(), "bucket", Host.SampleArea.Bucket, "Data", "Ski", CoreAssembly.DataVersion2Part, "Zips", "Sampleland", "SampleValley", "Configs.zip");
+			byte[] bytes = File.ReadAllBytes(zip);
+			string partial = paths.GetSelectedAreaTempZipsPath() + "Configs.zip";
+			Directory.CreateDirectory(Path.GetDirectoryName(partial));
+			File.WriteAllBytes(partial, bytes.Take(bytes.Length / 2).ToArray());
+			var meta = AssetManager.LoadXmlSerializedAsset<RemoteFile.MetaData>(zip + DataDownloader.kZipMetaExtension, LogLevel.Exception);
+			new RemoteFile.DownloadableZipPolicy(paths.GetSelectedAreaPersistentPath() + "/Configs.timestamp").SaveFileInfo(partial, bytes.Length, meta.modificationDate, meta.hash, false);
+
+			Func<TorlelinDownloadPage> page = () => UnityEngine.Object.FindObjectsOfType<TorlelinDownloadPage>().FirstOrDefault(p => p.IsShowing());
+			Assert.True(MapApp.RunUntil(() => page() != null));
+			HostStart.Click(page(), "ButtonDownloadNow");
+			Assert.True(MapApp.RunUntil(SingleAreaDownloadProgressPage.HasFullDownload));
+			Assert.Equal(new long[] { bytes.Length / 2 }, Host.Bucket.RangeStarts);
+			Assert.True(File.Exists(paths.GetSelectedAreaPersistentPath() + "/Configs/MapMetaData.xml"));
+		}
+	}
+
 	/// <summary>
 	/// A signed-in user, the scene and a bucket holding the area Sampleland/Valley (a heightmap
 	/// written with HeightmapData in Heightmaps.zip, one small file in each other zip); the area is

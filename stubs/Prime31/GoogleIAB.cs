@@ -82,12 +82,12 @@ namespace Prime31
 
 	/// <summary>
 	/// Google billing. Nothing is owned and every purchase fails (user cancelled), except a purchase a
-	/// test approved with TestApprovePurchase. The store's product list is TestSkus, set by a test.
+	/// test approved with TestApprovePurchase. The store's product list is Skus.
 	/// </summary>
 	public static class GoogleIAB
 	{
-		/// <summary>The products the store lists (with their prices); empty unless a test fills it.</summary>
-		public static List<GoogleSkuInfo> TestSkus = new List<GoogleSkuInfo>();
+		/// <summary>The products the store lists (with their prices): the host's data (data/billing) or a test's list.</summary>
+		public static List<GoogleSkuInfo> Skus = new List<GoogleSkuInfo>();
 
 		static readonly HashSet<string> approved = new HashSet<string>();
 		static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
@@ -111,7 +111,7 @@ namespace Prime31
 				approved.Clear();
 				owned.Clear();
 			}
-			TestSkus = new List<GoogleSkuInfo>();
+			Skus = new List<GoogleSkuInfo>();
 		}
 
 		public static void init(string publicKey)
@@ -132,7 +132,7 @@ namespace Prime31
 
 		internal static List<GoogleSkuInfo> Listed(string[] skus)
 		{
-			return (TestSkus ?? new List<GoogleSkuInfo>()).Where(s => skus == null || skus.Contains(s.productId)).ToList();
+			return (Skus ?? new List<GoogleSkuInfo>()).Where(s => skus == null || skus.Contains(s.productId)).ToList();
 		}
 
 		public static void purchaseProduct(string sku)

@@ -24,7 +24,7 @@ namespace Prime31
 	}
 
 	/// <summary>
-	/// Purchases on Android go through GoogleIAB: the product list comes from GoogleIAB.TestSkus, no
+	/// Purchases on Android go through GoogleIAB: the product list comes from GoogleIAB.Skus, no
 	/// product is owned and a purchase fails unless a test approved it (TestApprovePurchase).
 	/// </summary>
 	public static class IAP
@@ -105,7 +105,7 @@ namespace Prime31
 		/// <summary>Gives back the owned products (none, unless a test approved a purchase).</summary>
 		public static void restoreCompletedTransactions(Action<List<string>> completionHandler)
 		{
-			List<string> restored = GoogleIAB.TestSkus == null ? new List<string>() : GoogleIAB.TestSkus.Select(s => s.productId).Where(GoogleIAB.Owns).ToList();
+			List<string> restored = GoogleIAB.Skus == null ? new List<string>() : GoogleIAB.Skus.Select(s => s.productId).Where(GoogleIAB.Owns).ToList();
 			if (completionHandler != null)
 			{
 				completionHandler(restored);
