@@ -1,16 +1,18 @@
-// The area bucket's local server: serves data/bucket over HTTP on the settings' address (GET with a byte range, and HEAD, with S3's ETag).
+// The area bucket's local server: serves data/bucket over HTTP on the settings' address (GET with byte ranges, HEAD, S3's ETag).
 using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
+using AssemblyCSharp;
 
 namespace Host
 {
 	/// <summary>
 	/// Stands for S3 at the settings' address (SampleArea.ServiceURL), or at a free port when that one is taken (Url; the
-	/// host gives the app that address): a key BUCKET/PATH is the file data/bucket/BUCKET/PATH (the signed query is not checked).
+	/// host gives the app that address): a key BUCKET/PATH is the file data/bucket/BUCKET/PATH (the signed query is not checked),
+	/// or the sample's file that FileOf maps it to.
 	/// </summary>
 	public static class Bucket
 	{
@@ -57,6 +59,27 @@ namespace Host
 			return port;
 		}
 
+		/// <summary>
+		/// The file of a key. data/bucket holds the sample once, under the Ski app's folder (Data/Ski/); it is served under
+		/// every app type's folder (Data/TYPE/) too, and under the single-area apps' own area (TordeLor's France/Pellatia,
+		/// Torlelin's USA/TorlelinClub, as their dynamic info names it).
+		/// </summary>
+		static string FileOf(string folder, string key)
+		{
+			string file = Path.GetFullPath(Path.Combine(folder, key.TrimStart('/')));
+			if (File.Exists(file)) return file;
+			foreach (ApplicationType app in Enum.GetValues(typeof(ApplicationType)))
+				key = key.Replace("/Data/" + app + "/", "/Data/Ski/");
+			var singleAreaApps = new CurrentApplicationInfo.SingleAreaApplicationDynamicInfo[] { new TordelorDynamicInfo(), new TorlelinDynamicInfo() };
+			foreach (var app in singleAreaApps)
+			{
+				// The area's folder, and its main image (AREA.jpg).
+				FPArea area = app.SetupSelectedArea(out bool alwaysCheckForUpdate);
+				key = key.Replace("/" + area.Country + "/" + area.Name + "/", "/" + SampleArea.Country + "/" + SampleArea.Area + "/").Replace("/" + area.Name + ".", "/" + SampleArea.Area + ".");
+			}
+			return Path.GetFullPath(Path.Combine(folder, key.TrimStart('/')));
+		}
+
 		static void Serve(string folder)
 		{
 			while (listener.IsListening)
@@ -64,7 +87,7 @@ namespace Host
 				HttpListenerContext c;
 				try { c = listener.GetContext(); }
 				catch (Exception) { return; }
-				string file = Path.GetFullPath(Path.Combine(folder, Uri.UnescapeDataString(c.Request.Url.AbsolutePath).TrimStart('/')));
+				string file = FileOf(folder, Uri.UnescapeDataString(c.Request.Url.AbsolutePath));
 				if (!file.StartsWith(folder) || !File.Exists(file))
 				{
 					c.Response.StatusCode = 404;
@@ -72,16 +95,31 @@ namespace Host
 					continue;
 				}
 				byte[] bytes = File.ReadAllBytes(file);
-				// A resumed download asks for the rest of the file ("bytes=N-").
+				long from = 0, to = bytes.Length - 1;
+				// A resumed download asks for the rest of the file ("bytes=N-", or "bytes=N-M"): 206 with those bytes, as S3
+				// answers; 416 past the end.
 				string range = c.Request.Headers["Range"];
-				int offset = range != null && range.StartsWith("bytes=") ? int.Parse(range.Substring(6).Split('-')[0]) : 0;
-				if (range != null) c.Response.StatusCode = 206;
-				c.Response.ContentLength64 = bytes.Length - offset;
+				if (range != null && range.StartsWith("bytes="))
+				{
+					string[] ends = range.Substring(6).Split('-');
+					from = long.Parse(ends[0]);
+					if (ends[1] != "") to = Math.Min(to, long.Parse(ends[1]));
+					if (from > to)
+					{
+						c.Response.StatusCode = 416;
+						c.Response.AddHeader("Content-Range", "bytes */" + bytes.Length);
+						c.Response.Close();
+						continue;
+					}
+					c.Response.StatusCode = 206;
+					c.Response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + bytes.Length);
+				}
+				c.Response.ContentLength64 = to + 1 - from;
 				c.Response.AddHeader("ETag", "\"" + Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant() + "\"");
 				c.Response.AddHeader("Last-Modified", File.GetLastWriteTimeUtc(file).ToString("R"));
 				try
 				{
-					if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(bytes, offset, bytes.Length - offset);
+					if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(bytes, (int)from, (int)(to + 1 - from));
 					c.Response.Close();
 				}
 				catch (Exception) { }

@@ -81,6 +81,9 @@ namespace Host
 			ParseClient.StoreFolder = store;
 			Bucket.Start(Path.Combine(options.DataFolder, "bucket"));
 			if (options.Publish != null) Publish.Start(options);
+			// The billing store lists the app's products with their prices (data/billing); it still answers every purchase unpaid.
+			string products = Path.Combine(options.DataFolder, "billing", "products.json");
+			if (File.Exists(products)) Prime31.GoogleIAB.Skus = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<Prime31.GoogleSkuInfo>>(File.ReadAllText(products));
 			Application.dataPath = Path.GetFullPath(options.DataFolder);
 			Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
 			Application.persistentDataPath = Path.GetFullPath(options.WorkFolder);
@@ -128,6 +131,7 @@ namespace Host
 		public bool Harness;
 		public string Gps;
 		public string Tap;
+		public bool Buy;
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
@@ -147,6 +151,7 @@ namespace Host
 				if (args[i] == "--only-download") { o.OnlyDownload = true; continue; }
 				if (args[i] == "--digitiser") { o.Digitiser = true; continue; }
 				if (args[i] == "--harness") { o.Harness = true; continue; }
+				if (args[i] == "--buy") { o.Buy = true; continue; }
 				if (i + 1 >= args.Length) throw new ArgumentException("no value for " + args[i]);
 				string v = args[++i];
 				switch (args[i - 1])

@@ -31,7 +31,7 @@ namespace Host
 			managers.AddComponent<DeepLinksController>();
 			managers.AddComponent<IAPManager>();
 			managers.AddComponent<FPManager>();
-			// Areas whose "Active" expression is false are not listed.
+			// The area list holds only the areas whose "Active" expression holds for this app, version and platform.
 			managers.AddComponent<FPUpdateManager>().GetOnlyActiveAreas = true;
 			managers.AddComponent<SkiManager>();
 			managers.AddComponent<FPUserManager>();

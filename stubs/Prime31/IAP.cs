@@ -24,7 +24,7 @@ namespace Prime31
 	}
 
 	/// <summary>
-	/// Purchases on Android go through GoogleIAB: the product list comes from GoogleIAB.TestSkus, no
+	/// Purchases on Android go through GoogleIAB: the product list comes from GoogleIAB.Skus, no
 	/// product is owned and a purchase fails unless a test approved it (TestApprovePurchase).
 	/// </summary>
 	public static class IAP
