@@ -153,7 +153,7 @@ namespace Host
 			input.RemoveFocus();
 		}
 
-		static void Click(MenuControllerBase page, string button)
+		public static void Click(MenuControllerBase page, string button)
 		{
 			Transform t = page.MainMenuPanelGO.transform.Find(button);
 			t.gameObject.SendMessage("OnClick");

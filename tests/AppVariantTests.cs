@@ -9,9 +9,9 @@ using Xunit;
 public class AppVariantTests
 {
 	/// <summary>
-	/// The host started for one app type over a copy of data/ whose bucket, served by the host, holds the sample
-	/// area (under the given country/area too, for the single-area apps); set changes the options before the start
-	/// (the test's own input); the host's user acts after every frame.
+	/// The host started for one app type over data/ (the host's bucket serves the sample under each app's folder and
+	/// the single-area apps' own area; downloaded, it is put under that area, areaPath); set changes the options before
+	/// the start (the test's own input); the host's user acts after every frame.
 	/// </summary>
 	internal sealed class HostRun : System.IDisposable
 	{
@@ -21,14 +21,11 @@ public class AppVariantTests
 
 		public HostRun(ApplicationType app, string areaPath = null, System.Action<Host.Options> set = null)
 		{
-			string data = Path.Combine(World.Folder, "data");
-			Host.Program.Copy(Path.Combine(MapScene.DataFolder, "Resources"), Path.Combine(data, "Resources"));
-			Host.Program.Copy(Path.Combine(MapScene.DataFolder, "parse"), Path.Combine(data, "parse"));
-			// The bucket keeps each app's areas under the app's name.
-			Host.Program.Copy(Path.Combine(MapScene.DataFolder, "bucket"), Path.Combine(data, "bucket"), "Data/Ski/", "Data/" + app + "/", "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
-			Options = new Host.Options { AppType = app, DataFolder = data, WorkFolder = Path.Combine(World.Folder, "work") };
+			Options = new Host.Options { AppType = app, DataFolder = MapScene.DataFolder, WorkFolder = Path.Combine(World.Folder, "work") };
 			if (set != null) set(Options);
-			if (Options.Downloaded) Host.Program.Copy(Path.Combine(MapScene.DataFolder, "downloaded"), Path.Combine(data, "downloaded"), "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
+			// The sample downloaded as the app's own area.
+			if (Options.Downloaded) Host.Program.Copy(Path.Combine(MapScene.DataFolder, "downloaded"), Options.WorkFolder, "Sampleland/SampleValley", areaPath ?? "Sampleland/SampleValley");
+			Options.Downloaded = false;
 			user = new Host.User(Options);
 			Host.Program.Start(Options);
 		}
@@ -51,11 +48,6 @@ public class AppVariantTests
 		}
 	}
 
-	static void Click(MenuControllerBase page, string button)
-	{
-		page.MainMenuPanelGO.transform.Find(button).gameObject.SendMessage("OnClick");
-	}
-
 	/// <summary>
 	/// TordeLor has no sign-in: it opens on the download page of its one area; "download now" fetches the area
 	/// from the bucket, marks the download complete and opens the map of that area.
@@ -69,7 +61,7 @@ public class AppVariantTests
 			Assert.Null(HostRun.Shown<MenuControllerStartupUserSignIn>());
 			Assert.False(SingleAreaDownloadProgressPage.HasFullDownload());
 
-			Click(HostRun.Shown<SingleAreaDownloadPage>(), "ButtonDownloadNow");
+			Host.User.Click(HostRun.Shown<SingleAreaDownloadPage>(), "ButtonDownloadNow");
 			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.Scenes.Map));
 			Assert.True(SingleAreaDownloadProgressPage.HasFullDownload());
 			Assert.False(SingleAreaDownloadProgressPage.ShowDownloadScreen());
@@ -93,7 +85,7 @@ public class AppVariantTests
 			Assert.False(page.downloadLaterButton.activeSelf);
 
 			Assert.True(run.RunUntil(() => page.labelDownloadSizeWarning.gameObject.activeSelf));
-			long zips = Directory.GetFiles(Path.Combine(run.Options.DataFolder, "bucket"), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
+			long zips = Directory.GetFiles(Path.Combine(run.Options.DataFolder, "bucket", Host.SampleArea.Bucket, "Data", "Ski"), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
 			Assert.Equal(LocalizationUtils.DownloadSizeWarning(zips), page.labelDownloadSizeWarning.text);
 		}
 	}

@@ -206,13 +206,13 @@ public class AreaTestsTests
 			Directory.SetCurrentDirectory(world.Folder);
 			try
 			{
-				HostStart.Start(world, ApplicationType.AreaLoadTests, StartupScene.AreaRow(Host.SampleArea.Country, Host.SampleArea.Area, "Again"),
+				MapApp.Start(world, new Host.Options { AppType = ApplicationType.AreaLoadTests }, StartupScene.AreaRow(Host.SampleArea.Country, Host.SampleArea.Area, "Again"),
 					StartupScene.AreaRow(Host.SampleArea.Country, Host.SampleArea.Area, "Once more"));
 				string results = Path.Combine(world.Folder, "AreaTests_LoadResults.html");
 				Assert.True(MapApp.RunUntil(() => File.Exists(results)));
 				Assert.Contains("Total: 3,", File.ReadAllText(results));
 				// Left as the app leaves a map: back on the area list, no tested area reopened.
-				Assert.True(MapApp.RunUntil(() => HostStart.AreaRows() != null));
+				Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null));
 				Assert.Equal(Host.Scenes.DownloadData, Engine.LoadedSceneName);
 			}
 			finally

@@ -20,7 +20,7 @@ public static class DigitiserScene
 	public static ObjectDigitiser Load(TestWorld world, string atlasAddress, MapSeason season = MapSeason.Winter)
 	{
 		s_Atlas = atlasAddress.TrimEnd('/');
-		MapApp.Start(world, new Host.Options { Digitiser = true });
+		MapApp.Start(world, new Host.Options { Downloaded = true, Digitiser = true });
 		var area = MapApp.Area();
 		area.Season = season;
 		if (!MapApp.Open(area)) throw new Exception("the map did not open");

@@ -295,7 +295,7 @@ public class DigitiserTests
 		{
 			atlas.Lists["weather"] = "<p>Sunny</p>";
 			atlas.Lists["info"] = "<p>Open</p>";
-			MapApp.Start(world, new Host.Options { Atlas = atlas.Address, Publish = "editor@example.org:secret" });
+			MapApp.Start(world, new Host.Options { Downloaded = true, Atlas = atlas.Address, Publish = "editor@example.org:secret" });
 			Assert.True(MapApp.Open());
 			Assert.True(MapApp.RunUntil(() => Engine.QuitRequested));
 

@@ -13,24 +13,33 @@ static class MapApp
 {
 	public const string AreaId = Host.SampleArea.AreaId;
 
-	/// <summary>Starts the app with the sample downloaded (and the host's options, if given); returns once the first scene is up.</summary>
-	public static void Start(TestWorld world, Host.Options options = null)
+	/// <summary>
+	/// Starts the app with the host's options (by default: the sample downloaded) and the test's own catalogue rows
+	/// beside data/parse's; a user signed up earlier (the stored session skips the sign-in page). Returns once the
+	/// first scene is up.
+	/// </summary>
+	public static void Start(TestWorld world, Host.Options options = null, params Parse.ParseObject[] rows)
 	{
 		string data = MapScene.DataFolder;
-		Host.Program.Copy(Path.Combine(data, "downloaded"), world.Folder);
 		Host.Program.Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
-		// A user signed up earlier: the stored session skips the sign-in page.
+		Parse.ParseObject.SaveAllAsync(rows).Wait();
 		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
 		user["DisplayName"] = "Ann Lee";
 		user["loginWfb"] = false;
 		user.SignUpAsync().Wait();
-		options = options ?? new Host.Options();
+		options = options ?? new Host.Options { Downloaded = true };
 		options.DataFolder = data;
 		options.WorkFolder = world.Folder;
 		Host.Program.Start(options);
-		Host.SampleArea.RegisterBundles();
 		if (!AssetManager.HasInstance()) AssetManager.Init(false);
 		Engine.Run(1f, 0.1f);
+	}
+
+	/// <summary>The rows of the area list once it shows; null before.</summary>
+	public static ListItemControllerResortSelectionMenu[] AreaRows()
+	{
+		var page = UnityEngine.Object.FindObjectOfType<MenuControllerStartupResortSelection>();
+		return page != null && page.IsShowing() ? page.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>() : null;
 	}
 
 	/// <summary>The sample area as the catalogue describes it.</summary>

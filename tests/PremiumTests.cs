@@ -38,8 +38,8 @@ public class PremiumTests
 	{
 		using (var world = new TestWorld())
 		{
-			HostStart.Start(world, ApplicationType.Ski);
-			Assert.True(MapApp.RunUntil(() => HostStart.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
+			MapApp.Start(world, new Host.Options());
+			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
 			Engine.Tick(0.1f);
 			UnityEngine.Object.FindObjectOfType<ButtonUpgradePremium>().SendMessage("OnClick");
 			var dialog = MenuControllerBuyPremiumDialog.instance;
@@ -47,13 +47,13 @@ public class PremiumTests
 			Assert.Equal("€29.99", dialog.labelPriceYearly.text);
 			Assert.Equal("€4.99", dialog.labelPriceMonthly.text);
 
-			HostStart.Click(dialog, "ButtonYearly");
+			Host.User.Click(dialog, "ButtonYearly");
 			Engine.Tick(0.1f);
 			Assert.False(FPUserManager.Instance.CurrentUser.HasPremium);
 			Assert.True(MenuControllerCenterPopup.instance.IsShowing());
 
 			IAP.TestApprovePurchase(Host.SampleArea.YearlyProductId);
-			HostStart.Click(dialog, "ButtonYearly");
+			Host.User.Click(dialog, "ButtonYearly");
 			Func<IEnumerable<ParseObject>> stored = () => ParseObject.GetQuery("UserSubscription").FindAsync().Result;
 			Assert.True(MapApp.RunUntil(() => stored().Any()));
 			Assert.True(FPUserManager.Instance.CurrentUser.HasPremium);

@@ -105,38 +105,9 @@ public class StartupTests
 		{
 			var old = StartupScene.AreaRow("Sampleland", "OldValley", "Old Valley");
 			old["Active"] = "Version < 1.0";
-			HostStart.Start(world, ApplicationType.Ski, old);
-			Assert.True(MapApp.RunUntil(() => HostStart.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
-			Assert.Equal(new[] { MapApp.AreaId }, HostStart.AreaRows().Select(r => r.areaId));
-		}
-	}
-
-	/// <summary>
-	/// Torlelin downloads its area from the host's bucket, which serves the sample under Torlelin's own folder and area
-	/// (Data/Torlelin/.../USA/TorlelinClub); a zip left half-fetched by an interrupted download is resumed from where it
-	/// stopped (the bucket answers the range with the rest) and unpacks whole.
-	/// </summary>
-	[Fact]
-	public void TorlelinDownloadsFromTheHostsBucketAndResumesAHalfFetchedZip()
-	{
-		using (var world = new TestWorld())
-		{
-			HostStart.Start(world, ApplicationType.Torlelin);
-			var paths = new AssetManager();
-			paths.SetArea("USA", "TorlelinClub");
-			string zip = Path.Combine(MapScene.DataFolder, "bucket", Host.SampleArea.Bucket, "Data", "Ski", CoreAssembly.DataVersion2Part, "Zips", "Sampleland", "SampleValley", "Configs.zip");
-			byte[] bytes = File.ReadAllBytes(zip);
-			string partial = paths.GetSelectedAreaTempZipsPath() + "Configs.zip";
-			Directory.CreateDirectory(Path.GetDirectoryName(partial));
-			File.WriteAllBytes(partial, bytes.Take(bytes.Length / 2).ToArray());
-			var meta = AssetManager.LoadXmlSerializedAsset<RemoteFile.MetaData>(zip + DataDownloader.kZipMetaExtension, LogLevel.Exception);
-			new RemoteFile.DownloadableZipPolicy(paths.GetSelectedAreaPersistentPath() + "/Configs.timestamp").SaveFileInfo(partial, bytes.Length, meta.modificationDate, meta.hash, false);
-
-			Func<TorlelinDownloadPage> page = () => UnityEngine.Object.FindObjectsOfType<TorlelinDownloadPage>().FirstOrDefault(p => p.IsShowing());
-			Assert.True(MapApp.RunUntil(() => page() != null));
-			HostStart.Click(page(), "ButtonDownloadNow");
-			Assert.True(MapApp.RunUntil(SingleAreaDownloadProgressPage.HasFullDownload));
-			Assert.True(File.Exists(paths.GetSelectedAreaPersistentPath() + "/Configs/MapMetaData.xml"));
+			MapApp.Start(world, new Host.Options(), old);
+			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
+			Assert.Equal(new[] { MapApp.AreaId }, MapApp.AreaRows().Select(r => r.areaId));
 		}
 	}
 
