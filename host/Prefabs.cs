@@ -99,6 +99,7 @@ namespace Host
 			var skin = go.AddComponent<AppSkin>();
 			skin.LineHighlightColour = Color.yellow;
 			skin.MapSymbolHighlightColor = Color.yellow;
+			skin.SymbolColorForMenus = new Color(0.9f, 0.45f, 0.1f);
 			var paths = new List<AppSkin.PathColor>();
 			foreach (PathType type in Enum.GetValues(typeof(PathType)))
 				paths.Add(new AppSkin.PathColor { type = type, color = new Color(0.55f, 0.35f, 0.2f) });
@@ -110,10 +111,11 @@ namespace Host
 			skin.shaderZones = new[] { ZoneType.Aspect, ZoneType.Gradient, ZoneType.Altitude }
 				.Select(z => new AppSkin.Zone { zoneType = z }).ToArray();
 			skin.otherShaderZones = new ZoneType[0];
-			skin.contourZones = new[] { ZoneType.Moguls, ZoneType.Crevasses, ZoneType.OutOfBounds, ZoneType.Cliffs, ZoneType.AvalancheHotSpot,
-				ZoneType.SkiAreaBoundary, ZoneType.ProhibitedArea }
+			skin.contourZones = new[] { ZoneType.Cliffs, ZoneType.AvalancheHotSpot, ZoneType.SkiAreaBoundary, ZoneType.ProhibitedArea }
 				.Select(z => new AppSkin.ContourZone { zoneType = z, material = Make.Material("Zones-" + z) }).ToArray();
-			skin.polygonZones = new[] { ZoneType.OffPiste, ZoneType.FunPark, ZoneType.ImpenetrableForest, ZoneType.Flats, ZoneType.Beginners, ZoneType.UnreliableData }
+			// The zones ZoneManager.ShowZones fills on the terrain.
+			skin.polygonZones = new[] { ZoneType.Moguls, ZoneType.Crevasses, ZoneType.OutOfBounds, ZoneType.OffPiste, ZoneType.FunPark,
+				ZoneType.ImpenetrableForest, ZoneType.Flats, ZoneType.Beginners, ZoneType.UnreliableData }
 				.Select(z => new AppSkin.PolygonZone { zoneType = z }).ToArray();
 			return skin;
 		}

@@ -20,8 +20,9 @@ namespace Host
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
 		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
-		/// opening their maps), --make-sample DIR (writes the sample data into DIR and exits). The work folder is the
-		/// working directory of the run.
+		/// opening their maps), --click NAME (repeated: once the map is up, the user clicks the shown object of that name,
+		/// or with map:X,Z taps the map there, one a second), --make-sample DIR (writes the sample data into DIR and
+		/// exits). The work folder is the working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -116,6 +117,7 @@ namespace Host
 		public string SignIn;
 		public string Area;
 		public string MakeSample;
+		public System.Collections.Generic.List<string> Clicks = new System.Collections.Generic.List<string>();
 
 		public static Options Parse(string[] args)
 		{
@@ -138,6 +140,7 @@ namespace Host
 					case "--sign-in": o.SignIn = v.Contains(':') ? v : throw new ArgumentException("--sign-in EMAIL:PASSWORD"); break;
 					case "--area": o.Area = v; break;
 					case "--make-sample": o.MakeSample = v; break;
+					case "--click": o.Clicks.Add(v); break;
 					default: throw new ArgumentException("unknown option " + args[i - 1]);
 				}
 			}

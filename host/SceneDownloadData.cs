@@ -86,6 +86,8 @@ namespace Host
 			var confirmDelete = Make.Menu<MenuControllerConfirmDeleteAreaDataPanel>(ui, "ConfirmDeleteAreaData");
 			confirmDelete.labelTitle = Make.Label(Make.Content(confirmDelete), "LabelTitle");
 			confirmDelete.labelText = Make.Label(Make.Content(confirmDelete), "LabelText");
+			Make.Button(Make.Content(confirmDelete), "ButtonCancel").onClick.Add(new EventDelegate(confirmDelete, "OnButtonPressCancel"));
+			Make.Button(Make.Content(confirmDelete), "ButtonConfirm").onClick.Add(new EventDelegate(confirmDelete, "OnButtonPressConfirm"));
 
 			var many = ui.AddComponent<ManyAreasDownloadUIController>();
 			many.areaSelectionPage = areaList;
@@ -132,6 +134,11 @@ namespace Host
 			item.activities.iconTemplate = Make.Sprite(item.activities.gameObject, "IconTemplate").gameObject;
 			item.buttonDelete = Make.Button(go, "ButtonDelete");
 			item.buttonDelete.onClick.Add(new EventDelegate(item, "OnDeleteButtonClick"));
+			// The area's picture, with the row's type icon.
+			var image = go.AddComponent<AreaImageController>();
+			image.spriteType = item.spriteType;
+			image.photoArea = Make.Child<UITexture>(go, "PhotoArea");
+			Make.Art(image);
 			return go;
 		}
 	}

@@ -82,6 +82,7 @@ namespace Host
 			Make.Go("Map Labels").AddComponent<UIPanel>();
 
 			var recorder = Recorder();
+			SceneMapPages.Map(go);
 
 			SceneVariants.Map(options);
 			foreach (var root in new[] { rig, terrain, go, defaultLight.gameObject, fillLight.gameObject, viewLight.gameObject, outerLight.gameObject, recorder })
@@ -154,6 +155,7 @@ namespace Host
 			foreach (var labels in ui.GetComponentsInChildren<TrackInfoLabels>(true)) Make.Wire(labels, 0);
 			Parts(ui);
 			Rows(ui);
+			SceneMapPages.UI(ui, controller);
 			SceneVariants.MapUI(options, ui, controller);
 			Serialized.Fill(sceneRoot);
 		}
@@ -166,6 +168,7 @@ namespace Host
 			typeof(MenuControllerFreerideChecklist), typeof(MenuControllerKeyAltitudeMenu), typeof(MenuControllerKeyAspectMenu),
 			typeof(MenuControllerKeyAspectOverlay), typeof(MenuControllerKeyGradientMenu), typeof(MenuControllerKeyZoneColorMenu),
 			typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu), typeof(MenuControllerAvalancheHotspotsMenu),
+			typeof(MenuControllerMapObjects),
 		};
 
 		/// <summary>The pages that go back to the root menu (settings, SOS, avalanche hot spots) point at the map's main menu, not a page of their own.</summary>

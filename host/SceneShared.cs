@@ -28,6 +28,7 @@ namespace Host
 			var popup = Make.Menu<MenuControllerCenterPopup>(root, "CenterPopup");
 			popup.labelTitle = Make.Label(Make.Content(popup), "LabelTitle");
 			popup.labelText = Make.Label(Make.Content(popup), "LabelText");
+			Make.Button(Make.Content(popup), "ButtonOK").onClick.Add(new EventDelegate(popup, "OnButtonPressOK"));
 			Serialized.Fill(root);
 		}
 	}

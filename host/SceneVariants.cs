@@ -52,6 +52,9 @@ namespace Host
 			var links = DeepLinksController.Instance;
 			links.pistesPage = fm.menuControllerPistesMenu;
 			links.pisteDetailsPage = details;
+			links.liftsPage = ui.GetComponentInChildren<MenuControllerLiftsMenu>(true);
+			links.poiPage = ui.GetComponentInChildren<MenuControllerRestaurantCafeBarMenu>(true);
+			links.zonesPage = ui.GetComponentInChildren<MenuControllerMapObjects>(true);
 		}
 	}
 }

@@ -1,13 +1,14 @@
 // The user's part of a run: reads the pages shown and types and clicks on them through the NGUI stand-in, as a person would.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
 {
 	/// <summary>
 	/// Called after every frame. With --sign-in it fills the sign-in page and presses log-in (and sign-up when the
-	/// log-in is refused); with --area it clicks that area's row in the area list once. It logs every page as it
-	/// is shown (a pop-up with its text) and keeps the names for the summary.
+	/// log-in is refused); with --area it clicks that area's row in the area list once; with --click, in the map, what
+	/// is named. It logs every page as it is shown (a pop-up with its text) and keeps the names for the summary.
 	/// </summary>
 	public class User
 	{
@@ -18,6 +19,9 @@ namespace Host
 		string signInStep = "";
 		bool areaClicked;
 		long listSeenAt = -1;
+		int clicked;
+		long clickedAt;
+		bool tapping;
 
 		public User(Options options)
 		{
@@ -48,6 +52,48 @@ namespace Host
 				if (page is MenuControllerStartupUserSignIn signIn) SignIn(signIn);
 				if (page is MenuControllerStartupResortSelection list) PickArea(list);
 			}
+			if (options.Clicks.Count > clicked && FMMapUIController.instance != null && !SceneLoader.Instance.IsLaunchingScenes()) ClickInMap();
+		}
+
+		/// <summary>
+		/// The next --click, a second (of real time) after the last: a tap on the map at map:X,Z (pressed over the ground
+		/// there and released a frame later, as NGUI sends it to the map), or a click on the shown object of that name.
+		/// </summary>
+		void ClickInMap()
+		{
+			if (tapping)
+			{
+				Input.SetMouseButton(0, false);
+				Terrascope.Instance.SendMessage("OnPress", false);
+				tapping = false;
+			}
+			if (clock.ElapsedMilliseconds - clickedAt < 1000) return;
+			clickedAt = clock.ElapsedMilliseconds;
+			string name = options.Clicks[clicked++];
+			if (name.StartsWith("map:"))
+			{
+				string[] xz = name.Substring(4).Split(',');
+				float x = float.Parse(xz[0], System.Globalization.CultureInfo.InvariantCulture), z = float.Parse(xz[1], System.Globalization.CultureInfo.InvariantCulture);
+				Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z)));
+				Input.SetMouseButton(0, true);
+				Terrascope.Instance.SendMessage("OnPress", true);
+				tapping = true;
+				Scenes.Log("tapping the map at " + x + ", " + z);
+				return;
+			}
+			// An object of a page shown first (the recorder's settings button is not the main menu's).
+			var shownFirst = showing.Where(p => p != null).SelectMany(p => p.MainMenuPanelGO.GetComponentsInChildren<Transform>()).Concat(Object.FindObjectsOfType<Transform>());
+			var target = shownFirst.FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+			Scenes.Log(target != null ? "clicking " + name : "no " + name + " shown to click");
+			if (target != null) Click(target.gameObject);
+		}
+
+		/// <summary>A click as NGUI sends it to the object under the finger: pressed, released, clicked.</summary>
+		public static void Click(GameObject go)
+		{
+			go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 
 		/// <summary>Log-in first; if the page is still there once the answer came, the account is made with sign-up.</summary>

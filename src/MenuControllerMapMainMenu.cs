@@ -94,6 +94,7 @@ public class MenuControllerMapMainMenu : MenuController
 	public void OnButtonLifts() { OpenMenu(MenuControllerLiftsMenu.instance); }
 	public void OnButtonRestaurants() { OpenMenu(MenuControllerRestaurantCafeBarMenu.instance); }
 	public void OnButtonTracks() { OpenMenu(MenuControllerTracksMenu.instance); }
+	public void OnButtonMapObjects() { OpenMenu(MenuControllerMapObjects.instance); }
 	public void OnButtonSettings() { OpenMenu(MenuControllerSettingsMenu.instance); }
 	public void OnButtonSOS() { OpenMenu(MenuControllerSOSMenu.instance); }
 

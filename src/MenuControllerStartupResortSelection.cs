@@ -72,12 +72,14 @@ public class MenuControllerStartupResortSelection : MenuController
 	}
 
 	/// <summary>
-	/// The area list may still be loading from Parse behind the page; the rows follow it.
+	/// The area list may still be loading from Parse, and the areas' data checked, behind the page; the rows follow
+	/// both (a row offers delete once its area's download has started).
 	/// </summary>
 	protected override void Update()
 	{
 		base.Update();
-		if (IsShowing() && FPManager.Instance.cacheObject.AreaList.Count != listedAreaCount)
+		if (IsShowing() && (FPManager.Instance.cacheObject.AreaList.Count != listedAreaCount ||
+			listItems.Exists(item => item != null && item.buttonDelete.gameObject.activeSelf != item.area.DownloadStarted())))
 		{
 			RefreshAreaList();
 		}
@@ -111,6 +113,12 @@ public class MenuControllerStartupResortSelection : MenuController
 
 			var listItem = listItemGO.GetComponent<ListItemControllerResortSelectionMenu>();
 			listItem.InitMenuItems(areas[i], areas[i].DownloadStatus == ModelDataManager.DownloadStatus.Complete);
+			// A row that shows the area's picture loads it (and fetches a newer one).
+			var image = listItemGO.GetComponent<AreaImageController>();
+			if (image != null)
+			{
+				image.Init(areas[i]);
+			}
 			listItems.Add(listItem);
 		}
 

@@ -64,6 +64,8 @@ public class ZoneManager : MonoBehaviour, IObjectManager, IMapDataLoader
 	void Start()
 	{
 		terrainZones.SetZonesEnabled(false);
+		lineRendererPolygonsNormal = LineRendererBaseT<GenericLineRenderer>.BuildLineRenderer("Zones-Polygons", LineMaterialNormal, null);
+		lineRendererPolygonsInverted = LineRendererBaseT<GenericLineRenderer>.BuildLineRenderer("Zones-Polygons-Inverted", LineMaterialInverted, null);
 
 		lineRenderersContours = new Dictionary<ZoneType, ContourLineRenderer>();
 		foreach (AppSkin.ContourZone zone in CurrentApplicationInfo.GetAppSkin().contourZones)

@@ -281,7 +281,7 @@ public class MapMenuTests
 			MenuControllerMapMainMenu.instance.OnButtonPistes();
 			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && Listed(menu).Length == 3));
 			Assert.Equal(new[] { "RIDGE LINE", "SUMMIT RUN", "VALLEY WAY" }, Listed(menu).OrderBy(n => n).ToArray());
-			var filters = menu.filtersGenerator.GetComponentsInChildren<PisteFilter>();
+			var filters = menu.filtersGenerator.GetComponentsInChildren<PisteFilter>().Where(f => !f.isLovedItFilter).ToArray();
 			Assert.Equal(Terrascope.Instance.TerrainManager.GetPisteColors().GetUsedColors(false).Count, filters.Length);
 
 			// The red filter off: the red piste leaves the list (and the choice is kept).
