@@ -15,19 +15,19 @@ namespace Host
 		/// <summary>
 		/// Options: --data DIR (settings and sample area; default data/), --work DIR (persistent data, Parse store; kept
 		/// between runs; default a fresh temp folder), --seconds N or --frames N (how long to run; default 10 seconds),
-		/// --gps FILE (the device's location service replays the points of this GPX file), --tap STEPS (the user's taps
-		/// in the map, see UserTaps),
 		/// --dt SECONDS (time step; default 1/30), --fast (frames as fast as they go; by default they keep pace with
 		/// the clock, as the app's file reads and downloads run on other threads), --app TYPE (the
 		/// ApplicationType; default Ski), --downloaded (copies data/downloaded into the work folder first: the sample
 		/// area is already downloaded), --sign-in EMAIL:PASSWORD (the user signs in on the sign-in page), --area ID (the
-		/// user clicks that area's row in the area list), --only-download (the area tests download the areas without
-		/// opening their maps), --harness (the area opens into the GPS test harness: the map with the legacy GPS recorder
-		/// and its screens), --press NAME[,NAME...] (the user presses these buttons in turn: of the OnGUI screens or of
-		/// the pages shown), --link METHOD[:ARG] (the native app sends TordeLor this deep link at start), --digitiser (the
-		/// dev map's digitiser, its data folder in WORK), --atlas URL (the Atlas server of the digitiser's batch mode),
-		/// --publish EMAIL:PASSWORD (the digitiser's batch publish once the map is open, see Publish), --make-sample DIR
-		/// (writes the sample data into DIR and exits). The work folder is the working directory of the run.
+		/// user clicks that area's row in the area list, or "download now" in a single-area app), --only-download (the
+		/// area tests download the areas without opening their maps), --buy (the user presses the area list's upgrade
+		/// button and buys the yearly premium), --press STEPS (repeatable: the user's presses, clicks, typing and taps on
+		/// the map, see UserPresses), --gps FILE (the device's location service replays the points of this GPX file),
+		/// --link METHOD[:ARG] (the native app sends TordeLor this deep link at start), --harness (the area opens into the
+		/// GPS test harness: the map with the legacy GPS recorder and its screens), --digitiser (the dev map's digitiser,
+		/// its data folder in WORK), --atlas URL (the Atlas server of the digitiser's batch mode), --publish
+		/// EMAIL:PASSWORD (the digitiser's batch publish once the map is open, see Publish), --make-sample DIR (writes
+		/// the sample data into DIR and exits). The work folder is the working directory of the run.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -130,7 +130,6 @@ namespace Host
 		public bool OnlyDownload;
 		public bool Harness;
 		public string Gps;
-		public string Tap;
 		public bool Buy;
 		public string SignIn;
 		public string Area;
@@ -138,7 +137,7 @@ namespace Host
 		public bool Digitiser;
 		public string Atlas;
 		public string Publish;
-		public string Press;
+		public System.Collections.Generic.List<string> Press = new System.Collections.Generic.List<string>();
 		public string Link;
 
 		public static Options Parse(string[] args)
@@ -162,14 +161,13 @@ namespace Host
 					case "--frames": o.Frames = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--dt": o.TimeStep = float.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--gps": o.Gps = Path.GetFullPath(v); break;
-					case "--tap": o.Tap = v; break;
 					case "--app": o.AppType = (ApplicationType)Enum.Parse(typeof(ApplicationType), v, true); break;
 					case "--sign-in": o.SignIn = v.Contains(':') ? v : throw new ArgumentException("--sign-in EMAIL:PASSWORD"); break;
 					case "--area": o.Area = v; break;
 					case "--make-sample": o.MakeSample = v; break;
 					case "--atlas": o.Atlas = v; break;
 					case "--publish": o.Publish = v.Contains(':') ? v : throw new ArgumentException("--publish EMAIL:PASSWORD"); break;
-					case "--press": o.Press = v; break;
+					case "--press": o.Press.Add(v); break;
 					case "--link": o.Link = v; break;
 					default: throw new ArgumentException("unknown option " + args[i - 1]);
 				}

@@ -84,6 +84,7 @@ namespace Host
 			Make.Go("Map Labels").AddComponent<UIPanel>();
 
 			var recorder = Recorder();
+			SceneMapPages.Map(go);
 
 			SceneVariants.Map(options);
 			if (options.Digitiser) SceneDigitiser.Build(options);
@@ -159,6 +160,7 @@ namespace Host
 			foreach (var labels in ui.GetComponentsInChildren<TrackInfoLabels>(true)) Make.Wire(labels, 0);
 			Parts(ui);
 			Rows(ui);
+			SceneMapPages.UI(ui, controller);
 			SceneVariants.MapUI(options, ui, controller);
 			// The symbol pop-ups are inactive until their Show activates them, as the scene holds them.
 			foreach (var popUp in ui.GetComponentsInChildren<SymbolPopUp>(true)) popUp.gameObject.SetActive(false);
@@ -174,6 +176,7 @@ namespace Host
 			typeof(MenuControllerFreerideChecklist), typeof(MenuControllerKeyAltitudeMenu), typeof(MenuControllerKeyAspectMenu),
 			typeof(MenuControllerKeyAspectOverlay), typeof(MenuControllerKeyGradientMenu), typeof(MenuControllerKeyZoneColorMenu),
 			typeof(MenuControllerCrevassesMenu), typeof(MenuControllerProfileWidgetDisplayMenu), typeof(MenuControllerAvalancheHotspotsMenu),
+			typeof(MenuControllerMapObjects),
 		};
 
 		/// <summary>The pages that go back to the root menu (settings, SOS, avalanche hot spots) point at the map's main menu, not a page of their own.</summary>

@@ -29,6 +29,7 @@ namespace Host
 			popup.labelTitle = Make.Label(Make.Content(popup), "LabelTitle");
 			popup.labelText = Make.Label(Make.Content(popup), "LabelText");
 			ScenePremium.Dialog(root);
+			Make.Button(Make.Content(popup), "ButtonOK").onClick.Add(new EventDelegate(popup, "OnButtonPressOK"));
 			Serialized.Fill(root);
 		}
 	}

@@ -1,5 +1,6 @@
 // The user's part of a run: reads the pages shown and types and clicks on them through the NGUI stand-in, as a person would.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -8,15 +9,13 @@ namespace Host
 	/// Called after every frame. With --sign-in it fills the sign-in page and presses log-in (and sign-up when the
 	/// log-in is refused); with --area it clicks that area's row in the area list once (a single-area app's "download
 	/// now"); with --buy it presses the area list's upgrade button and buys the yearly premium. It logs every page as it
-	/// is shown (a pop-up with its text) and keeps the names for the summary.
+	/// is shown (a pop-up with its text) and keeps the names for the summary; the presses of --press follow (UserPresses).
 	/// </summary>
 	public class User
 	{
 		readonly Options options;
 		readonly List<string> shown = new List<string>();
 		readonly HashSet<MenuControllerBase> showing = new HashSet<MenuControllerBase>();
-		/// <summary>The taps in the map (--tap) and the GPS fixes (--gps), made at the first frame.</summary>
-		UserTaps taps;
 		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		string signInStep = "";
 		bool areaClicked;
@@ -56,8 +55,15 @@ namespace Host
 				if (page is MenuControllerBuyPremiumDialog dialog) BuyYearly(dialog);
 				if (page is SingleAreaDownloadPage download) DownloadNow(download);
 			}
-			presses.Act();
-			(taps ?? (taps = new UserTaps(options))).Act();
+			presses.Act(showing.Where(p => p != null));
+		}
+
+		/// <summary>A click as NGUI sends it to the object under the finger: pressed, released, clicked.</summary>
+		public static void Click(GameObject go)
+		{
+			go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 
 		/// <summary>Log-in first; if the page is still there once the answer came, the account is made with sign-up.</summary>
@@ -155,8 +161,7 @@ namespace Host
 
 		public static void Click(MenuControllerBase page, string button)
 		{
-			Transform t = page.MainMenuPanelGO.transform.Find(button);
-			t.gameObject.SendMessage("OnClick");
+			Click(page.MainMenuPanelGO.transform.Find(button).gameObject);
 		}
 	}
 }

@@ -1,28 +1,52 @@
-// The user's presses by name (--press: buttons of the OnGUI screens or of the pages shown) and the link the native app sends (--link).
+// The user's presses (--press: buttons of the OnGUI screens, objects shown, inputs, taps on the map), the walk the device's GPS reports (--gps) and the link the native app sends (--link).
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
 using UnityEngine;
 
 namespace Host
 {
 	/// <summary>
-	/// Presses the buttons named by --press (comma-separated) in turn, each once it is there: a button a frame's OnGUI
-	/// drew (the VELLENO viewer's download screen, the GPS harness), or a button object of that name on a page shown.
-	/// With --link METHOD[:ARG] the app it is embedded in sends that deep link to TordeLorNative once it is up.
+	/// The steps of --press (comma-separated; the option may be repeated) in turn, each once its target is there and a
+	/// second (of real time) after the last, as a person would: NAME presses the button an OnGUI screen drew with that
+	/// text, or clicks the shown object of that name (of a page shown first) as NGUI sends it; NAME=TEXT types TEXT into
+	/// that input and submits it; map:X:Z taps the map at model X, Z (pressed over the ground there, released a frame
+	/// later); a number waits that many seconds. --gps FILE gives the location service the track points of a GPX file:
+	/// the first as its fix, the others replayed one a second while the GPS runs. With --link METHOD[:ARG] the app it is
+	/// embedded in sends that deep link to TordeLorNative once it is up.
 	/// </summary>
 	public class UserPresses
 	{
-		readonly Queue<string> names;
+		readonly Queue<string> steps;
 		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-		long seenAt = -1;
+		long lastAt;
+		float waitUntil;
+		bool tapping;
 		string link;
 
 		public UserPresses(Options options)
 		{
-			names = new Queue<string>(options.Press == null ? new string[0] : options.Press.Split(','));
+			steps = new Queue<string>(options.Press.SelectMany(p => p.Split(',')));
 			link = options.Link;
+			if (options.Gps == null) return;
+			var fixes = XDocument.Load(options.Gps).Descendants().Where(e => e.Name.LocalName == "trkpt").Select(Fix).ToList();
+			Input.location.SetFix(fixes[0]);
+			Input.location.QueueFixes(fixes.Skip(1));
+			Scenes.Log("gps: " + fixes.Count + " fixes of " + options.Gps);
 		}
 
-		public void Act()
+		/// <summary>A track point as the device reports it (5 m accurate), timed by the file or a second after the last.</summary>
+		static LocationInfo Fix(XElement point, int index)
+		{
+			var time = point.Elements().FirstOrDefault(e => e.Name.LocalName == "time");
+			var ele = point.Elements().FirstOrDefault(e => e.Name.LocalName == "ele");
+			double seconds = time != null ? (System.DateTime.Parse(time.Value, CultureInfo.InvariantCulture).ToUniversalTime() - new System.DateTime(1970, 1, 1)).TotalSeconds : 1700000000 + index;
+			return new LocationInfo(float.Parse(point.Attribute("lat").Value, CultureInfo.InvariantCulture), float.Parse(point.Attribute("lon").Value, CultureInfo.InvariantCulture),
+				ele != null ? float.Parse(ele.Value, CultureInfo.InvariantCulture) : 0f, 5f, 5f, seconds);
+		}
+
+		public void Act(IEnumerable<MenuControllerBase> shown)
 		{
 			var native = Object.FindObjectOfType<TordeLorNative>();
 			if (link != null && native != null)
@@ -33,20 +57,64 @@ namespace Host
 				else native.SendMessage(parts[0]);
 				link = null;
 			}
-			if (names.Count == 0) return;
-			string name = names.Peek();
-			Transform button = null;
-			foreach (MenuControllerBase page in Object.FindObjectsOfType<MenuControllerBase>())
-				if (button == null && page.MainMenuPanelGO != null && page.MainMenuPanelGO.activeInHierarchy) button = page.MainMenuPanelGO.transform.Find(name);
-			bool drawn = GUI.Controls.Exists(c => c.kind == "Button" && c.text == name);
-			if (!drawn && (button == null || button.GetComponent<UIButton>() == null)) return;
-			// The user looks at it for a moment (1.5 s of real time) before pressing.
-			if (seenAt < 0) seenAt = clock.ElapsedMilliseconds;
-			if (clock.ElapsedMilliseconds - seenAt < 1500) return;
-			seenAt = -1;
-			Scenes.Log("user: pressing " + names.Dequeue() + " at frame " + Time.frameCount);
-			if (drawn) GUI.Press(name);
-			else button.gameObject.SendMessage("OnClick");
+			if (tapping)
+			{
+				Input.SetMouseButton(0, false);
+				Terrascope.Instance.SendMessage("OnPress", false);
+				tapping = false;
+			}
+			if (steps.Count == 0 || Time.time < waitUntil || clock.ElapsedMilliseconds - lastAt < 1000 || SceneLoader.Instance == null || SceneLoader.Instance.IsLaunchingScenes()) return;
+			string step = steps.Peek();
+			float seconds;
+			if (float.TryParse(step, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+			{
+				waitUntil = Time.time + seconds;
+				steps.Dequeue();
+				return;
+			}
+			if (step.StartsWith("map:"))
+			{
+				if (Terrascope.Instance == null || !TerrainFacade.Instance.IsHeightmapReady()) return;
+				string[] xz = step.Substring(4).Split(':');
+				float x = float.Parse(xz[0], CultureInfo.InvariantCulture), z = float.Parse(xz[1], CultureInfo.InvariantCulture);
+				Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z)));
+				Input.SetMouseButton(0, true);
+				Terrascope.Instance.SendMessage("OnPress", true);
+				tapping = true;
+				Pressed("tapping the map at " + x + ", " + z);
+				return;
+			}
+			int equals = step.IndexOf('=');
+			string name = equals < 0 ? step : step.Substring(0, equals);
+			if (equals < 0 && GUI.Controls.Exists(c => c.kind == "Button" && c.text == name))
+			{
+				Pressed("pressing " + name);
+				GUI.Press(name);
+				return;
+			}
+			// An object of a page shown first (the recorder's settings button is not the main menu's).
+			var target = shown.SelectMany(p => p.MainMenuPanelGO.GetComponentsInChildren<Transform>()).Concat(Object.FindObjectsOfType<Transform>())
+				.FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+			if (target == null) return;
+			Pressed((equals < 0 ? "clicking " : "typing into ") + step);
+			if (equals < 0)
+			{
+				User.Click(target.gameObject);
+				return;
+			}
+			var input = target.GetComponent<UIInput>();
+			input.isSelected = true;
+			input.value = "";
+			input.Insert(step.Substring(equals + 1));
+			input.RemoveFocus();
+			input.Submit();
+		}
+
+		void Pressed(string what)
+		{
+			steps.Dequeue();
+			lastAt = clock.ElapsedMilliseconds;
+			Scenes.Log("user: " + what + " at frame " + Time.frameCount);
 		}
 	}
 }
