@@ -73,7 +73,8 @@ namespace Host
 			var symbols = new List<AppSettings.SymbolSettings>();
 			int index = 0;
 			foreach (SymbolType symbol in Enum.GetValues(typeof(SymbolType)))
-				symbols.Add(new AppSettings.SymbolSettings { symbol = symbol, used = true, index = index++, icon = Make.Blank("icon_" + symbol) });
+				symbols.Add(new AppSettings.SymbolSettings { symbol = symbol, used = options.AppType != ApplicationType.TordeLor || SceneVariants.TordeLorSymbols.Contains(symbol),
+					index = index++, icon = Make.Blank("icon_" + symbol) });
 			info.settings.symbols = symbols.ToArray();
 			info.settings.mapLabel = new AppSettings.SymbolSettingsBase { used = true, index = index, icon = Make.Blank("icon_MapLabel") };
 
@@ -129,7 +130,14 @@ namespace Host
 		static AppColorBase ColorScheme(GameObject go, ApplicationType app)
 		{
 			AppColorBase scheme;
-			if (app == ApplicationType.TordeLor) scheme = go.AddComponent<TordelorColorScheme>();
+			if (app == ApplicationType.TordeLor)
+			{
+				var tordelor = go.AddComponent<TordelorColorScheme>();
+				tordelor.buttonNormal = new Color(0.4f, 0.4f, 0.4f);
+				tordelor.buttonPressed = new Color(0f, 0.45f, 0.8f);
+				tordelor.statusNotAvailable = new Color(0.6f, 0.6f, 0.6f);
+				scheme = tordelor;
+			}
 			else if (app == ApplicationType.Torlelin) scheme = go.AddComponent<TorlelinColorScheme>();
 			else scheme = go.AddComponent<FMColorScheme>();
 

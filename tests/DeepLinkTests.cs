@@ -1,6 +1,7 @@
-// TordeLor's deep links: a link sent by the native app before the map is up opens the map and then its page.
+// TordeLor's deep links: a link sent by the native app before the map is up opens the map and then its page; the list links open TordeLor's lists.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
@@ -55,6 +56,53 @@ public class DeepLinkTests
 			Assert.True(DeepLinksController.Instance.haveDeepLink);
 			Assert.True(run.RunUntil(() => !DeepLinksController.Instance.haveDeepLink));
 			Assert.Equal("VALLEY WAY", details.labelTitle.text);
+		}
+	}
+
+	/// <summary>
+	/// TordeLor's list links, from the host's start with its area downloaded: the lifts list shows TordeLor's rows (the
+	/// lift type's icon, the openings feed's status: the Valley Drag closed), the pistes list its rows (the feed's status),
+	/// the points of interest a row per symbol TordeLor reports, whose toggle hides that symbol
+	/// on the map; nothing logs an error.
+	/// </summary>
+	[Fact]
+	public void TheListLinksOpenTordeLorsListsWithItsRows()
+	{
+		using (var run = new AppVariantTests.HostRun(ApplicationType.TordeLor, "France/Pellatia", o => o.Downloaded = true))
+		{
+			PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", System.DateTime.Now.Ticks.ToString());
+			Assert.True(run.RunUntil(() => Terrascope.Instance != null && !SceneLoader.Instance.IsLaunchingScenes()));
+			var links = DeepLinksController.Instance;
+			var errors = new List<string>();
+			Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+			Application.logMessageReceived += log;
+			try
+			{
+				TordeLorNative.Instance.OpenLiftsPage();
+				Assert.True(run.RunUntil(() => links.liftsPage.IsShowing()));
+				var lift = links.liftsPage.GetComponentsInChildren<ListItemControllerLiftsMenu>().Single(r => r.managedObject.Content.Name == "Valley Drag");
+				Assert.Equal("Lift" + lift.managedObject.Content.LiftType, lift.iconSprite.spriteName);
+				Assert.True(run.RunUntil(() => lift.labelStatus.text == LocalizationUtils.Status(false)));
+
+				TordeLorNative.Instance.OpenPistesPage();
+				Assert.True(run.RunUntil(() => links.pistesPage.IsShowing()));
+				var piste = links.pistesPage.GetComponentsInChildren<ListItemControllerPistesMenu>().Single(r => r.managedObject.Id == "13");
+				Assert.True(run.RunUntil(() => piste.GetComponent<TordelorOpeningUI>().labelStatus.text == LocalizationUtils.Status(false)));
+
+				TordeLorNative.Instance.OpenPOIPage();
+				ListItemControllerSymbolsMenu[] places = null;
+				Assert.True(run.RunUntil(() => (places = links.poiPage.GetComponentsInChildren<ListItemControllerSymbolsMenu>()).Length > 0));
+				Assert.Equal(CurrentApplicationInfo.GetSettings().GetSymbols().Count, places.Length);
+				var restaurants = places.Single(r => r.icon.spriteName == "SymbolRestaurant");
+				Host.User.Click(restaurants.listItemToggle.gameObject);
+				Assert.False(Terrascope.Instance.SymbolManager.Visibility.IsTypeVisible(SymbolType.Restaurant));
+				Assert.Equal(CurrentApplicationInfo.GetColorScheme<TordelorColorScheme>().buttonNormal, restaurants.labelName.color);
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			Assert.Empty(errors);
 		}
 	}
 }

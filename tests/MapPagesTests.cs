@@ -313,47 +313,4 @@ public class MapPagesTests
 			Assert.True(MapApp.RunUntil(() => !Directory.Exists(heightmaps)));
 		}
 	}
-
-	/// <summary>Copies a folder; replace holds pairs of path parts and what they become.</summary>
-	static void Copy(string from, string to, params string[] replace)
-	{
-		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-		{
-			string relative = Path.GetRelativePath(from, file);
-			for (int i = 0; i < replace.Length; i += 2) relative = relative.Replace(replace[i], replace[i + 1]);
-			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(to, relative)));
-			File.Copy(file, Path.Combine(to, relative));
-		}
-	}
-
-	/// <summary>
-	/// TordeLor, its one area downloaded and in the host's bucket, opens its map; then links to the points of interest,
-	/// the zones and the lifts open the places list, the map-objects page and the lifts list.
-	/// </summary>
-	[Fact]
-	public void TordeLorsPageLinksOpenTheirPages()
-	{
-		using (var world = new TestWorld())
-		{
-			string data = Path.Combine(world.Folder, "data"), work = Path.Combine(world.Folder, "work");
-			foreach (string folder in new[] { "Resources", "parse", "bucket" })
-				Copy(Path.Combine(MapScene.DataFolder, folder), Path.Combine(data, folder), "Data/Ski/", "Data/TordeLor/", "Sampleland/SampleValley", "France/Pellatia");
-			Copy(Path.Combine(MapScene.DataFolder, "downloaded"), work, "Sampleland/SampleValley", "France/Pellatia");
-			Host.Program.Start(new Host.Options { AppType = ApplicationType.TordeLor, DataFolder = data, WorkFolder = work });
-			PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", DateTime.Now.Ticks.ToString());
-			Assert.True(MapApp.RunUntil(() => FMMapUIController.instance != null && !SceneLoader.Instance.IsLaunchingScenes()));
-
-			var links = new (Action<TordeLorNative> link, Func<MenuControllerBase> page)[]
-			{
-				(n => n.OpenPOIPage(), () => MenuControllerRestaurantCafeBarMenu.instance),
-				(n => n.OpenZonesPage(), () => MenuControllerMapObjects.instance),
-				(n => n.OpenLiftsPage(), () => MenuControllerLiftsMenu.instance),
-			};
-			foreach (var l in links)
-			{
-				l.link(TordeLorNative.Instance);
-				Assert.True(MapApp.RunUntil(() => l.page().MainMenuPanelGO.activeInHierarchy));
-			}
-		}
-	}
 }
