@@ -46,13 +46,13 @@ namespace Host
 
 		static int s_guid;
 
-		/// <summary>Writes the whole sample into dir (folders it writes are emptied first).</summary>
+		/// <summary>Writes the whole sample into dir (folders it writes are emptied first, but Resources/, which also holds the language table and art placeholders).</summary>
 		public static void Make(string dir)
 		{
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 			dir = Path.GetFullPath(dir);
-			foreach (string sub in new[] { "Resources", "downloaded", "bucket", "parse", "billing" })
+			foreach (string sub in new[] { "downloaded", "bucket", "parse", "billing" })
 			{
 				if (Directory.Exists(Path.Combine(dir, sub)))
 					Directory.Delete(Path.Combine(dir, sub), true);
@@ -350,9 +350,9 @@ namespace Host
 			AssetBundle.Register("Zones.unity3d", TerrainZones.kZonesGOId, () =>
 			{
 				var zones = new GameObject("Zones");
-				foreach (string type in Enum.GetNames(typeof(ZoneType)))
+				foreach (ZoneType type in kFillZones)
 				{
-					var zone = new GameObject(type);
+					var zone = new GameObject(type.ToString());
 					zone.transform.parent = zones.transform;
 					for (int level = 1; level <= 5; level++)
 						BlankMesh("Level" + level).transform.parent = zone.transform;
@@ -363,6 +363,9 @@ namespace Host
 				for (int z = 0; z < kTiles; z++)
 					AssetBundle.Register(TextureBundle(x, z), "tex", () => new Texture2D(64, 64, TextureFormat.ARGB32, false));
 		}
+
+		/// <summary>The types of the sample's zones that the skin fills (polygon zones, here "Moguls Bowl"): the Zones bundle's meshes.</summary>
+		static readonly ZoneType[] kFillZones = { ZoneType.Moguls };
 
 		static GameObject BlankMesh(string name)
 		{
@@ -432,7 +435,7 @@ namespace Host
 			WriteLabel(am, meta, "Sample Village", MapLabelType.Place, new Vector2(2800f, 700f), 2);
 
 			WriteZone(am, meta, "Moguls Bowl", ZoneType.Moguls, new Vector2(1800f, 1900f), 180f);
-			WriteZone(am, meta, "Closed Cliffs", ZoneType.OutOfBounds, new Vector2(2500f, 2700f), 250f);
+			WriteZone(am, meta, "Closed Cliffs", ZoneType.Cliffs, new Vector2(2500f, 2700f), 250f);
 
 			var route = Named(new HikeRoute(), "41", "Panorama Trail");
 			route.Description = "Round the peak above the forest";
@@ -506,14 +509,16 @@ namespace Host
 
 		static void WriteZone(AssetManager am, MapMetaData meta, string name, ZoneType type, Vector2 center, float radius)
 		{
-			var points = new Vector3[12];
-			for (int i = 0; i < points.Length; i++)
+			var points = new Vector3[13];
+			for (int i = 0; i < 12; i++)
 			{
-				float a = -2f * Mathf.PI * i / points.Length;
+				float a = -2f * Mathf.PI * i / 12;
 				float x = center.x + radius * Mathf.Cos(a), z = center.y + radius * Mathf.Sin(a);
 				points[i] = new Vector3(x, Ground(x, z), z);
 			}
-			// The points run clockwise seen from above; the world copy is projected with the area's metadata.
+			points[12] = points[0];
+			// The points run clockwise seen from above and close the ring (as ZoneManagedObject.LoadZone expects); the world
+			// copy is projected with the area's metadata.
 			var zone = new ZonePolygonDef { Id = PathFormatting.FormatContentFilename(name), Name = name, AreaId = AreaId, ZoneType = type, Clockwise = true };
 			zone.ModelPolygon = new Line(NextGuid(), points);
 			zone.WorldPolygon = new WorldLine(points.Select(p => CoordinateGeometry.ModelToWorld(p, meta)).ToList());

@@ -66,7 +66,7 @@ namespace Host
 			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 
-		/// <summary>Log-in first; if the page is still there once the answer came, the account is made with sign-up.</summary>
+		/// <summary>Log-in first; if it was refused (an answer other than its success), the account is made with sign-up.</summary>
 		void SignIn(MenuControllerStartupUserSignIn page)
 		{
 			if (options.SignIn == null || BlockerPanel.Instance.activityIndicator.activeSelf) return;
@@ -78,6 +78,11 @@ namespace Host
 				Type(page.inputPassword, password);
 				Click(page, "ButtonLogin");
 				signInStep = "login";
+			}
+			else if (signInStep == "login" && page.labelMessage.text == LocalizationUtils.MessageLoginSuccess)
+			{
+				Scenes.Log("sign-in: log-in answered \"" + page.labelMessage.text + "\"");
+				signInStep = "done";
 			}
 			else if (signInStep == "login" && page.labelMessage.text != LocalizationUtils.MessageLoggingIn)
 			{

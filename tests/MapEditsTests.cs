@@ -12,25 +12,20 @@ public class MapEditsTests
 	{
 		using (var world = new TestWorld())
 		{
-			// The skin names the area's zone types and the unreliable-data zones the manager counts, as the app's skin does.
-			TrackImportTests.Map(world, () => CurrentApplicationInfo.GetAppSkin().contourZones = new[]
-			{
-				new AppSkin.ContourZone { zoneType = ZoneType.Moguls },
-				new AppSkin.ContourZone { zoneType = ZoneType.OutOfBounds },
-				new AppSkin.ContourZone { zoneType = ZoneType.UnreliableData },
-			});
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
 			LabelManager labels = Terrascope.Instance.LabelManager;
 			ZoneManager zones = Terrascope.Instance.ZoneManager;
-			Assert.Equal(new[] { "Closed Cliffs", "Moguls Bowl" }, zones.ManagedZones.Keys.OrderBy(k => k));
-			Vector3 bowl = zones.GetZoneByName("Moguls Bowl").Content.ModelPolygon.Points[3];
+			// The skin outlines the sample's cliffs (a contour zone); its moguls bowl is a fill of the terrain's zones.
+			Assert.Equal("Closed Cliffs", Assert.Single(zones.ManagedZones.Keys));
+			Vector3 cliffs = zones.GetZoneByName("Closed Cliffs").Content.ModelPolygon.Points[3];
 
-			// An editor renames a label and a zone and removes one of each.
+			// An editor renames a label and the zone and removes a label; the zone's old file goes with the save.
 			labels.ManagedLabels["Sample Peak"].Content.Name = "Great Peak";
 			labels.RefreshLabelNames();
 			labels.UnloadLabel(labels.ManagedLabels["West Ridge"]);
-			zones.GetZoneByName("Moguls Bowl").Content.Name = "Mogul Field";
+			zones.GetZoneByName("Closed Cliffs").Content.Name = "Cliff Band";
 			zones.RefreshZoneNames();
-			zones.UnloadZone(zones.GetZoneByName("Closed Cliffs"));
 			labels.SaveLabelData(AssetManager.Instance);
 			zones.SaveZoneData(AssetManager.Instance);
 
@@ -41,10 +36,10 @@ public class MapEditsTests
 			zones.BuildObjects();
 			Assert.Equal(new[] { "Great Peak", "Sample Village" }, labels.ManagedLabels.Keys.OrderBy(k => k));
 			Assert.Equal(1, labels.ManagedLabels["Great Peak"].Content.Importance);
-			ZoneManagedObject field = Assert.Single(zones.ManagedZones.Values);
-			Assert.Equal("Mogul Field", field.Content.Name);
-			Assert.Equal(ZoneType.Moguls, field.Content.ZoneType);
-			Assert.Equal(bowl, field.Content.ModelPolygon.Points[3]);
+			ZoneManagedObject band = Assert.Single(zones.ManagedZones.Values);
+			Assert.Equal("Cliff Band", band.Content.Name);
+			Assert.Equal(ZoneType.Cliffs, band.Content.ZoneType);
+			Assert.Equal(cliffs, band.Content.ModelPolygon.Points[3]);
 		}
 	}
 }

@@ -58,7 +58,7 @@ public class MapPagesTests
 			Assert.True(Tap(2575, 1175, () => popUp.IsShowing()));
 			Assert.Equal("VALLEY DRAG", popUp.labelNameValue.text);
 			Assert.StartsWith(LocalizationUtils.PropType(LocalizationUtils.LiftTypeDisplayText(LiftType.Drag)), popUp.labelTypeValue.text);
-			Assert.NotNull(popUp.headerIcon.GetComponent<UITexture>());
+			Assert.Equal("popup_Icon_Lift_Drag_@2x", popUp.headerIcon.GetComponent<UITexture>().mainTexture.name);
 			Press(popUp.widgetsContainerGO.transform.Find("HandleClosePopupButtonClick").gameObject);
 			Assert.True(MapApp.RunUntil(() => !popUp.IsShowing()));
 		}
@@ -181,8 +181,8 @@ public class MapPagesTests
 	}
 
 	/// <summary>
-	/// The out-of-bounds overlay fills the sample's out-of-bounds zone on the terrain; a new beginners' zone (as the
-	/// digitiser makes one) draws its outline.
+	/// The moguls overlay fills the sample's moguls bowl on the terrain (the bowl's outline bounds the fill) and another
+	/// overlay turns it off; the cliffs are outlined; a new beginners' zone (as the digitiser makes one) draws its outline.
 	/// </summary>
 	[Fact]
 	public void ZoneOverlaysFillAndNewZonesAreDrawn()
@@ -190,11 +190,15 @@ public class MapPagesTests
 		using (Map())
 		{
 			var zones = Terrascope.Instance.ZoneManager;
-			Func<string, GameObject> mesh = type => zones.terrainZones.GetComponentsInChildren<Transform>(true).Single(t => t.name == type).gameObject;
-			Assert.True(zones.HasData(ZoneType.OutOfBounds));
-			zones.ShowZones(ZoneType.OutOfBounds);
-			Assert.True(mesh("OutOfBounds").activeSelf);
-			Assert.False(mesh("Moguls").activeSelf);
+			GameObject moguls = zones.terrainZones.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Moguls").gameObject;
+			Assert.True(zones.HasData(ZoneType.Moguls) && zones.HasData(ZoneType.Cliffs));
+			Assert.False(zones.HasData(ZoneType.OutOfBounds));
+			zones.ShowZones(ZoneType.Moguls);
+			Assert.True(moguls.activeSelf);
+			Assert.True(zones.terrainZones.IsInsideZone(new Vector3(1850, 0, 1950), 0));
+			Assert.False(zones.terrainZones.IsInsideZone(new Vector3(2500, 0, 2700), 0));
+			zones.ShowZones(ZoneType.Altitude);
+			Assert.False(moguls.activeSelf);
 
 			var points = new[] { new Vector3(1000, 0, 1000), new Vector3(1200, 0, 1000), new Vector3(1200, 0, 1200), new Vector3(1000, 0, 1000) };
 			var nursery = zones.LoadZonePolygon(new ZonePolygonDef { Name = "Nursery", ZoneType = ZoneType.Beginners, ModelPolygon = new Line(Guid.NewGuid(), points) });
