@@ -155,46 +155,4 @@ public class AppVariantTests
 			Engine.SceneLoaded -= count;
 		}
 	}
-
-	/// <summary>The SOS page shows the live GPS position, with the altitude while it is over the map's terrain.</summary>
-	[Fact]
-	public void TheSosPageShowsTheLiveGpsPosition()
-	{
-		using (var world = new TestWorld())
-		{
-			MenuControllerSOSMenu sos = null;
-			MapScene.Load(world, () =>
-			{
-				var managers = new GameObject("Managers");
-				managers.AddComponent<UIMainController>().chosenArea = new FPArea { Country = "Sampleland", Name = "SampleValley" };
-				managers.AddComponent<FPManager>();
-				Variants.SharedUI();
-				sos = Variants.Menu<MenuControllerSOSMenu>("SOS");
-				sos.gpsLocationLabel = Variants.Child<UILabel>(sos.MainMenuPanelGO, "GpsLocation");
-				sos.listItemsContainerTable = Variants.Child<UITable>(sos.MainMenuPanelGO, "Rows");
-				sos.listItemsContainerGO = sos.listItemsContainerTable.gameObject;
-				sos.outerTable = Variants.Child<UITable>(sos.MainMenuPanelGO, "Table");
-				var row = new GameObject("Row");
-				row.SetActive(false);
-				var item = row.AddComponent<ListItemControllerSOSMenu>();
-				item.labelHeader = Variants.Child<UILabel>(row, "Header");
-				item.labelDescription = Variants.Child<UILabel>(row, "Description");
-				item.labelPhoneNr = Variants.Child<UILabel>(row, "PhoneNr");
-				item.labelButton = Variants.Child<UILabel>(row, "Button");
-				item.labelButton2 = Variants.Child<UILabel>(row, "Button2");
-				item.myButton = Variants.Child<UIButton>(row, "Call");
-				item.myButton2 = Variants.Child<UIButton>(row, "Call2");
-				sos.listItemPrefab = row;
-			});
-			sos.Show();
-			Engine.Tick(0.1f);
-			Assert.Equal(LocalizationUtils.MessageNotAvailable, sos.gpsLocationLabel.text);
-
-			// A fix over the middle of the sample area (its origin is 46.5 N, 8 E; 4 km square).
-			Input.location.SetFix(46.518f, 8.026f, 1900f, 5f);
-			Assert.True(MapScene.RunUntil(() => sos.gpsLocationLabel.text.Contains("\n")));
-			var location = Terrascope.Instance.GpsDevice.Location;
-			Assert.Equal(location.DisplayLatitude + "  " + location.DisplayLongitude + "\n" + LocalizationUtils.LabelAltitudeAbbr(location.DisplayAltitude), sos.gpsLocationLabel.text);
-		}
-	}
 }

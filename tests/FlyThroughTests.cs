@@ -5,21 +5,13 @@ using Xunit;
 /// <summary>Flying through a piste: the camera rig follows the line and stops where it is told.</summary>
 public class FlyThroughTests
 {
-	static FlyThroughController Scene(out CameraController rig)
+	/// <summary>The sample's map opened from the start: its fly-through controller, and the camera rig it moves.</summary>
+	static FlyThroughController Map(TestWorld world, out CameraController rig)
 	{
-		FlyThroughController fly = null;
-		CameraController cameraController = null;
-		Engine.Build(() =>
-		{
-			cameraController = new GameObject("CameraRig").AddComponent<CameraController>();
-			var camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.transform.SetParent(cameraController.transform, false);
-			camera.AddComponent<Camera>();
-			fly = new GameObject("Terrascope").AddComponent<FlyThroughController>();
-		});
-		rig = cameraController;
-		return fly;
+		MapApp.Start(world);
+		Assert.True(MapApp.Open());
+		rig = CameraController.instance;
+		return Terrascope.Instance.FlyThroughController;
 	}
 
 	/// <summary>A straight piste 1200 m long going north, downhill.</summary>
@@ -31,10 +23,10 @@ public class FlyThroughTests
 	[Fact]
 	public void FlyThroughFollowsThePisteAndStopsOnRequest()
 	{
-		using (new TestWorld())
+		using (var world = new TestWorld())
 		{
 			CameraController rig;
-			var fly = Scene(out rig);
+			var fly = Map(world, out rig);
 			fly.StartFlyThrough(false, Piste(), "Valley Way", "Piste", null);
 			Assert.True(fly.GetIsInProgress());
 			// It starts above the top of the piste, looking down the line.
@@ -57,10 +49,10 @@ public class FlyThroughTests
 	[Fact]
 	public void FlightEndsLookingAtTheWholeLineAndShortLinesAreNotFlown()
 	{
-		using (new TestWorld())
+		using (var world = new TestWorld())
 		{
 			CameraController rig;
-			var fly = Scene(out rig);
+			var fly = Map(world, out rig);
 			fly.StartFlyThrough(false, new Line(new[] { new Vector3(0, 2000, 0) }), "Stub", "Piste", null);
 			Assert.False(fly.GetIsInProgress());
 

@@ -7,29 +7,6 @@ using Xunit;
 /// <summary>Live status: the feed at the controller's address sets the lifts' and pistes' status icons.</summary>
 public class LiveStatusTests
 {
-	static LiveStatusController Map(TestWorld world, string address)
-	{
-		LiveStatusController controller = null;
-		MapScene.Load(world, () =>
-		{
-			var managers = new GameObject("Managers");
-			managers.AddComponent<FPManager>();
-			var main = managers.AddComponent<UIMainController>();
-			main.chosenArea = new FPArea { Country = "Sampleland", Name = "SampleValley" };
-			controller = Object.FindObjectOfType<LiveStatusController>();
-			controller.addressDevelopment = address + "status/{0}.json";
-		});
-		return controller;
-	}
-
-	static LiftManagedObject Lift(string id, string name)
-	{
-		var line = new Line(new[] { new Vector3(1300, 1200, 950), new Vector3(2080, 2400, 2260) });
-		var content = new LiftContent { Id = id };
-		content.Name.SetTranslation("EN", name);
-		return Terrascope.Instance.LiftManager.LoadLift(new ModelLineData(line), content);
-	}
-
 	static OccludedBillboardRenderer Icons()
 	{
 		return GameObject.Find("OccludedBillboardRenderer-LiveStatusRenderer").GetComponent<OccludedBillboardRenderer>();
@@ -84,19 +61,34 @@ public class LiveStatusTests
 			return 404;
 		}))
 		{
-			var controller = Map(world, server.Address);
-			var lift = Lift("101", "Summit Express");
+			// The map's feed is the test's server: pointed there as the map scene loads, before its controller starts.
 			var statuses = new List<LiveStatusController.ServerRequestStatus>();
-			controller.dataUpdateDelegates += s => statuses.Add(s);
-			controller.ForceRetrieveLiveStatus();
-			Assert.True(MapScene.RunUntil(() => controller.IsDataRetrieved(), 0.25f));
+			System.Action<string, int, bool> point = (name, index, additive) =>
+			{
+				var c = Object.FindObjectOfType<LiveStatusController>();
+				if (name != Host.Scenes.Map || c == null) return;
+				c.addressDevelopment = server.Address + "status/{0}.json";
+				c.dataUpdateDelegates += s => statuses.Add(s);
+			};
+			Engine.SceneLoaded += point;
+			try
+			{
+				MapApp.Start(world);
+				Assert.True(MapApp.Open());
+			}
+			finally
+			{
+				Engine.SceneLoaded -= point;
+			}
+			var controller = Terrascope.Instance.LiveStatusController;
+			Assert.True(MapApp.RunUntil(() => controller.IsDataRetrieved()));
 
 			// Two bad feeds are retried (after 2 and 4 s) without telling the listeners; the
 			// definite answer ends the cycle.
 			Assert.Equal(3, calls);
 			Assert.Equal(new[] { LiveStatusController.ServerRequestStatus.Success }, statuses);
 			Assert.False(controller.IsLiveStatusAvailable());
-			Assert.False(Icons().ItemExists(lift.Line.Uid));
+			Assert.All(Terrascope.Instance.LiftManager.Lifts, l => Assert.False(Icons().ItemExists(l.Line.Uid)));
 			Engine.Run(120f, 0.5f);
 			Assert.Equal(3, calls);
 		}

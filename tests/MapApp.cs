@@ -65,6 +65,26 @@ static class MapApp
 			&& !TerrainFacade.Instance.IsInitialLoad() && !SceneLoader.Instance.IsLaunchingScenes());
 	}
 
+	/// <summary>The object pressed as the user presses it (Host.User.Click), and a few frames run.</summary>
+	public static void Press(GameObject go)
+	{
+		Host.User.Click(go);
+		RunUntil(() => false, 3);
+	}
+
+	public static void Press(MenuControllerBase page, string button)
+	{
+		Press(page.MainMenuPanelGO.transform.Find(button).gameObject);
+	}
+
+	/// <summary>On the open map, the menu toggle pressed, then the main menu's button (e.g. "ButtonPistes").</summary>
+	public static void OpenFromMenu(string button)
+	{
+		Press(FMMapUIController.instance.MenuToggleGO);
+		if (!RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing())) throw new Exception("the main menu did not show");
+		Press(MenuControllerMapMainMenu.instance, button);
+	}
+
 	/// <summary>Frames of 0.05 s until the condition holds: at most maxFrames frames if given, else a minute of real time.</summary>
 	public static bool RunUntil(Func<bool> condition, int maxFrames = 0)
 	{

@@ -284,10 +284,7 @@ public class MapMenuTests
 			MapApp.Start(world);
 			Assert.True(MapApp.Open());
 			var menu = MenuControllerLiftsMenu.instance;
-
-			FMMapUIController.instance.ToggleBottomNavBar();
-			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
-			MenuControllerMapMainMenu.instance.OnButtonLifts();
+			MapApp.OpenFromMenu("ButtonLifts");
 			Func<ListItemControllerLiftsMenu[]> rows = () => menu.listGenerator.GetComponentsInChildren<ListItemControllerLiftsMenu>();
 			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && rows().Length == 2));
 			Assert.Equal(new[] { "SUMMIT EXPRESS", "VALLEY DRAG" }, rows().Select(r => r.labelNameValue.text.ToUpperInvariant()).OrderBy(n => n).ToArray());
@@ -295,54 +292,21 @@ public class MapMenuTests
 		}
 	}
 
-	/// <summary>Opens the restaurants list from the main menu and the details of the place named.</summary>
-	static MenuControllerRestaurantDetailMenu OpenPlace(string name)
-	{
-		var list = MenuControllerRestaurantCafeBarMenu.instance;
-		FMMapUIController.instance.ToggleBottomNavBar();
-		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
-		MenuControllerMapMainMenu.instance.OnButtonRestaurants();
-		Assert.True(MapApp.RunUntil(() => list.IsShowing()));
-		var rows = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>();
-		list.HandleRestaurantMenuItemToggleOnPress(rows.Single(r => r.myManagedObject.Content.Name.ToString() == name));
-		var details = MenuControllerRestaurantDetailMenu.instance;
-		Assert.True(MapApp.RunUntil(() => details.IsShowing() && !list.IsShowing()));
-		return details;
-	}
-
 	/// <summary>
-	/// The restaurants list shows the sample's restaurant and cafe by name (not the car park); a row opens the place's
-	/// details, whose back button returns to the list.
+	/// The restaurants list from the main menu shows the sample's restaurant and cafe (not the car park); a row opens the
+	/// place's details, its stars lit to its rating. Its comments page lists what others wrote (newest first) from the
+	/// Parse store, and the user's own comment is posted there and shown on top; an empty one is not posted. Back goes
+	/// to the details, then the list.
 	/// </summary>
 	[Fact]
-	public void TheRestaurantsListOpensAPlacesDetails()
+	public void APlacesDetailsAndCommentsOpenFromTheRestaurantsList()
 	{
 		using (var world = new TestWorld())
 		{
 			MapApp.Start(world);
 			Assert.True(MapApp.Open());
-			var details = OpenPlace("Summit Hut");
-			var list = MenuControllerRestaurantCafeBarMenu.instance;
-			Assert.Equal(new[] { "Summit Hut", "Valley Cafe" },
-				list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>().Select(r => r.myManagedObject.Content.Name.ToString()).ToArray());
-			Assert.Equal("Summit Hut", details.labelNameValue.text, true);
-			details.GoBackToPreviousMenu();
-			Assert.True(MapApp.RunUntil(() => list.IsShowing() && !details.IsShowing()));
-		}
-	}
-
-	/// <summary>
-	/// A place's comments page lists what others wrote (newest first) from the Parse store, and the user's own comment
-	/// is posted there and shown on top; an empty comment is not posted.
-	/// </summary>
-	[Fact]
-	public void CommentsOfAPlaceAreReadAndPosted()
-	{
-		using (var world = new TestWorld())
-		{
-			MapApp.Start(world);
-			Assert.True(MapApp.Open());
-			string hutId = Terrascope.Instance.SymbolManager.GetAllSymbolsOfTypes(new List<SymbolType> { SymbolType.Restaurant }).Single().Content.Id;
+			var hut = Terrascope.Instance.SymbolManager.GetAllSymbolsOfTypes(new List<SymbolType> { SymbolType.Restaurant }).Single().Content;
+			hut.Rating = 2;
 			foreach (var text in new[] { "Great soup", "Busy at noon" })
 			{
 				var c = new Parse.ParseObject("Comment");
@@ -350,26 +314,41 @@ public class MapMenuTests
 				c["DisplayName"] = "Bob";
 				c["Comment"] = text;
 				c["ObjectType"] = MapObjectType.Restaurant.ToString();
-				c["ObjectId"] = hutId;
+				c["ObjectId"] = hut.Id;
 				c.SaveAsync().Wait();
 				System.Threading.Thread.Sleep(20);
 			}
 
-			var details = OpenPlace("Summit Hut");
+			var list = MenuControllerRestaurantCafeBarMenu.instance;
+			MapApp.OpenFromMenu("ButtonRestaurants");
+			Assert.True(MapApp.RunUntil(() => list.IsShowing()));
+			var rows = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>();
+			Assert.Equal(new[] { "Summit Hut", "Valley Cafe" }, rows.Select(r => r.myManagedObject.Content.Name.ToString()));
+			MapApp.Press(rows[0].listItemToggle.gameObject);
+			var details = MenuControllerRestaurantDetailMenu.instance;
+			Assert.True(MapApp.RunUntil(() => details.IsShowing() && !list.IsShowing()));
+			Assert.Equal("Summit Hut", details.labelNameValue.text, true);
+			Assert.Equal(new[] { true, true, false, false, false }, details.ratingStarsController.stars.Select(s => s.color.a > 0.5f));
+
 			var comments = MenuControllerCommentsMenu.instance;
-			details.OnButtonPressComments();
+			MapApp.Press(details, "ButtonPressComments");
 			Func<string[]> shown = () => comments.listItemsContainerGO.GetComponentsInChildren<UILabel>().Where(l => l.name == "Text").Select(l => l.text).ToArray();
 			Assert.True(MapApp.RunUntil(() => comments.IsShowing() && shown().Length == 2));
 			Assert.Equal(new[] { "Busy at noon", "Great soup" }, shown());
-
-			comments.inputComment.value = "   ";
-			comments.OnButtonPressPost();
-			comments.inputComment.value = " Lovely view ";
-			comments.OnButtonPressPost();
+			foreach (string typed in new[] { "   ", " Lovely view " })
+			{
+				comments.inputComment.value = typed;
+				MapApp.Press(comments, "ButtonPressPost");
+			}
 			Assert.True(MapApp.RunUntil(() => shown().Length == 3));
 			Assert.Equal("Lovely view", shown()[0]);
 			Assert.Equal("", comments.inputComment.value);
-			Assert.Equal(3, Parse.ParseObject.GetQuery("Comment").WhereEqualTo("ObjectId", hutId).CountAsync().Result);
+			Assert.Equal(3, Parse.ParseObject.GetQuery("Comment").WhereEqualTo("ObjectId", hut.Id).CountAsync().Result);
+
+			comments.GoBackToPreviousMenu();
+			Assert.True(MapApp.RunUntil(() => details.IsShowing() && !comments.IsShowing()));
+			details.GoBackToPreviousMenu();
+			Assert.True(MapApp.RunUntil(() => list.IsShowing() && !details.IsShowing()));
 		}
 	}
 
@@ -381,7 +360,9 @@ public class MapMenuTests
 
 	/// <summary>
 	/// The pistes list from the main menu shows the sample's three pistes with a filter per piste colour; switching a
-	/// colour off hides its pistes, a search narrows the list by name, and a row opens the piste's details.
+	/// colour off hides its pistes, a search narrows the list by name, and a row opens the piste's details (its stars lit
+	/// to its rating), where the piste is marked loved. Back on the list, the loved filter keeps it; the done filter keeps
+	/// none, as no piste is done.
 	/// </summary>
 	[Fact]
 	public void PistesAreListedFilteredSearchedAndOpened()
@@ -390,32 +371,39 @@ public class MapMenuTests
 		{
 			MapApp.Start(world);
 			Assert.True(MapApp.Open());
+			Terrascope.Instance.PisteManager.GetPisteById("13", false).Content.Rating = 3;
 			var menu = MenuControllerPistesMenu.instance;
-
-			FMMapUIController.instance.ToggleBottomNavBar();
-			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
-			MenuControllerMapMainMenu.instance.OnButtonPistes();
+			MapApp.OpenFromMenu("ButtonPistes");
 			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && Listed(menu).Length == 3));
 			Assert.Equal(new[] { "RIDGE LINE", "SUMMIT RUN", "VALLEY WAY" }, Listed(menu).OrderBy(n => n).ToArray());
 			var filters = menu.filtersGenerator.GetComponentsInChildren<PisteFilter>().Where(f => !f.isLovedItFilter).ToArray();
 			Assert.Equal(Terrascope.Instance.TerrainManager.GetPisteColors().GetUsedColors(false).Count, filters.Length);
 
 			// The red filter off: the red piste leaves the list (and the choice is kept).
-			var red = filters.Single(f => f.type == (int)PisteType.Red);
-			red.gameObject.SendMessage("OnClick");
+			MapApp.Press(filters.Single(f => f.type == (int)PisteType.Red).gameObject);
 			Assert.True(MapApp.RunUntil(() => Listed(menu).Length == 2, 20));
 			Assert.DoesNotContain("SUMMIT RUN", Listed(menu));
 			Assert.False(UserSettings.GetFilterEnabled((int)PisteType.Red));
 
 			menu.searchInput.value = "ridge";
-			menu.OnSearchChanged();
 			Assert.True(MapApp.RunUntil(() => Listed(menu).SequenceEqual(new[] { "RIDGE LINE" }), 20));
 
 			var row = menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().Single(r => r.labelNameValue.text == "RIDGE LINE");
-			row.OnClickItem();
+			MapApp.Press(row.background.gameObject);
 			var details = MenuControllerPisteDetailsMenu.instance;
 			Assert.True(MapApp.RunUntil(() => details.IsShowing() && !menu.IsShowing()));
 			Assert.Equal("Ridge Line", details.labelNameValue.text, true);
+			Assert.Equal(new[] { true, true, true, false, false }, details.ratingStarsController.stars.Select(s => s.color.a > 0.5f));
+			MapApp.Press(details.toggleLovedIt.gameObject);
+			Assert.True(Terrascope.Instance.PisteManager.GetPisteById("13", false).LovedIt);
+
+			details.GoBackToPreviousMenu();
+			Assert.True(MapApp.RunUntil(() => menu.IsShowing()));
+			MapApp.Press(menu.filtersGenerator.filterLovedIt);
+			Assert.True(UserSettings.LovedItFilter);
+			Assert.Equal(new[] { "RIDGE LINE" }, Listed(menu));
+			MapApp.Press(menu.filtersGenerator.filterDoneIt);
+			Assert.Empty(Listed(menu));
 			UserSettings.SetFilterEnabled((int)PisteType.Red, true);
 		}
 	}

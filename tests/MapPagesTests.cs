@@ -5,21 +5,10 @@ using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
+using static MapApp;
 
 public class MapPagesTests
 {
-	/// <summary>The object pressed as NGUI presses it, and a few frames run.</summary>
-	static void Press(GameObject go)
-	{
-		Host.User.Click(go);
-		MapApp.RunUntil(() => false, 3);
-	}
-
-	static void Press(MenuControllerBase page, string name)
-	{
-		Press(page.MainMenuPanelGO.transform.Find(name).gameObject);
-	}
-
 	/// <summary>A tap on the ground at x, z: pressed and released as NGUI sends it to the map; true once the condition holds.</summary>
 	static bool Tap(float x, float z, Func<bool> then)
 	{
@@ -30,14 +19,6 @@ public class MapPagesTests
 		Input.SetMouseButton(0, false);
 		Terrascope.Instance.SendMessage("OnPress", false);
 		return MapApp.RunUntil(then, 40);
-	}
-
-	/// <summary>The sample's map opened; the map's menu toggle pressed, then the main menu's button.</summary>
-	static void Open(string button)
-	{
-		Press(FMMapUIController.instance.MenuToggleGO);
-		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
-		Press(MenuControllerMapMainMenu.instance, button);
 	}
 
 	static TestWorld Map()
@@ -87,42 +68,6 @@ public class MapPagesTests
 		}
 	}
 
-	static string[] Listed(MenuControllerPistesMenu menu)
-	{
-		return menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().Select(r => r.labelNameValue.text).OrderBy(n => n).ToArray();
-	}
-
-	/// <summary>
-	/// A piste marked loved on its details page (its stars lit to its rating) is the one the loved filter keeps; the
-	/// done filter then keeps none, as no piste is done.
-	/// </summary>
-	[Fact]
-	public void TheLovedAndDoneFiltersNarrowThePistesList()
-	{
-		using (Map())
-		{
-			Terrascope.Instance.PisteManager.GetPisteById("13", false).Content.Rating = 3;
-			var menu = MenuControllerPistesMenu.instance;
-			Open("ButtonPistes");
-			Assert.True(MapApp.RunUntil(() => menu.IsShowing() && Listed(menu).Length == 3));
-			var row = menu.listGenerator.GetComponentsInChildren<ListItemControllerPistesMenu>().Single(r => r.labelNameValue.text == "RIDGE LINE");
-			Press(row.background.gameObject);
-			var details = MenuControllerPisteDetailsMenu.instance;
-			Assert.True(MapApp.RunUntil(() => details.IsShowing()));
-			Assert.Equal(new[] { true, true, true, false, false }, details.ratingStarsController.stars.Select(s => s.color.a > 0.5f));
-			Press(details.toggleLovedIt.gameObject);
-			Assert.True(Terrascope.Instance.PisteManager.GetPisteById("13", false).LovedIt);
-
-			details.GoBackToPreviousMenu();
-			Assert.True(MapApp.RunUntil(() => menu.IsShowing()));
-			Press(menu.filtersGenerator.filterLovedIt);
-			Assert.True(UserSettings.LovedItFilter);
-			Assert.Equal(new[] { "RIDGE LINE" }, Listed(menu));
-			Press(menu.filtersGenerator.filterDoneIt);
-			Assert.Empty(Listed(menu));
-		}
-	}
-
 	/// <summary>
 	/// The map-objects page from the main menu: the lifts' row hides the lifts and the lines' row shows them again; a
 	/// road type's row hides that type (the roads' row turns mixed); the symbols' row hides every symbol and the labels.
@@ -134,7 +79,7 @@ public class MapPagesTests
 		{
 			var t = Terrascope.Instance;
 			var page = MenuControllerMapObjects.instance;
-			Open("ButtonMapObjects");
+			OpenFromMenu("ButtonMapObjects");
 			Assert.True(MapApp.RunUntil(() => page.IsShowing()));
 			Func<string, MapObjectBase.State> state = name => page.MainMenuPanelGO.transform.Find(name).GetComponent<MapObjectBase>().state;
 			Assert.Equal(MapObjectBase.State.On, state("Lifts"));
@@ -157,26 +102,6 @@ public class MapPagesTests
 			Assert.False(t.SymbolManager.Visibility.IsTypeVisible(SymbolType.Restaurant));
 			Assert.False(t.LabelManager.Enabled);
 			Assert.Equal(MapObjectBase.State.Off, state("SymbolsGroup"));
-		}
-	}
-
-	/// <summary>A place opened from the restaurants list lights as many stars as its rating; its comments button opens its comments.</summary>
-	[Fact]
-	public void APlacesDetailsLightItsRatingAndOpenItsComments()
-	{
-		using (Map())
-		{
-			Terrascope.Instance.SymbolManager.GetAllSymbolsOfTypes(new System.Collections.Generic.List<SymbolType> { SymbolType.Restaurant }).Single().Content.Rating = 2;
-			var list = MenuControllerRestaurantCafeBarMenu.instance;
-			Open("ButtonRestaurants");
-			Assert.True(MapApp.RunUntil(() => list.IsShowing()));
-			var row = list.listItemsContainerGO.GetComponentsInChildren<ListItemControllerRestaurantCafeBarMenu>().Single(r => r.myManagedObject.Content.Name.ToString() == "Summit Hut");
-			Press(row.listItemToggle.gameObject);
-			var details = MenuControllerRestaurantDetailMenu.instance;
-			Assert.True(MapApp.RunUntil(() => details.IsShowing()));
-			Assert.Equal(new[] { true, true, false, false, false }, details.ratingStarsController.stars.Select(s => s.color.a > 0.5f));
-			Press(details, "ButtonPressComments");
-			Assert.True(MapApp.RunUntil(() => MenuControllerCommentsMenu.instance.IsShowing()));
 		}
 	}
 
@@ -203,39 +128,6 @@ public class MapPagesTests
 		}
 	}
 
-	/// <summary>
-	/// The settings page from the main menu: a switch told apart by its name (the crosshair), the unit choice (feet,
-	/// with the note to reload, closed by the pop-up's OK), a brightness slider; sign-out logs the user out.
-	/// </summary>
-	[Fact]
-	public void TheSettingsPagesSwitchesSlidersAndSignOut()
-	{
-		using (Map())
-		{
-			var settings = MenuControllerSettingsMenu.instance;
-			bool crosshair = UserSettings.CrosshairEnabled;
-			Open("ButtonSettings");
-			Assert.True(MapApp.RunUntil(() => settings.IsShowing()));
-			MapApp.RunUntil(() => false, 6);
-			Press(settings.toggleCrosshair.gameObject);
-			Assert.Equal(!crosshair, UserSettings.CrosshairEnabled);
-
-			Press(settings.toggleFeet.gameObject);
-			Assert.Equal(UnitConverter.Type.Imperial, UnitConverter.CurrentUnits);
-			UnitConverter.CurrentUnits = UnitConverter.Type.Metric;
-			var popup = MenuControllerCenterPopup.instance;
-			Assert.True(popup.IsShowing());
-			Press(popup, "ButtonOK");
-			Assert.False(popup.IsShowing());
-
-			settings.sliderInnerTerrainBrightness.value = 0.25f;
-			Assert.Equal(0.25f, Terrascope.Instance.LayerManager.AmbientLightFactor);
-
-			Press(settings.buttonGOLogOut);
-			Assert.True(MapApp.RunUntil(() => !FPUserManager.Instance.IsLoggedIn()));
-		}
-	}
-
 	/// <summary>The sample area picked on the area list (whose row shows the area's picture), its map open.</summary>
 	static void OpenFromList()
 	{
@@ -250,30 +142,58 @@ public class MapPagesTests
 	}
 
 	/// <summary>
-	/// Picked from the area list, the map's SOS page lists the area's patrol and mountain rescue and calls the rescue's
-	/// number; the sun stands where the map's origin and the date put it.
+	/// Picked from the area list, the map's SOS page lists the area's patrol (no number) and mountain rescue and calls the
+	/// rescue's number; it shows the live GPS position, with the altitude while it is over the map's terrain.
 	/// </summary>
 	[Fact]
-	public void TheSosPageCallsTheAreasRescueAndTheSunIsPlaced()
+	public void TheSosPageCallsTheAreasRescueAndShowsTheLiveGpsPosition()
 	{
 		using (var world = new TestWorld())
 		{
 			MapApp.Start(world);
 			OpenFromList();
-			Vector3 origin = CoordinateGeometry.WorldToModel(Terrascope.Instance.TerrainManager.MapMetaData.MapOriginLatitude, Terrascope.Instance.TerrainManager.MapMetaData.MapOriginLongitude, false);
-			Assert.Equal(10000f, (GameObject.Find("Sun").transform.position - origin).magnitude, 0);
-
 			var sos = MenuControllerSOSMenu.instance;
-			Open("ButtonSOS");
+			OpenFromMenu("ButtonSOS");
 			Assert.True(MapApp.RunUntil(() => sos.IsShowing()));
 			var rows = sos.listItemsContainerGO.GetComponentsInChildren<ListItemControllerSOSMenu>();
 			Assert.Equal(new[] { LocalizationUtils.LabelPistePatrol, "Sample Rescue" }, rows.Select(r => r.labelHeader.text));
+			Assert.Equal(LocalizationUtils.MessageNoNumber, rows[0].labelPhoneNr.text);
 			Press(rows[1].myButton.gameObject);
 			Assert.Equal("tel://112", Application.OpenedURLs.Last());
+
+			Assert.Equal(LocalizationUtils.MessageNotAvailable, sos.gpsLocationLabel.text);
+			// A fix over the middle of the sample area (its origin is 46.5 N, 8 E; 4 km square).
+			Input.location.SetFix(46.518f, 8.026f, 1900f, 5f);
+			Assert.True(MapApp.RunUntil(() => sos.gpsLocationLabel.text.Contains("\n")));
+			var location = Terrascope.Instance.GpsDevice.Location;
+			Assert.Equal(location.DisplayLatitude + "  " + location.DisplayLongitude + "\n" + LocalizationUtils.LabelAltitudeAbbr(location.DisplayAltitude), sos.gpsLocationLabel.text);
 		}
 	}
 
-	/// <summary>A summer map of two activities asks which one; the one pressed is the map's, and the question closes.</summary>
+	/// <summary>The SOS numbers of the area's configuration file take the place of the area's own.</summary>
+	[Fact]
+	public void TheSosPageListsTheAreaConfigurationsNumbersFirst()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			var config = new AreaConfiguration();
+			config.SOSInfoList.Add(new SOSInfo("Air rescue", "Helicopter", "1414", "1414"));
+			AssetManager.SaveAsXml(config, Path.Combine(world.Folder, "Data", "Packages", "Sampleland", "SampleValley", "Configs", "AreaConfig.xml"));
+			Assert.True(MapApp.Open());
+			OpenFromMenu("ButtonSOS");
+			Assert.True(MapApp.RunUntil(() => MenuControllerSOSMenu.instance.IsShowing()));
+			var row = Assert.Single(MenuControllerSOSMenu.instance.listItemsContainerGO.GetComponentsInChildren<ListItemControllerSOSMenu>());
+			Assert.Equal("AIR RESCUE", row.labelHeader.text);
+			Press(row.myButton.gameObject);
+			Assert.Equal("tel://1414", Application.OpenedURLs.Last());
+		}
+	}
+
+	/// <summary>
+	/// A summer map of two activities asks which one, a toggle each; the one pressed is the map's and the user's, and the
+	/// question closes.
+	/// </summary>
 	[Fact]
 	public void ASummerMapAsksForTheActivity()
 	{
@@ -284,10 +204,35 @@ public class MapPagesTests
 			Assert.True(MapApp.Open());
 			var menu = UnityEngine.Object.FindObjectOfType<ActivitySelectionMenu>();
 			Assert.True(menu.mainPanel.activeSelf);
-			var ski = menu.GetComponentsInChildren<ActivityToggle>().Single(t => t.label1.text == LocalizationUtils.MapActivityText(MapActivity.Ski).ToUpper());
-			Press(ski.gameObject);
+			var toggles = menu.GetComponentsInChildren<ActivityToggle>().Where(t => t.gameObject.activeSelf).ToArray();
+			Assert.Equal(2, toggles.Length);
+			var changes = new System.Collections.Generic.List<MapActivity?>();
+			Terrascope.Instance.OnActivityChange += a => changes.Add(a);
+			Press(toggles.Single(t => t.label1.text == LocalizationUtils.MapActivityText(MapActivity.Ski).ToUpper()).gameObject);
 			Assert.Equal(MapActivity.Ski, Terrascope.Instance.CurrentActivity);
+			Assert.Equal(MapActivity.Ski, UserSettings.CurrentActivity);
+			Assert.Equal(new MapActivity?[] { MapActivity.Ski }, changes);
 			Assert.True(MapApp.RunUntil(() => !menu.mainPanel.activeSelf));
+		}
+	}
+
+	/// <summary>A summer map of one activity, or whose activity the user chose on an earlier visit, does not ask.</summary>
+	[Fact]
+	public void ASummerMapOfOneActivityOrAChosenOneDoesNotAsk()
+	{
+		foreach (var chosen in new MapActivity?[] { null, MapActivity.Hike })
+		{
+			using (var world = new TestWorld())
+			{
+				UserSettings.CurrentSeason = MapSeason.Summer;
+				if (chosen != null) UserSettings.CurrentActivity = chosen.Value;
+				MapApp.Start(world);
+				var area = MapApp.Area();
+				if (chosen == null) area.Activities = new System.Collections.Generic.List<MapActivity> { MapActivity.Climb };
+				Assert.True(MapApp.Open(area));
+				Assert.False(UnityEngine.Object.FindObjectOfType<ActivitySelectionMenu>().mainPanel.activeSelf);
+				Assert.Equal(chosen ?? MapActivity.Climb, Terrascope.Instance.CurrentActivity);
+			}
 		}
 	}
 

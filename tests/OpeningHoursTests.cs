@@ -14,35 +14,44 @@ public class OpeningHoursTests
 	[Fact]
 	public void OpeningsFeedGivesHoursAndStates()
 	{
-		using (var world = new TestWorld())
 		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) => { json = kFeed; return 200; }))
 		{
-			MapScene.Prepare(world);
-			TordelorOpeningsInfoController openings = null;
-			Engine.Build(() =>
+			// TordeLor's map reads the test's feed: pointed there as its map UI loads, before the controller starts.
+			System.Action<string, int, bool> point = (name, index, additive) =>
 			{
-				openings = new GameObject("Openings").AddComponent<TordelorOpeningsInfoController>();
-				openings.addressDevelopment = server.Address + "openings.json";
-			});
-			bool open;
-			int minutes;
-			Assert.True(MapScene.RunUntil(() => openings.GetLiftStatus("L1", out open, out minutes)));
-
-			Assert.Equal("08:30 - 16:05", openings.GetLiftWorkHours("L1"));
-			Assert.True(openings.GetLiftStatus("L1", out open, out minutes));
-			Assert.True(open);
-			Assert.Equal(-1, minutes);
-			// Opening soon without a start time shows closed, and hours that don't parse show "-".
-			Assert.True(openings.GetLiftStatus("L2", out open, out minutes));
-			Assert.False(open);
-			Assert.Equal(-1, minutes);
-			Assert.Equal("-", openings.GetLiftWorkHours("L2"));
-			// An entry of unknown state is left out, as is an id the feed doesn't name.
-			Assert.False(openings.GetLiftStatus("L3", out open, out minutes));
-			Assert.Equal("-", openings.GetLiftWorkHours("L9"));
-			Assert.True(openings.GetPisteStatus("T1", out open, out minutes));
-			Assert.False(open);
-			Assert.Single(server.Requests);
+				foreach (var c in Object.FindObjectsOfType<TordelorOpeningsInfoController>()) c.addressDevelopment = server.Address + "openings.json";
+			};
+			Engine.SceneLoaded += point;
+			try
+			{
+				using (var run = new AppVariantTests.HostRun(AssemblyCSharp.ApplicationType.TordeLor, "France/Pellatia", o => o.Downloaded = true))
+				{
+					PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", System.DateTime.Now.Ticks.ToString());
+					TordelorOpeningsInfoController openings = null;
+					bool open;
+					int minutes;
+					Assert.True(run.RunUntil(() => (openings = Object.FindObjectOfType<TordelorOpeningsInfoController>()) != null && openings.GetLiftStatus("L1", out open, out minutes)));
+					Assert.Equal("08:30 - 16:05", openings.GetLiftWorkHours("L1"));
+					Assert.True(openings.GetLiftStatus("L1", out open, out minutes));
+					Assert.True(open);
+					Assert.Equal(-1, minutes);
+					// Opening soon without a start time shows closed, and hours that don't parse show "-".
+					Assert.True(openings.GetLiftStatus("L2", out open, out minutes));
+					Assert.False(open);
+					Assert.Equal(-1, minutes);
+					Assert.Equal("-", openings.GetLiftWorkHours("L2"));
+					// An entry of unknown state is left out, as is an id the feed doesn't name.
+					Assert.False(openings.GetLiftStatus("L3", out open, out minutes));
+					Assert.Equal("-", openings.GetLiftWorkHours("L9"));
+					Assert.True(openings.GetPisteStatus("T1", out open, out minutes));
+					Assert.False(open);
+					Assert.Single(server.Requests);
+				}
+			}
+			finally
+			{
+				Engine.SceneLoaded -= point;
+			}
 		}
 	}
 }

@@ -1,68 +1,39 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The camera recorder and the snake track: records and tracks saved as JSON under the area's folder and played back.</summary>
 public class RecorderTests
 {
-	/// <summary>The shared AssetManager on the test's folder with an area selected, in a Ski app.</summary>
-	internal static AssetManager FreshAssetManager(TestWorld world, string country, string area)
+	/// <summary>
+	/// The sample's map opened (again after leaving it, as in the next session): its recorder, and the camera rig it
+	/// moves. MapApp.Start came first.
+	/// </summary>
+	static Recorder Map(out Transform rig)
 	{
-		Variants.RegisterApplicationInfo(AssemblyCSharp.ApplicationType.Ski);
-		AssetManager.Init(false);
-		AssetManager.Instance.SetArea(country, area);
-		return AssetManager.Instance;
-	}
-
-	/// <summary>Fills every empty inspector slot as a scene file would: a child object, or a child carrying the component.</summary>
-	internal static void Wire(Component c)
-	{
-		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		if (FMMapUIController.instance != null)
 		{
-			if (f.GetValue(c) as UnityEngine.Object != null) continue;
-			var child = new GameObject(f.Name);
-			child.transform.SetParent(c.transform, false);
-			if (f.FieldType == typeof(GameObject)) f.SetValue(c, child);
-			else if (f.FieldType == typeof(Transform)) f.SetValue(c, child.transform);
-			else if (f.FieldType == typeof(Material)) { f.SetValue(c, new Material(Shader.Find("Unlit/Texture"))); UnityEngine.Object.DestroyImmediate(child); }
-			else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract) f.SetValue(c, child.AddComponent(f.FieldType));
-			else UnityEngine.Object.DestroyImmediate(child);
+			FMMapUIController.instance.ExitMap();
+			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null));
 		}
+		Assert.True(MapApp.Open());
+		rig = CameraController.instance.transform;
+		return Recorder.Instance;
 	}
 
-	/// <summary>The recorder's part of the map scene: the camera rig with the main camera, the Recorder and the SnakeTracker it drives.</summary>
-	static Recorder BuildScene(out Transform rig)
+	/// <summary>Presses the snake tracker's button of that name (its container's, or the recorder's that opens it).</summary>
+	static void Press(string button)
 	{
-		Recorder recorder = null;
-		Transform r = null;
-		Engine.Build(() =>
-		{
-			r = new GameObject("CameraRig").transform;
-			var cam = new GameObject("Main Camera");
-			cam.tag = "MainCamera";
-			cam.AddComponent<Camera>();
-			cam.transform.SetParent(r, false);
-
-			var snake = new GameObject("SnakeTracker").AddComponent<SnakeTracker>();
-			snake.TrackPointPrefab = new GameObject("TrackPoint");
-			snake.TrackPointPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-			snake.TrackPointPrefab.AddComponent<ScaleRelativeToCamera>();
-			Wire(snake);
-
-			recorder = new GameObject("Recorder").AddComponent<Recorder>();
-			Wire(recorder);
-		});
-		Engine.Tick(0.1f);
-		rig = r;
-		return recorder;
+		var root = button == "ButtonSnakeTracker" ? Recorder.Instance.gameObject : SnakeTracker.Instance.ToolsContainer;
+		Host.User.Click(root.GetComponentsInChildren<UIButton>(true).First(b => b.name == button).gameObject);
 	}
 
 	static void Click(UIButton button)
 	{
-		button.gameObject.SendMessage("OnClick");
+		Host.User.Click(button.gameObject);
 	}
 
 	[Fact]
@@ -70,9 +41,9 @@ public class RecorderTests
 	{
 		using (var world = new TestWorld())
 		{
-			var assets = FreshAssetManager(world, "Testland", "TestValley");
+			MapApp.Start(world);
 			Transform rig;
-			var recorder = BuildScene(out rig);
+			var recorder = Map(out rig);
 
 			recorder.RecordModeToggle.value = true;
 			recorder.NameLabel.text = "Tour";
@@ -84,13 +55,10 @@ public class RecorderTests
 				Click(recorder.NewButton);
 			}
 			Click(recorder.SaveButton);
-
-			string file = Path.Combine(assets.GetSelectedAreaRootPath(), "Records", "Tour.json");
-			Assert.True(File.Exists(file));
+			Assert.True(File.Exists(Path.Combine(AssetManager.Instance.GetSelectedAreaRootPath(), "Records", "Tour.json")));
 
 			// The next session's recorder reads the record back from the area's folder and plays it from the start.
-			Engine.Reset();
-			recorder = BuildScene(out rig);
+			recorder = Map(out rig);
 			recorder.RecordModeToggle.value = true;
 			Assert.Equal(new List<string> { "Tour" }, recorder.RecordList.items);
 			Assert.Equal(new List<string> { "0", "1", "2" }, recorder.CheckpointList.items);
@@ -115,15 +83,13 @@ public class RecorderTests
 	{
 		using (var world = new TestWorld())
 		{
-			var assets = FreshAssetManager(world, "Testland", "TestValley");
-			string folder = Path.Combine(assets.GetSelectedAreaRootPath(), "Records");
-			Directory.CreateDirectory(folder);
+			MapApp.Start(world);
+			string folder = Directory.CreateDirectory(Path.Combine(world.Folder, "Data", "Packages", "Sampleland", "SampleValley", "Records")).FullName;
 			File.WriteAllText(Path.Combine(folder, "Broken.json"), "{ \"name\": \"Broken\", \"checkpoints\": [ { \"duration\": ");
 			File.WriteAllText(Path.Combine(folder, "Good.json"),
 				"{\"name\":\"Good\",\"checkpoints\":[{\"duration\":3.0,\"position\":[1.0,2.0,3.0],\"rotation\":[0.0,0.0,0.0,1.0]}]}");
 			Transform rig;
-			var recorder = BuildScene(out rig);
-
+			var recorder = Map(out rig);
 			recorder.RecordModeToggle.value = true;
 
 			Assert.Equal(new List<string> { "Good" }, recorder.RecordList.items);
@@ -135,51 +101,43 @@ public class RecorderTests
 	}
 
 	/// <summary>
-	/// The map scene (the sample area) with its recorder and snake tracker, and one stored track, "Run", loaded by
-	/// TrackManager: from the map's origin 0.001 degrees north in 10 s.
+	/// A stored track of the sample area, "Run" (from the map's origin 0.001 degrees north in 10 s), given a checkpoint in
+	/// the snake tracker's tools and saved; the next session reads the checkpoint back and plays the track with the
+	/// recorder's clock, pausing at the checkpoint.
 	/// </summary>
-	static SnakeTracker BuildMapWithTrack(TestWorld world, out Recorder recorder, out Vector3[] points)
-	{
-		// The area chosen in the start-up scene: TrackManager keeps that area's tracks.
-		MapScene.Load(world, () => new GameObject("Managers").AddComponent<FPManager>().gameObject.AddComponent<UIMainController>().chosenArea = new AssemblyCSharp.FPArea { Id = "SampleValley" });
-		recorder = Recorder.Instance;
-		var tracks = Terrascope.Instance.TrackManager;
-		var origin = Terrascope.Instance.TerrainManager.MapMetaData;
-		var start = new DateTime(2020, 1, 1, 10, 0, 0);
-		var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = "SampleValley", StartTime = start };
-		for (int i = 0; i < 2; i++)
-		{
-			var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude, Time = start.AddSeconds(10 * i) };
-			p.CalculateUnityPoint(tracks.UseSurface);
-			track.Points.Add(p);
-		}
-		points = track.Points.ConvertAll(p => p.Point).ToArray();
-		tracks.LoadTrack(tracks.PersistTrack(track), false);
-		Engine.Tick(0.1f);
-		return SnakeTracker.Instance;
-	}
-
 	[Fact]
 	public void SnakeTrackIsSavedUnderTheAreaAndPlaysWithTheRecorderPausingAtItsCheckpoint()
 	{
 		using (var world = new TestWorld())
 		{
-			Recorder recorder;
-			Vector3[] points;
-			var snake = BuildMapWithTrack(world, out recorder, out points);
-			snake.ToggleContainer();
+			MapApp.Start(world);
+			Transform rig;
+			var recorder = Map(out rig);
+			var tracks = Terrascope.Instance.TrackManager;
+			var origin = Terrascope.Instance.TerrainManager.MapMetaData;
+			var start = new DateTime(2020, 1, 1, 10, 0, 0);
+			var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = MapApp.AreaId, StartTime = start };
+			for (int i = 0; i < 2; i++)
+			{
+				var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude, Time = start.AddSeconds(10 * i) };
+				p.CalculateUnityPoint(tracks.UseSurface);
+				track.Points.Add(p);
+			}
+			Vector3[] points = track.Points.ConvertAll(p => p.Point).ToArray();
+			tracks.LoadTrack(tracks.PersistTrack(track), false);
+			var snake = SnakeTracker.Instance;
+			Press("ButtonSnakeTracker");
 			Assert.Equal(new List<string> { "Run" }, snake.SnakeTrackList.items);
 			snake.SnakeTrackList.value = "Run";
 			snake.TimestampLabel.text = "1";
 			snake.DurationLabel.text = "2";
-			snake.OnNewButtonClick();
-			snake.ToggleContainer();
+			Press("NewButton");
+			Press("ButtonSnakeTracker");
 			Assert.True(File.Exists(Path.Combine(AssetManager.Instance.GetSelectedAreaRootPath(), "SnakeTracks", "Run.json")));
 
-			// The next session reads the checkpoint back and plays the track with the recorder's clock.
-			Engine.Reset();
-			snake = BuildMapWithTrack(world, out recorder, out points);
-			snake.ToggleContainer();
+			recorder = Map(out rig);
+			snake = SnakeTracker.Instance;
+			Press("ButtonSnakeTracker");
 			snake.SnakeTrackList.value = "Run";
 			Assert.Single(snake.SnakeCheckpointList.items);
 			Click(recorder.PlayButton);

@@ -6,27 +6,11 @@ using Xunit;
 
 public class ShellTests
 {
-	/// <summary>Hooks a control to a handler of the page, as the scene file's inspector lists do (names are what OnSelectedToggleChange dispatches on).</summary>
-	static void Hook(UIToggle toggle, MonoBehaviour page, string handler, string name = null)
-	{
-		if (name != null) toggle.gameObject.name = name;
-		toggle.onChange.Add(new EventDelegate(page, handler));
-	}
-
-	static void Hook(UIProgressBar slider, MonoBehaviour page, string handler)
-	{
-		slider.onChange.Add(new EventDelegate(page, handler));
-	}
-
-	static void Click(Component c)
-	{
-		c.gameObject.SendMessage("OnClick");
-	}
-
 	/// <summary>
-	/// From the map's main menu the user opens Settings, picks feet, French, crosshair and test mode, turns the GPS on,
-	/// dims the terrain and lowers the texture budget, and closes the screen: the choices take effect, are saved, show
-	/// again when the screen reopens, and come back from the saved preferences.
+	/// From the map's main menu the user opens Settings, picks feet (the note to reload closed by the pop-up's OK),
+	/// French, crosshair and test mode, turns the GPS on, dims the terrain and lowers the texture budget, and closes the
+	/// screen: the choices take effect, are saved, show again when the screen reopens, and come back from the saved
+	/// preferences. Sign-out logs the user out.
 	/// </summary>
 	[Fact]
 	public void SettingsChosenOnTheScreenTakeEffectAndAreRestored()
@@ -36,37 +20,28 @@ public class ShellTests
 			MapApp.Start(world);
 			Assert.True(MapApp.Open());
 			var settings = MenuControllerSettingsMenu.instance;
-			Hook(settings.toggleCrosshair, settings, "OnSelectedToggleChange", "Control_ToggleSlider_Settings_3_Crosshair");
-			Hook(settings.toggleGPS, settings, "OnSelectedToggleChange", "Control_ToggleSlider_Settings_GPS");
-			Hook(settings.toggleTestMode, settings, "OnSelectedToggleChange", "Control_ToggleSlider_Settings_4_TestMode");
-			Hook(settings.toggleMeters, settings, "OnToggleMetters");
-			Hook(settings.toggleFeet, settings, "OnToggleMetters");
-			Hook(settings.toggleEnglish, settings, "OnToggleLanguage");
-			Hook(settings.toggleFrench, settings, "OnToggleLanguage");
-			Hook(settings.sliderInnerTerrainBrightness, settings, "OnInnerTerrainBrightnessSliderValueChanged");
-			Hook(settings.sliderMaxTextureCount, settings, "OnMaxTextureCountSliderValueChanged");
 			UnitConverter.CurrentUnits = UnitConverter.Type.Metric;
 			Assert.False(Terrascope.Instance.GpsDevice.IsRunning);
 
-			FMMapUIController.instance.ToggleBottomNavBar();
-			Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
-			MenuControllerMapMainMenu.instance.OnButtonSettings();
+			MapApp.OpenFromMenu("ButtonSettings");
 			Assert.True(MapApp.RunUntil(() => settings.IsShowing() && !MenuControllerMapMainMenu.instance.IsShowing()));
 			Engine.Run(0.5f, 0.05f);
 			Assert.True(settings.toggleMeters.value);
 			Assert.False(settings.toggleGPS.value);
 
-			Click(settings.toggleFeet);
+			MapApp.Press(settings.toggleFeet.gameObject);
 			Assert.Equal(UnitConverter.Type.Imperial, UnitConverter.CurrentUnits);
 			Assert.Equal(LocalizationUtils.MessageNeedMapReload, MenuControllerCenterPopup.instance.labelText.text);
-			Click(settings.toggleFrench);
+			MapApp.Press(MenuControllerCenterPopup.instance, "ButtonOK");
+			Assert.False(MenuControllerCenterPopup.instance.IsShowing());
+			MapApp.Press(settings.toggleFrench.gameObject);
 			Assert.True(LocalizationUtils.IsFrench);
-			Click(settings.toggleCrosshair);
+			MapApp.Press(settings.toggleCrosshair.gameObject);
 			Assert.True(UserSettings.CrosshairEnabled);
-			Click(settings.toggleTestMode);
+			MapApp.Press(settings.toggleTestMode.gameObject);
 			Assert.True(UserSettings.TestModeEnabled);
 			Assert.True(settings.onlyInTestModeControlsContainer.activeSelf);
-			Click(settings.toggleGPS);
+			MapApp.Press(settings.toggleGPS.gameObject);
 			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.IsRunning, 100));
 			settings.sliderInnerTerrainBrightness.value = 0.25f;
 			Assert.Equal(0.25f, Terrascope.Instance.LayerManager.AmbientLightFactor);
@@ -75,7 +50,7 @@ public class ShellTests
 			Assert.Equal("125", settings.labelMaxTextureCountValue.text);
 			Assert.Equal(125, TerrainTexturePool.InstanceSatelliteTextures.MaxTextureCount);
 
-			Click(settings.buttonCloseMenu);
+			MapApp.Press(settings.buttonCloseMenu.gameObject);
 			Assert.True(MapApp.RunUntil(() => !settings.IsShowing() && !settings.MainMenuPanelGO.activeSelf));
 
 			// Reopened, the screen shows the choices (test mode only lasts until the first showing on a map).
@@ -97,6 +72,9 @@ public class ShellTests
 			LocalizationUtils.SetLanguage("English");
 			UnitConverter.CurrentUnits = UnitConverter.Type.Metric;
 			Terrascope.Instance.GpsDevice.StopReceiving();
+
+			MapApp.Press(settings.buttonGOLogOut);
+			Assert.True(MapApp.RunUntil(() => !FPUserManager.Instance.IsLoggedIn()));
 		}
 	}
 
@@ -115,25 +93,18 @@ public class ShellTests
 			var pistes = MenuControllerTracksMenu.instance;
 			Assert.False(UIMainController.instance.IsAnyMenuShowing());
 
-			FMMapUIController.instance.ToggleBottomNavBar();
+			MapApp.Press(FMMapUIController.instance.MenuToggleGO);
 			Assert.True(MapApp.RunUntil(() => main.IsShowing() && main.MainMenuPanelGO.activeSelf));
-			main.OnButtonTracks();
+			MapApp.Press(main, "ButtonTracks");
 			Assert.True(MapApp.RunUntil(() => pistes.IsShowing() && !main.IsShowing() && !main.MainMenuPanelGO.activeSelf));
 			Assert.Same(main, pistes.menuControllerPreviousMenu);
 
 			pistes.GoBackToPreviousMenu();
 			Assert.True(MapApp.RunUntil(() => main.IsShowing() && !pistes.IsShowing() && !pistes.MainMenuPanelGO.activeSelf));
 
-			FMMapUIController.instance.ToggleBottomNavBar();
+			MapApp.Press(FMMapUIController.instance.MenuToggleGO);
 			Assert.True(MapApp.RunUntil(() => !UIMainController.instance.IsAnyMenuShowing() && !main.MainMenuPanelGO.activeSelf));
 		}
-	}
-
-	static T Page<T>(string name) where T : MenuController
-	{
-		var page = Host.Make.Menu<T>(null, name);
-		page.usePageSwitcher = true;
-		return page;
 	}
 
 	/// <summary>
@@ -143,21 +114,14 @@ public class ShellTests
 	[Fact]
 	public void PageSwitcherShowsOnePageAndWalksBackThroughItsHistory()
 	{
-		using (new TestWorld())
+		using (var world = new TestWorld())
 		{
-			Host.Prefabs.Register(new Host.Options());
-			MenuControllerCenterPopup a = null, b = null, c = null;
-			PageSwitcher switcher = null;
-			Engine.Build(() =>
-			{
-				switcher = new GameObject("UI").AddComponent<PageSwitcher>();
-				new GameObject("Main").AddComponent<UIMainController>();
-				new GameObject("Shared").AddComponent<FMSharedUIController>().statusBar = new GameObject("StatusBar");
-				a = Page<MenuControllerCenterPopup>("A");
-				b = Page<MenuControllerCenterPopup>("B");
-				c = Page<MenuControllerCenterPopup>("C");
-			});
-			Engine.Tick(0.05f);
+			// The start-up pages: the sign-in, the delete confirmation, and the area's download page (its back goes through the switcher).
+			MapApp.Start(world);
+			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null));
+			var switcher = PageSwitcher.instance;
+			MenuControllerBase a = Object.FindObjectOfType<MenuControllerStartupUserSignIn>(), b = MenuControllerConfirmDeleteAreaDataPanel.instance, c = Object.FindObjectOfType<SingleAreaDownloadPage>();
+			switcher.OpenPage(c, true);
 			System.Func<bool[]> shown = () => new[] { a.MainMenuPanelGO.activeSelf, b.MainMenuPanelGO.activeSelf, c.MainMenuPanelGO.activeSelf };
 
 			switcher.OpenPage(a);

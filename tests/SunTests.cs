@@ -14,24 +14,34 @@ public class SunTests
 		return metaData;
 	}
 
+	/// <summary>
+	/// The map's sun stands 10 km from the map's origin; placed for a date over an Alpine map, it stands south and high at
+	/// midday and low in the west in the evening.
+	/// </summary>
 	[Fact]
-	public void TheLightStandsSouthAndHighAtMiddayAndLowInTheEvening()
+	public void TheMapsSunStandsWhereTheOriginAndTheDatePutIt()
 	{
-		using (new TestWorld())
+		using (var world = new TestWorld())
 		{
-			SunPositionFromDateTime sun = null;
-			Engine.Build(() => sun = new GameObject("Sun").AddComponent<SunPositionFromDateTime>());
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var map = Terrascope.Instance.TerrainManager.MapMetaData;
+			var sun = GameObject.Find("Sun").GetComponent<SunPositionFromDateTime>();
+			Assert.Equal(10000f, (sun.transform.position - CoordinateGeometry.WorldToModel(map.MapOriginLatitude, map.MapOriginLongitude, false)).magnitude, 0);
 
-			sun.UpdateTransform(false, AlpineMap(), new DateTime(2024, 6, 21, 12, 30, 0), 1, 1000);
-			Vector3 noon = sun.transform.position;
+			// Placed from where it stands (the map puts it at the origin first).
+			Func<int, Vector3> at = hour =>
+			{
+				sun.transform.position = Vector3.zero;
+				sun.transform.rotation = Quaternion.identity;
+				sun.UpdateTransform(false, AlpineMap(), new DateTime(2024, 6, 21, hour, 30, 0), 1, 1000);
+				return sun.transform.position;
+			};
+			Vector3 noon = at(12);
 			Assert.True(noon.z < -300 && Mathf.Abs(noon.x) < 50, "midday sun in the south: " + noon);
 			Assert.InRange(noon.y, 915f, 930f); // 1000 sin 67.4°
 			Assert.Equal(1000f, noon.magnitude, 0);
-
-			sun.transform.position = Vector3.zero;
-			sun.transform.rotation = Quaternion.identity;
-			sun.UpdateTransform(false, AlpineMap(), new DateTime(2024, 6, 21, 20, 0, 0), 1, 1000);
-			Vector3 evening = sun.transform.position;
+			Vector3 evening = at(19);
 			Assert.True(evening.x < -500, "evening sun in the west: " + evening);
 			Assert.InRange(evening.y, 0f, 200f);
 		}
