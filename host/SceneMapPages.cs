@@ -120,6 +120,8 @@ namespace Host
 				s.Key.name = s.Value;
 				OnChange(s.Key, settings, "OnSelectedToggleChange");
 			}
+			// The GPS test-mode button among the controls shown while test mode is on.
+			Make.Button(settings.onlyInTestModeControlsContainer, "GPSTestModeButton").gameObject.AddComponent<GPSTestModeButton>();
 			OnChange(settings.toggleRecording, settings, "ToggleRecButton");
 			Group(1, settings, "OnToggleLanguage", settings.toggleEnglish, settings.toggleFrench);
 			Group(2, settings, "OnToggleMetters", settings.toggleMeters, settings.toggleFeet);

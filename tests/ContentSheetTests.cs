@@ -14,7 +14,7 @@ public class ContentSheetTests
 	/// <summary>An area whose configuration names two sub-areas.</summary>
 	static FPArea AreaWithSubAreas(TestWorld world)
 	{
-		AssetManager am = MapObjectStoreTests.MapScene(world);
+		AssetManager am = MapObjectStoreTests.SampleMap(world);
 		var config = new AreaConfiguration();
 		config.SubAreas.Add(new SubArea { Id = "sa1", Name = "North Side" });
 		config.SubAreas.Add(new SubArea { Id = "sa2", Name = "South Side" });

@@ -134,7 +134,9 @@ public class DataDownloadIntegrationTests
 			Engine.Log = log;
 			try
 			{
-				Variants.RegisterApplicationInfo(ApplicationType.Ski);
+				// The host's ApplicationInfo prefab over data/'s settings; the test object is the case the test runner places.
+				Resources.Folder = Path.Combine(MapScene.DataFolder, "Resources");
+				Host.Prefabs.Register(new Host.Options());
 				IntegrationTest.Results.Clear();
 				GameObject testObject = null;
 				Engine.Build(() =>

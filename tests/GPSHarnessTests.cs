@@ -5,24 +5,31 @@ using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The legacy GPS harness: tracks stored in and read from SQLite by GPSDatabase (over DBAccess), and GPS's recorder.</summary>
+/// <summary>
+/// The GPS harness (the host's --harness): tracks stored in and read from SQLite by GPSDatabase (over DBAccess), GPS's
+/// recorder and TestController's mouse-drawn tracks; the map's GPS test-mode button and the GPSDevice's failures.
+/// </summary>
 public class GPSHarnessTests
 {
-	/// <summary>The harness object as its scene has it: the database, the GPS recorder and the database test screen.</summary>
-	static GPSDatabase BuildHarness(out GPS gps)
+	/// <summary>
+	/// The host started with --harness: the downloaded area opens into the harness (GPS with its database, recording from
+	/// its start, and TestController); before the harness scene loads, ready (if given) sets the test's device.
+	/// </summary>
+	static AppVariantTests.HostRun Harness(Action ready = null)
 	{
-		GPSDatabase db = null;
-		GPS g = null;
-		Engine.Build(() =>
+		var run = new AppVariantTests.HostRun(ApplicationType.Ski, null, o => { o.Downloaded = o.Harness = true; o.SignIn = "gps@example.invalid:pw1234"; o.Area = "SmplValley"; });
+		if (ready != null) ready();
+		Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.SceneHarness.Name && TerrainFacade.Instance.IsHeightmapReady()));
+		return run;
+	}
+
+	static void Press(params string[] buttons)
+	{
+		foreach (string button in buttons)
 		{
-			var go = new GameObject("GPS");
-			db = go.AddComponent<GPSDatabase>();
-			g = go.AddComponent<GPS>();
-			g.dbGPS = db;
-			go.AddComponent<DatabaseTest>();
-		});
-		gps = g;
-		return db;
+			GUI.Press(button);
+			Engine.Tick(0.1f);
+		}
 	}
 
 	static GPSTrack Track(string name, DateTime start, int points)
@@ -37,39 +44,44 @@ public class GPSHarnessTests
 	}
 
 	/// <summary>
-	/// The host's --harness: the downloaded area opens into the harness, whose GPS records from its start; "CheckPoint"
-	/// takes the device's fix as a point on the terrain and "Stop GPS" stores the track.
+	/// The harness's GPS records from its start: "CheckPoint" takes the device's fix (its time in seconds since 1970) as a
+	/// point on the terrain, and "Stop GPS" stops the device and stores the track under the user's name.
 	/// </summary>
 	[Fact]
 	public void TheHarnessOpensWithTheAreaAndItsButtonsRecordAndStoreATrack()
 	{
-		using (var run = new AppVariantTests.HostRun(ApplicationType.Ski, null, o => { o.Downloaded = o.Harness = true; o.SignIn = "gps@example.invalid:pw1234"; o.Area = "SmplValley"; }))
+		using (Harness())
 		{
-			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.SceneHarness.Name && TerrainFacade.Instance.IsHeightmapReady()));
-			Input.location.SetFix(46.518f, 8.026f, 1900f, 5f);
-			foreach (string button in new[] { "CheckPoint", "Stop GPS" })
-			{
-				GUI.Press(button);
-				Engine.Tick(0.1f);
-			}
-			var point = Assert.Single(Assert.Single(UnityEngine.Object.FindObjectOfType<GPS>().dbGPS.GetAllTracks()).UnityPoints).point;
-			Assert.Equal(TerrainFacade.Instance.GetAltitude(point.x, point.z), point.y, 0);
+			Input.location.SetFix(new LocationInfo(46.518f, 8.026f, 1900, 5, 3, 86400));
+			Press("CheckPoint");
+			Input.location.SetFix(new LocationInfo(46.519f, 8.026f, 1910, 5, 3, 86460));
+			Press("CheckPoint", "Stop GPS");
+
+			var gps = UnityEngine.Object.FindObjectOfType<GPS>();
+			var track = Assert.Single(gps.dbGPS.GetAllTracks());
+			Assert.Equal(gps.user, track.Name);
+			Assert.Equal(new DateTime(1970, 1, 2, 0, 1, 0), track.WorldPoints[1].time);
+			// 0.001 degrees of latitude is about 111 m north on the map, on the terrain.
+			Vector3 a = track.UnityPoints[0].point, b = track.UnityPoints[1].point;
+			Assert.InRange(Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z)), 105f, 117f);
+			Assert.Equal(TerrainFacade.Instance.GetAltitude(b.x, b.z), b.y, 0);
+			Assert.Equal(LocationServiceStatus.Stopped, Input.location.status);
 		}
 	}
 
+	/// <summary>A track stored by the harness's database reads back with its points; queries find tracks by quoted name and wholly inside a date range; a deleted track takes its points.</summary>
 	[Fact]
-	public void StoredTrackReadsBackWithItsPointsFromTheDatabaseFile()
+	public void TheHarnessDatabaseKeepsTracksFindsThemAndDeletesThem()
 	{
-		using (var world = new TestWorld())
+		using (Harness())
 		{
-			GPS gps;
-			var db = BuildHarness(out gps);
+			var db = UnityEngine.Object.FindObjectOfType<GPS>().dbGPS;
+			Assert.Equal(0, db.GetLastTrackId());
 			var start = new DateTime(2013, 12, 12, 11, 48, 44, 250);
-			long id = db.PersistTrack(Track("Morning", start, 3));
-
-			Assert.True(File.Exists(Path.Combine(world.Folder, db.dbFileName)));
+			long id = db.PersistTrack(Track("O'Brien", start, 3));
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, db.dbFileName)));
 			var read = db.GetTrack(id);
-			Assert.Equal("Morning", read.Name);
+			Assert.Equal("O'Brien", read.Name);
 			Assert.Equal("valley", read.AreaId);
 			Assert.Equal(start, read.StartTime);
 			Assert.Equal(3, read.WorldPoints.Count);
@@ -78,57 +90,30 @@ public class GPSHarnessTests
 			Assert.False(read.WorldPoints[1].isGPSAltitude);
 			Assert.Equal(new Vector3(2, 1502, -2), read.UnityPoints[2].point);
 			Assert.Equal(id, db.GetLastTrackId());
+
+			long other = db.PersistTrack(Track("Other", start.AddDays(1), 2));
+			Assert.True(db.TrackNameExists("O'Brien"));
+			Assert.False(db.TrackNameExists("o'brien"));
+			Assert.Single(db.GetTracksByName("O'Brien"));
+			Assert.Single(db.GetTracksByDateRange(start.AddHours(-1), start.AddHours(2)));
+			Assert.Empty(db.GetTracksByDateRange(start.AddMinutes(30), start.AddHours(2)));
+			Assert.Equal(new[] { "O'Brien", "Other" }, db.GetAllTracks().ConvertAll(t => t.Name).ToArray());
+
+			db.DeleteTrack(id);
+			Assert.Null(db.GetTrack(id));
+			Assert.Equal(2, db.GetTrack(other).WorldPoints.Count);
+			// The ids keep counting after a delete.
+			Assert.Equal(other + 1, db.PersistTrack(Track("C", DateTime.Now, 0)));
 		}
 	}
 
-	[Fact]
-	public void GPSRecordsFixesOnTheMapAndStoresTheTrackWhenStopped()
-	{
-		using (var world = new TestWorld())
-		{
-			GPS gps = null;
-			GPSDatabase db = null;
-			MapScene.Load(world, () =>
-			{
-				var go = new GameObject("GPS");
-				db = go.AddComponent<GPSDatabase>();
-				gps = go.AddComponent<GPS>();
-				gps.dbGPS = db;
-			});
-			var origin = Terrascope.Instance.TerrainManager.MapMetaData;
-			float lat = (float)origin.ProjectionOriginLatitude, lon = (float)origin.ProjectionOriginLongitude;
-			Input.location.SetFix(new LocationInfo(lat, lon, 1500, 5, 3, 86400));
-			Engine.Run(1f, 0.1f);
-			gps.AddPoint();
-			Input.location.SetFix(new LocationInfo(lat + 0.001f, lon, 1510, 5, 3, 86460));
-			gps.AddPoint();
-			gps.StopRecording();
-
-			var track = Assert.Single(db.GetAllTracks());
-			Assert.Equal(gps.user, track.Name);
-			Assert.Equal(2, track.WorldPoints.Count);
-			Assert.Equal(new DateTime(1970, 1, 2, 0, 1, 0), track.WorldPoints[1].time);
-			// 0.001 degrees of latitude is about 111 m north on the map, on the terrain.
-			Vector3 a = track.UnityPoints[0].point, b = track.UnityPoints[1].point;
-			Assert.InRange(Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z)), 105f, 117f);
-			Assert.Equal(TerrainFacade.Instance.GetAltitude(b.x, b.z), b.y, 1);
-			Assert.Equal(LocationServiceStatus.Stopped, Input.location.status);
-		}
-	}
-
+	/// <summary>The harness's TestController stores a track drawn with the mouse on the terrain, its points on the ground.</summary>
 	[Fact]
 	public void TestControllerStoresATrackDrawnWithTheMouseOnTheTerrain()
 	{
-		using (var world = new TestWorld())
+		using (Harness())
 		{
-			GPSDatabase db = null;
-			MapScene.Load(world, () =>
-			{
-				var go = new GameObject("TestController");
-				db = go.AddComponent<GPSDatabase>();
-				go.AddComponent<TestController>();
-			});
-			Engine.Tick(0.1f);
+			var db = UnityEngine.Object.FindObjectOfType<TestController>().GetComponent<GPSDatabase>();
 			var centre = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
 			Input.SetMousePosition(centre);
 			Input.SetMouseButton(0, true);
@@ -148,101 +133,53 @@ public class GPSHarnessTests
 		}
 	}
 
-	[Fact]
-	public void QueriesFindTracksByQuotedNameAndWhollyInsideADateRange()
-	{
-		using (var world = new TestWorld())
-		{
-			GPS gps;
-			var db = BuildHarness(out gps);
-			var ten = new DateTime(2014, 1, 5, 10, 0, 0);
-			db.PersistTrack(Track("O'Brien", ten, 1));
-			db.PersistTrack(Track("Other", ten.AddDays(1), 1));
-
-			Assert.True(db.TrackNameExists("O'Brien"));
-			Assert.False(db.TrackNameExists("o'brien"));
-			Assert.Single(db.GetTracksByName("O'Brien"));
-			Assert.Single(db.GetTracksByDateRange(ten.AddHours(-1), ten.AddHours(2)));
-			Assert.Empty(db.GetTracksByDateRange(ten.AddMinutes(30), ten.AddHours(2)));
-			Assert.Equal(new[] { "O'Brien", "Other" }, db.GetAllTracks().ConvertAll(t => t.Name).ToArray());
-		}
-	}
-
-	[Fact]
-	public void DeletedTrackTakesItsPointsAndAnEmptyDatabaseHasNoLastId()
-	{
-		using (var world = new TestWorld())
-		{
-			GPS gps;
-			var db = BuildHarness(out gps);
-			Assert.Equal(0, db.GetLastTrackId());
-			long a = db.PersistTrack(Track("A", DateTime.Now, 2));
-			long b = db.PersistTrack(Track("B", DateTime.Now, 2));
-			db.DeleteTrack(a);
-
-			Assert.Null(db.GetTrack(a));
-			Assert.Equal(2, db.GetTrack(b).WorldPoints.Count);
-			// The ids keep counting after a delete.
-			Assert.Equal(b + 1, db.PersistTrack(Track("C", DateTime.Now, 0)));
-		}
-	}
-
+	/// <summary>The harness's GPS records nothing while the device's location service is off, or when it never starts (it gives up after secondsToWaitInit).</summary>
 	[Fact]
 	public void GPSRecordsNothingWhenTheLocationServiceIsOffOrNeverStarts()
 	{
-		using (var world = new TestWorld())
+		using (Harness(() => Input.location.isEnabledByUser = false))
 		{
-			Input.location.isEnabledByUser = false;
-			GPS gps;
-			var db = BuildHarness(out gps);
+			var gps = UnityEngine.Object.FindObjectOfType<GPS>();
 			Engine.Run(1f, 0.1f);
-			gps.AddPoint();
-			gps.StopRecording();
-			Assert.Empty(db.GetAllTracks());
+			Press("CheckPoint", "Stop GPS");
+			Assert.Empty(gps.dbGPS.GetAllTracks());
 
-			// A service that stays initializing times out after secondsToWaitInit seconds.
 			Input.location.isEnabledByUser = true;
 			Input.location.InitializingFrames = 100000;
 			gps.secondsToWaitInit = 2;
-			gps.StartRecording();
+			Press("Start GPS");
 			Engine.Run(3f, 0.1f);
-			Input.location.SetFix(46.5f, 7.25f, 1500, 5);
-			gps.AddPoint();
-			gps.StopRecording();
-			Assert.Empty(db.GetAllTracks());
+			Input.location.SetFix(46.518f, 8.026f, 1900, 5);
+			Press("CheckPoint", "Stop GPS");
+			Assert.Empty(gps.dbGPS.GetAllTracks());
 		}
 	}
 
-	/// <summary>The map's Terrascope with its GPSDevice (its own start needs a loaded map, so it stays off) and the test-mode button.</summary>
-	static GPSTestModeButton BuildTestModeButton(bool production, out GPSDevice device)
+	/// <summary>The settings page's test-mode controls of the map opened from the start, test mode switched on there (production, if given, says the build's kind).</summary>
+	static MenuControllerSettingsMenu TestModeControls(TestWorld world, bool production = false)
 	{
-		Variants.RegisterApplicationInfo(ApplicationType.Ski, i => i.production = production);
-		GPSTestModeButton button = null;
-		GPSDevice d = null;
-		Engine.Build(() =>
-		{
-			var go = new GameObject("Terrascope");
-			d = go.AddComponent<GPSDevice>();
-			go.AddComponent<Terrascope>().enabled = false;
-			var b = new GameObject("GPSTestModeButton");
-			b.AddComponent<UIButton>();
-			button = b.AddComponent<GPSTestModeButton>();
-		});
-		Engine.Tick(0.1f);
-		device = d;
-		return button;
+		MapApp.Start(world);
+		CurrentApplicationInfo.GetGO().production = production;
+		Assert.True(MapApp.Open());
+		var settings = MenuControllerSettingsMenu.instance;
+		MapApp.OpenFromMenu("ButtonSettings");
+		Assert.True(MapApp.RunUntil(() => settings.IsShowing()));
+		MapApp.RunUntil(() => false, 6);
+		MapApp.Press(settings.toggleTestMode.gameObject);
+		Assert.True(settings.onlyInTestModeControlsContainer.activeSelf);
+		return settings;
 	}
 
+	/// <summary>
+	/// Among the test-mode controls, the GPS test-mode button starts the GPS with test mode; pressed, it stops it, turns
+	/// test mode off and broadcasting with it.
+	/// </summary>
 	[Fact]
 	public void TestModeButtonStartsAndStopsTheGPSAndRemembersTheMode()
 	{
 		using (var world = new TestWorld())
 		{
-			GPSDevice device;
-			var button = BuildTestModeButton(false, out device);
-			Assert.False(Terrascope.Instance.TestMode);
-
-			button.gameObject.SendMessage("OnClick");
+			var button = TestModeControls(world).onlyInTestModeControlsContainer.GetComponentInChildren<GPSTestModeButton>();
 			Engine.Run(1f, 0.1f);
 			Assert.True(Terrascope.Instance.TestMode);
 			Assert.True(UserSettings.TestModeEnabled);
@@ -250,7 +187,8 @@ public class GPSHarnessTests
 			Assert.True(UserSettings.GPSEnabled);
 			Assert.Equal(Color.red, button.GetComponent<UIButton>().defaultColor);
 
-			button.gameObject.SendMessage("OnClick");
+			MapApp.Press(button.gameObject);
+			Assert.False(Terrascope.Instance.TestMode);
 			Assert.False(UserSettings.TestModeEnabled);
 			Assert.Equal(LocationServiceStatus.Stopped, Input.location.status);
 			Assert.False(UserSettings.GPSEnabled);
@@ -264,19 +202,19 @@ public class GPSHarnessTests
 	{
 		using (var world = new TestWorld())
 		{
-			GPSDevice device;
-			var button = BuildTestModeButton(true, out device);
-			Assert.True(button == null);
+			Assert.Null(TestModeControls(world, true).onlyInTestModeControlsContainer.GetComponentInChildren<GPSTestModeButton>(true));
 		}
 	}
 
+	/// <summary>The map's GPSDevice reports a location service that fails or never starts, and leaves the GPS off.</summary>
 	[Fact]
 	public void GPSDeviceReportsAServiceThatFailsOrNeverStartsAndLeavesTheGPSOff()
 	{
 		using (var world = new TestWorld())
 		{
-			GPSDevice device;
-			BuildTestModeButton(false, out device);
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var device = Terrascope.Instance.GpsDevice;
 			Input.location.available = false;
 			device.StartReceiving();
 			Engine.Run(1f, 0.1f);

@@ -10,40 +10,12 @@ using Xunit;
 /// <summary>Pistes, lifts, symbols, routes and roads through their loaders' SaveAll and LoadAll.</summary>
 public class MapObjectStoreTests
 {
-	/// <summary>
-	/// A map scene's Terrascope and TerrainManager over an area whose metadata is written first, as the managers
-	/// find them (the managed objects project their points with the area's metadata).
-	/// </summary>
-	internal static AssetManager MapScene(TestWorld world)
+	/// <summary>The sample's map opened from the start, and the store of its area (the managed objects project their points with the area's metadata).</summary>
+	internal static AssetManager SampleMap(TestWorld world)
 	{
-		Engine.RegisterPrefab(CurrentApplicationInfo.kName, () =>
-		{
-			var go = new GameObject(CurrentApplicationInfo.kName);
-			var info = go.AddComponent<CurrentApplicationInfo>();
-			info.applicationType = ApplicationType.Ski;
-			info.colorScheme = go.AddComponent<FMColorScheme>();
-			info.settings = go.AddComponent<AppSettings>();
-			info.settings.symbols = new[] { new AppSettings.SymbolSettings { symbol = SymbolType.Restaurant, used = true, index = 0, icon = new Texture2D(4, 4) } };
-			return go;
-		});
-		AssetManager.Init(false);
-		AssetManager am = AssetManager.Instance;
-		am.SetArea("Testland", "TestValley");
-		AssetManager.SaveAsXml(new MapMetaData { ProjectionOriginLatitude = 46.0, ProjectionOriginLongitude = 7.0, LatitudeDegreeSize = 111000f, LongitudeDegreeSize = 77000f }, am.GetMapMetaDataPath());
-		Engine.Build(() =>
-		{
-			var go = new GameObject("Terrascope");
-			go.AddComponent<TerrainManager>();
-			go.AddComponent<Terrascope>();
-		});
-		// The lines are smoothed over the ground: a plain slope stands for the terrain.
-		GeometryFacade.Terrain = new Slope();
-		return am;
-	}
-
-	sealed class Slope : IMapDataInterface
-	{
-		public float GetAltitude(float x, float z, bool isSurface) { return 100f + 0.2f * z; }
+		MapApp.Start(world);
+		Assert.True(MapApp.Open());
+		return AssetManager.Instance;
 	}
 
 	static Line Line3(float x)
@@ -76,7 +48,7 @@ public class MapObjectStoreTests
 	{
 		using (var world = new TestWorld())
 		{
-			var am = MapScene(world);
+			var am = SampleMap(world);
 			var loader = new PisteDataLoaderBinaryMultipleFiles(false);
 			loader.SaveAll(am, new List<PisteManagedObject> { Piste("p1", "Summit: Run", PisteType.Red), Piste("p2", "Valley Way", PisteType.Blue) });
 
@@ -101,7 +73,7 @@ public class MapObjectStoreTests
 	{
 		using (var world = new TestWorld())
 		{
-			var am = MapScene(world);
+			var am = SampleMap(world);
 			var content = Named(new LiftContent(), "l1", "Summit Express");
 			content.LiftType = LiftType.Chair;
 			var lmo = new LiftManagedObject();
@@ -124,30 +96,17 @@ public class MapObjectStoreTests
 	{
 		using (var world = new TestWorld())
 		{
-			var am = MapScene(world);
-			var content = Named(new SymbolContent(), "s1", "Summit Hut");
-			content.SymbolType = SymbolType.Restaurant;
-			content.Services = new List<ServiceType> { ServiceType.SelfService };
-			var smo = new SymbolManagedObject();
-			GameObject go = null;
-			Engine.Build(() =>
-			{
-				go = new GameObject("Summit Hut");
-				go.AddComponent<HideIfBehindTerrain>();
-				go.AddComponent<ScaleRelativeToCamera>();
-				go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"));
-				go.AddComponent<MapSymbolControllerSelectableSymbol>();
-			});
-			smo.LoadSymbol(content, go, new Vector3(10, 200, 20), true, 1f);
-
+			var am = SampleMap(world);
+			var smo = Terrascope.Instance.SymbolManager.GetAllSymbolsOfTypes(new List<SymbolType> { SymbolType.Restaurant }).Single();
+			smo.Content.Services = new List<ServiceType> { ServiceType.SelfService };
 			var loader = new SymbolDataLoaderBinaryMultipleFiles();
 			loader.SaveAll(am, new List<SymbolManagedObject> { smo });
-			Assert.True(File.Exists(am.GetSelectedAreaMapObjectsPath() + "/Symbols/Restaurant/Summit Hut.bytes"));
+			Assert.True(File.Exists(am.GetSelectedAreaMapObjectsPath() + "/Symbols/Restaurant/" + smo.Content.Filename + ".bytes"));
 
 			SymbolData back = Assert.Single((List<SymbolData>)loader.LoadAll(am));
 			Assert.Equal(SymbolType.Restaurant, back.Content.SymbolType);
 			Assert.Equal(new[] { ServiceType.SelfService }, back.Content.Services);
-			Assert.Equal(new Vector3(10, 200, 20), back.ModelPointData.Point);
+			Assert.Equal(smo.Location, back.ModelPointData.Point);
 		}
 	}
 
@@ -156,7 +115,7 @@ public class MapObjectStoreTests
 	{
 		using (var world = new TestWorld())
 		{
-			var am = MapScene(world);
+			var am = SampleMap(world);
 			var rmo = new RouteManagedObject();
 			rmo.LoadRoute(null, new ModelLineData(Line3(0)), Named(new HikeRoute(), "r1", "Panorama Trail"));
 			foreach (Line line in rmo.Lines)
@@ -180,7 +139,7 @@ public class MapObjectStoreTests
 	{
 		using (var world = new TestWorld())
 		{
-			var am = MapScene(world);
+			var am = SampleMap(world);
 			var roads = new RoadContent { Name = RoadContent.kDefaultName, PathSegments = new List<PathSegment>() };
 			roads.PathSegments.Add(new PathSegment(Line3(0)) { Id = "osm1", PathType = PathType.Track, Source = RoadContent.kOsmSource });
 			roads.PathSegments.Add(new PathSegment(Line3(300)) { Id = "dig1", PathType = PathType.MinorRoad, Source = RoadContent.kDigitiserSource });

@@ -62,31 +62,19 @@ public class PremiumTests
 		}
 	}
 
+	/// <summary>
+	/// On the host's start, a purchase pressed before the app asked the store for its products (the catalogue's store
+	/// purchase read, the store approving it) fails with the message that the products are missing, and the store is not asked.
+	/// </summary>
 	[Fact]
 	public void APurchaseBeforeTheStoreAnsweredFailsWithoutAskingTheStore()
 	{
 		using (var world = new TestWorld())
 		{
-			Variants.RegisterApplicationInfo(ApplicationType.Ski, info => info.iapBundleIdYearly = YearlySku);
-			AssetManager.Init(false);
-			var user = new ParseUser { Username = "early", Password = "pw" };
-			user["loginWfb"] = false;
-			user.SignUpAsync().Wait();
-			Engine.Build(() =>
-			{
-				var managers = new GameObject("Managers");
-				managers.AddComponent<AnalyticsController>();
-				managers.AddComponent<FPManager>().cacheObject = new FPCacheObject();
-				managers.AddComponent<FPUserManager>();
-				managers.AddComponent<IAPManager>();
-				managers.AddComponent<FPPurchaseManager>();
-				Variants.SharedUI();
-				var popup = Variants.Menu<MenuControllerCenterPopup>("CenterPopup");
-				popup.labelText = Variants.Child<UILabel>(popup.MainMenuPanelGO, "Text");
-			});
-			Engine.Tick(0.1f);
+			MapApp.Start(world, new Host.Options());
+			Assert.Equal(FPManager.ProductDataStates.None, FPManager.Instance.ProductDataState);
 			FPManager.Instance.AddStorePurchases(new List<FPStorePurchase> { StorePurchase("spYearly", "WcLxBc2cKM", FPEdition.EditionType.YearlyNew) });
-			IAP.TestApprovePurchase(YearlySku);
+			IAP.TestApprovePurchase(Host.SampleArea.YearlyProductId);
 			bool? result = null;
 			FPPurchaseManager.Instance.PurchaseYearly(ok => result = ok);
 			Assert.False(result);

@@ -8,7 +8,7 @@ public class ShellTests
 {
 	/// <summary>
 	/// From the map's main menu the user opens Settings, picks feet (the note to reload closed by the pop-up's OK),
-	/// French, crosshair and test mode, turns the GPS on, dims the terrain and lowers the texture budget, and closes the
+	/// French and crosshair, turns the GPS on and test mode, dims the terrain and lowers the texture budget, and closes the
 	/// screen: the choices take effect, are saved, show again when the screen reopens, and come back from the saved
 	/// preferences. Sign-out logs the user out.
 	/// </summary>
@@ -38,11 +38,11 @@ public class ShellTests
 			Assert.True(LocalizationUtils.IsFrench);
 			MapApp.Press(settings.toggleCrosshair.gameObject);
 			Assert.True(UserSettings.CrosshairEnabled);
+			MapApp.Press(settings.toggleGPS.gameObject);
+			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.IsRunning, 100));
 			MapApp.Press(settings.toggleTestMode.gameObject);
 			Assert.True(UserSettings.TestModeEnabled);
 			Assert.True(settings.onlyInTestModeControlsContainer.activeSelf);
-			MapApp.Press(settings.toggleGPS.gameObject);
-			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.IsRunning, 100));
 			settings.sliderInnerTerrainBrightness.value = 0.25f;
 			Assert.Equal(0.25f, Terrascope.Instance.LayerManager.AmbientLightFactor);
 			// The texture budget slider spans 1..500 textures: a quarter of the way is 125.

@@ -28,7 +28,7 @@ public class SingleFileStoreTests
 	{
 		using (var world = new TestWorld())
 		{
-			AssetManager am = MapObjectStoreTests.MapScene(world);
+			AssetManager am = MapObjectStoreTests.SampleMap(world);
 			// The editors' source folder sits beside the project (dataPath/../..), here in the test's folder.
 			string dataPath = Application.dataPath;
 			Application.dataPath = Path.Combine(world.Folder, "project", "Assets");
@@ -36,13 +36,6 @@ public class SingleFileStoreTests
 			try
 			{
 				Directory.CreateDirectory(am.GetSelectedAreaSourceMapObjectsPath());
-				// The piste loader writes the content sheet for the current area, as the app's managers object holds it.
-				Engine.Build(() =>
-				{
-					var managers = new GameObject("Managers");
-					managers.AddComponent<FPManager>();
-					managers.AddComponent<UIMainController>().chosenArea = new FPArea { Country = am.SelectedCountry, Name = am.SelectedArea };
-				});
 				var pistes = new PisteDataLoaderBinarySingleFile(false);
 				var offPistes = new PisteDataLoaderBinarySingleFile(true);
 				pistes.SaveAll(am, new List<PisteManagedObject> { Piste("p1", "Summit Run", PisteType.Red), Piste("p2", "Valley Way", PisteType.Blue) });

@@ -61,9 +61,10 @@ public class StartupTests
 	}
 
 	/// <summary>
-	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse
-	/// (active areas only, coming-soon last); picking an area that is not downloaded asks a user
-	/// without premium to upgrade and starts no download.
+	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse with the app's activity's
+	/// areas whose "Active" expression holds or that have none (not one for an older version or of another activity),
+	/// coming-soon last. Picking an area that is not downloaded asks a user without premium to upgrade and starts no
+	/// download. A single area's filter keeps only that area when the catalogue is read again.
 	/// </summary>
 	[Fact]
 	public void TheCatalogueListsTheActiveAreasAndPickingOneWithoutPremiumAsksForAnUpgrade()
@@ -79,13 +80,17 @@ public class StartupTests
 			soon["PreviewText"] = "Next winter";
 			var old = StartupScene.AreaRow("Sampleland", "Old", "Old");
 			old["Active"] = "Version < 1.0";
-			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old);
+			var summer = StartupScene.AreaRow("Sampleland", "Summer", "Summer");
+			summer["Activity"] = ParseObject.CreateWithoutData("Activity", "hikeActvty");
+			var draft = StartupScene.AreaRow("Sampleland", "Draft", "Draft");
+			draft.Remove("Active");
+			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old, summer, draft);
 
 			var s = StartupScene.Build(world, "http://127.0.0.1:1");
 			Func<ListItemControllerResortSelectionMenu[]> rows = () => s.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>();
-			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 3));
+			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 4));
 			Assert.False(s.signIn.IsShowing());
-			Assert.Equal(new[] { "ALP", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
+			Assert.Equal(new[] { "ALP", "DRAFT", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
 
 			rows()[0].HandleListItemClick();
 			Engine.Tick(0.1f);
@@ -94,21 +99,20 @@ public class StartupTests
 			Assert.Same(rows()[0].area, UIMainController.instance.chosenArea);
 			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, rows()[0].area.DownloadStatus);
 			Assert.False(Directory.Exists(Path.Combine(world.Folder, "Data", "Packages")));
+
+			FPManager.Instance.SetAreaFilter(new CountryArea("Sampleland", "Valley"));
+			FPManager.Instance.cacheObject = new FPCacheObject();
+			bool done = false;
+			s.updateManager.StartCoroutine(Then(s.updateManager.GetAreasFromParse(new CoroutineResult<bool>()), () => done = true));
+			Assert.True(StartupScene.RunUntil(() => done));
+			Assert.Equal(new[] { "Valley" }, FPManager.Instance.cacheObject.AreaList.Select(a => a.Name));
 		}
 	}
 
-	/// <summary>The host's start lists only the areas whose "Active" expression holds: one for an older version of the app is left out.</summary>
-	[Fact]
-	public void TheHostsAreaListLeavesOutInactiveAreas()
+	static System.Collections.IEnumerator Then(System.Collections.IEnumerator inner, Action done)
 	{
-		using (var world = new TestWorld())
-		{
-			var old = StartupScene.AreaRow("Sampleland", "OldValley", "Old Valley");
-			old["Active"] = "Version < 1.0";
-			MapApp.Start(world, new Host.Options(), old);
-			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
-			Assert.Equal(new[] { MapApp.AreaId }, MapApp.AreaRows().Select(r => r.areaId));
-		}
+		yield return inner;
+		done();
 	}
 
 	/// <summary>

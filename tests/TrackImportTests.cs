@@ -1,4 +1,4 @@
-// GPS tracks on the loaded sample terrain: GPX files imported into TrackManager's store, GPSTrack's points, GPX written back.
+// GPS tracks on the sample map opened from the start: GPX files imported into TrackManager's store, GPSTrack's points, GPX written back.
 using System;
 using System.IO;
 using System.Linq;
@@ -6,29 +6,18 @@ using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
 
-/// <summary>GPXImporter into TrackManager's tracks and GPSTrack.AddPoint over the map scene's terrain; GPX written in any culture.</summary>
+/// <summary>GPXImporter into TrackManager's tracks and GPSTrack.AddPoint over the map's terrain; GPX written in any culture.</summary>
 public class TrackImportTests
 {
 	/// <summary>
-	/// The map scene with the start-up scene's controllers and the chosen area (Sample Valley), run until
-	/// its map objects are built (the sample area's three labels are among the last).
+	/// The sample's map opened from the start, run until its map objects are built (the sample area's three labels are
+	/// among the last); scene, if given, changes the app before the map opens.
 	/// </summary>
 	internal static void Map(TestWorld world, Action scene = null)
 	{
-		MapScene.Load(world, () =>
-		{
-			// The start-up scene's controllers, kept under the map as in the app.
-			var managers = new GameObject("Managers");
-			managers.AddComponent<FPManager>();
-			managers.AddComponent<FPUserManager>();
-			managers.AddComponent<DisplayManager>();
-			managers.AddComponent<PlatformSettings>();
-			managers.AddComponent<UIMainController>().chosenArea = new FPArea { Id = "SmplValley", Country = "Sampleland", Name = "SampleValley" };
-			// Live status keys on the numeric content ids of the Atlas; the sample area's ids ("p1") are not.
-			UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<LiveStatusController>());
-			if (scene != null) scene();
-		});
-		if (!MapScene.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count == 3))
+		MapApp.Start(world);
+		if (scene != null) scene();
+		if (!MapApp.Open() || !MapApp.RunUntil(() => Terrascope.Instance.LabelManager.ManagedLabels.Count == 3))
 			throw new Exception("the map objects were not built");
 		Engine.Run(0.5f, 1f / 30f);
 	}
