@@ -33,16 +33,8 @@ public class DigitiserRoadsAndHousesTests
 			// Two lines drawn into it with "New line".
 			Choose(d, "Line", "Path");
 			Select(d, road.GetName());
-			Action(d, "New line (L)");
-			ClickAt(Ground(1500f, 1500f));
-			ClickAt(Ground(1550f, 1450f));
-			ClickAt(Ground(1600f, 1400f));
-			Action(d, "New line (L)");
-			Action(d, "New line (L)");
-			ClickAt(Ground(1620f, 1380f));
-			ClickAt(Ground(1700f, 1350f));
-			ClickAt(Ground(1800f, 1200f));
-			Action(d, "New line (L)");
+			DrawLine(d, Ground(1500f, 1500f), Ground(1550f, 1450f), Ground(1600f, 1400f));
+			DrawLine(d, Ground(1620f, 1380f), Ground(1700f, 1350f), Ground(1800f, 1200f));
 			var lines = road.Content.PathSegments.Select(p => p.Line).ToList();
 			Assert.Equal(new[] { 3, 3 }, lines.Select(l => l.Points.Length));
 
@@ -92,10 +84,8 @@ public class DigitiserRoadsAndHousesTests
 			Field(d, "Name", "Valley Barn");
 			Press(d, "Enter");
 			Assert.True(Popped(d, "Draw house"));
-			Action(d, "New line (L)");
 			Vector3[] corners = { Ground(1400f, 1100f), Ground(1430f, 1100f), Ground(1430f, 1120f), Ground(1400f, 1120f) };
-			foreach (var corner in corners) ClickAt(corner);
-			Action(d, "New line (L)");
+			DrawLine(d, corners);
 			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 

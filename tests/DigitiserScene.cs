@@ -105,6 +105,14 @@ public static class DigitiserScene
 		Engine.Tick(1f / 30f);
 	}
 
+	/// <summary>A line drawn with "New line": the map clicked at each point, then "New line" again to end it.</summary>
+	public static void DrawLine(ObjectDigitiser d, params Vector3[] points)
+	{
+		Action(d, "New line (L)");
+		foreach (var point in points) ClickAt(point);
+		Action(d, "New line (L)");
+	}
+
 	/// <summary>Sets an edit field's input, as typed into the panel.</summary>
 	public static void Field(ObjectDigitiser d, string name, string value)
 	{

@@ -56,16 +56,8 @@ public class DigitiserTests
 			// A new piste: two lines drawn with "New line", the end of the first joined to the start of the second.
 			Choose(d, "Line", "Piste");
 			Press(d, "New");
-			Action(d, "New line (L)");
-			ClickAt(Ground(1500f, 1500f));
-			ClickAt(Ground(1550f, 1450f));
-			ClickAt(Ground(1600f, 1400f));
-			Action(d, "New line (L)");
-			Action(d, "New line (L)");
-			ClickAt(Ground(1620f, 1380f));
-			ClickAt(Ground(1700f, 1300f));
-			ClickAt(Ground(1800f, 1200f));
-			Action(d, "New line (L)");
+			DrawLine(d, Ground(1500f, 1500f), Ground(1550f, 1450f), Ground(1600f, 1400f));
+			DrawLine(d, Ground(1620f, 1380f), Ground(1700f, 1300f), Ground(1800f, 1200f));
 			var piste = (PisteManagedObject)d.SelectedObject;
 			Assert.Equal(new[] { 3, 3 }, piste.Lines.Where(l => !AnyObjectEditor.IsTemporaryLine(l)).Select(l => l.Points.Length));
 
@@ -264,10 +256,8 @@ public class DigitiserTests
 			Field(d, "Name", "North Bumps");
 			Press(d, "Enter");
 			Assert.True(Popped(d, "Draw zone"));
-			Action(d, "New line (L)");
 			Vector3[] corners = { Ground(1700f, 1800f), Ground(1900f, 1800f), Ground(1900f, 2000f), Ground(1700f, 2000f) };
-			foreach (var corner in corners) ClickAt(corner);
-			Action(d, "New line (L)");
+			DrawLine(d, corners);
 			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 			var zone = Terrascope.Instance.ZoneManager.ManagedZones["North Bumps"];

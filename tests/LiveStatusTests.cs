@@ -63,23 +63,17 @@ public class LiveStatusTests
 		{
 			// The map's feed is the test's server: pointed there as the map scene loads, before its controller starts.
 			var statuses = new List<LiveStatusController.ServerRequestStatus>();
-			System.Action<string, int, bool> point = (name, index, additive) =>
+			MapApp.WhileScenesLoad(name =>
 			{
 				var c = Object.FindObjectOfType<LiveStatusController>();
 				if (name != Host.Scenes.Map || c == null) return;
 				c.addressDevelopment = server.Address + "status/{0}.json";
 				c.dataUpdateDelegates += s => statuses.Add(s);
-			};
-			Engine.SceneLoaded += point;
-			try
+			}, () =>
 			{
 				MapApp.Start(world);
 				Assert.True(MapApp.Open());
-			}
-			finally
-			{
-				Engine.SceneLoaded -= point;
-			}
+			});
 			var controller = Terrascope.Instance.LiveStatusController;
 			Assert.True(MapApp.RunUntil(() => controller.IsDataRetrieved()));
 

@@ -29,9 +29,7 @@ public class LocationSharingTests
 		UserSettings.LocationReceivingEnabled = true;
 		Assert.True(MapApp.Open());
 
-		FMMapUIController.instance.ToggleBottomNavBar();
-		Assert.True(MapApp.RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing()));
-		Click(MenuControllerMapMainMenu.instance.MainMenuPanelGO, "ButtonLocationSharing");
+		MapApp.OpenFromMenu("ButtonLocationSharing");
 		var page = MenuControllerLocationSharingMenu.instance;
 		ListItemControllerLocationSharingReceivedFriendRequest invite = null;
 		Assert.True(MapApp.RunUntil(() => (invite = page.receivedRequestsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingReceivedFriendRequest>()) != null));

@@ -23,16 +23,37 @@ static class MapApp
 		string data = MapScene.DataFolder;
 		Host.Program.Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
 		Parse.ParseObject.SaveAllAsync(rows).Wait();
-		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
-		user["DisplayName"] = "Ann Lee";
-		user["loginWfb"] = false;
-		user.SignUpAsync().Wait();
+		SignUp();
 		options = options ?? new Host.Options { Downloaded = true };
 		options.DataFolder = data;
 		options.WorkFolder = world.Folder;
 		Host.Program.Start(options);
 		if (!AssetManager.HasInstance()) AssetManager.Init(false);
 		Engine.Run(1f, 0.1f);
+	}
+
+	/// <summary>Ann, a user of the Parse store with a stored session, as an earlier start left her.</summary>
+	public static void SignUp()
+	{
+		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
+		user["DisplayName"] = "Ann Lee";
+		user["loginWfb"] = false;
+		user.SignUpAsync().Wait();
+	}
+
+	/// <summary>Runs body with loaded called with each scene's name as it loads, before its objects start (where a test points a part at its own server).</summary>
+	public static void WhileScenesLoad(Action<string> loaded, Action body)
+	{
+		Action<string, int, bool> handler = (name, index, additive) => loaded(name);
+		Engine.SceneLoaded += handler;
+		try
+		{
+			body();
+		}
+		finally
+		{
+			Engine.SceneLoaded -= handler;
+		}
 	}
 
 	/// <summary>The rows of the area list once it shows; null before.</summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
+using static Host.User;
 
 public class MapMenuTests
 {
@@ -61,12 +62,6 @@ public class MapMenuTests
 		}
 	}
 
-	/// <summary>A click on the object, as NGUI sends it.</summary>
-	static void Click(GameObject go)
-	{
-		go.SendMessage("OnClick");
-	}
-
 	/// <summary>
 	/// With the GPS on, the record toggle opens the recording menu; the user presses start, walks up the valley (fixes
 	/// replayed), pauses, resumes and saves the track under a name, which closes the menu: the tracks list shows it with
@@ -120,7 +115,7 @@ public class MapMenuTests
 			Assert.Equal("VALLEY CLIMB", details.labelName.text);
 			Assert.Equal(saved.Track.GetDisplay_VerticalAscent(true, true), details.trackInfoLabels.labelTRValue2.text);
 			Assert.Equal(saved.Track.GetDisplay_TotalLength(true, true), details.trackInfoLabels.labelRightValue3.text);
-			details.OnButtonPressProfile();
+			MapApp.Press(details, "ButtonPressProfile");
 			Assert.True(MapApp.RunUntil(() => ui.mapSummary_Profile.IsShowing(), 100));
 			Assert.True(MenuControllerProfileWidgetDisplayMenu.instance.profileMeshContainer.GetComponent<MeshFilter>().sharedMesh.vertexCount >= 2 * saved.Track.Points.Count);
 			Terrascope.Instance.GpsDevice.StopReceiving();

@@ -18,7 +18,7 @@ public class MapObjectStoreTests
 		return AssetManager.Instance;
 	}
 
-	static Line Line3(float x)
+	internal static Line Line3(float x)
 	{
 		return new Line(new[] { new Vector3(x, 100, 0), new Vector3(x + 50, 110, 40), new Vector3(x + 100, 120, 100) });
 	}
@@ -32,7 +32,7 @@ public class MapObjectStoreTests
 	}
 
 	/// <summary>A piste as the manager holds it once shown (its lines smoothed: the loader saves the smooth lines).</summary>
-	static PisteManagedObject Piste(string id, string name, PisteType type)
+	internal static PisteManagedObject Piste(string id, string name, PisteType type)
 	{
 		var pmo = new PisteManagedObject();
 		var content = Named(new PisteContent(), id, name);
@@ -68,21 +68,26 @@ public class MapObjectStoreTests
 		}
 	}
 
+	/// <summary>A chair lift with its lift line and a digitised line.</summary>
+	internal static LiftManagedObject Lift()
+	{
+		var content = Named(new LiftContent(), "l1", "Summit Express");
+		content.LiftType = LiftType.Chair;
+		var lmo = new LiftManagedObject();
+		var mld = new ModelLineData(Line3(0));
+		mld.Lines.Add(Line3(500));
+		lmo.LoadLift(null, mld, content);
+		return lmo;
+	}
+
 	[Fact]
 	public void LiftsReloadWithTheirDigitisedLine()
 	{
 		using (var world = new TestWorld())
 		{
 			var am = SampleMap(world);
-			var content = Named(new LiftContent(), "l1", "Summit Express");
-			content.LiftType = LiftType.Chair;
-			var lmo = new LiftManagedObject();
-			var mld = new ModelLineData(Line3(0));
-			mld.Lines.Add(Line3(500));
-			lmo.LoadLift(null, mld, content);
-
 			var loader = new LiftDataLoaderBinaryMultipleFiles();
-			loader.SaveAll(am, new List<LiftManagedObject> { lmo });
+			loader.SaveAll(am, new List<LiftManagedObject> { Lift() });
 			LiftData back = Assert.Single((List<LiftData>)loader.LoadAll(am));
 
 			Assert.Equal(LiftType.Chair, back.Content.LiftType);

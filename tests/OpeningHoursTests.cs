@@ -17,12 +17,10 @@ public class OpeningHoursTests
 		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) => { json = kFeed; return 200; }))
 		{
 			// TordeLor's map reads the test's feed: pointed there as its map UI loads, before the controller starts.
-			System.Action<string, int, bool> point = (name, index, additive) =>
+			MapApp.WhileScenesLoad(name =>
 			{
 				foreach (var c in Object.FindObjectsOfType<TordelorOpeningsInfoController>()) c.addressDevelopment = server.Address + "openings.json";
-			};
-			Engine.SceneLoaded += point;
-			try
+			}, () =>
 			{
 				using (var run = new AppVariantTests.HostRun(AssemblyCSharp.ApplicationType.TordeLor, "France/Pellatia", o => o.Downloaded = true))
 				{
@@ -47,11 +45,7 @@ public class OpeningHoursTests
 					Assert.False(open);
 					Assert.Single(server.Requests);
 				}
-			}
-			finally
-			{
-				Engine.SceneLoaded -= point;
-			}
+			});
 		}
 	}
 }

@@ -9,20 +9,6 @@ using Xunit;
 /// <summary>PisteDataLoaderBinarySingleFile and LiftDataLoaderBinarySingleFile through SaveAll and LoadAll.</summary>
 public class SingleFileStoreTests
 {
-	static Line Line3(float x)
-	{
-		return new Line(new[] { new Vector3(x, 100, 0), new Vector3(x + 50, 110, 40), new Vector3(x + 100, 120, 100) });
-	}
-
-	static PisteManagedObject Piste(string id, string name, PisteType type)
-	{
-		var content = new PisteContent { Id = id, Filename = name, PisteType = type };
-		content.Name.SetTranslation("EN", name);
-		var pmo = new PisteManagedObject();
-		pmo.LoadPiste(null, new ModelLineData(Line3(0)), content);
-		return pmo;
-	}
-
 	[Fact]
 	public void PistesOffPistesAndLiftsRoundTripThroughTheirSingleFiles()
 	{
@@ -38,8 +24,8 @@ public class SingleFileStoreTests
 				Directory.CreateDirectory(am.GetSelectedAreaSourceMapObjectsPath());
 				var pistes = new PisteDataLoaderBinarySingleFile(false);
 				var offPistes = new PisteDataLoaderBinarySingleFile(true);
-				pistes.SaveAll(am, new List<PisteManagedObject> { Piste("p1", "Summit Run", PisteType.Red), Piste("p2", "Valley Way", PisteType.Blue) });
-				offPistes.SaveAll(am, new List<PisteManagedObject> { Piste("o1", "Couloir", PisteType.OffPiste) });
+				pistes.SaveAll(am, new List<PisteManagedObject> { MapObjectStoreTests.Piste("p1", "Summit Run", PisteType.Red), MapObjectStoreTests.Piste("p2", "Valley Way", PisteType.Blue) });
+				offPistes.SaveAll(am, new List<PisteManagedObject> { MapObjectStoreTests.Piste("o1", "Couloir", PisteType.OffPiste) });
 
 				var back = (List<PisteData>)pistes.LoadAll(am);
 				Assert.Equal(new[] { "Summit Run", "Valley Way" }, back.Select(p => (string)p.Content.Name));
@@ -48,14 +34,8 @@ public class SingleFileStoreTests
 				Assert.Equal(new[] { "o1" }, ((List<PisteData>)offPistes.LoadAll(am)).Select(p => p.Content.Id));
 				Assert.True(File.Exists(pistes.GetFilePath(am)));
 
-				var lift = new LiftManagedObject();
-				var liftContent = new LiftContent { Id = "l1", Filename = "Summit Express", LiftType = LiftType.Chair };
-				liftContent.Name.SetTranslation("EN", "Summit Express");
-				var mld = new ModelLineData(Line3(0));
-				mld.Lines.Add(Line3(500));
-				lift.LoadLift(null, mld, liftContent);
 				var lifts = new LiftDataLoaderBinarySingleFile();
-				lifts.SaveAll(am, new List<LiftManagedObject> { lift });
+				lifts.SaveAll(am, new List<LiftManagedObject> { MapObjectStoreTests.Lift() });
 				LiftData liftBack = Assert.Single((List<LiftData>)lifts.LoadAll(am));
 				Assert.Equal(LiftType.Chair, liftBack.Content.LiftType);
 				// The lift line first, then the digitised line.

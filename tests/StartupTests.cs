@@ -11,15 +11,6 @@ public class StartupTests
 {
 	static readonly DateTime Published = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-	/// <summary>A user of the Parse store with a stored session, as a previous start left it.</summary>
-	static void SignedUpUser()
-	{
-		var user = new ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
-		user["DisplayName"] = "Ann Lee";
-		user["loginWfb"] = false;
-		user.SignUpAsync().Wait();
-	}
-
 	static void Save(params ParseObject[] rows)
 	{
 		ParseObject.SaveAllAsync(rows).Wait();
@@ -72,7 +63,7 @@ public class StartupTests
 		using (var world = new TestWorld())
 		{
 			ParseUtils.MaxRetries = 0;
-			SignedUpUser();
+			MapApp.SignUp();
 			var update = new ParseObject("TableUpdate");
 			update["Name"] = "Area";
 			update["LastUpdated"] = Published;
@@ -130,7 +121,7 @@ public class StartupTests
 		public AreaWorld()
 		{
 			ParseUtils.MaxRetries = 0;
-			SignedUpUser();
+			MapApp.SignUp();
 			Scene = StartupScene.Build(World);
 			Engine.Tick(0.1f);
 			Scene.fpManager.cacheObject.AreaList.Add(Area);

@@ -53,6 +53,18 @@ public class TrackImportTests
 	}
 
 	[Fact]
+	public void ImporterRefusesOtherExtensionsAndVersions()
+	{
+		using (var world = new TestWorld())
+		{
+			string upper = Write(world, "run.GPX", Gpx10);
+			Assert.Equal("Wrong file extension", Assert.ThrowsAny<Exception>(() => GPXImporter.ImportTrack(upper, "x", true)).Message);
+			string future = Write(world, "run.gpx", Gpx10.Replace("version=\"1.0\" creator", "version=\"1.2\" creator"));
+			Assert.Equal("Unsupported gpx type", Assert.ThrowsAny<Exception>(() => GPXImporter.ImportTrack(future, "x", true)).Message);
+		}
+	}
+
+	[Fact]
 	public void GpxFilesOfBothVersionsBecomeStoredTracksOnTheTerrain()
 	{
 		using (var world = new TestWorld())
@@ -60,20 +72,22 @@ public class TrackImportTests
 			Map(world);
 			TrackManager tracks = Terrascope.Instance.TrackManager;
 			GPXImporter.ImportTrack(Write(world, "run.gpx", Gpx10), null, false);
-			// A track without a name is named after its file.
+			// A track without a name is named after its file; a file with a route and no track gives the route's points.
 			GPXImporter.ImportTrack(Write(world, "lunch-loop.gpx", Gpx11), null, false);
+			GPXImporter.ImportTrack(Write(world, "tour.gpx", Gpx11.Replace("<trk><trkseg>", "<rte>").Replace("</trkseg></trk>", "</rte>").Replace("trkpt", "rtept")), null, false);
 			// A track off the terrain is refused and nothing is stored.
 			string far = Write(world, "far.gpx", Gpx10.Replace("lat=\"46.5", "lat=\"47.5"));
 			Assert.Equal("Line out of bounds", Assert.ThrowsAny<Exception>(() => GPXImporter.ImportTrack(far, null, false)).Message);
 
 			// Both are in TrackManager's store for the current area, and shown as read back from it.
 			var stored = new SimpleSqlDataAccess("SmplValley").GetAllTracks(false);
-			Assert.Equal(new[] { "Morning Run", "lunch-loop" }, stored.Select(t => t.Name));
+			Assert.Equal(new[] { "Morning Run", "lunch-loop", "tour" }, stored.Select(t => t.Name));
 			Assert.All(stored, t => Assert.Equal("SmplValley", t.AreaId));
 			TrackData run = tracks.GetTrackByName("Morning Run").Track;
 			TrackData loop = tracks.GetTrackByName("lunch-loop").Track;
 			Assert.Equal(3, run.Points.Count);
 			Assert.Equal(2, loop.Points.Count);
+			Assert.Equal(loop.Points.Select(p => p.Point), tracks.GetTrackByName("tour").Track.Points.Select(p => p.Point));
 			Assert.Equal(46.511f, run.Points[1].Latitude, 4);
 			Assert.Equal(TimeSpan.FromSeconds(150), run.Duration);
 			// The points lie on the loaded terrain, not at the file's heights.
@@ -106,6 +120,10 @@ public class TrackImportTests
 		}
 	}
 
+	/// <summary>
+	/// A track's own GPX (uploaded to Parse) and the exporter's file, written on a comma-decimal culture, read back as
+	/// GPX 1.1 with the track's name, points and times; once written, the exporter takes no more tracks.
+	/// </summary>
 	[Fact]
 	public void GpxWrittenOnACommaDecimalCultureReadsBack()
 	{
@@ -116,16 +134,21 @@ public class TrackImportTests
 			var start = new DateTime(2024, 2, 1, 10, 0, 0, DateTimeKind.Utc);
 			var track = new TrackData { Name = "Afternoon Run" };
 			track.Points.Add(new PointData { Latitude = 46.5f, Longitude = 8.25f, Altitude = 1800.5f, Time = start });
+			track.Points.Add(new PointData { Latitude = 46.2f, Longitude = 7.2f, Altitude = 1700f, Time = start.AddMinutes(5) });
 			var exporter = new GPXExporter("Afternoon Run");
 			exporter.AddTrack(track.Points);
+			string exported = exporter.GetGPXString();
+			Assert.ThrowsAny<Exception>(() => exporter.AddTrack(track.Points));
 
-			// The track's own GPX (uploaded to Parse) and the exporter's file.
-			foreach (string text in new[] { track.GenerateGPX1_1(), exporter.GetGPXString() })
+			foreach (string text in new[] { track.GenerateGPX1_1(), exported })
 			{
-				GPX1_1.wptType point = XmlSerialization.Deserialize<GPX1_1.gpxType>(text).trk[0].trkseg[0].trkpt[0];
-				Assert.Equal(46.5m, point.lat);
-				Assert.Equal(8.25m, point.lon);
-				Assert.Equal(1800.5m, point.ele);
+				GPX1_1.trkType trk = XmlSerialization.Deserialize<GPX1_1.gpxType>(text).trk[0];
+				Assert.Equal("Afternoon Run", trk.name);
+				GPX1_1.wptType[] points = trk.trkseg[0].trkpt;
+				Assert.Equal(46.5m, points[0].lat);
+				Assert.Equal(8.25m, points[0].lon);
+				Assert.Equal(1800.5m, points[0].ele);
+				Assert.Equal(TimeSpan.FromMinutes(5), points[1].time - points[0].time);
 			}
 		}
 		finally
