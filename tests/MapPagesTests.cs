@@ -236,7 +236,7 @@ public class MapPagesTests
 		}
 	}
 
-	/// <summary>On the area list, a downloaded area's delete button asks first: cancel keeps the data, confirm deletes it.</summary>
+	/// <summary>On the area list, a downloaded area's delete button asks first: cancel keeps the data, confirm deletes it and the area can be downloaded again.</summary>
 	[Fact]
 	public void DeletingAnAreasDataIsConfirmedOrCancelled()
 	{
@@ -256,6 +256,8 @@ public class MapPagesTests
 			Press(row().buttonDelete.gameObject);
 			Press(confirm, "ButtonConfirm");
 			Assert.True(MapApp.RunUntil(() => !Directory.Exists(heightmaps)));
+			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, row().area.DownloadStatus);
+			Assert.False(row().area.ActiveDownloadInfo.HadUpdateCheck);
 		}
 	}
 

@@ -231,28 +231,6 @@ public class StartupTests
 		}
 	}
 
-	/// <summary>Deleting from the area list (row, confirm) removes the area's files and makes it downloadable again.</summary>
-	[Fact]
-	public void DeletingAnAreaRemovesItsDataAndResetsItsStatus()
-	{
-		using (var w = new AreaWorld())
-		{
-			Assert.True(w.Download());
-			PageSwitcher.instance.OpenPage(w.Scene.areaList, true);
-			Engine.Tick(0.1f);
-			var row = w.Scene.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>().Single(r => r.area == w.Area);
-			Assert.True(row.buttonDelete.gameObject.activeSelf);
-
-			row.OnDeleteButtonClick();
-			w.Scene.confirmDelete.OnButtonPressConfirm();
-			Engine.Tick(0.1f);
-
-			Assert.False(Directory.Exists(w.Paths.GetSelectedAreaPersistentPath()));
-			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, w.Area.DownloadStatus);
-			Assert.False(w.Area.ActiveDownloadInfo.HadUpdateCheck);
-		}
-	}
-
 	/// <summary>
 	/// A zip left half-fetched by an interrupted download (its timestamp not marked complete) is
 	/// resumed from where it stopped, and unpacks whole: the bucket's copy of the first half no longer
