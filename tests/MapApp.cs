@@ -23,16 +23,37 @@ static class MapApp
 		string data = MapScene.DataFolder;
 		Host.Program.Copy(Path.Combine(data, "parse"), Parse.ParseClient.StoreFolder);
 		Parse.ParseObject.SaveAllAsync(rows).Wait();
-		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
-		user["DisplayName"] = "Ann Lee";
-		user["loginWfb"] = false;
-		user.SignUpAsync().Wait();
+		SignUp();
 		options = options ?? new Host.Options { Downloaded = true };
 		options.DataFolder = data;
 		options.WorkFolder = world.Folder;
 		Host.Program.Start(options);
 		if (!AssetManager.HasInstance()) AssetManager.Init(false);
 		Engine.Run(1f, 0.1f);
+	}
+
+	/// <summary>Ann, a user of the Parse store with a stored session, as an earlier start left her.</summary>
+	public static void SignUp()
+	{
+		var user = new Parse.ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
+		user["DisplayName"] = "Ann Lee";
+		user["loginWfb"] = false;
+		user.SignUpAsync().Wait();
+	}
+
+	/// <summary>Runs body with loaded called with each scene's name as it loads, before its objects start (where a test points a part at its own server).</summary>
+	public static void WhileScenesLoad(Action<string> loaded, Action body)
+	{
+		Action<string, int, bool> handler = (name, index, additive) => loaded(name);
+		Engine.SceneLoaded += handler;
+		try
+		{
+			body();
+		}
+		finally
+		{
+			Engine.SceneLoaded -= handler;
+		}
 	}
 
 	/// <summary>The rows of the area list once it shows; null before.</summary>
@@ -63,6 +84,26 @@ static class MapApp
 		MenuControllerStartupResortSelection.OpenMap(area ?? Area());
 		return RunUntil(() => FMMapUIController.instance != null && TerrainFacade.Instance != null && TerrainFacade.Instance.IsHeightmapReady()
 			&& !TerrainFacade.Instance.IsInitialLoad() && !SceneLoader.Instance.IsLaunchingScenes());
+	}
+
+	/// <summary>The object pressed as the user presses it (Host.User.Click), and a few frames run.</summary>
+	public static void Press(GameObject go)
+	{
+		Host.User.Click(go);
+		RunUntil(() => false, 3);
+	}
+
+	public static void Press(MenuControllerBase page, string button)
+	{
+		Press(page.MainMenuPanelGO.transform.Find(button).gameObject);
+	}
+
+	/// <summary>On the open map, the menu toggle pressed, then the main menu's button (e.g. "ButtonPistes").</summary>
+	public static void OpenFromMenu(string button)
+	{
+		Press(FMMapUIController.instance.MenuToggleGO);
+		if (!RunUntil(() => MenuControllerMapMainMenu.instance.IsShowing())) throw new Exception("the main menu did not show");
+		Press(MenuControllerMapMainMenu.instance, button);
 	}
 
 	/// <summary>Frames of 0.05 s until the condition holds: at most maxFrames frames if given, else a minute of real time.</summary>

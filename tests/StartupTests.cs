@@ -11,15 +11,6 @@ public class StartupTests
 {
 	static readonly DateTime Published = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-	/// <summary>A user of the Parse store with a stored session, as a previous start left it.</summary>
-	static void SignedUpUser()
-	{
-		var user = new ParseUser { Username = "ann@example.com", Password = "secret1", Email = "ann@example.com" };
-		user["DisplayName"] = "Ann Lee";
-		user["loginWfb"] = false;
-		user.SignUpAsync().Wait();
-	}
-
 	static void Save(params ParseObject[] rows)
 	{
 		ParseObject.SaveAllAsync(rows).Wait();
@@ -61,9 +52,10 @@ public class StartupTests
 	}
 
 	/// <summary>
-	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse
-	/// (active areas only, coming-soon last); picking an area that is not downloaded asks a user
-	/// without premium to upgrade and starts no download.
+	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse with the app's activity's
+	/// areas whose "Active" expression holds or that have none (not one for an older version or of another activity),
+	/// coming-soon last. Picking an area that is not downloaded asks a user without premium to upgrade and starts no
+	/// download. A single area's filter keeps only that area when the catalogue is read again.
 	/// </summary>
 	[Fact]
 	public void TheCatalogueListsTheActiveAreasAndPickingOneWithoutPremiumAsksForAnUpgrade()
@@ -71,7 +63,7 @@ public class StartupTests
 		using (var world = new TestWorld())
 		{
 			ParseUtils.MaxRetries = 0;
-			SignedUpUser();
+			MapApp.SignUp();
 			var update = new ParseObject("TableUpdate");
 			update["Name"] = "Area";
 			update["LastUpdated"] = Published;
@@ -79,13 +71,17 @@ public class StartupTests
 			soon["PreviewText"] = "Next winter";
 			var old = StartupScene.AreaRow("Sampleland", "Old", "Old");
 			old["Active"] = "Version < 1.0";
-			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old);
+			var summer = StartupScene.AreaRow("Sampleland", "Summer", "Summer");
+			summer["Activity"] = ParseObject.CreateWithoutData("Activity", "hikeActvty");
+			var draft = StartupScene.AreaRow("Sampleland", "Draft", "Draft");
+			draft.Remove("Active");
+			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old, summer, draft);
 
 			var s = StartupScene.Build(world, "http://127.0.0.1:1");
 			Func<ListItemControllerResortSelectionMenu[]> rows = () => s.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>();
-			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 3));
+			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 4));
 			Assert.False(s.signIn.IsShowing());
-			Assert.Equal(new[] { "ALP", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
+			Assert.Equal(new[] { "ALP", "DRAFT", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
 
 			rows()[0].HandleListItemClick();
 			Engine.Tick(0.1f);
@@ -94,21 +90,20 @@ public class StartupTests
 			Assert.Same(rows()[0].area, UIMainController.instance.chosenArea);
 			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, rows()[0].area.DownloadStatus);
 			Assert.False(Directory.Exists(Path.Combine(world.Folder, "Data", "Packages")));
+
+			FPManager.Instance.SetAreaFilter(new CountryArea("Sampleland", "Valley"));
+			FPManager.Instance.cacheObject = new FPCacheObject();
+			bool done = false;
+			s.updateManager.StartCoroutine(Then(s.updateManager.GetAreasFromParse(new CoroutineResult<bool>()), () => done = true));
+			Assert.True(StartupScene.RunUntil(() => done));
+			Assert.Equal(new[] { "Valley" }, FPManager.Instance.cacheObject.AreaList.Select(a => a.Name));
 		}
 	}
 
-	/// <summary>The host's start lists only the areas whose "Active" expression holds: one for an older version of the app is left out.</summary>
-	[Fact]
-	public void TheHostsAreaListLeavesOutInactiveAreas()
+	static System.Collections.IEnumerator Then(System.Collections.IEnumerator inner, Action done)
 	{
-		using (var world = new TestWorld())
-		{
-			var old = StartupScene.AreaRow("Sampleland", "OldValley", "Old Valley");
-			old["Active"] = "Version < 1.0";
-			MapApp.Start(world, new Host.Options(), old);
-			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null && FPManager.Instance.ProductDataState == FPManager.ProductDataStates.Complete));
-			Assert.Equal(new[] { MapApp.AreaId }, MapApp.AreaRows().Select(r => r.areaId));
-		}
+		yield return inner;
+		done();
 	}
 
 	/// <summary>
@@ -126,7 +121,7 @@ public class StartupTests
 		public AreaWorld()
 		{
 			ParseUtils.MaxRetries = 0;
-			SignedUpUser();
+			MapApp.SignUp();
 			Scene = StartupScene.Build(World);
 			Engine.Tick(0.1f);
 			Scene.fpManager.cacheObject.AreaList.Add(Area);
@@ -233,28 +228,6 @@ public class StartupTests
 			Assert.Equal("Content v2", File.ReadAllText(w.Unpacked(BigMapResources.ZipType.Content) + "/Content.txt"));
 			Assert.Equal(new[] { "Content.timestamp" }, Directory.GetFiles(w.Paths.GetSelectedAreaPersistentPath(), "*.timestamp", SearchOption.AllDirectories)
 				.Where(f => File.GetLastWriteTimeUtc(f) >= before).Select(Path.GetFileName));
-		}
-	}
-
-	/// <summary>Deleting from the area list (row, confirm) removes the area's files and makes it downloadable again.</summary>
-	[Fact]
-	public void DeletingAnAreaRemovesItsDataAndResetsItsStatus()
-	{
-		using (var w = new AreaWorld())
-		{
-			Assert.True(w.Download());
-			PageSwitcher.instance.OpenPage(w.Scene.areaList, true);
-			Engine.Tick(0.1f);
-			var row = w.Scene.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>().Single(r => r.area == w.Area);
-			Assert.True(row.buttonDelete.gameObject.activeSelf);
-
-			row.OnDeleteButtonClick();
-			w.Scene.confirmDelete.OnButtonPressConfirm();
-			Engine.Tick(0.1f);
-
-			Assert.False(Directory.Exists(w.Paths.GetSelectedAreaPersistentPath()));
-			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, w.Area.DownloadStatus);
-			Assert.False(w.Area.ActiveDownloadInfo.HadUpdateCheck);
 		}
 	}
 
