@@ -33,7 +33,7 @@ namespace Host
 		/// The app's configuration: CurrentApplicationInfo for the --app type, its settings, skin, colour and font
 		/// schemes, the settings TextAssets from data/Resources and the scene lists.
 		/// </summary>
-		public static GameObject ApplicationInfo(Options options)
+		static GameObject ApplicationInfo(Options options)
 		{
 			var go = Make.Go(CurrentApplicationInfo.kName);
 			var info = go.AddComponent<CurrentApplicationInfo>();

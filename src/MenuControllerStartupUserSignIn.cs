@@ -61,15 +61,6 @@ public class MenuControllerStartupUserSignIn : MenuController
 		StartCoroutine(ResetPasswordCo());
 	}
 
-	/// <summary>
-	/// Ends the session (FPUserManager also clears the cache and the prefs) and shows this page
-	/// again.
-	/// </summary>
-	public void OnButtonPressLogout()
-	{
-		StartCoroutine(LogoutCo());
-	}
-
 	private IEnumerator LoginCo()
 	{
 		var success = new CoroutineResult<bool>();
@@ -101,16 +92,6 @@ public class MenuControllerStartupUserSignIn : MenuController
 		yield return StartCoroutine(FPUserManager.Instance.ResetPassword(Email, success, message));
 		BlockerPanel.Instance.SetActivityIndicatorEnabled(false);
 		SetMessage(message.val);
-	}
-
-	private IEnumerator LogoutCo()
-	{
-		var success = new CoroutineResult<bool>();
-		yield return StartCoroutine(FPUserManager.Instance.Logout(success));
-		inputPassword.value = string.Empty;
-		SetMessage(string.Empty);
-		MonoBehaviourSingleton<BackgroundController>.Instance.ShowWithText(LocalizationUtils.MessageWelcome, string.Empty);
-		PageSwitcher.instance.OpenPage(this, true);
 	}
 
 	private void FinishSignIn(bool success, string message)

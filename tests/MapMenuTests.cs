@@ -192,8 +192,9 @@ public class MapMenuTests
 			Terrascope.Instance.GpsDevice.StartReceiving();
 			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.GPSLocation != null, 50));
 			Assert.True(tracks.StartRecording());
-			Engine.SendApplicationPause(true);
-			Engine.SendApplicationPause(false);
+			// The app goes to the background and comes back.
+			ApplicationController.instance.SendMessage("OnApplicationPause", true);
+			ApplicationController.instance.SendMessage("OnApplicationPause", false);
 			var logged = new[] { new Vector2(1400, 1150), new Vector2(1500, 1300) };
 			ApplicationController.instance.SendMessage("OnNativeLocationListPassedIn", string.Join("$", logged.Select(p =>
 			{

@@ -35,7 +35,9 @@ public class StartupTests
 			Assert.Equal("ann@example.com", ParseUser.CurrentUser.Username);
 			Assert.Equal("Ann Lee", FPUserManager.Instance.GetUserDisplayName());
 
-			s.signIn.OnButtonPressLogout();
+			// The session is ended as FPErrorHandler schedules it (an invalid session): the sign-in page opens again.
+			UserSettings.LogoutScheduled = true;
+			FPLoginUIController.Instance.StartCoroutine(FPLoginUIController.Instance.OpenInitialPage());
 			Assert.True(StartupScene.RunUntil(() => ParseUser.CurrentUser == null && s.signIn.IsShowing()));
 
 			s.signIn.inputEmail.value = "ann@example.com";

@@ -551,7 +551,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SendApplicationPause(bool paused) { SendToAll("OnApplicationPause", paused); }
 		public static void SendApplicationQuit()
 		{
 			if (s_QuitSent) return;
