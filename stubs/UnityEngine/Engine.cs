@@ -51,9 +51,6 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit: the host stops its loop.</summary>
 		public static bool QuitRequested { get; set; }
 
-		/// <summary>Hook for the graphics stand-in: gives a primitive its mesh.</summary>
-		public static Action<GameObject, PrimitiveType> PrimitiveBuilder;
-
 		/// <summary>The name of the scene loaded last (not additively).</summary>
 		public static string LoadedSceneName { get; private set; } = "";
 		public static int LoadedSceneIndex { get; private set; } = -1;
@@ -69,10 +66,6 @@ namespace UnityEngine
 			if (!s_SceneBuilds.ContainsKey(name)) s_SceneNames.Add(name);
 			s_SceneBuilds[name] = build;
 		}
-
-		public static string[] SceneNames { get { return s_SceneNames.ToArray(); } }
-
-		public static int SceneIndex(string name) { return s_SceneNames.IndexOf(name); }
 
 		/// <summary>A prefab that Resources.Load gives for this path; built once, inactive, out of the scene.</summary>
 		public static void RegisterPrefab(string resourcesPath, Func<GameObject> create)
@@ -185,15 +178,6 @@ namespace UnityEngine
 				foreach (Component c in go.m_Components.ToArray())
 					if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
 			}
-		}
-
-		/// <summary>All live root objects of the scene (not prefabs).</summary>
-		public static GameObject[] RootObjects()
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (Transform t in s_Roots)
-				if (!t.m_Destroyed) list.Add(t.gameObject);
-			return list.ToArray();
 		}
 
 		internal static Component CreateComponent(GameObject go, Type type)
@@ -472,9 +456,6 @@ namespace UnityEngine
 			s_Coroutines.RemoveAll(c => c.m_Done);
 		}
 
-		/// <summary>Number of running coroutines (for tests).</summary>
-		public static int CoroutineCount { get { return s_Coroutines.Count; } }
-
 		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
 		{
 			s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
@@ -483,11 +464,6 @@ namespace UnityEngine
 		internal static void CancelInvokes(MonoBehaviour owner, string method)
 		{
 			s_Invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_Invokes.Exists(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
 		}
 
 		static void RunInvokes()
@@ -605,17 +581,6 @@ namespace UnityEngine
 				Tick(deltaTime);
 		}
 
-		/// <summary>Runs frames until the condition holds (true) or maxFrames have passed (false).</summary>
-		public static bool RunUntil(Func<bool> condition, float deltaTime, int maxFrames)
-		{
-			for (int i = 0; i < maxFrames; i++)
-			{
-				if (condition()) return true;
-				Tick(deltaTime);
-			}
-			return condition();
-		}
-
 		internal static void Quit()
 		{
 			QuitRequested = true;
@@ -623,9 +588,6 @@ namespace UnityEngine
 		}
 
 		// ---- scenes ----
-
-		/// <summary>Loads a registered scene now: destroys what is not DontDestroyOnLoad, then builds it.</summary>
-		public static void LoadScene(string name) { LoadScene(SceneIndexOrThrow(name), false); }
 
 		public static void LoadScene(int index, bool additive)
 		{
@@ -644,7 +606,6 @@ namespace UnityEngine
 					if (Object.IsNull(s_PendingDestroys[i].Key)) s_PendingDestroys.RemoveAt(i);
 				LoadedSceneName = name;
 				LoadedSceneIndex = index;
-				Time.LevelLoaded();
 			}
 			int previous = s_CurrentSceneIndex;
 			s_CurrentSceneIndex = index;

@@ -7,11 +7,6 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public static class PlayerPrefs
 	{
 		class Entry
@@ -66,7 +61,6 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, "int", value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat(string key, float value) { Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, "string", value ?? ""); }
 
 		public static int GetInt(string key) { return GetInt(key, 0); }
@@ -75,14 +69,6 @@ namespace UnityEngine
 			string v = Get(key, "int");
 			int r;
 			return v != null && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out r) ? r : defaultValue;
-		}
-
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-		public static float GetFloat(string key, float defaultValue)
-		{
-			string v = Get(key, "float");
-			float r;
-			return v != null && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out r) ? r : defaultValue;
 		}
 
 		public static string GetString(string key) { return GetString(key, ""); }
@@ -115,8 +101,5 @@ namespace UnityEngine
 				Debug.LogWarning("PlayerPrefs: could not write " + f + ": " + e.Message);
 			}
 		}
-
-		/// <summary>Forgets what was read, so the next call reads the file again (for tests).</summary>
-		public static void Reload() { s_Values = null; }
 	}
 }

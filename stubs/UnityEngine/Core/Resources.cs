@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		byte[] m_Bytes;
 
-		public TextAsset() { m_Bytes = new byte[0]; }
 		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(string name, byte[] bytes) { this.name = name; m_Bytes = bytes; }
 

@@ -11,15 +11,9 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
 		public static int frameCount { get; private set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime { get { return time; } }
-		public static float fixedUnscaledTime { get { return unscaledTime; } }
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float smoothDeltaTime { get; private set; }
-		public static float captureFramerate { get; set; }
-		static float s_LevelLoadTime;
 
 		public static float timeScale
 		{
@@ -40,8 +34,6 @@ namespace UnityEngine
 			smoothDeltaTime = smoothDeltaTime == 0f ? scaled : smoothDeltaTime * 0.8f + scaled * 0.2f;
 		}
 
-		internal static void LevelLoaded() { s_LevelLoadTime = time; }
-
 		internal static void Reset()
 		{
 			time = 0f;
@@ -52,7 +44,6 @@ namespace UnityEngine
 			smoothDeltaTime = 0f;
 			frameCount = 0;
 			s_TimeScale = 1f;
-			s_LevelLoadTime = 0f;
 		}
 	}
 }

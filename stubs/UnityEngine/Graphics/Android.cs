@@ -19,13 +19,6 @@ namespace UnityEngine
 			_args = args ?? new object[0];
 		}
 
-		/// <summary>The Java class named at construction (a returned object: the member that gave it).</summary>
-		public string className { get { return _className; } }
-
-		public void Call(string methodName, params object[] args)
-		{
-		}
-
 		public ReturnType Call<ReturnType>(string methodName, params object[] args)
 		{
 			object known;
@@ -38,37 +31,9 @@ namespace UnityEngine
 		{
 		}
 
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
-		{
-			return Answer<ReturnType>(methodName);
-		}
-
-		public FieldType Get<FieldType>(string fieldName)
-		{
-			return Answer<FieldType>(fieldName);
-		}
-
-		public void Set<FieldType>(string fieldName, FieldType val)
-		{
-		}
-
 		public FieldType GetStatic<FieldType>(string fieldName)
 		{
 			return Answer<FieldType>(fieldName);
-		}
-
-		public void SetStatic<FieldType>(string fieldName, FieldType val)
-		{
-		}
-
-		public IntPtr GetRawObject()
-		{
-			return IntPtr.Zero;
-		}
-
-		public IntPtr GetRawClass()
-		{
-			return IntPtr.Zero;
 		}
 
 		public void Dispose()
@@ -122,11 +87,6 @@ namespace UnityEngine
 	public static class AndroidJNI
 	{
 		public static int AttachCurrentThread()
-		{
-			return 0;
-		}
-
-		public static int DetachCurrentThread()
 		{
 			return 0;
 		}

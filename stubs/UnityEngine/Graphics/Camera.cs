@@ -8,19 +8,14 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		Color = 2,
 		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		Depth = 3
 	}
 
 	[Flags]
 	public enum DepthTextureMode
 	{
-		None = 0,
-		Depth = 1,
-		DepthNormals = 2,
-		MotionVectors = 4
+		None = 0
 	}
 
 	/// <summary>A view of the scene, Unity's conventions: the camera looks down its local +Z, camera
@@ -36,14 +31,10 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
 		public DepthTextureMode depthTextureMode { get; set; }
-		public bool useOcclusionCulling { get; set; } = true;
-		public bool allowHDR { get; set; }
-		public bool hdr { get { return allowHDR; } set { allowHDR = value; } }
 
 		/// <summary>The shader SetReplacementShader named (kept, not used: nothing is drawn).</summary>
 		public Shader replacementShader { get; private set; }
@@ -60,11 +51,6 @@ namespace UnityEngine
 				return h > 0 ? (float)pixelWidth / h : 1f;
 			}
 			set { _aspect = value; }
-		}
-
-		public void ResetAspect()
-		{
-			_aspect = -1f;
 		}
 
 		/// <summary>The normalised part of the target this camera draws into.</summary>
@@ -117,25 +103,6 @@ namespace UnityEngine
 			get { return main; }
 		}
 
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> r = new List<Camera>();
-				foreach (Camera c in Live())
-				{
-					if (c.isActiveAndEnabled)
-						r.Add(c);
-				}
-				return r.ToArray();
-			}
-		}
-
-		public static int allCamerasCount
-		{
-			get { return allCameras.Length; }
-		}
-
 		/// <summary>Cameras of active objects in the scenes (not prefabs), lowest depth first.</summary>
 		static List<Camera> Live()
 		{
@@ -185,21 +152,6 @@ namespace UnityEngine
 				m.m00 = r.x; m.m01 = r.y; m.m02 = r.z; m.m03 = -Vector3.Dot(r, p);
 				m.m10 = u.x; m.m11 = u.y; m.m12 = u.z; m.m13 = -Vector3.Dot(u, p);
 				m.m20 = -f.x; m.m21 = -f.y; m.m22 = -f.z; m.m23 = Vector3.Dot(f, p);
-				m.m33 = 1f;
-				return m;
-			}
-		}
-
-		public Matrix4x4 cameraToWorldMatrix
-		{
-			get
-			{
-				Vector3 p, r, u, f;
-				Frame(out p, out r, out u, out f);
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = r.x; m.m01 = u.x; m.m02 = -f.x; m.m03 = p.x;
-				m.m10 = r.y; m.m11 = u.y; m.m12 = -f.y; m.m13 = p.y;
-				m.m20 = r.z; m.m21 = u.z; m.m22 = -f.z; m.m23 = p.z;
 				m.m33 = 1f;
 				return m;
 			}
@@ -298,26 +250,6 @@ namespace UnityEngine
 			return ViewportPointToRay(ScreenToViewportPoint(position));
 		}
 
-		/// <summary>The four corners (bottom-left, top-left, top-right, bottom-right) of the viewport part
-		/// at distance z, in camera space (Unity's: looking down -Z).</summary>
-		public void CalculateFrustumCorners(Rect viewport, float z, Camera.MonoOrStereoscopicEye eye, Vector3[] outCorners)
-		{
-			float t = (float)Math.Tan(fieldOfView * Math.PI / 360.0);
-			float hx = orthographic ? orthographicSize * aspect : z * t * aspect;
-			float hy = orthographic ? orthographicSize : z * t;
-			float[] xs = { viewport.x, viewport.x, viewport.x + viewport.width, viewport.x + viewport.width };
-			float[] ys = { viewport.y, viewport.y + viewport.height, viewport.y + viewport.height, viewport.y };
-			for (int i = 0; i < 4 && i < outCorners.Length; i++)
-				outCorners[i] = new Vector3((xs[i] * 2f - 1f) * hx, (ys[i] * 2f - 1f) * hy, -z);
-		}
-
-		public enum MonoOrStereoscopicEye
-		{
-			Left = 0,
-			Right = 1,
-			Mono = 2
-		}
-
 		// ---- drawing (none) ----
 
 		/// <summary>Nothing is drawn: a target texture is only cleared to the background colour.</summary>
@@ -332,12 +264,6 @@ namespace UnityEngine
 		{
 			replacementShader = shader;
 			this.replacementTag = replacementTag;
-		}
-
-		public void ResetReplacementShader()
-		{
-			replacementShader = null;
-			replacementTag = null;
 		}
 
 		void TargetSize(out int w, out int h)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the PNG and JPEG reading and writing behind Texture2D.LoadImage and EncodeTo*.
+// Stand-in for the Unity engine: the PNG and JPEG reading behind Texture2D.LoadImage and the JPEG writing behind EncodeToJPG.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -226,75 +226,6 @@ namespace UnityEngine
 				i += 2 + len;
 			}
 			return false;
-		}
-
-		// ---- PNG writing ----
-
-		static uint[] s_crcTable;
-
-		static uint Crc(byte[] buf, int offset, int count, uint crc)
-		{
-			if (s_crcTable == null)
-			{
-				uint[] t = new uint[256];
-				for (uint n = 0; n < 256; n++)
-				{
-					uint c = n;
-					for (int k = 0; k < 8; k++)
-						c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-					t[n] = c;
-				}
-				s_crcTable = t;
-			}
-			for (int i = 0; i < count; i++)
-				crc = s_crcTable[(crc ^ buf[offset + i]) & 0xFF] ^ (crc >> 8);
-			return crc;
-		}
-
-		static void WriteChunk(Stream s, string type, byte[] body)
-		{
-			byte[] head = new byte[8];
-			int len = body.Length;
-			head[0] = (byte)(len >> 24); head[1] = (byte)(len >> 16); head[2] = (byte)(len >> 8); head[3] = (byte)len;
-			for (int i = 0; i < 4; i++)
-				head[4 + i] = (byte)type[i];
-			s.Write(head, 0, 8);
-			s.Write(body, 0, body.Length);
-			uint crc = Crc(head, 4, 4, 0xFFFFFFFFu);
-			crc = Crc(body, 0, body.Length, crc) ^ 0xFFFFFFFFu;
-			s.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc }, 0, 4);
-		}
-
-		public static byte[] EncodePng(Color[] pixels, int w, int h)
-		{
-			MemoryStream png = new MemoryStream();
-			png.Write(s_pngSignature, 0, 8);
-			byte[] ihdr = new byte[13];
-			ihdr[0] = (byte)(w >> 24); ihdr[1] = (byte)(w >> 16); ihdr[2] = (byte)(w >> 8); ihdr[3] = (byte)w;
-			ihdr[4] = (byte)(h >> 24); ihdr[5] = (byte)(h >> 16); ihdr[6] = (byte)(h >> 8); ihdr[7] = (byte)h;
-			ihdr[8] = 8;	// bit depth
-			ihdr[9] = 6;	// RGBA
-			WriteChunk(png, "IHDR", ihdr);
-			MemoryStream zipped = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(zipped, CompressionLevel.Optimal, true))
-			{
-				byte[] line = new byte[1 + w * 4];
-				for (int row = 0; row < h; row++)
-				{
-					int y = h - 1 - row;
-					line[0] = 0;
-					for (int x = 0; x < w; x++)
-					{
-						Color32 c = pixels[y * w + x];
-						int o = 1 + x * 4;
-						line[o] = c.r; line[o + 1] = c.g; line[o + 2] = c.b; line[o + 3] = c.a;
-					}
-					z.Write(line, 0, line.Length);
-				}
-			}
-			WriteChunk(png, "IDAT", zipped.ToArray());
-			WriteChunk(png, "IEND", new byte[0]);
-			return png.ToArray();
 		}
 
 		// ---- JPEG writing (baseline, the example tables of the JPEG standard, annex K) ----

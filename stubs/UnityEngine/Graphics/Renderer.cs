@@ -19,23 +19,12 @@ namespace UnityEngine
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
-		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-		public int sortingLayerID { get; set; }
-		public int lightmapIndex { get; set; } = -1;
-		public bool useLightProbes { get; set; } = true;
 
 		/// <summary>The older on/off form of shadowCastingMode.</summary>
 		public bool castShadows
 		{
 			get { return shadowCastingMode != ShadowCastingMode.Off; }
 			set { shadowCastingMode = value ? ShadowCastingMode.On : ShadowCastingMode.Off; }
-		}
-
-		/// <summary>Enabled and on an active object. There is no culling, so nothing is hidden by the view.</summary>
-		public bool isVisible
-		{
-			get { return _enabled && gameObject != null && gameObject.activeInHierarchy; }
 		}
 
 		public Material sharedMaterial
@@ -137,7 +126,6 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer
 	{
-		public Mesh additionalVertexStreams { get; set; }
 	}
 }
 
@@ -146,8 +134,6 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode
 	{
 		Off = 0,
-		On = 1,
-		TwoSided = 2,
-		ShadowsOnly = 3
+		On = 1
 	}
 }

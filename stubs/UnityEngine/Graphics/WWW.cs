@@ -44,19 +44,8 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting { get { return !_done; } }
-		public bool isDone { get { return _done; } }
 		public string url { get { return _url; } }
 
-		public float progress
-		{
-			get
-			{
-				if (_done)
-					return 1f;
-				long e = Interlocked.Read(ref _expected);
-				return e > 0 ? Math.Min(0.99f, (float)Interlocked.Read(ref _received) / e) : 0f;
-			}
-		}
 		/// <summary>Null when the request succeeded (or has not finished).</summary>
 		public string error { get { return _done ? _error : null; } }
 

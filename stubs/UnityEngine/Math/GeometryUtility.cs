@@ -60,13 +60,5 @@ namespace UnityEngine
 			}
 			return true;
 		}
-
-		public static Bounds CalculateBounds(Vector3[] positions, Matrix4x4 transform)
-		{
-			if (positions == null || positions.Length == 0) return new Bounds();
-			Bounds b = new Bounds(transform.MultiplyPoint3x4(positions[0]), Vector3.zero);
-			for (int i = 1; i < positions.Length; i++) b.Encapsulate(transform.MultiplyPoint3x4(positions[i]));
-			return b;
-		}
 	}
 }

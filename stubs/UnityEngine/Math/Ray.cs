@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Ray, RaycastHit and Plane.
+// Stand-in for the Unity engine: Ray and Plane.
 using System;
 
 namespace UnityEngine
@@ -13,21 +13,7 @@ namespace UnityEngine
 		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
 		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
 
-		public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
-
 		public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
-	}
-
-	/// <summary>Result of a physics raycast; there is no physics engine, so it stays empty.</summary>
-	public struct RaycastHit
-	{
-		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
-		public Vector2 textureCoord { get; set; }
-		public int triangleIndex { get; set; }
-		public Transform transform { get; set; }
-		public Collider collider { get; set; }
 	}
 
 	[Serializable]
@@ -36,35 +22,12 @@ namespace UnityEngine
 		Vector3 m_Normal;
 		float m_Distance;
 
-		public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
 		public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-		public Plane(Vector3 a, Vector3 b, Vector3 c) { m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a)); m_Distance = -Vector3.Dot(m_Normal, a); }
 
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
-		public Plane flipped { get { return new Plane(-m_Normal, -m_Distance); } }
-
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-		public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
-		public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
 
 		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-		public bool GetSide(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance > 0f; }
-		public bool SameSide(Vector3 inPt0, Vector3 inPt1) { return GetSide(inPt0) == GetSide(inPt1); }
-		public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
-
-		public bool Raycast(Ray ray, out float enter)
-		{
-			float vdot = Vector3.Dot(ray.direction, m_Normal);
-			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Mathf.Approximately(vdot, 0f))
-			{
-				enter = 0f;
-				return false;
-			}
-			enter = ndot / vdot;
-			return enter > 0f;
-		}
 
 		public override string ToString() { return "(normal:" + m_Normal + ", distance:" + m_Distance + ")"; }
 	}

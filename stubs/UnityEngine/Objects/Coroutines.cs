@@ -27,27 +27,6 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float m_WaitUntil;
-		public WaitForSecondsRealtime(float time) { m_WaitUntil = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_WaitUntil; } }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return !m_Predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
 	/// <summary>An operation that finishes later (scene loads, unloads).</summary>
 	public class AsyncOperation : YieldInstruction
 	{
@@ -57,7 +36,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return m_IsDone; } }
 		public float progress { get { return m_Progress; } }
-		public int priority { get; set; }
 
 		public bool allowSceneActivation
 		{
@@ -79,7 +57,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour m_Owner;
-		internal readonly IEnumerator m_Root;
 		internal readonly string m_MethodName;
 		readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal bool m_Done;
@@ -94,7 +71,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			m_Owner = owner;
-			m_Root = routine;
 			m_MethodName = methodName;
 			m_Stack.Push(routine);
 		}

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: GameObject, a named holder of components in the hierarchy.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -9,16 +8,6 @@ namespace UnityEngine
 	{
 		RequireReceiver = 0,
 		DontRequireReceiver = 1
-	}
-
-	public enum PrimitiveType
-	{
-		Sphere = 0,
-		Capsule = 1,
-		Cylinder = 2,
-		Cube = 3,
-		Plane = 4,
-		Quad = 5
 	}
 
 	public sealed class GameObject : Object
@@ -90,16 +79,7 @@ namespace UnityEngine
 			}
 		}
 
-		[Obsolete("use SetActive")]
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in m_Transform.GetComponentsInChildren<Transform>(true))
-				t.gameObject.SetActive(state);
-		}
-
 		public bool CompareTag(string tag) { return m_Tag == tag; }
-
-		public Scene scene { get { return new Scene(m_SceneIndex); } }
 
 		// ---- components ----
 
@@ -132,19 +112,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-				if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-			return null;
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null && !(component is Object o && IsNull(o));
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
@@ -159,17 +126,8 @@ namespace UnityEngine
 				if (!c.m_Destroyed && c is T t) results.Add(t);
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in m_Components)
-				if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
-			return list.ToArray();
-		}
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -195,21 +153,10 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
 		{
 			results.Clear();
 			CollectInChildren(typeof(T), includeInactive, results);
-		}
-
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
-			CollectInChildren(type, includeInactive, list);
-			return list.ToArray();
 		}
 
 		void CollectInChildren<T>(Type type, bool includeInactive, List<T> results)
@@ -221,9 +168,7 @@ namespace UnityEngine
 				child.gameObject.CollectInChildren(type, includeInactive, results);
 		}
 
-		public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 		public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-		public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
 
 		public Component GetComponentInParent(Type type, bool includeInactive)
 		{
@@ -236,20 +181,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> list = new List<T>();
-			for (Transform t = m_Transform; t != null; t = t.parent)
-			{
-				if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-				foreach (Component c in t.gameObject.m_Components)
-					if (!c.m_Destroyed && c is T x) list.Add(x);
-			}
-			return list.ToArray();
-		}
-
 		// ---- messages ----
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
@@ -260,39 +191,6 @@ namespace UnityEngine
 		{
 			if (!Messages.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool any = false;
-			for (Transform t = m_Transform; t != null; t = t.parent)
-				any |= Messages.Send(t.gameObject, methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool any = Broadcast(this, methodName, parameter);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		static bool Broadcast(GameObject go, string methodName, object parameter)
-		{
-			if (!go.activeInHierarchy) return false;
-			bool any = Messages.Send(go, methodName, parameter);
-			foreach (Transform child in go.m_Transform.m_Children.ToArray())
-				any |= Broadcast(child.gameObject, methodName, parameter);
-			return any;
 		}
 
 		// ---- finding ----
@@ -325,29 +223,12 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in Engine.LiveGameObjects())
-				if (go.m_Tag == tag && go.activeInHierarchy) return go;
-			return null;
-		}
-
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			List<GameObject> list = new List<GameObject>();
 			foreach (GameObject go in Engine.LiveGameObjects())
 				if (go.m_Tag == tag && go.activeInHierarchy) list.Add(go);
 			return list.ToArray();
-		}
-
-		/// <summary>An empty object named after the primitive (no mesh here; the graphics stand-in may add one).</summary>
-		public static GameObject CreatePrimitive(PrimitiveType type)
-		{
-			GameObject go = new GameObject(type.ToString());
-			if (Engine.PrimitiveBuilder != null) Engine.PrimitiveBuilder(go, type);
-			return go;
 		}
 	}
 }

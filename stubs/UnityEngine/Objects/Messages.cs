@@ -51,8 +51,6 @@ namespace UnityEngine
 			return m == null ? null : Invoke(m, target, null);
 		}
 
-		internal static bool Has(object target, string name) { return FindMethod(target.GetType(), name, -1) != null; }
-
 		internal static object Invoke(MethodInfo m, object target, object[] args)
 		{
 			try

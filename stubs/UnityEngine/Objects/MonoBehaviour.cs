@@ -11,8 +11,6 @@ namespace UnityEngine
 		internal bool m_EnableCalled;
 		internal bool m_Started;
 
-		public bool useGUILayout { get; set; } = true;
-
 		// ---- coroutines ----
 
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -43,11 +41,6 @@ namespace UnityEngine
 			return Engine.StartCoroutine(this, e, methodName);
 		}
 
-		[Obsolete("use StartCoroutine")]
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.m_Root == routine); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopCoroutines(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.m_MethodName == methodName); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
 
@@ -57,8 +50,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Engine.CancelInvokes(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvokes(this, methodName); }
-		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

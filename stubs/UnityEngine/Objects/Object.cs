@@ -4,19 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum HideFlags
-	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
-	}
-
 	public class Object
 	{
 		static int s_NextInstanceID = 1;
@@ -47,10 +34,6 @@ namespace UnityEngine
 
 		internal virtual string GetNameInternal() { return m_Name; }
 		internal virtual void SetNameInternal(string value) { m_Name = value; }
-
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return m_InstanceID; }
 
 		/// <summary>True for a null reference or an object that was destroyed.</summary>
 		internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
@@ -83,31 +66,13 @@ namespace UnityEngine
 			return ObjectCloner.Clone(original, null, false, null, null);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return ObjectCloner.Clone(original, parent, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return ObjectCloner.Clone(original, null, true, position, rotation);
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return ObjectCloner.Clone(original, parent, true, position, rotation);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
 		// ---- Destroy ----
 
@@ -128,9 +93,6 @@ namespace UnityEngine
 			Engine.DestroyNow(obj);
 		}
 
-		public static void DestroyObject(Object obj) { Destroy(obj); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
-
 		/// <summary>Called when the object is destroyed; subclasses free what they own.</summary>
 		internal virtual void OnDestroyInternal() { m_Destroyed = true; }
 
@@ -145,23 +107,12 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(Engine.LiveObjectsOfType(type, false)).ToArray();
-		}
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<T> list = new List<T>();
 			foreach (Object o in Engine.LiveObjectsOfType(typeof(T), false))
 				list.Add((T)o);
 			return list.ToArray();
-		}
-
-		/// <summary>Every object, active or not, including prefab assets.</summary>
-		public static Object[] FindObjectsOfTypeAll(Type type)
-		{
-			return new List<Object>(Engine.LiveObjectsOfType(type, true)).ToArray();
 		}
 
 		public static void DontDestroyOnLoad(Object target)
