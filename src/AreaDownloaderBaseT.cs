@@ -179,8 +179,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 	abstract protected IEnumerator OnAreaLoaded (T res);
 
 	private IEnumerator OpenMapScenesCo () {
-		// OnLevelWasLoaded comes with the download scenes' main scene, while SceneLoader still loads the others: their UI
-		// reloads FPManager's cache when it starts, which clears the chosen area. The next map waits for them and their Start.
+		// The next map opens once the download scenes are all loaded and started.
 		while (SceneLoader.Instance.IsLaunchingScenes()) {
 			yield return null;
 		}
@@ -267,7 +266,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 		
 		Application.logMessageReceived -= LogCallback;
 
-		// Leaving the map as FMMapUIController.ExitMap does: otherwise the download scenes reopen the area just tested.
+		// Leaving the map as FMMapUIController.ExitMap does.
 		UserSettings.LastLoadedAreaId = string.Empty;
 		SceneLoader.Instance.LaunchDownloadDataScenes();
 	}

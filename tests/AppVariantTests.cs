@@ -125,34 +125,4 @@ public class AppVariantTests
 			Assert.Contains(GUI.Controls, c => c.text == "Water Level: 1100m");
 		}
 	}
-
-	/// <summary>
-	/// TordeLor with its area downloaded and a piste link sent at start: the map is opened once (the link does not
-	/// open it again while it waits behind the start's scenes), with the user's "Me" marker and no people manager.
-	/// </summary>
-	[Fact]
-	public void TordeLorOpensItsMapOnceForALinkSentAtStart()
-	{
-		int loads = 0;
-		System.Action<string, int, bool> count = (name, index, additive) => loads += name == Host.Scenes.Map ? 1 : 0;
-		Engine.SceneLoaded += count;
-		try
-		{
-			using (var run = new HostRun(ApplicationType.TordeLor, "France/Pellatia", o => { o.Downloaded = true; o.Link = "HighlightPiste:12"; }))
-			{
-				PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", System.DateTime.Now.Ticks.ToString());
-				Assert.True(run.RunUntil(() => HostRun.Shown<TordelorPisteDetails>() != null));
-				Engine.Run(1f, 0.1f);
-				Assert.Equal(1, loads);
-				Assert.Same(HostRun.Shown<TordelorPisteDetails>(), DeepLinksController.Instance.pisteDetailsPage);
-				Assert.NotNull(GameObject.Find("People/Person_Me"));
-				Assert.True(Terrascope.Instance.PeopleManager == null);
-				Assert.True(FMMapUIController.instance.recordMenuToggle.optionCanBeNone);
-			}
-		}
-		finally
-		{
-			Engine.SceneLoaded -= count;
-		}
-	}
 }

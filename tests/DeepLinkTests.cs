@@ -1,6 +1,5 @@
 // TordeLor's deep links: a link sent by the native app before the map is up opens the map and then its page; the list links open TordeLor's lists.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
@@ -12,15 +11,20 @@ public class DeepLinkTests
 
 	/// <summary>
 	/// TordeLor with its area fully downloaded: HighlightPiste, called through TordeLorNative while the download
-	/// page is up, is kept, takes the app straight to the map, then highlights the piste and opens its details
-	/// page with the opening status of the feed. A link to a piste the map lacks is dropped after its wait.
+	/// page is up, is kept, takes the app straight to the map (opened once: the link does not open it again while it
+	/// waits behind the start's scenes), with the user's "Me" marker and no people manager, then highlights the piste
+	/// and opens its details page with the opening status of the feed. A link to a piste the map lacks is dropped
+	/// after its wait.
 	/// </summary>
 	[Fact]
 	public void APisteLinkSentBeforeTheMapOpensTheMapAndThePistesDetails()
 	{
-		using (var run = new AppVariantTests.HostRun(ApplicationType.TordeLor, "France/Pellatia",
-			o => Host.Program.Copy(Path.Combine(MapScene.DataFolder, "downloaded"), o.WorkFolder, "Sampleland/SampleValley", "France/Pellatia")))
+		int loads = 0;
+		System.Action<string, int, bool> count = (name, index, additive) => loads += name == Host.Scenes.Map ? 1 : 0;
+		Engine.SceneLoaded += count;
+		using (var run = new AppVariantTests.HostRun(ApplicationType.TordeLor, "France/Pellatia", o => o.Downloaded = true))
 		using (var server = new LocalHttpServer((string method, string path, string body, out string json, IDictionary<string, string> headers) => { json = kFeed; return 200; }))
+		try
 		{
 			PlayerPrefs.SetString("TordeLorDownloadProgressUI.DownloadTime", System.DateTime.Now.Ticks.ToString());
 
@@ -37,6 +41,10 @@ public class DeepLinkTests
 					openings.addressDevelopment = server.Address + "openings.json";
 				return !DeepLinksController.Instance.haveDeepLink;
 			}));
+			Assert.Equal(1, loads);
+			Assert.NotNull(GameObject.Find("People/Person_Me"));
+			Assert.True(Terrascope.Instance.PeopleManager == null);
+			Assert.True(FMMapUIController.instance.recordMenuToggle.optionCanBeNone);
 			Assert.Equal(Host.Scenes.Map, Engine.LoadedSceneName);
 			var details = DeepLinksController.Instance.pisteDetailsPage;
 			Assert.True(details.MainMenuPanelGO.activeInHierarchy);
@@ -56,6 +64,10 @@ public class DeepLinkTests
 			Assert.True(DeepLinksController.Instance.haveDeepLink);
 			Assert.True(run.RunUntil(() => !DeepLinksController.Instance.haveDeepLink));
 			Assert.Equal("VALLEY WAY", details.labelTitle.text);
+		}
+		finally
+		{
+			Engine.SceneLoaded -= count;
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Issue 8: the map scene's menus: record a track and see it listed with its statistics and profile; the zone legends.
+// The map scene's menus: record a track and see it listed with its statistics and profile; the zone fills and legends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -233,12 +233,14 @@ public class MapMenuTests
 	}
 
 	/// <summary>
-	/// Choosing a zone on the map shows the key button; its click opens that zone's legend (a colour legend for moguls,
-	/// the altitude bands), switching zones closes the open legend, the aspect legend opens by itself, and no zone
-	/// hides the button.
+	/// Choosing a zone on the map fills it and shows the key button: the moguls overlay fills the sample's moguls bowl on
+	/// the terrain (the bowl's outline bounds the fill; the cliffs are outlined, there is no out-of-bounds zone), the key
+	/// button's click opens that zone's legend (a colour legend for moguls, the altitude bands), switching zones turns
+	/// the fill off and closes the open legend, the aspect legend opens by itself, and no zone hides the button. A new
+	/// beginners' zone (as the digitiser makes one) draws its outline.
 	/// </summary>
 	[Fact]
-	public void TheKeyButtonShowsTheLegendOfTheChosenZone()
+	public void ChosenZonesFillAndTheKeyButtonShowsTheirLegend()
 	{
 		using (var world = new TestWorld())
 		{
@@ -247,8 +249,14 @@ public class MapMenuTests
 			var keys = FMMapUIController.instance.zoneKeyButtonController;
 			var zones = Terrascope.Instance.ZoneManager;
 			var colorKey = MenuControllerKeyZoneColorMenu.instance;
+			GameObject moguls = zones.terrainZones.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Moguls").gameObject;
+			Assert.True(zones.HasData(ZoneType.Moguls) && zones.HasData(ZoneType.Cliffs));
+			Assert.False(zones.HasData(ZoneType.OutOfBounds));
 
 			zones.ShowZones(ZoneType.Moguls);
+			Assert.True(moguls.activeSelf);
+			Assert.True(zones.terrainZones.IsInsideZone(new Vector3(1850, 0, 1950), 0));
+			Assert.False(zones.terrainZones.IsInsideZone(new Vector3(2500, 0, 2700), 0));
 			Assert.True(MapApp.RunUntil(() => keys.keyButton.activeSelf, 10));
 			keys.HandleKeyButtonClick();
 			Assert.True(colorKey.MainMenuPanelGO.activeSelf);
@@ -256,6 +264,7 @@ public class MapMenuTests
 			Assert.Equal(CurrentApplicationInfo.GetAppSkin().GetZoneKeyColor(ZoneType.Moguls), colorKey.colorSprite.color);
 
 			zones.ShowZones(ZoneType.Altitude);
+			Assert.False(moguls.activeSelf);
 			Assert.True(MapApp.RunUntil(() => !colorKey.MainMenuPanelGO.activeSelf, 10));
 			Assert.True(keys.keyButton.activeSelf);
 			keys.HandleKeyButtonClick();
@@ -268,6 +277,11 @@ public class MapMenuTests
 
 			zones.ShowZones(ZoneType.None);
 			Assert.True(MapApp.RunUntil(() => !keys.keyButton.activeSelf && !MenuControllerKeyAspectOverlay.instance.MainMenuPanelGO.activeSelf, 10));
+
+			var points = new[] { new Vector3(1000, 0, 1000), new Vector3(1200, 0, 1000), new Vector3(1200, 0, 1200), new Vector3(1000, 0, 1000) };
+			var nursery = zones.LoadZonePolygon(new ZonePolygonDef { Name = "Nursery", ZoneType = ZoneType.Beginners, ModelPolygon = new Line(Guid.NewGuid(), points) });
+			nursery.Show(true);
+			Assert.Same(nursery, zones.GetZoneByName("Nursery"));
 		}
 	}
 

@@ -105,33 +105,6 @@ public class MapPagesTests
 		}
 	}
 
-	/// <summary>
-	/// The moguls overlay fills the sample's moguls bowl on the terrain (the bowl's outline bounds the fill) and another
-	/// overlay turns it off; the cliffs are outlined; a new beginners' zone (as the digitiser makes one) draws its outline.
-	/// </summary>
-	[Fact]
-	public void ZoneOverlaysFillAndNewZonesAreDrawn()
-	{
-		using (Map())
-		{
-			var zones = Terrascope.Instance.ZoneManager;
-			GameObject moguls = zones.terrainZones.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Moguls").gameObject;
-			Assert.True(zones.HasData(ZoneType.Moguls) && zones.HasData(ZoneType.Cliffs));
-			Assert.False(zones.HasData(ZoneType.OutOfBounds));
-			zones.ShowZones(ZoneType.Moguls);
-			Assert.True(moguls.activeSelf);
-			Assert.True(zones.terrainZones.IsInsideZone(new Vector3(1850, 0, 1950), 0));
-			Assert.False(zones.terrainZones.IsInsideZone(new Vector3(2500, 0, 2700), 0));
-			zones.ShowZones(ZoneType.Altitude);
-			Assert.False(moguls.activeSelf);
-
-			var points = new[] { new Vector3(1000, 0, 1000), new Vector3(1200, 0, 1000), new Vector3(1200, 0, 1200), new Vector3(1000, 0, 1000) };
-			var nursery = zones.LoadZonePolygon(new ZonePolygonDef { Name = "Nursery", ZoneType = ZoneType.Beginners, ModelPolygon = new Line(Guid.NewGuid(), points) });
-			nursery.Show(true);
-			Assert.Same(nursery, zones.GetZoneByName("Nursery"));
-		}
-	}
-
 	/// <summary>The sample area picked on the area list (whose row shows the area's picture), its map open.</summary>
 	static void OpenFromList()
 	{

@@ -1,4 +1,4 @@
-// Issue 7: the settings screen saving and restoring the user's choices; menus through UIMainController and PageSwitcher; colour schemes.
+// The settings screen saving and restoring the user's choices; menus through UIMainController and PageSwitcher; colour schemes.
 using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;

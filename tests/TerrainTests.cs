@@ -1,4 +1,4 @@
-// Issue 6: open an area and see its terrain; the LOD reading of AdvancedHeightmapData it rests on.
+// Open an area and see its terrain; the LOD reading of AdvancedHeightmapData it rests on.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
