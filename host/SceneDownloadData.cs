@@ -93,7 +93,8 @@ namespace Host
 
 			var many = ui.AddComponent<ManyAreasDownloadUIController>();
 			many.areaSelectionPage = areaList;
-			many.areaDetailPage = downloadPage;
+			// The many-areas app downloads an area from its row in the list (the single-area pages ask a SingleAreaDynamicInfo).
+			many.areaDetailPage = areaList;
 			Serialized.Fill(sceneRoot);
 		}
 

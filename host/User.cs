@@ -141,10 +141,14 @@ namespace Host
 			Click(dialog, "ButtonYearly");
 		}
 
-		/// <summary>With --area, presses "download now" once on a single-area app's download page (the app's one area).</summary>
+		/// <summary>
+		/// With --area, presses "download now" once on a single-area app's download page (the app's one area); on
+		/// Torlelin's, once it shows the size to fetch, which the update check behind the page finds.
+		/// </summary>
 		void DownloadNow(SingleAreaDownloadPage page)
 		{
-			if (options.Area == null || areaClicked) return;
+			var torlelin = page as TorlelinDownloadPage;
+			if (options.Area == null || areaClicked || (torlelin != null && !torlelin.labelDownloadSizeWarning.gameObject.activeSelf)) return;
 			Scenes.Log("download page: pressing download now");
 			areaClicked = true;
 			Click(page, "ButtonDownloadNow");

@@ -72,12 +72,13 @@ public class AppVariantTests
 
 	/// <summary>
 	/// Torlelin signs in, then shows its area's download page: a first download (no "later"), and the size to
-	/// fetch once the update check running behind the page has found it in the bucket.
+	/// fetch once the update check running behind the page has found it in the bucket; the host's user, having read
+	/// it, presses "download now", and the map of the area opens.
 	/// </summary>
 	[Fact]
-	public void TorlelinShowsTheDownloadSizeTheUpdateCheckFound()
+	public void TorlelinShowsTheDownloadSizeTheUpdateCheckFoundAndDownloadNowOpensTheMap()
 	{
-		using (var run = new HostRun(ApplicationType.Torlelin, "USA/TorlelinClub", o => o.SignIn = "member@example.invalid:pw1234"))
+		using (var run = new HostRun(ApplicationType.Torlelin, "USA/TorlelinClub", o => { o.SignIn = "member@example.invalid:pw1234"; o.Area = "own"; }))
 		{
 			Assert.True(run.RunUntil(() => HostRun.Shown<TorlelinDownloadPage>() != null));
 			var page = HostRun.Shown<TorlelinDownloadPage>();
@@ -87,6 +88,9 @@ public class AppVariantTests
 			Assert.True(run.RunUntil(() => page.labelDownloadSizeWarning.gameObject.activeSelf));
 			long zips = Directory.GetFiles(Path.Combine(run.Options.DataFolder, "bucket", Host.SampleArea.Bucket, "Data", "Ski"), "*.zip", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
 			Assert.Equal(LocalizationUtils.DownloadSizeWarning(zips), page.labelDownloadSizeWarning.text);
+			Assert.True(run.RunUntil(() => Engine.LoadedSceneName == Host.Scenes.Map));
+			Assert.True(SingleAreaDownloadProgressPage.HasFullDownload());
+			Assert.Equal("TorlelinClub", UIMainController.instance.chosenArea.Name);
 		}
 	}
 

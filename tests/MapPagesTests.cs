@@ -174,6 +174,25 @@ public class MapPagesTests
 		}
 	}
 
+	/// <summary>
+	/// A returning user without premium whose last run ended in the map: the app may not skip the download pages
+	/// (CanDownloadMaps), so it opens the many-areas app's own, the area list, where the downloaded area opens again.
+	/// </summary>
+	[Fact]
+	public void AReturningUserWithoutPremiumWhoseRunEndedInTheMapOpensTheAreaFromTheList()
+	{
+		using (var world = new TestWorld())
+		{
+			var options = new Host.Options { Downloaded = true };
+			MapApp.Start(world, options);
+			OpenFromList();
+			Assert.Equal(MapApp.AreaId, UserSettings.LastLoadedAreaId);
+			Engine.Reset();
+			Host.Program.Start(options);
+			OpenFromList();
+		}
+	}
+
 	/// <summary>The SOS numbers of the area's configuration file take the place of the area's own.</summary>
 	[Fact]
 	public void TheSosPageListsTheAreaConfigurationsNumbersFirst()

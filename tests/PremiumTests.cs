@@ -63,15 +63,19 @@ public class PremiumTests
 	}
 
 	/// <summary>
-	/// On the host's start, a purchase pressed before the app asked the store for its products (the catalogue's store
-	/// purchase read, the store approving it) fails with the message that the products are missing, and the store is not asked.
+	/// On the host's start, a purchase pressed before the app asked the store for its products (the app asks for those of
+	/// the catalogue's default store purchases, here none; then a store purchase read, the store approving it) fails with
+	/// the message that the products are missing, and the store is not asked.
 	/// </summary>
 	[Fact]
 	public void APurchaseBeforeTheStoreAnsweredFailsWithoutAskingTheStore()
 	{
 		using (var world = new TestWorld())
 		{
-			MapApp.Start(world, new Host.Options());
+			var notDefault = new[] { "spMonthly", "spYearlyNew" }.Select(id => ParseObject.CreateWithoutData("StorePurchase", id)).ToArray();
+			foreach (var row in notDefault) row["IsDefault"] = false;
+			MapApp.Start(world, new Host.Options(), notDefault);
+			Assert.True(MapApp.RunUntil(() => MapApp.AreaRows() != null));
 			Assert.Equal(FPManager.ProductDataStates.None, FPManager.Instance.ProductDataState);
 			FPManager.Instance.AddStorePurchases(new List<FPStorePurchase> { StorePurchase("spYearly", "WcLxBc2cKM", FPEdition.EditionType.YearlyNew) });
 			IAP.TestApprovePurchase(Host.SampleArea.YearlyProductId);
