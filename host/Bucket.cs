@@ -50,7 +50,8 @@ namespace Host
 			new Thread(() => Serve(Path.GetFullPath(folder))) { IsBackground = true, Name = "Bucket" }.Start();
 		}
 
-		static int FreePort()
+		/// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+		public static int FreePort()
 		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();

@@ -2,12 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Threading;
 using Amazon.S3.Model;
 using UnityEngine;
 
@@ -30,7 +25,7 @@ namespace Host
 
 		readonly string email, password;
 		readonly string url;
-		Process moto;
+		Moto moto;
 		bool started;
 
 		public static void Start(Options options)
@@ -48,37 +43,11 @@ namespace Host
 			int colon = options.Publish.IndexOf(':');
 			email = options.Publish.Substring(0, colon);
 			password = options.Publish.Substring(colon + 1);
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			moto = Process.Start(new ProcessStartInfo("python3", "-m moto.server -H 127.0.0.1 -p " + url.Substring(url.LastIndexOf(':') + 1))
-			{
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false,
-			});
-			moto.OutputDataReceived += (s, e) => { };
-			moto.ErrorDataReceived += (s, e) => { };
-			moto.BeginOutputReadLine();
-			moto.BeginErrorReadLine();
+			moto = new Moto();
+			url = moto.Url;
 			AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
 			string folder = Path.Combine(options.DataFolder, "bucket");
-			using (var http = new HttpClient())
-			{
-				for (int i = 0; ; i++)
-				{
-					try { http.GetAsync(url + "/").Result.Dispose(); break; }
-					catch (AggregateException) when (i < 100) { Thread.Sleep(100); }
-				}
-				foreach (string bucket in Directory.GetDirectories(folder))
-				{
-					http.PutAsync(url + "/" + Path.GetFileName(bucket), new ByteArrayContent(new byte[0])).Result.EnsureSuccessStatusCode();
-					foreach (string file in Directory.GetFiles(bucket, "*", SearchOption.AllDirectories))
-						http.PutAsync(url + "/" + Path.GetFileName(bucket) + "/" + Path.GetRelativePath(bucket, file).Replace('\\', '/'),
-							new ByteArrayContent(File.ReadAllBytes(file))).Result.EnsureSuccessStatusCode();
-				}
-			}
+			moto.Fill(folder);
 			Bucket.Url = url;
 			Scenes.Log("publish: the bucket is moto's S3 server at " + url + ", filled from " + folder);
 		}
@@ -127,7 +96,8 @@ namespace Host
 		void Stop()
 		{
 			Engine.FrameEnded -= Act;
-			if (moto != null && !moto.HasExited) moto.Kill();
+			if (moto != null) moto.Dispose();
+			moto = null;
 		}
 	}
 }

@@ -69,7 +69,7 @@ namespace Host
 
 			foreach (var symbol in new[] { fm.mapSummary_MapSymbol, fm.mapSummary_MapSymbolWebCam })
 			{
-				symbol.moreInfoButtonGO.AddComponent<UIButton>().onClick.Add(new EventDelegate(symbol, "OnButtonPressInfo"));
+				Make.OnClick(symbol.moreInfoButtonGO, symbol, "OnButtonPressInfo");
 				OnChange(symbol.LovedItToggleButton, symbol, "LovedItToggleButtonPressed");
 				Buttons(symbol, Make.Content(symbol), "HandleClosePopupButtonClick", "HandleButtonPressShowCommentsMenu");
 			}
@@ -90,7 +90,7 @@ namespace Host
 		/// <summary>The map's menu toggle opens the main menu; the main menu's and the freeride menu's buttons open their pages.</summary>
 		static void MainMenu(GameObject ui, FMMapUIController fm)
 		{
-			fm.MenuToggleGO.AddComponent<UIButton>().onClick.Add(new EventDelegate(fm, "ToggleBottomNavBar"));
+			Make.OnClick(fm.MenuToggleGO, fm, "ToggleBottomNavBar");
 			var main = fm.menuControllerMapMainMenu;
 			Buttons(main, Make.Content(main), "OnButtonPistes", "OnButtonFreeride", "OnButtonLifts", "OnButtonRestaurants", "OnButtonTracks",
 				"OnButtonMapObjects", "OnButtonSettings", "OnButtonSOS");
@@ -142,7 +142,7 @@ namespace Host
 			};
 			foreach (var s in sliders)
 				s.Key.onChange.Add(new EventDelegate(settings, s.Value));
-			settings.buttonGOLogOut.AddComponent<UIButton>().onClick.Add(new EventDelegate(settings, "OnSignOutAndExitMapButtonPress"));
+			Make.OnClick(settings.buttonGOLogOut, settings, "OnSignOutAndExitMapButtonPress");
 			Buttons(settings, Make.Content(settings), "OnExitMapButtonPress", "OnMoreMapsButtonClicked");
 		}
 

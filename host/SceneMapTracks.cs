@@ -12,11 +12,11 @@ namespace Host
 			var rec = fm.menuControllerRecordingMenu;
 			rec.myToggle = fm.recordMenuToggle;
 			fm.recordMenuToggle.onChange.Add(new EventDelegate(fm, "OnToggleRecButton"));
-			Press(rec.buttonStartGO, rec, "OnButtonStartPress");
-			Press(rec.buttonPauseGO, rec, "OnButtonPausePress");
-			Press(rec.buttonResumeGO, rec, "OnButtonResumePress");
-			Press(rec.buttonSaveGO, rec, "OnButtonSavePress");
-			Press(rec.buttonDiscardGO, rec, "OnButtonDiscardPress");
+			Make.OnClick(rec.buttonStartGO, rec, "OnButtonStartPress");
+			Make.OnClick(rec.buttonPauseGO, rec, "OnButtonPausePress");
+			Make.OnClick(rec.buttonResumeGO, rec, "OnButtonResumePress");
+			Make.OnClick(rec.buttonSaveGO, rec, "OnButtonSavePress");
+			Make.OnClick(rec.buttonDiscardGO, rec, "OnButtonDiscardPress");
 
 			// The navigation HUD with the locate-me toggle, whose click flies the camera to the GPS position.
 			var navigation = Make.Child<FMNavigationUIController>(ui, "NavigationUI");
@@ -25,11 +25,6 @@ namespace Host
 			Make.Wire(navigation, 1);
 
 			GpxImporter(ui);
-		}
-
-		static void Press(GameObject button, MonoBehaviour target, string handler)
-		{
-			button.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, handler));
 		}
 
 		/// <summary>

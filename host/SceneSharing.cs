@@ -31,8 +31,8 @@ namespace Host
 
 			var dialog = Make.Menu<MenuControllerOptionsDialogPopup>(ui, "OptionsDialogPopup");
 			Make.Wire(dialog, 0);
-			dialog.buttonCancel.AddComponent<UIButton>().onClick.Add(new EventDelegate(dialog, "OnButtonPressCancel"));
-			dialog.buttonConfirm.AddComponent<UIButton>().onClick.Add(new EventDelegate(dialog, "OnButtonPressConfirm"));
+			Make.OnClick(dialog.buttonCancel, dialog, "OnButtonPressCancel");
+			Make.OnClick(dialog.buttonConfirm, dialog, "OnButtonPressConfirm");
 
 			var main = fm.menuControllerMapMainMenu;
 			Make.Button(Make.Content(main), "ButtonLocationSharing").onClick.Add(new EventDelegate(main, "OnButtonLocationSharing"));

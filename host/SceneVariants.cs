@@ -124,7 +124,7 @@ namespace Host
 		{
 			var row = Row<ListItemControllerLiftsMenu>(page, "ListItem_Lift");
 			row.iconSprite.atlas = atlas;
-			row.background.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(row, "OnClickItem"));
+			Make.OnClick(row.background.gameObject, row, "OnClickItem");
 			Make.Button(row.gameObject, "ButtonLocation").onClick.Add(new EventDelegate(row, "HandleLocationArrowButtonPress"));
 			var opening = Opening(row.gameObject, openings, TordelorOpeningUI.OpeningType.Lift);
 			UnityEngine.Object.DestroyImmediate(opening.labelStatus.gameObject);
@@ -138,7 +138,7 @@ namespace Host
 		static GameObject PisteRow(MenuControllerPistesMenu page, TordelorOpeningsInfoController openings)
 		{
 			var row = Row<ListItemControllerPistesMenu>(page.gameObject, "ListItem_Piste");
-			row.background.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(row, "OnClickItem"));
+			Make.OnClick(row.background.gameObject, row, "OnClickItem");
 			row.toggleLovedIt.onChange.Add(new EventDelegate(row, "OnClickHeart"));
 			Opening(row.gameObject, openings, TordelorOpeningUI.OpeningType.Piste);
 			return row.gameObject;

@@ -70,6 +70,12 @@ namespace Host
 		public static UIWidget Widget(GameObject parent, string name) { return Child<UIWidget>(parent, name); }
 		public static UIPanel Panel(GameObject parent, string name) { return Child<UIPanel>(parent, name); }
 		public static UIButton Button(GameObject parent, string name) { return Child<UIButton>(parent, name); }
+
+		/// <summary>A UIButton on an object the scene already holds, its click calling the target's handler as NGUI does.</summary>
+		public static void OnClick(GameObject button, MonoBehaviour target, string handler)
+		{
+			button.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, handler));
+		}
 		public static UIInput Input(GameObject parent, string name)
 		{
 			var input = Child<UIInput>(parent, name);

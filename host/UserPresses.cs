@@ -59,8 +59,7 @@ namespace Host
 			}
 			if (tapping)
 			{
-				Input.SetMouseButton(0, false);
-				Terrascope.Instance.SendMessage("OnPress", false);
+				TouchMap(false);
 				tapping = false;
 			}
 			if (steps.Count == 0 || Time.time < waitUntil || clock.ElapsedMilliseconds - lastAt < 1000 || SceneLoader.Instance == null || SceneLoader.Instance.IsLaunchingScenes()) return;
@@ -77,9 +76,7 @@ namespace Host
 				if (Terrascope.Instance == null || !TerrainFacade.Instance.IsHeightmapReady()) return;
 				string[] xz = step.Substring(4).Split(':');
 				float x = float.Parse(xz[0], CultureInfo.InvariantCulture), z = float.Parse(xz[1], CultureInfo.InvariantCulture);
-				Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z)));
-				Input.SetMouseButton(0, true);
-				Terrascope.Instance.SendMessage("OnPress", true);
+				TouchMap(true, x, z);
 				tapping = true;
 				Pressed("tapping the map at " + x + ", " + z);
 				return;
@@ -108,6 +105,14 @@ namespace Host
 			input.Insert(step.Substring(equals + 1));
 			input.RemoveFocus();
 			input.Submit();
+		}
+
+		/// <summary>The finger put down on the map's ground at model x, z, or lifted: the mouse as the device reports it, the press as NGUI sends it to the map.</summary>
+		public static void TouchMap(bool down, float x = 0f, float z = 0f)
+		{
+			if (down) Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z)));
+			Input.SetMouseButton(0, down);
+			Terrascope.Instance.SendMessage("OnPress", down);
 		}
 
 		void Pressed(string what)

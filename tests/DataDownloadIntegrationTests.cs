@@ -12,63 +12,10 @@ using Xunit;
 
 /// <summary>
 /// The download integration test (IntegrationTestDataDownload): it empties and refills the area's folders of a bucket
-/// through S3 calls (list, delete, put), so the bucket is moto's S3 server, started here on 127.0.0.1.
+/// through S3 calls (list, delete, put), so the bucket is moto's S3 server (Host.Moto).
 /// </summary>
 public class DataDownloadIntegrationTests
 {
-	sealed class Moto : IDisposable
-	{
-		readonly Process process;
-		public readonly string Url;
-
-		public Moto()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			process = Process.Start(new ProcessStartInfo("python3", "-m moto.server -H 127.0.0.1 -p " + port)
-			{
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false
-			});
-			process.OutputDataReceived += (s, e) => { };
-			process.ErrorDataReceived += (s, e) => { };
-			process.BeginOutputReadLine();
-			process.BeginErrorReadLine();
-			using (var http = new HttpClient())
-			{
-				for (int i = 0; ; i++)
-				{
-					try
-					{
-						http.GetAsync(Url + "/").Result.Dispose();
-						break;
-					}
-					catch (AggregateException) when (i < 100)
-					{
-						Thread.Sleep(100);
-					}
-				}
-			}
-		}
-
-		public void CreateBucket(string name)
-		{
-			using (var http = new HttpClient())
-				http.PutAsync(Url + "/" + name, new ByteArrayContent(new byte[0])).Result.EnsureSuccessStatusCode();
-		}
-
-		public void Dispose()
-		{
-			if (!process.HasExited) process.Kill();
-			process.WaitForExit();
-			process.Dispose();
-		}
-	}
-
 	/// <summary>
 	/// The case data as the test folder holds it: the area's main image and image list, and a heightmap zip of a few
 	/// tiles (written by HeightmapData) with its zipmeta (RemoteFile.MetaData, as the downloader reads it). The case
@@ -115,7 +62,7 @@ public class DataDownloadIntegrationTests
 	public void FlushDownloadCaseRefillsTheBucketAndPassesOnlyWhenEveryFetchWritesTheWholeZipmeta(long unzippedExtra, bool passes)
 	{
 		using (var world = new TestWorld())
-		using (var moto = new Moto())
+		using (var moto = new Host.Moto())
 		{
 			moto.CreateBucket("maps");
 			string cwd = Directory.GetCurrentDirectory();

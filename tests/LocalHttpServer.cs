@@ -23,11 +23,7 @@ public sealed class LocalHttpServer : IDisposable
 	public LocalHttpServer(Handler handler)
 	{
 		this.handler = handler;
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		Address = "http://127.0.0.1:" + port + "/";
+		Address = "http://127.0.0.1:" + Host.Bucket.FreePort() + "/";
 		listener.Prefixes.Add(Address);
 		listener.Start();
 		thread = new Thread(Serve) { IsBackground = true };

@@ -33,16 +33,11 @@ public class LocationSharingTests
 		var page = MenuControllerLocationSharingMenu.instance;
 		ListItemControllerLocationSharingReceivedFriendRequest invite = null;
 		Assert.True(MapApp.RunUntil(() => (invite = page.receivedRequestsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingReceivedFriendRequest>()) != null));
-		Click(invite.gameObject, "ButtonPressAccept");
+		Host.User.Click(invite.transform.Find("ButtonPressAccept").gameObject);
 		string benId = ben.ObjectId;
 		Assert.True(MapApp.RunUntil(() => page.friendsContainerGO.GetComponentInChildren<ListItemControllerLocationSharingMenuExistingFriend>() != null
 			&& PeopleManager.instance.People.ContainsKey(benId)));
 		return page;
-	}
-
-	static void Click(GameObject parent, string button)
-	{
-		parent.transform.Find(button).gameObject.SendMessage("OnClick");
 	}
 
 	/// <summary>The e-mails of the user's friends in the store.</summary>
@@ -96,7 +91,7 @@ public class LocationSharingTests
 			Assert.True(MapApp.RunUntil(() => MarkerAt(benOnMap, 1800f, 1200f)));
 			Assert.Equal("broadcasting", benOnMap.broadcastingDisplayStatus);
 
-			Click(row.gameObject, "ButtonPressDeleteTrashCan");
+			Host.User.Click(row.transform.Find("ButtonPressDeleteTrashCan").gameObject);
 			MenuControllerOptionsDialogPopup.instance.buttonConfirm.SendMessage("OnClick");
 			Assert.True(MapApp.RunUntil(() => Friends(ann).Length == 0 && Friends(ben).Length == 0));
 

@@ -12,12 +12,9 @@ public class MapPagesTests
 	/// <summary>A tap on the ground at x, z: pressed and released as NGUI sends it to the map; true once the condition holds.</summary>
 	static bool Tap(float x, float z, Func<bool> then)
 	{
-		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z)));
-		Input.SetMouseButton(0, true);
-		Terrascope.Instance.SendMessage("OnPress", true);
+		Host.UserPresses.TouchMap(true, x, z);
 		Engine.Tick(0.05f);
-		Input.SetMouseButton(0, false);
-		Terrascope.Instance.SendMessage("OnPress", false);
+		Host.UserPresses.TouchMap(false);
 		return MapApp.RunUntil(then, 40);
 	}
 

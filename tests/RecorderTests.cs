@@ -31,11 +31,6 @@ public class RecorderTests
 		Host.User.Click(root.GetComponentsInChildren<UIButton>(true).First(b => b.name == button).gameObject);
 	}
 
-	static void Click(UIButton button)
-	{
-		Host.User.Click(button.gameObject);
-	}
-
 	[Fact]
 	public void RecordIsSavedUnderTheAreaAndPlaysBackThroughItsCheckpoints()
 	{
@@ -47,14 +42,14 @@ public class RecorderTests
 
 			recorder.RecordModeToggle.value = true;
 			recorder.NameLabel.text = "Tour";
-			Click(recorder.NewRecordButton);
+			Host.User.Click(recorder.NewRecordButton.gameObject);
 			recorder.DurationLabel.text = "2";
 			foreach (var p in new[] { new Vector3(0, 100, 0), new Vector3(100, 100, 0), new Vector3(200, 100, 0) })
 			{
 				rig.position = p;
-				Click(recorder.NewButton);
+				Host.User.Click(recorder.NewButton.gameObject);
 			}
-			Click(recorder.SaveButton);
+			Host.User.Click(recorder.SaveButton.gameObject);
 			Assert.True(File.Exists(Path.Combine(AssetManager.Instance.GetSelectedAreaRootPath(), "Records", "Tour.json")));
 
 			// The next session's recorder reads the record back from the area's folder and plays it from the start.
@@ -64,7 +59,7 @@ public class RecorderTests
 			Assert.Equal(new List<string> { "0", "1", "2" }, recorder.CheckpointList.items);
 
 			rig.position = new Vector3(0, 500, 0);
-			Click(recorder.PlayButton);
+			Host.User.Click(recorder.PlayButton.gameObject);
 			Engine.Run(1f, 0.1f);
 			Assert.InRange(rig.position.x, 10f, 90f);
 			Assert.Equal(100f, rig.position.y, 2);
@@ -140,7 +135,7 @@ public class RecorderTests
 			Press("ButtonSnakeTracker");
 			snake.SnakeTrackList.value = "Run";
 			Assert.Single(snake.SnakeCheckpointList.items);
-			Click(recorder.PlayButton);
+			Host.User.Click(recorder.PlayButton.gameObject);
 			var marker = GameObject.Find("TrackPoint(Clone)").transform;
 			Func<float> along = () => Vector3.Distance(new Vector3(points[0].x, 0, points[0].z), new Vector3(marker.position.x, 0, marker.position.z)) / Vector3.Distance(new Vector3(points[0].x, 0, points[0].z), new Vector3(points[1].x, 0, points[1].z));
 			Engine.Run(0.5f, 0.1f);
