@@ -20,9 +20,7 @@ sealed class StartupScene
 	public ModelDataManager models;
 	public MenuControllerStartupUserSignIn signIn;
 	public MenuControllerStartupResortSelection areaList;
-	public ManyAreasDownloadUIController downloadUI;
 	public MenuControllerCenterPopup popup;
-	public MenuControllerConfirmDeleteAreaDataPanel confirmDelete;
 	/// <summary>The folder the host's bucket serves (data/bucket of the test's data copy).</summary>
 	public string BucketFolder;
 
@@ -49,9 +47,7 @@ sealed class StartupScene
 		s.models = Find<ModelDataManager>();
 		s.signIn = Find<MenuControllerStartupUserSignIn>();
 		s.areaList = Find<MenuControllerStartupResortSelection>();
-		s.downloadUI = Find<ManyAreasDownloadUIController>();
 		s.popup = Find<MenuControllerCenterPopup>();
-		s.confirmDelete = Find<MenuControllerConfirmDeleteAreaDataPanel>();
 		return s;
 	}
 
