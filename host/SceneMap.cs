@@ -94,12 +94,15 @@ namespace Host
 
 		/// <summary>
 		/// The dev build's camera recorder (it moves the camera rig through recorded checkpoints), its settings dialog,
-		/// and the snake tracker it drives (a stored track drawn up to the playback time), with the buttons that call them.
+		/// and the snake tracker it drives (a stored track drawn up to the playback time), with the buttons that call them
+		/// and the inputs whose labels they read (the record's name, a checkpoint's duration, a snake checkpoint's time and pause).
 		/// </summary>
 		static GameObject Recorder()
 		{
 			var root = Make.Go("Recorder");
 			var recorder = root.AddComponent<Recorder>();
+			recorder.NameLabel = Make.Input(root, "NameInput").label;
+			recorder.DurationLabel = Make.Input(root, "DurationInput").label;
 			Make.Wire(recorder, 0);
 
 			var settings = Make.Child<RecorderSettings>(root, "RecorderSettings");
@@ -116,6 +119,8 @@ namespace Host
 				point.AddComponent<ScaleRelativeToCamera>();
 				return point;
 			});
+			snake.TimestampLabel = Make.Input(snake.gameObject, "TimestampInput").label;
+			snake.DurationLabel = Make.Input(snake.gameObject, "PauseDurationInput").label;
 			Make.Wire(snake, 0);
 			Make.Button(root, "ButtonSnakeTracker").onClick.Add(new EventDelegate(snake, "ToggleContainer"));
 			foreach (string handler in new[] { "OnNewButtonClick", "OnUpdateButtonClick", "OnDeleteButtonClick" })

@@ -89,6 +89,12 @@ namespace Host
 				GUI.Press(name);
 				return;
 			}
+			if (equals > 0 && GUI.Controls.Exists(c => c.kind == "Button" && c.text == name))
+			{
+				Pressed("typing beside " + step);
+				TypeBeside(name, step.Substring(equals + 1));
+				return;
+			}
 			// An object of a page shown first (the recorder's settings button is not the main menu's).
 			var target = shown.SelectMany(p => p.MainMenuPanelGO.GetComponentsInChildren<Transform>()).Concat(Object.FindObjectsOfType<Transform>())
 				.FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
@@ -105,6 +111,15 @@ namespace Host
 			input.Insert(step.Substring(equals + 1));
 			input.RemoveFocus();
 			input.Submit();
+		}
+
+		/// <summary>Types the text into the OnGUI text field on the row of the button of that text (the texts, split at ';', into its fields in the order drawn).</summary>
+		public static void TypeBeside(string button, string text)
+		{
+			float y = GUI.Controls.Find(c => c.kind == "Button" && c.text == button).position.y;
+			string[] texts = text.Split(';');
+			var row = Enumerable.Range(0, GUI.Controls.Count).Where(i => GUI.Controls[i].kind == "TextField" && GUI.Controls[i].position.y == y).ToList();
+			for (int i = 0; i < row.Count && i < texts.Length; i++) GUI.Type(row[i], texts[i]);
 		}
 
 		/// <summary>The finger put down on the map's ground at model x, z, or lifted: the mouse as the device reports it, the press as NGUI sends it to the map.</summary>

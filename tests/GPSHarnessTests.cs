@@ -45,7 +45,7 @@ public class GPSHarnessTests
 
 	/// <summary>
 	/// The harness's GPS records from its start: "CheckPoint" takes the device's fix (its time in seconds since 1970) as a
-	/// point on the terrain, and "Stop GPS" stops the device and stores the track under the user's name.
+	/// point on the terrain, and "Stop GPS" stops the device and stores the track under the user's name, which "GetTrack" logs.
 	/// </summary>
 	[Fact]
 	public void TheHarnessOpensWithTheAreaAndItsButtonsRecordAndStoreATrack()
@@ -66,6 +66,15 @@ public class GPSHarnessTests
 			Assert.InRange(Vector3.Distance(new Vector3(a.x, 0, a.z), new Vector3(b.x, 0, b.z)), 105f, 117f);
 			Assert.Equal(TerrainFacade.Instance.GetAltitude(b.x, b.z), b.y, 0);
 			Assert.Equal(LocationServiceStatus.Stopped, Input.location.status);
+
+			// The harness's database screen logs the track whose id is typed into the field beside "GetTrack".
+			var log = new List<string>();
+			Application.LogCallback keep = (text, stack, type) => log.Add(text);
+			Application.logMessageReceived += keep;
+			Host.UserPresses.TypeBeside("GetTrack", track.Id.ToString());
+			Press("GetTrack");
+			Application.logMessageReceived -= keep;
+			Assert.Contains("TRACK: " + gps.user, log);
 		}
 	}
 

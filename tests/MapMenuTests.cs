@@ -140,7 +140,7 @@ public class MapMenuTests
 		}
 	}
 
-	static void Type(string input, string text)
+	internal static void Type(string input, string text)
 	{
 		GameObject.Find(input).GetComponent<UIInput>().value = text;
 	}

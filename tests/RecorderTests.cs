@@ -41,9 +41,9 @@ public class RecorderTests
 			var recorder = Map(out rig);
 
 			recorder.RecordModeToggle.value = true;
-			recorder.NameLabel.text = "Tour";
+			MapMenuTests.Type("NameInput", "Tour");
 			Host.User.Click(recorder.NewRecordButton.gameObject);
-			recorder.DurationLabel.text = "2";
+			MapMenuTests.Type("DurationInput", "2");
 			foreach (var p in new[] { new Vector3(0, 100, 0), new Vector3(100, 100, 0), new Vector3(200, 100, 0) })
 			{
 				rig.position = p;
@@ -124,8 +124,8 @@ public class RecorderTests
 			Press("ButtonSnakeTracker");
 			Assert.Equal(new List<string> { "Run" }, snake.SnakeTrackList.items);
 			snake.SnakeTrackList.value = "Run";
-			snake.TimestampLabel.text = "1";
-			snake.DurationLabel.text = "2";
+			MapMenuTests.Type("TimestampInput", "1");
+			MapMenuTests.Type("PauseDurationInput", "2");
 			Press("NewButton");
 			Press("ButtonSnakeTracker");
 			Assert.True(File.Exists(Path.Combine(AssetManager.Instance.GetSelectedAreaRootPath(), "SnakeTracks", "Run.json")));

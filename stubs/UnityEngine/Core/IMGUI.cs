@@ -103,6 +103,7 @@ namespace UnityEngine
 		static GUISkin s_Skin;
 		static List<GUIControl> s_Drawing = new List<GUIControl>();
 		static readonly List<string> s_Presses = new List<string>();
+		static readonly Dictionary<int, string> s_Typed = new Dictionary<int, string>();
 
 		/// <summary>The controls drawn by the last frame's OnGUI calls, in the order they were drawn.</summary>
 		public static List<GUIControl> Controls { get; private set; } = new List<GUIControl>();
@@ -110,18 +111,23 @@ namespace UnityEngine
 		/// <summary>Presses the button with this text in the next frame's OnGUI calls, as a tap on it would (once).</summary>
 		public static void Press(string text) { s_Presses.Add(text); }
 
+		/// <summary>Types text into the text field drawn as Controls[index], in the next frame's OnGUI calls, as the keyboard does into the focused field (once; its old text cleared).</summary>
+		public static void Type(int index, string text) { s_Typed[index] = text; }
+
 		internal static void BeginFrame() { s_Drawing = new List<GUIControl>(); }
 
-		/// <summary>The frame's controls become Controls; a press that met no button of its text is lost.</summary>
+		/// <summary>The frame's controls become Controls; a press that met no button of its text, or typing no field, is lost.</summary>
 		internal static void EndFrame()
 		{
 			Controls = s_Drawing;
 			s_Presses.Clear();
+			s_Typed.Clear();
 		}
 
 		internal static void Reset()
 		{
 			s_Presses.Clear();
+			s_Typed.Clear();
 			s_Drawing = new List<GUIControl>();
 			Controls = new List<GUIControl>();
 		}
@@ -154,7 +160,14 @@ namespace UnityEngine
 		public static void Box(Rect position, string text, GUIStyle style) { Draw("Box", text, position); }
 		public static bool Button(Rect position, string text) { return Pressed(text, position); }
 		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Pressed(content.text, position); }
-		public static string TextField(Rect position, string text) { Draw("TextField", text, position); return text; }
+		/// <summary>Draws a text field: the text typed into it, or the text it was given.</summary>
+		public static string TextField(Rect position, string text)
+		{
+			string typed;
+			if (enabled && s_Typed.Remove(s_Drawing.Count, out typed)) text = typed;
+			Draw("TextField", text, position);
+			return text;
+		}
 		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue)
 		{
 			value = Mathf.Clamp(value, Mathf.Min(topValue, bottomValue), Mathf.Max(topValue, bottomValue));
