@@ -185,23 +185,26 @@ namespace Host
 			}
 		}
 
-		/// <summary>AppSettings.symbolPrefab: a quad with the selectable-symbol script, occlusion and camera scaling.</summary>
+		/// <summary>AppSettings.symbolPrefab: a quad with its collider (tapped), the selectable-symbol script, occlusion and camera scaling.</summary>
 		static GameObject MapSymbol()
 		{
 			var go = Make.Quad("MapSymbol");
+			go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
 			go.AddComponent<HideIfBehindTerrain>();
 			go.AddComponent<ScaleRelativeToCamera>();
 			go.AddComponent<MapSymbolControllerSelectableSymbol>();
 			return go;
 		}
 
+		/// <summary>A person's marker: its pin a quad with its collider (tapped), scaled with the camera as the symbols are.</summary>
 		static GameObject PersonMarker()
 		{
 			var go = Make.Go("PersonMarker");
 			go.AddComponent<HideIfBehindTerrain>();
-			go.AddComponent<ScaleRelativeToCamera>();
+			go.AddComponent<ScaleRelativeToCamera>().objectScale = 0.026f;
 			var marker = go.AddComponent<MapSymbolControllerPersonMarker>();
 			var pin = Make.Quad("Pin", go);
+			pin.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
 			pin.AddComponent<PersonMarkerControllerSelectableSymbol>();
 			marker.markerPinRenderer = pin.GetComponent<Renderer>();
 			return Serialized.Fill(go);

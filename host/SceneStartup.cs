@@ -46,6 +46,7 @@ namespace Host
 			var uiRoot = Make.Go("UI Root", root);
 			uiRoot.layer = 5;
 			uiRoot.AddComponent<UIRoot>();
+			uiRoot.AddComponent<UIRootFixedPhysicalSizeEnforcer>();
 			uiRoot.AddComponent<UIPanel>();
 			var cameraGo = Make.Go("Camera", uiRoot);
 			cameraGo.layer = 5;

@@ -107,12 +107,22 @@ namespace Host
 			input.Submit();
 		}
 
-		/// <summary>The finger put down on the map's ground at model x, z, or lifted: the mouse as the device reports it, the press as NGUI sends it to the map.</summary>
+		/// <summary>
+		/// The finger put down on the map's ground at model x, z, or lifted: the mouse as the device reports it, the press as
+		/// NGUI sends it to the map in the next frame, after the engine's mouse events (a symbol's collider under the finger
+		/// takes the press first).
+		/// </summary>
 		public static void TouchMap(bool down, float x = 0f, float z = 0f)
 		{
 			if (down) Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, TerrainFacade.Instance.GetAltitude(x, z), z)));
 			Input.SetMouseButton(0, down);
-			Terrascope.Instance.SendMessage("OnPress", down);
+			System.Action press = null;
+			press = () =>
+			{
+				Engine.FrameStarted -= press;
+				Terrascope.Instance.SendMessage("OnPress", down);
+			};
+			Engine.FrameStarted += press;
 		}
 
 		void Pressed(string what)

@@ -26,9 +26,12 @@ public class MapPagesTests
 		return world;
 	}
 
-	/// <summary>A tap on a lift opens its pop-up with its name, icon and figures; its close button hides it.</summary>
+	/// <summary>
+	/// A tap on a lift opens its pop-up with its name, icon and figures; its close button hides it. A tap on a symbol (its
+	/// collider, beside the lift) opens the symbol's pop-up, not the lift's.
+	/// </summary>
 	[Fact]
-	public void ATapOnALiftShowsItsPopUp()
+	public void ATapOnALiftOrASymbolShowsItsPopUp()
 	{
 		using (Map())
 		{
@@ -39,6 +42,11 @@ public class MapPagesTests
 			Assert.Equal("popup_Icon_Lift_Drag_@2x", popUp.headerIcon.GetComponent<UITexture>().mainTexture.name);
 			Press(popUp.widgetsContainerGO.transform.Find("HandleClosePopupButtonClick").gameObject);
 			Assert.True(MapApp.RunUntil(() => !popUp.IsShowing()));
+
+			var symbolPopUp = FMMapUIController.instance.mapSummary_MapSymbol;
+			Assert.True(Tap(2750, 800, () => symbolPopUp.IsShowing()));
+			Assert.Equal("CAR PARK", symbolPopUp.labelNameValue.text);
+			Assert.False(popUp.IsShowing());
 		}
 	}
 

@@ -534,7 +534,7 @@ namespace UnityEngine
 			SendToAll("OnApplicationQuit", null);
 		}
 
-		/// <summary>Raised at the start of each frame, after time advanced (for stand-ins that work per frame).</summary>
+		/// <summary>Raised each frame before the scripts' Update, after the engine's mouse events (for stand-ins that work per frame, as NGUI's input does).</summary>
 		public static event Action FrameStarted;
 
 		/// <summary>Raised at the end of each frame, after destroys and scene loads.</summary>
@@ -549,9 +549,10 @@ namespace UnityEngine
 				Time.Advance(deltaTime);
 				Input.BeginFrame();
 				ProcessLoads();
-				if (FrameStarted != null) FrameStarted();
 				RunStarts();
 				CallAll("FixedUpdate");
+				SendMouseEvents.DoSendMouseEvents();
+				if (FrameStarted != null) FrameStarted();
 				CallAll("Update");
 				RunInvokes();
 				RunCoroutines(false);
