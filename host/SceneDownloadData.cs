@@ -13,13 +13,22 @@ namespace Host
 			return app == ApplicationType.TordeLor || app == ApplicationType.Torlelin;
 		}
 
-		/// <summary>downloadDataScenes[0]: loaded with LoadLevel when the user leaves the map.</summary>
+		/// <summary>
+		/// downloadDataScenes[0]: loaded with LoadLevel when the user leaves the map. The area data controller is made
+		/// with its first load on a root kept across scene loads, as the map's settings page reads it too.
+		/// </summary>
 		public static void BuildMain(Options options)
 		{
 			if (SceneViewer.Is(options)) { SceneViewer.Build(options); return; }
 			var root = Make.Go(Scenes.DownloadData);
-			if (IsSingleArea(options.AppType)) root.AddComponent<SingleAreaDataController>();
-			else root.AddComponent<ManyFPAreasDataController>();
+			if (!AreaDataController.HasInstance)
+			{
+				var kept = Make.Go("AreaDataController");
+				kept.AddComponent<DontDestroy>();
+				if (IsSingleArea(options.AppType)) kept.AddComponent<SingleAreaDataController>();
+				else kept.AddComponent<ManyFPAreasDataController>();
+				Serialized.Fill(kept);
+			}
 
 			// The animated background has its own 2D UI root (it stays behind the integrated UI).
 			var backgroundRoot = Make.Go("BackgroundUIRoot", root);

@@ -147,6 +147,8 @@ namespace Host
 			Make.Label(ui, "TextLabelAltGPS").gameObject.AddComponent<PositionLabelUpdater>();
 			var controller = ui.AddComponent<FMMapUIController>();
 			Make.Wire(controller, 1);
+			// The zone key button opens the legend of the zone shown.
+			Make.OnClick(controller.zoneKeyButtonController.keyButton, controller.zoneKeyButtonController, "HandleKeyButtonClick");
 			foreach (Type type in kPages)
 			{
 				if (ui.GetComponentsInChildren<MenuControllerBase>(true).Any(type.IsInstanceOfType)) continue;

@@ -29,8 +29,9 @@ namespace Host
 			Fact("houses", Count(map.HouseManager.Items));
 			Fact("tracks", map.TrackManager == null ? "none" : string.Join(", ", map.TrackManager.GetAllTracks().Select(t => t.Track.Name + " (" + t.Track.Points.Count + " points)")));
 			var status = map.LiveStatusController;
-			Fact("live status", status == null || !status.IsLiveStatusAvailable() ? "none" : string.Join(", ", map.LiftManager.Lifts.Select(l => l.Content.Name + " " + status.GetLiftInfo(l.Content.Id)?.status)
-				.Concat(map.PisteManager.Pistes.Select(p => p.Content.Name + " " + status.GetPisteInfo(p.Content.Id)?.status))));
+			// Objects drawn in the digitiser have no id until they are saved: they have no live status.
+			Fact("live status", status == null || !status.IsLiveStatusAvailable() ? "none" : string.Join(", ", map.LiftManager.Lifts.Where(l => l.Content.Id != null).Select(l => l.Content.Name + " " + status.GetLiftInfo(l.Content.Id)?.status)
+				.Concat(map.PisteManager.Pistes.Where(p => p.Content.Id != null).Select(p => p.Content.Name + " " + status.GetPisteInfo(p.Content.Id)?.status))));
 			Fact("camera", Camera.main == null ? "none" : "at " + Camera.main.transform.position + " looking " + Camera.main.transform.forward);
 			Fact("people", map.PeopleManager.People == null ? "none" : string.Join(", ", map.PeopleManager.People.Values.Select(p => p.fpUser.DisplayName + (p.isMe ? " (me)" : ""))));
 			var recorder = Object.FindObjectOfType<Recorder>();

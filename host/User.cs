@@ -99,19 +99,16 @@ namespace Host
 			}
 		}
 
-		/// <summary>
-		/// Clicks the row of the --area once it is listed, after looking at the list for a moment (1.5 s of real time,
-		/// while the app checks the areas' data in the background).
-		/// </summary>
+		/// <summary>Clicks the row of the --area once it is listed.</summary>
 		void PickArea(MenuControllerStartupResortSelection page)
 		{
-			if (options.Area == null || areaClicked || !LookedAtList()) return;
+			if (options.Area == null || areaClicked) return;
 			foreach (var row in page.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>())
 			{
 				if (row.areaId != options.Area) continue;
 				Scenes.Log("area list: clicking " + row.labelText.text + " (" + row.areaId + ")");
 				areaClicked = true;
-				row.spriteBg.SendMessage("OnClick");
+				Click(row.spriteBg.gameObject);
 				return;
 			}
 		}
@@ -122,7 +119,7 @@ namespace Host
 			return clock.ElapsedMilliseconds - listSeenAt >= 1500;
 		}
 
-		/// <summary>With --buy, presses the upgrade button of the area list once, after the same look at the list (a premium user has none).</summary>
+		/// <summary>With --buy, presses the upgrade button of the area list once, after looking at the list for 1.5 s (a premium user has none).</summary>
 		void Upgrade(MenuControllerStartupResortSelection page)
 		{
 			if (!options.Buy || buyStep != "" || !LookedAtList()) return;

@@ -134,7 +134,7 @@ public class MenuControllerStartupResortSelection : MenuController
 
 	/// <summary>
 	/// Opens a fully downloaded area; any other area is downloaded first (premium only), then
-	/// opened. Clicks while a download runs are ignored.
+	/// opened. Clicks while a download (or the area's check) runs are ignored.
 	/// </summary>
 	public void HandleListItemClick(FPArea area)
 	{
@@ -146,6 +146,21 @@ public class MenuControllerStartupResortSelection : MenuController
 
 		UIMainController.instance.chosenArea = area;
 		AssetManager.Instance.SetArea(area.Country, area.Name);
+		StartCoroutine(OpenOrDownloadCo(area));
+	}
+
+	/// <summary>
+	/// An area the list's background update check has not reached yet is checked first (online, as
+	/// that check runs): until then its status does not tell whether its data is on disk.
+	/// </summary>
+	private IEnumerator OpenOrDownloadCo(FPArea area)
+	{
+		if (!area.ActiveDownloadInfo.HadUpdateCheck && ApplicationController.instance.HasInternetConnection())
+		{
+			downloadingArea = area;
+			yield return StartCoroutine(MonoBehaviourSingleton<ModelDataManager>.Instance.CheckAreaDataForUpdates(area, false));
+			downloadingArea = null;
+		}
 
 		if (area.DownloadStatus == ModelDataManager.DownloadStatus.Complete)
 		{

@@ -258,7 +258,7 @@ public class MapMenuTests
 			Assert.True(zones.terrainZones.IsInsideZone(new Vector3(1850, 0, 1950), 0));
 			Assert.False(zones.terrainZones.IsInsideZone(new Vector3(2500, 0, 2700), 0));
 			Assert.True(MapApp.RunUntil(() => keys.keyButton.activeSelf, 10));
-			keys.HandleKeyButtonClick();
+			MapApp.Press(keys.keyButton);
 			Assert.True(colorKey.MainMenuPanelGO.activeSelf);
 			Assert.Equal(LocalizationUtils.LabelZoneMoguls, colorKey.labelZoneName.text);
 			Assert.Equal(CurrentApplicationInfo.GetAppSkin().GetZoneKeyColor(ZoneType.Moguls), colorKey.colorSprite.color);
@@ -267,7 +267,7 @@ public class MapMenuTests
 			Assert.False(moguls.activeSelf);
 			Assert.True(MapApp.RunUntil(() => !colorKey.MainMenuPanelGO.activeSelf, 10));
 			Assert.True(keys.keyButton.activeSelf);
-			keys.HandleKeyButtonClick();
+			MapApp.Press(keys.keyButton);
 			Assert.True(MenuControllerKeyAltitudeMenu.instance.MainMenuPanelGO.activeSelf);
 			Assert.Equal(LocalizationUtils.MenuKeyAltitudeIntervals, MenuControllerKeyAltitudeMenu.instance.labelTitle.text);
 

@@ -146,7 +146,8 @@ public class MapPagesTests
 
 	/// <summary>
 	/// A returning user without premium whose last run ended in the map: the app may not skip the download pages
-	/// (CanDownloadMaps), so it opens the many-areas app's own, the area list, where the downloaded area opens again.
+	/// (CanDownloadMaps), so it opens the many-areas app's own, the area list, where the downloaded area opens again; the
+	/// settings page's exit-map button goes back to the area list.
 	/// </summary>
 	[Fact]
 	public void AReturningUserWithoutPremiumWhoseRunEndedInTheMapOpensTheAreaFromTheList()
@@ -160,6 +161,10 @@ public class MapPagesTests
 			Engine.Reset();
 			Host.Program.Start(options);
 			OpenFromList();
+			OpenFromMenu("ButtonSettings");
+			Assert.True(MapApp.RunUntil(() => MenuControllerSettingsMenu.instance.IsShowing()));
+			Press(MenuControllerSettingsMenu.instance, "ExitMapButtonPress");
+			Assert.True(MapApp.RunUntil(() => FMMapUIController.instance == null && MapApp.AreaRows() != null));
 		}
 	}
 

@@ -56,8 +56,8 @@ public class StartupTests
 	/// <summary>
 	/// A stored session skips the sign-in page; the area list fills from the catalogue in Parse with the app's activity's
 	/// areas whose "Active" expression holds or that have none (not one for an older version or of another activity),
-	/// coming-soon last. Picking an area that is not downloaded asks a user without premium to upgrade and starts no
-	/// download. A single area's filter keeps only that area when the catalogue is read again.
+	/// coming-soon last. Picking an area that is not downloaded (its data checked first) asks a user without premium to
+	/// upgrade and starts no download. A single area's filter keeps only that area when the catalogue is read again.
 	/// </summary>
 	[Fact]
 	public void TheCatalogueListsTheActiveAreasAndPickingOneWithoutPremiumAsksForAnUpgrade()
@@ -79,15 +79,14 @@ public class StartupTests
 			draft.Remove("Active");
 			Save(update, StartupScene.AreaRow("Sampleland", "Valley", "Valley"), StartupScene.AreaRow("Sampleland", "Alp", "Alp"), soon, old, summer, draft);
 
-			var s = StartupScene.Build(world, "http://127.0.0.1:1");
+			var s = StartupScene.Build(world);
 			Func<ListItemControllerResortSelectionMenu[]> rows = () => s.areaList.listItemsContainerGO.GetComponentsInChildren<ListItemControllerResortSelectionMenu>();
 			Assert.True(StartupScene.RunUntil(() => s.areaList.IsShowing() && rows().Length == 4));
 			Assert.False(s.signIn.IsShowing());
 			Assert.Equal(new[] { "ALP", "DRAFT", "VALLEY", "HILL" }, rows().Select(r => r.labelText.text));
 
 			rows()[0].HandleListItemClick();
-			Engine.Tick(0.1f);
-			Assert.True(s.popup.IsShowing());
+			Assert.True(StartupScene.RunUntil(() => s.popup.IsShowing()));
 			Assert.Equal(LocalizationUtils.MessageUpgradePremium, s.popup.labelTitle.text);
 			Assert.Same(rows()[0].area, UIMainController.instance.chosenArea);
 			Assert.Equal(ModelDataManager.DownloadStatus.ReadyToDownload, rows()[0].area.DownloadStatus);
