@@ -94,6 +94,7 @@ namespace Host
 				AreaDownloaderBase.onlyDownload = options.OnlyDownload;
 			Scenes.Register(options);
 			SampleArea.RegisterBundles();
+			if (options.Gps != null) UserPresses.Walk(options.Gps);
 			Scenes.Log("app " + options.AppType + ", data " + Application.dataPath + ", work " + Application.persistentDataPath
 				+ (options.Downloaded ? ", area data already downloaded" : "") + (options.SignIn != null ? ", sign-in " + options.SignIn.Split(':')[0] : "")
 				+ (options.Area != null ? ", area " + options.Area : ""));

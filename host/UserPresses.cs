@@ -11,9 +11,9 @@ namespace Host
 	/// The steps of --press (comma-separated; the option may be repeated) in turn, each once its target is there and a
 	/// second (of real time) after the last, as a person would: NAME presses the button an OnGUI screen drew with that
 	/// text, or clicks the shown object of that name (of a page shown first) as NGUI sends it; NAME=TEXT types TEXT into
-	/// that input and submits it; map:X:Z taps the map at model X, Z (pressed over the ground there, released a frame
-	/// later); a number waits that many seconds. --gps FILE gives the location service the track points of a GPX file:
-	/// the first as its fix, the others replayed one a second while the GPS runs. With --link METHOD[:ARG] the app it is
+	/// that input and submits it, or picks TEXT in that popup list, where NAME is an object's name or the text of the label
+	/// shown in the input's row; map:X:Z taps the map at model X, Z (pressed over the ground there, released a frame
+	/// later); a number waits that many seconds. --gps FILE: see Walk. With --link METHOD[:ARG] the app it is
 	/// embedded in sends that deep link to TordeLorNative once it is up.
 	/// </summary>
 	public class UserPresses
@@ -29,14 +29,23 @@ namespace Host
 		{
 			steps = new Queue<string>(options.Press.SelectMany(p => p.Split(',')));
 			link = options.Link;
-			if (options.Gps == null) return;
-			var fixes = XDocument.Load(options.Gps).Descendants().Where(e => e.Name.LocalName == "trkpt").Select(Fix).ToList();
-			Input.location.SetFix(fixes[0]);
-			Input.location.QueueFixes(fixes.Skip(1));
-			Scenes.Log("gps: " + fixes.Count + " fixes of " + options.Gps);
 		}
 
-		/// <summary>A track point as the device reports it (5 m accurate), timed by the file or a second after the last.</summary>
+		/// <summary>
+		/// --gps: the device walks the track points of a GPX file (at the host's start): the first is its fix, the others are
+		/// replayed as far apart as the file's times are (on average; a second without times), each fix reported at the
+		/// clock's time.
+		/// </summary>
+		public static void Walk(string gpx)
+		{
+			var fixes = XDocument.Load(gpx).Descendants().Where(e => e.Name.LocalName == "trkpt").Select(Fix).ToList();
+			Input.location.SetFix(fixes[0].latitude, fixes[0].longitude, fixes[0].altitude, fixes[0].horizontalAccuracy);
+			Input.location.QueueFixes(fixes.Skip(1));
+			if (fixes.Count > 1) Input.location.ReplayInterval = (float)(fixes[fixes.Count - 1].timestamp - fixes[0].timestamp) / (fixes.Count - 1);
+			Scenes.Log("gps: " + fixes.Count + " fixes of " + gpx + ", one every " + Input.location.ReplayInterval + " s");
+		}
+
+		/// <summary>A track point as the device takes it (5 m accurate), timed by the file or a second after the last.</summary>
 		static LocationInfo Fix(XElement point, int index)
 		{
 			var time = point.Elements().FirstOrDefault(e => e.Name.LocalName == "time");
@@ -92,6 +101,7 @@ namespace Host
 			// An object of a page shown first (the recorder's settings button is not the main menu's).
 			var target = shown.SelectMany(p => p.MainMenuPanelGO.GetComponentsInChildren<Transform>()).Concat(Object.FindObjectsOfType<Transform>())
 				.FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+			if (target == null && equals > 0) target = Field(name);
 			if (target == null) return;
 			Pressed((equals < 0 ? "clicking " : "typing into ") + step);
 			if (equals < 0)
@@ -99,10 +109,34 @@ namespace Host
 				User.Click(target.gameObject);
 				return;
 			}
+			Type(target.gameObject, step.Substring(equals + 1));
+		}
+
+		/// <summary>The input or popup list of the shown row whose label shows this text (the digitiser's edit fields), or null.</summary>
+		public static Transform Field(string label)
+		{
+			foreach (UILabel shown in Object.FindObjectsOfType<UILabel>())
+			{
+				if (shown.text != label || shown.transform.parent == null) continue;
+				Component field = (Component)shown.transform.parent.GetComponentInChildren<UIInput>() ?? shown.transform.parent.GetComponentInChildren<UIPopupList>();
+				if (field != null) return field.transform;
+			}
+			return null;
+		}
+
+		/// <summary>TEXT typed into the input and submitted, or picked in the popup list as the user picks it (its onChange runs).</summary>
+		public static void Type(GameObject target, string text)
+		{
+			var list = target.GetComponent<UIPopupList>();
+			if (list != null)
+			{
+				list.value = text;
+				return;
+			}
 			var input = target.GetComponent<UIInput>();
 			input.isSelected = true;
 			input.value = "";
-			input.Insert(step.Substring(equals + 1));
+			input.Insert(text);
 			input.RemoveFocus();
 			input.Submit();
 		}

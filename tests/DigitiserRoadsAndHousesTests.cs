@@ -81,7 +81,7 @@ public class DigitiserRoadsAndHousesTests
 			// A new building needs an outline before it is taken.
 			Choose(d, "Area", "Buildings");
 			Press(d, "New");
-			Field(d, "Name", "Valley Barn");
+			Field("Name", "Valley Barn");
 			Press(d, "Enter");
 			Assert.True(Popped(d, "Draw house"));
 			Vector3[] corners = { Ground(1400f, 1100f), Ground(1430f, 1100f), Ground(1430f, 1120f), Ground(1400f, 1120f) };

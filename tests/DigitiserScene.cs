@@ -38,10 +38,10 @@ public static class DigitiserScene
 	public static void LogIn(ObjectDigitiser d)
 	{
 		if (!MapScene.RunUntil(() => d.loginDialog.gameObject.activeSelf)) throw new Exception("no login dialog");
-		d.loginDialog.atlasServerInput.value = s_Atlas;
-		d.loginDialog.binnacleServerInput.value = s_Atlas + "/binnacle/";
-		d.loginDialog.usernameInput.value = "editor@example.org";
-		d.loginDialog.passwordInput.value = "secret";
+		Host.UserPresses.Type(d.loginDialog.atlasServerInput.gameObject, s_Atlas);
+		Host.UserPresses.Type(d.loginDialog.binnacleServerInput.gameObject, s_Atlas + "/binnacle/");
+		Host.UserPresses.Type(d.loginDialog.usernameInput.gameObject, "editor@example.org");
+		Host.UserPresses.Type(d.loginDialog.passwordInput.gameObject, "secret");
 		EventDelegate.Execute(d.loginDialog.okButton.onClick);
 	}
 
@@ -54,14 +54,14 @@ public static class DigitiserScene
 	/// <summary>Chooses feature and object type in the menu, as the user picks them from the lists.</summary>
 	public static void Choose(ObjectDigitiser d, string feature, string type)
 	{
-		d.FeatureTypePopupList.value = feature;
-		d.ObjectTypePopupList.value = type;
+		Host.UserPresses.Type(d.FeatureTypePopupList.gameObject, feature);
+		Host.UserPresses.Type(d.ObjectTypePopupList.gameObject, type);
 	}
 
 	/// <summary>The name list entry of an object (its formatted name), for selecting it as the user does.</summary>
 	public static void Select(ObjectDigitiser d, string name)
 	{
-		d.FeatureNamePopupList.value = d.FeatureNamePopupList.items.First(i => i.Contains(name));
+		Host.UserPresses.Type(d.FeatureNamePopupList.gameObject, d.FeatureNamePopupList.items.First(i => i.Contains(name)));
 	}
 
 	/// <summary>A click on the map at a model point: the mouse pressed over it and released, as NGUI sends it to the map.</summary>
@@ -113,12 +113,10 @@ public static class DigitiserScene
 		Action(d, "New line (L)");
 	}
 
-	/// <summary>Sets an edit field's input, as typed into the panel.</summary>
-	public static void Field(ObjectDigitiser d, string name, string value)
+	/// <summary>Types into (or picks in) the edit field of the row showing that name, as the user does (--press NAME=VALUE).</summary>
+	public static void Field(string name, string value)
 	{
-		var field = d.SelectedObjectData.First(f => f.Name == name);
-		if (field.Input.TextInput != null) field.Input.TextInput.value = value;
-		else field.Input.ListInput.value = value;
+		Host.UserPresses.Type(Host.UserPresses.Field(name).gameObject, value);
 	}
 
 	/// <summary>The digitiser's newest popup, or null.</summary>

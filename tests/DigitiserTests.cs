@@ -79,7 +79,7 @@ public class DigitiserTests
 			Action(d, "Delete point (Delete)");
 			Assert.Equal(new[] { 1500f, 1530f, 1620f, 1800f }, line.Points.Select(p => Mathf.Round(p.x)));
 
-			Field(d, "Name", "Forest Glade");
+			Field("Name", "Forest Glade");
 			Press(d, "Enter");
 			Assert.Null(d.SelectedObject);
 			Assert.Equal("Forest Glade", piste.GetName());
@@ -117,7 +117,7 @@ public class DigitiserTests
 			// A new cafe needs a place before it is taken (and, not yet moderated in Atlas, is saved as new).
 			Choose(d, "Point", "Cafe");
 			Press(d, "New");
-			Field(d, "Name", "Alpine Cafe");
+			Field("Name", "Alpine Cafe");
 			Press(d, "Enter");
 			Assert.True(Popped(d, "Set symbol position"));
 			ClickAt(Ground(1900f, 1700f));
@@ -132,12 +132,12 @@ public class DigitiserTests
 			Press(d, "Enter");
 			Choose(d, "Point", "Map label");
 			Press(d, "New");
-			Field(d, "Name", "North Col");
-			Field(d, "Caption", "North Col 2890 m");
+			Field("Name", "North Col");
+			Field("Caption", "North Col 2890 m");
 			ClickAt(Ground(1600f, 2600f));
 			Press(d, "Enter");
 			Select(d, "Sample Peak");
-			Field(d, "Caption", "Sample Peak 3012 m");
+			Field("Caption", "Sample Peak 3012 m");
 			Press(d, "Enter");
 			Assert.Equal(new[] { "North Col", "Sample Peak" }, labels.ManagedLabels.Keys.OrderBy(n => n));
 
@@ -220,7 +220,7 @@ public class DigitiserTests
 
 			Choose(d, "Line", "Piste");
 			Select(d, "Summit Run");
-			Field(d, "Name", "Summit Run Top");
+			Field("Name", "Summit Run Top");
 			Press(d, "Enter");
 
 			// Atlas no longer knows the session: the save fails and the key is forgotten.
@@ -253,7 +253,7 @@ public class DigitiserTests
 
 			Choose(d, "Area", "Moguls");
 			Press(d, "New");
-			Field(d, "Name", "North Bumps");
+			Field("Name", "North Bumps");
 			Press(d, "Enter");
 			Assert.True(Popped(d, "Draw zone"));
 			Vector3[] corners = { Ground(1700f, 1800f), Ground(1900f, 1800f), Ground(1900f, 2000f), Ground(1700f, 2000f) };

@@ -63,37 +63,35 @@ public class MapMenuTests
 	}
 
 	/// <summary>
-	/// With the GPS on, the record toggle opens the recording menu; the user presses start, walks up the valley (fixes
-	/// replayed), pauses, resumes and saves the track under a name, which closes the menu: the tracks list shows it with
-	/// its figures, its details page fills the statistics, and its profile opens.
+	/// With the GPS on (--gps: the device walks data/tracks/valley-walk.gpx, a fix every 30 s of its times), the record
+	/// toggle opens the recording menu; the user presses start, walks up the valley, pauses, resumes and saves the track
+	/// under a name, which closes the menu: the track lasts from its start to its last fix (the fixes come at the clock's
+	/// time), the tracks list shows it with its figures, its details page fills the statistics, and its profile opens.
 	/// </summary>
 	[Fact]
 	public void ARecordedTrackIsListedWithItsStatisticsAndProfile()
 	{
 		using (var world = new TestWorld())
 		{
-			MapApp.Start(world);
+			MapApp.Start(world, new Host.Options { Downloaded = true, Gps = System.IO.Path.Combine(MapScene.DataFolder, "tracks", "valley-walk.gpx") });
 			Assert.True(MapApp.Open());
 			var ui = FMMapUIController.instance;
 			var rec = MenuControllerRecordingMenu.instance;
 			var tracks = Terrascope.Instance.TrackManager;
-			Input.location.ReplayInterval = 1f;
-			Input.location.SetFix(Fix(1300, 1000, 0));
 
 			Click(ui.recordMenuToggle.gameObject);
 			Assert.True(MapApp.RunUntil(() => rec.IsShowing(), 200));
 			Click(rec.buttonStartGO);
 			Assert.True(tracks.IsRecording);
-			Input.location.QueueFixes(Enumerable.Range(1, 30).Select(i => Fix(1300 + i * 25, 1000 + i * 40, i * 10)));
-			Assert.True(MapApp.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 6, 400));
+			Assert.True(MapScene.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 6, 1f, 400));
 			Click(rec.buttonPauseGO);
 			Assert.False(tracks.IsRecording);
 			Assert.True(rec.buttonResumeGO.activeSelf && !rec.buttonPauseGO.activeSelf);
 			Click(rec.buttonResumeGO);
-			Assert.True(MapApp.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 10, 400));
+			Assert.True(MapScene.RunUntil(() => tracks.CurrentTrack.Track.Points.Count >= 10, 1f, 400));
 			Assert.NotEqual("", rec.trackInfoLabels.labelMMValue.text);
 
-			rec.inputTrackName.value = "Valley climb";
+			Host.UserPresses.Type(rec.inputTrackName.gameObject, "Valley climb");
 			Click(rec.buttonSaveGO);
 			Assert.False(rec.isRecording);
 			Assert.False(ui.recordMenuToggle.value);
@@ -101,6 +99,8 @@ public class MapMenuTests
 			var saved = tracks.GetTrackByName("Valley climb");
 			Assert.NotNull(saved);
 			Assert.True(saved.Track.Points.Count >= 10);
+			var points = saved.Track.Points;
+			Assert.InRange(saved.Track.Duration, TimeSpan.Zero, points[points.Count - 1].Time - points[0].Time);
 
 			var list = MenuControllerTracksMenu.instance;
 			UIMainController.instance.SwitchToMenu(list);
@@ -114,6 +114,7 @@ public class MapMenuTests
 			Assert.True(MapApp.RunUntil(() => details.IsShowing()));
 			Assert.Equal("VALLEY CLIMB", details.labelName.text);
 			Assert.Equal(saved.Track.GetDisplay_VerticalAscent(true, true), details.trackInfoLabels.labelTRValue2.text);
+			Assert.Equal(saved.Track.Display_Duration, details.trackInfoLabels.labelMMValue.text);
 			Assert.Equal(saved.Track.GetDisplay_TotalLength(true, true), details.trackInfoLabels.labelRightValue3.text);
 			MapApp.Press(details, "ButtonPressProfile");
 			Assert.True(MapApp.RunUntil(() => ui.mapSummary_Profile.IsShowing(), 100));

@@ -89,7 +89,7 @@ public class RecorderTests
 
 			Assert.Equal(new List<string> { "Good" }, recorder.RecordList.items);
 			Assert.Equal("Good", recorder.RecordList.value);
-			recorder.CheckpointList.value = "0";
+			Host.UserPresses.Type(recorder.CheckpointList.gameObject, "0");
 			Assert.Equal(new Vector3(1, 2, 3), rig.position);
 			Assert.Equal("3.00", recorder.DurationLabel.text);
 		}
@@ -123,7 +123,7 @@ public class RecorderTests
 			var snake = SnakeTracker.Instance;
 			Press("ButtonSnakeTracker");
 			Assert.Equal(new List<string> { "Run" }, snake.SnakeTrackList.items);
-			snake.SnakeTrackList.value = "Run";
+			Host.UserPresses.Type(snake.SnakeTrackList.gameObject, "Run");
 			snake.TimestampLabel.text = "1";
 			snake.DurationLabel.text = "2";
 			Press("NewButton");
@@ -133,7 +133,7 @@ public class RecorderTests
 			recorder = Map(out rig);
 			snake = SnakeTracker.Instance;
 			Press("ButtonSnakeTracker");
-			snake.SnakeTrackList.value = "Run";
+			Host.UserPresses.Type(snake.SnakeTrackList.gameObject, "Run");
 			Assert.Single(snake.SnakeCheckpointList.items);
 			Host.User.Click(recorder.PlayButton.gameObject);
 			var marker = GameObject.Find("TrackPoint(Clone)").transform;

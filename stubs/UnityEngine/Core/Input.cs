@@ -83,6 +83,8 @@ namespace UnityEngine
 			updateDistance = updateDistanceInMeters;
 			if (!isEnabledByUser || !available) { status = LocationServiceStatus.Failed; return; }
 			if (status == LocationServiceStatus.Running) return;
+			// The fix the device has stays one interval, as the replayed ones do.
+			m_NextReplay = Time.realtimeSinceStartup + ReplayInterval;
 			m_InitLeft = InitializingFrames;
 			status = m_InitLeft > 0 ? LocationServiceStatus.Initializing : LocationServiceStatus.Running;
 		}
@@ -98,10 +100,13 @@ namespace UnityEngine
 
 		public void SetFix(float latitude, float longitude, float altitude, float accuracy)
 		{
-			SetFix(new LocationInfo(latitude, longitude, altitude, accuracy, accuracy, (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
+			SetFix(new LocationInfo(latitude, longitude, altitude, accuracy, accuracy, Now()));
 		}
 
-		/// <summary>Fixes replayed while the service runs, one every ReplayInterval seconds.</summary>
+		/// <summary>The clock's time in seconds since 1970, as a device stamps the fix it takes.</summary>
+		static double Now() { return (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
+
+		/// <summary>Fixes replayed while the service runs, one every ReplayInterval seconds, each reported at the clock's time as it is handed out.</summary>
 		public void QueueFixes(IEnumerable<LocationInfo> fixes)
 		{
 			foreach (LocationInfo f in fixes) m_Queue.Enqueue(f);
@@ -134,7 +139,9 @@ namespace UnityEngine
 			}
 			if (status != LocationServiceStatus.Running || m_Queue.Count == 0) return;
 			if (Time.realtimeSinceStartup < m_NextReplay) return;
-			lastData = m_Queue.Dequeue();
+			LocationInfo fix = m_Queue.Dequeue();
+			fix.timestamp = Now();
+			lastData = fix;
 			m_NextReplay = Time.realtimeSinceStartup + ReplayInterval;
 		}
 	}
