@@ -157,7 +157,8 @@ namespace Host
 			return text.Length > 80 ? text.Substring(0, 80) + "..." : text;
 		}
 
-		static void Type(UIInput input, string text)
+		/// <summary>Text typed into the input as a user does (it takes the focus, the keys, then loses the focus).</summary>
+		public static void Type(UIInput input, string text)
 		{
 			input.isSelected = true;
 			input.value = "";

@@ -140,10 +140,7 @@ namespace Host
 				return;
 			}
 			var input = target.GetComponent<UIInput>();
-			input.isSelected = true;
-			input.value = "";
-			input.Insert(text);
-			input.RemoveFocus();
+			User.Type(input, text);
 			input.Submit();
 		}
 

@@ -10,7 +10,7 @@ using UnityEngine;
 /// <summary>
 /// The digitiser in the host's dev map (Host.SceneDigitiser, --digitiser), opened from the program's start over the
 /// downloaded sample, and what a test does with it: the login typed into its dialog, its buttons and lists, clicks on
-/// the map (through Terrascope's OnPress, as NGUI sends them, the mouse pointed at a model point first).
+/// the map (the host's map touch, UserPresses.TouchMap, over the ground at a model point).
 /// </summary>
 public static class DigitiserScene
 {
@@ -71,13 +71,11 @@ public static class DigitiserScene
 		Release();
 	}
 
-	/// <summary>The mouse pressed over a model point and held.</summary>
+	/// <summary>The mouse pressed over the ground at a model point and held.</summary>
 	public static void DragFrom(Vector3 model, bool shift = false)
 	{
 		Input.SetKey(KeyCode.LeftShift, shift);
-		Input.SetMousePosition(Camera.main.WorldToScreenPoint(model));
-		Input.SetMouseButton(0, true);
-		Terrascope.Instance.SendMessage("OnPress", true);
+		Host.UserPresses.TouchMap(true, model.x, model.z);
 		Engine.Tick(1f / 30f);
 	}
 
@@ -90,8 +88,7 @@ public static class DigitiserScene
 
 	public static void Release()
 	{
-		Input.SetMouseButton(0, false);
-		Terrascope.Instance.SendMessage("OnPress", false);
+		Host.UserPresses.TouchMap(false);
 		Engine.Tick(1f / 30f);
 		Input.SetKey(KeyCode.LeftShift, false);
 	}
