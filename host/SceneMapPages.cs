@@ -48,8 +48,8 @@ namespace Host
 
 		/// <summary>
 		/// The lift pop-up's header texture and open/closed icon; the piste pop-up's click handlers on its fly-through and
-		/// profile buttons; the symbol pop-ups' more-info button; the profile pop-up's buttons, found by name in its
-		/// container; and each pop-up's other buttons and toggles calling it.
+		/// profile buttons; the symbol pop-ups' more-info button; the track pop-up's eye and info buttons; the profile
+		/// pop-up's buttons, found by name in its container; and each pop-up's other buttons and toggles calling it.
 		/// </summary>
 		static void PopUps(FMMapUIController fm)
 		{
@@ -73,6 +73,9 @@ namespace Host
 				OnChange(symbol.LovedItToggleButton, symbol, "LovedItToggleButtonPressed");
 				Buttons(symbol, Make.Content(symbol), "HandleClosePopupButtonClick", "HandleButtonPressShowCommentsMenu");
 			}
+
+			var track = fm.mapSummary_Track;
+			Buttons(track, Make.Content(track), "HandleClosePopupButtonClick", "OnEyeButtonPress", "OnButtonPressInfo");
 
 			var profile = fm.mapSummary_Profile;
 			Make.Button(profile.widgetsContainerGO, "Piste PopUp Flythrough Button").gameObject.AddComponent<FlythroughClickHandler>();

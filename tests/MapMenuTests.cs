@@ -66,7 +66,8 @@ public class MapMenuTests
 	/// With the GPS on (--gps: the device walks data/tracks/valley-walk.gpx, a fix every 30 s of its times), the record
 	/// toggle opens the recording menu; the user presses start, walks up the valley, pauses, resumes and saves the track
 	/// under a name, which closes the menu: the track lasts from its start to its last fix (the fixes come at the clock's
-	/// time), the tracks list shows it with its figures, its details page fills the statistics, and its profile opens.
+	/// time), the tracks list shows it with its figures, its details page fills the statistics, its pop-up on the map
+	/// opens the details again, and its profile opens.
 	/// </summary>
 	[Fact]
 	public void ARecordedTrackIsListedWithItsStatisticsAndProfile()
@@ -116,6 +117,13 @@ public class MapMenuTests
 			Assert.Equal(saved.Track.GetDisplay_VerticalAscent(true, true), details.trackInfoLabels.labelTRValue2.text);
 			Assert.Equal(saved.Track.Display_Duration, details.trackInfoLabels.labelMMValue.text);
 			Assert.Equal(saved.Track.GetDisplay_TotalLength(true, true), details.trackInfoLabels.labelRightValue3.text);
+
+			// The saved track is shown on the map: a tap on it opens its pop-up (closing the details), whose info button
+			// opens its details.
+			Assert.True(MapPagesTests.Tap(1626, 1514, () => ui.mapSummary_Track.IsShowing() && !details.IsShowing()));
+			MapApp.Press(ui.mapSummary_Track, "ButtonPressInfo");
+			Assert.True(MapApp.RunUntil(() => details.IsShowing() && !ui.mapSummary_Track.IsShowing()));
+			Assert.Equal("VALLEY CLIMB", details.labelName.text);
 			MapApp.Press(details, "ButtonPressProfile");
 			Assert.True(MapApp.RunUntil(() => ui.mapSummary_Profile.IsShowing(), 100));
 			Assert.True(MenuControllerProfileWidgetDisplayMenu.instance.profileMeshContainer.GetComponent<MeshFilter>().sharedMesh.vertexCount >= 2 * saved.Track.Points.Count);

@@ -10,7 +10,7 @@ using static MapApp;
 public class MapPagesTests
 {
 	/// <summary>A tap on the ground at x, z: pressed and released as NGUI sends it to the map; true once the condition holds.</summary>
-	static bool Tap(float x, float z, Func<bool> then)
+	internal static bool Tap(float x, float z, Func<bool> then)
 	{
 		Host.UserPresses.TouchMap(true, x, z);
 		Engine.Tick(0.05f);
