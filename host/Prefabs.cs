@@ -223,17 +223,25 @@ namespace Host
 			return Serialized.Fill(go);
 		}
 
+		/// <summary>A node's marker: a 4 m quad lying on the ground with its collider (tapped).</summary>
 		static GameObject NodeMarker()
 		{
 			var go = Make.Quad("NodeMarker");
+			go.transform.localScale = Vector3.one * 4f;
+			go.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+			go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
 			go.AddComponent<NodeIndicator>();
 			return Serialized.Fill(go);
 		}
 
+		/// <summary>An arc's indicator: a 4 m square with its collider (tapped), 6 m along its parent's forward, which the code turns to the arc.</summary>
 		static GameObject ArcIndicatorParent()
 		{
 			var go = Make.Go("ArcIndicatorParent");
 			var arc = Make.Quad("ArcIndicator", go);
+			arc.transform.localPosition = new Vector3(0f, 0f, 6f);
+			arc.transform.localScale = Vector3.one * 4f;
+			arc.AddComponent<BoxCollider>().size = new Vector3(1f, 0f, 1f);
 			arc.AddComponent<ArcIndicator>();
 			return Serialized.Fill(go);
 		}

@@ -100,6 +100,37 @@ public class DigitiserTests
 	}
 
 	[Fact]
+	public void TopologyTapsChooseTheStartAndAJunctionsInArcAndAreSavedToAtlas()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			// A piste of three lines: west (0) and east (1) from their own starts meet at a junction, down (2) goes on from it.
+			Vector3 junction = Ground(1600f, 1400f);
+			Vector3[] west = { Ground(1500f, 1300f), Ground(1550f, 1350f), junction }, east = { Ground(1700f, 1300f), Ground(1650f, 1350f), junction };
+			Vector3[] down = { junction, Ground(1600f, 1500f), Ground(1600f, 1600f) };
+			atlas.Lists["pistes"] = "[" + Piste(21, "Twin Cols", 3, west).Replace(Coordinates(west), Coordinates(west) + "," + Coordinates(east) + "," + Coordinates(down)) + "]";
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+			Choose(d, "Line", "Piste");
+			Select(d, "Twin Cols");
+
+			// In the topology view, a tap on the east start's marker makes it the default start (the west one was), and a tap on
+			// the east line's indicator a few metres from the junction makes it the junction's in-arc choice.
+			Action(d, "Topology (T)");
+			ClickAt(east[0]);
+			ClickAt(junction + (east[1] - junction).normalized * 6f);
+			Press(d, "Enter");
+			Press(d, "SaveToAtlas");
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
+			var topology = atlas.Bodies("PUT /api/v1/pistes/21").Select(JsonMapper.ToObject).Single()["topology_data"];
+			Assert.Equal(1, (int)topology["start_line"]);
+			Assert.Equal(1, (int)topology["line_overrides"][2]["in"]);
+		}
+	}
+
+	[Fact]
 	public void SymbolsAndLabelsPlacedOnTheMapAreSavedToDiskAndReadBack()
 	{
 		using (var world = new TestWorld())

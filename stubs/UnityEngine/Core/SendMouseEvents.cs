@@ -1,10 +1,10 @@
-// Stand-in for the Unity engine: SendMouseEvents, the OnMouseDown and OnMouseUpAsButton messages to the collider under the mouse.
+// Stand-in for the Unity engine: SendMouseEvents, the OnMouseDown, OnMouseUpAsButton and OnMouseOver messages to the collider under the mouse.
 namespace UnityEngine
 {
 	/// <summary>
 	/// Each frame before the scripts' Update, as Unity does: when mouse button 0 goes down, the object of the nearest
 	/// collider that a ray from the main camera through the mouse position hits gets OnMouseDown; when the button is
-	/// released over that same object, it gets OnMouseUpAsButton.
+	/// released over that same object, it gets OnMouseUpAsButton; the object under the mouse gets OnMouseOver every frame.
 	/// </summary>
 	internal static class SendMouseEvents
 	{
@@ -12,16 +12,18 @@ namespace UnityEngine
 
 		internal static void DoSendMouseEvents()
 		{
+			GameObject over = HitObject();
 			if (Input.GetMouseButtonDown(0))
 			{
-				s_Pressed = HitObject();
+				s_Pressed = over;
 				if (s_Pressed != null) s_Pressed.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
 			}
 			else if (Input.GetMouseButtonUp(0) && s_Pressed != null)
 			{
-				if (HitObject() == s_Pressed) s_Pressed.SendMessage("OnMouseUpAsButton", SendMessageOptions.DontRequireReceiver);
+				if (over == s_Pressed) s_Pressed.SendMessage("OnMouseUpAsButton", SendMessageOptions.DontRequireReceiver);
 				s_Pressed = null;
 			}
+			if (over != null) over.SendMessage("OnMouseOver", SendMessageOptions.DontRequireReceiver);
 		}
 
 		/// <summary>The object of the nearest enabled collider on the ray through the mouse (its world bounds), or null.</summary>
