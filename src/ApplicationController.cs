@@ -231,7 +231,7 @@ public class ApplicationController : MonoBehaviour
                     float lon = float.Parse(nativeStoredCoordinateParameters[1]);
                     float acc = float.Parse(nativeStoredCoordinateParameters[2]);
                     float speed = float.Parse(nativeStoredCoordinateParameters[3]);
-                    double satTime = float.Parse(nativeStoredCoordinateParameters[4]);
+                    double satTime = double.Parse(nativeStoredCoordinateParameters[4]);
 
                     PointData pointData = new PointData(0f, acc, lat, lon, satTime, areGPSPointsOnlineAndNotOffline, updateElevationsWhenAddingToTrackManager);
                     if (Terrascope.Instance.TrackManager.AddPoint(pointData))
