@@ -74,6 +74,9 @@ public class AreaDownloader : AreaDownloaderBaseT<AreaDownloader.Result>
         CaptureTerrain(b, rt, tex, res.shotSatellite = folder + "Satellite.jpg");
         // CaptureTerrain leaves its render texture active, so the active target is cleared here.
         RenderTexture.active = null;
+        rt.Release();
+        DestroyImmediate(rt);
+        DestroyImmediate(tex);
 
         AssetManager.Instance.LoadAreaConfiguration();
 

@@ -355,6 +355,12 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		public bool useMipMap { get; set; }
 
+		/// <summary>Frees the target's texels.</summary>
+		public void Release()
+		{
+			_texels = null;
+		}
+
 		internal void Clear(Color c)
 		{
 			Color[] t = new Color[m_Width * m_Height];
