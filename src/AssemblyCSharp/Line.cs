@@ -179,10 +179,15 @@ namespace AssemblyCSharp
         public void ReplaceNodePointMarker(LinePointMarker newPointMarker, bool isStartNode)
         {
             // For a polygon the first and last markers may be the same object (see
-            // ShowPointMarkers), so replacing one end leaves the other end holding the old marker.
+            // ShowPointMarkers), so a shared marker is replaced at both ends.
             int pointIndex = isStartNode ? 0 : (linePointMarkers.Count - 1);
             LinePointMarker currentMarker = linePointMarkers[pointIndex];
             currentMarker.DestroyMarkerObject();
+            int otherIndex = isStartNode ? (linePointMarkers.Count - 1) : 0;
+            if (linePointMarkers[otherIndex] == currentMarker)
+            {
+                linePointMarkers[otherIndex] = newPointMarker;
+            }
             currentMarker = null;
             linePointMarkers[pointIndex] = newPointMarker;
             // Update the point marker position
