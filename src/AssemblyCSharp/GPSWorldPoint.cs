@@ -45,8 +45,8 @@ namespace AssemblyCSharp
         {
             latitude = locationInfo.latitude;
             longitude = locationInfo.longitude;
-            // When useModelAltitude is set, terrain height replaces the GPS altitude, yet
-            // isGPSAltitude is still set to true below.
+            // When useModelAltitude is set, terrain height replaces the GPS altitude, and
+            // isGPSAltitude is false.
             altitude = (useModelAltitude ? Terrascope.Instance.TerrainManager.GetAltitudeFromLatLon(latitude, longitude, false) : locationInfo.altitude);
             verticalAccuracy = locationInfo.verticalAccuracy;
             horizontalAccuracy = locationInfo.horizontalAccuracy;
@@ -54,7 +54,7 @@ namespace AssemblyCSharp
             time = SecToDateTime(locationInfo.timestamp);
 
             isGPS = true;
-            isGPSAltitude = true;
+            isGPSAltitude = !useModelAltitude;
         }
 
         /// <summary>

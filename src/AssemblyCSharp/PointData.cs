@@ -37,7 +37,8 @@ namespace AssemblyCSharp
 			// Vertical accuracy is fixed at 10 whatever the source reports.
 			VerticalAccuracy = 10f;
             HorizontalAccuracy = horizontalAccuracy;
-            IsGPS = IsGPSAltitude = true;
+            IsGPS = true;
+            IsGPSAltitude = !useModelAltitude;
 
             // x, y and z are derived from latitude and longitude only at construction. If Latitude
             // or Longitude change later, call CalculateUnityPoint again; IsValidUnityPoint detects
@@ -88,7 +89,7 @@ namespace AssemblyCSharp
             HorizontalAccuracy = locationInfo.horizontalAccuracy;
             Time = SecToDateTime(locationInfo.timestamp);
             IsGPS = true;
-            IsGPSAltitude = true;
+            IsGPSAltitude = !useModelAltitude;
 
             CalculateUnityPoint(surface);
         }
