@@ -79,7 +79,7 @@ namespace AssemblyCSharp
                     GradientChange.Add(new Vector2(0f, 0f));
                 }
                 else {
-                    var heightDiff = Points[i + 1].z - Points[i].z;
+                    var heightDiff = Points[i + 1].y - Points[i].y;
                     var gradDiff = MovingAverageGradient[i + 1] - MovingAverageGradient[i];
                     GradientChange.Add(new Vector2(heightDiff, gradDiff));
                 }
