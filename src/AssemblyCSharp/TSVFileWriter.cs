@@ -13,6 +13,7 @@ namespace AssemblyCSharp
 	{
 		private StreamWriter file;
 		private StringBuilder line;
+		private bool rowStarted;
 		public const char kTab = '\t';
 		
 		public TSVFileWriter(string filePath)
@@ -30,10 +31,11 @@ namespace AssemblyCSharp
 		{
 			// A separator is added before every value except the first, so a row never ends with a
 			// tab.
-			if (line.Length > 0)
+			if (rowStarted)
 			{
 				line.Append(kTab);
 			}
+			rowStarted = true;
 			line.Append(value);
 		}
 		
@@ -93,6 +95,7 @@ namespace AssemblyCSharp
 			file.WriteLine(line);
 			// Clears the buffer so the next row starts without a leading tab.
 			line.Length = 0;
+			rowStarted = false;
 		}
 	}
 }
