@@ -1297,20 +1297,21 @@ public static class AtlasJsonExt
 
 		JsonData topologyLines = json["line_overrides"];
 
+		int serverIdx = 0;
 		for (int lineIdx = 0; lineIdx < lines.Count; lineIdx++)
 		{
-			// lineIdx runs over model lines, but IsValidLine reads the server-order list; the two
-			// agree only while no earlier line was dropped.
-			if (!lineFixer.IsValidLine(lineIdx))
+			// lineIdx runs over model lines; serverIdx follows the same line in the server-order
+			// list, stepping past lines that were dropped on load.
+			while (!lineFixer.IsValidLine(serverIdx))
 			{
-				continue;
+				serverIdx++;
 			}
 
 			Line line = lines[lineIdx];
 
-			// line_overrides is indexed by lineIdx, the position in the model list, while in/out
-			// values are server indices converted through FixIndex.
-			JsonData topologyLine = topologyLines[lineIdx];
+			// line_overrides is written beside the coordinates, so it is indexed by serverIdx, as
+			// are the in/out values, converted through FixIndex.
+			JsonData topologyLine = topologyLines[serverIdx++];
 
 			int? inJson = lineFixer.FixIndex(topologyLine.Int("in"), "in line");
 			int? outJson = lineFixer.FixIndex(topologyLine.Int("out"), "out line");
