@@ -34,12 +34,15 @@ namespace BackgroundLocationService
 		}
 
 		/// <summary>
-		/// Always returns an AndroidLocationService, whatever the platform.
+		/// Returns an AndroidLocationService on Android, and a stub on other platforms.
 		/// </summary>
 		public static BgLocationService GetService()
 		{
 			BgLocationService service = null;
-			service = new AndroidLocationService();
+			if (Application.platform == RuntimePlatform.Android)
+				service = new AndroidLocationService();
+			else
+				service = new Stub();
 			return service;
 		}
 	}
