@@ -101,7 +101,7 @@ public class BaseLayerManager : MonoBehaviour
 		GradientMaterial = InstantiateInnerTerrainMaterial(GradientMaterial);
 		
 		// With the altitude material off, AltitudeMaterial is null and the Altitude layer maps to
-		// a null material, which SetMaterial dereferences.
+		// a null material, so the current material is kept.
 		if (CurrentApplicationInfo.GetGO().usesAltitudeMaterial) {
 			AltitudeMaterial = InstantiateInnerTerrainMaterial(AltitudeMaterial);
 			PrepareAltitudeMaterial();
@@ -208,6 +208,9 @@ public class BaseLayerManager : MonoBehaviour
 	/// </summary>
 	public void RefreshCurrentMaterial() {
 		Material currentMat = GetLayerMaterial(currentLayer);
+		if (currentMat == null) {
+			return;
+		}
 		SetMaterial(currentMat, GetTerrainType(currentMat));
 	}
 	
