@@ -743,9 +743,12 @@ public class BigMap : MonoBehaviour
 			Destroy (child.gameObject);
 		}
 
-		foreach (MeshFilter m in surroundingTerrain.GetComponentsInChildren<MeshFilter>())
+		if (surroundingTerrain != null)
 		{
-			DestroyImmediate (m.sharedMesh, true);
+			foreach (MeshFilter m in surroundingTerrain.GetComponentsInChildren<MeshFilter>())
+			{
+				DestroyImmediate (m.sharedMesh, true);
+			}
 		}
 
 		// Destroys only this component. Its GameObject remains.
