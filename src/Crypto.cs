@@ -176,6 +176,13 @@ public class Crypto
         {
             throw new NotSupportedException();
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                stream.Dispose();
+            base.Dispose(disposing);
+        }
     }
 
     static private ICryptoTransform BuildEncryptor()
