@@ -202,9 +202,15 @@ public class DataDownloaderUI : MonoBehaviour {
 		}
 		else
 		{
-			// Offline, the cached region list from an earlier download is read; this throws if no
-			// such file exists.
-			string fileText = File.ReadAllText(Application.persistentDataPath+"/"+kRegionListFilename);
+			// Offline, the cached region list from an earlier download is read when such a file
+			// exists.
+			string cachedListPath = Application.persistentDataPath+"/"+kRegionListFilename;
+			if(!File.Exists(cachedListPath))
+			{
+				LogProgress("No cached region list available.");
+				return;
+			}
+			string fileText = File.ReadAllText(cachedListPath);
             // Carriage returns are stripped and blank lines dropped, so CRLF and LF lists give the
             // same entries.
             List<string> areaList = new List<string>(fileText.Replace("\r", string.Empty).Split(new string[]{"\n"}, System.StringSplitOptions.RemoveEmptyEntries));
