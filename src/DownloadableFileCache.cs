@@ -654,7 +654,18 @@ public class FileJobPool<Job> where Job : class
 		
 		yield return owner.StartCoroutine(DownloadFile(downloadJob));
 
-		// Marked Available and sized whether or not the transfer threw an exception.
+		// A failed transfer leaves the resource Empty so it can be requested again.
+		if (downloadJob.exception != null)
+		{
+			if (File.Exists(resource.fileName))
+				File.Delete(resource.fileName);
+			resource.state = StreamingResource.State.Empty;
+			Debug.LogWarning("Failed to download: " + filePath + " because of exception: " + downloadJob.exception.Message);
+			downloadingSingleFile = false;
+			yield break;
+		}
+
+		// Marked Available and sized once the transfer has completed.
 		resource.state = StreamingResource.State.Available;
 		
 		var info = new FileInfo(resource.fileName);
