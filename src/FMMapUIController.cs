@@ -115,10 +115,10 @@ public class FMMapUIController : MonoBehaviour {
 		// The new main menu passes true because it scrolls itself out. Scrolling it here as well
 		// would run the animation twice.
 		if (!callComesFromNewMainMenu) {
-			if (MenuControllerMapMainMenu.instance.MainMenuPanelGO.activeSelf) {
+			if (MenuControllerMapMainMenu.instance != null && MenuControllerMapMainMenu.instance.MainMenuPanelGO.activeSelf) {
 				MenuControllerMapMainMenu.instance.ScrollOutToLeft ();
 			}
-			if (MenuControllerFreerideMenu.instance.MainMenuPanelGO.activeSelf) {
+			if (MenuControllerFreerideMenu.instance != null && MenuControllerFreerideMenu.instance.MainMenuPanelGO.activeSelf) {
 				MenuControllerFreerideMenu.instance.ScrollOutToLeft ();
 			}
 		}
@@ -255,6 +255,7 @@ public class FMMapUIController : MonoBehaviour {
 			else {
 				MenuControllerCenterPopup.instance.ShowWithText (LocalizationUtils.GPSServiceInitializationErrorTitle, LocalizationUtils.GPSNotRunningErrorMessageText);
 			}
+			recordMenuToggle.value = false;
 			yield break;
 		}
 		Terrascope.Instance.TestMode = UserSettings.TestModeEnabled;
@@ -323,6 +324,7 @@ public class FMMapUIController : MonoBehaviour {
 			StartCoroutine (SetMapSceneHudEnabledWithDelay ());
 		}
 		else {
+			StopAllCoroutines ();
 			SetMapSceneHudEnabled (false);
 		}
 		if (!bottomLeftAboveNavBarControlsContainer) {
