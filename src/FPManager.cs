@@ -485,6 +485,12 @@ public class FPManager : MonoBehaviour
         yield return StartCoroutine(GetUserByIdFromParse(userId, requestedUser));
 
         Parse.ParseRelation<Parse.ParseUser> friendsRelation = Parse.ParseUser.CurrentUser.GetRelation<Parse.ParseUser>("recievedInvites");           
+        if (requestedUser.val == null)
+        {
+            cacheObject.RemoveFriendsFromList(userId);
+            functionToCall(false, "User Doesn't Exist");
+            yield break;
+        }
         friendsRelation.Remove(requestedUser.val);
 
         IDictionary<string,object> dictToSend = new Dictionary<string,object>();
@@ -514,6 +520,12 @@ public class FPManager : MonoBehaviour
         yield return StartCoroutine(GetUserByIdFromParse(userId, requestedUser));
 
         Parse.ParseRelation<Parse.ParseUser> friendsRelation = Parse.ParseUser.CurrentUser.GetRelation<Parse.ParseUser>("recievedInvites");
+        if (requestedUser.val == null)
+        {
+            cacheObject.ReceivedFriendRequests.Add(userToReject);
+            functionToCall(false, "User Doesn't Exist");
+            yield break;
+        }
         friendsRelation.Remove(requestedUser.val);
 
         bool isSuccessful = true;
@@ -554,6 +566,12 @@ public class FPManager : MonoBehaviour
         yield return StartCoroutine(GetUserByIdFromParse(userId, requestedUser));
 
         Parse.ParseRelation<Parse.ParseUser> friendsRelation = Parse.ParseUser.CurrentUser.GetRelation<Parse.ParseUser>("friends");
+        if (requestedUser.val == null)
+        {
+            cacheObject.Friends.Add(friendToRemove);
+            functionToCall(false, "User Doesn't Exist");
+            yield break;
+        }
         friendsRelation.Remove(requestedUser.val);
 
         bool isSuccessful = true;
@@ -894,6 +912,12 @@ public class FPManager : MonoBehaviour
         }
         else {
             cacheObject = AssetManager.LoadBinarySerializedAsset<FPCacheObject>(AssetManager.Instance.GetFPCacheObjectPath(useXml), LogLevel.Warning);
+        }
+
+        if (cacheObject == null)
+        {
+            cacheObject = new FPCacheObject();
+            cacheObject.LoadAreaList();
         }
 
         if (cacheObject.AreaList == null)
