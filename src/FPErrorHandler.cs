@@ -9,8 +9,10 @@ public static class FPErrorHandler
     {
         foreach(var innerEx in ex.InnerExceptions)
         {
-            // The cast throws if an inner exception is not a ParseException.
-            ParseException parseEx = (ParseException)innerEx;
+            // Only a ParseException carries a code; other inner exceptions are skipped.
+            ParseException parseEx = innerEx as ParseException;
+            if (parseEx == null)
+                continue;
             switch(parseEx.Code)
             {
                 case ParseException.ErrorCode.InvalidSessionToken:

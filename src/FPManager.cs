@@ -648,9 +648,10 @@ public class FPManager : MonoBehaviour
 
             foreach (Exception e in friendsRelation.Exception.InnerExceptions)
             {
-                Parse.ParseException parseException = (Parse.ParseException)e;
-                Debug.Log("Error message " + parseException.Message);
-                Debug.Log("Error code: " + parseException.Code);
+                Parse.ParseException parseException = e as Parse.ParseException;
+                Debug.Log("Error message " + e.Message);
+                if (parseException != null)
+                    Debug.Log("Error code: " + parseException.Code);
             }
             functionToCall(false, "Error getting friend requests, please try again later");
            
@@ -685,9 +686,10 @@ public class FPManager : MonoBehaviour
 
             foreach (Exception e in friendsRelation.Exception.InnerExceptions)
             {
-                Parse.ParseException parseException = (Parse.ParseException)e;
-                Debug.Log("Error message " + parseException.Message);
-                Debug.Log("Error code: " + parseException.Code);
+                Parse.ParseException parseException = e as Parse.ParseException;
+                Debug.Log("Error message " + e.Message);
+                if (parseException != null)
+                    Debug.Log("Error code: " + parseException.Code);
             }
             functionToCall(false, "Error getting sent friend requests, please try again later");
         }
@@ -740,9 +742,10 @@ public class FPManager : MonoBehaviour
         {
             foreach (Exception e in searchQuery.Exception.InnerExceptions)
             {
-                Parse.ParseException parseException = (Parse.ParseException)e;
-                Debug.Log("Error message " + parseException.Message);
-                Debug.Log("Error code: " + parseException.Code);
+                Parse.ParseException parseException = e as Parse.ParseException;
+                Debug.Log("Error message " + e.Message);
+                if (parseException != null)
+                    Debug.Log("Error code: " + parseException.Code);
             }
             functionToCall(searchList, false, "Error searching for a friend, please try again later");
 

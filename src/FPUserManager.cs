@@ -229,7 +229,7 @@ public class FPUserManager : MonoBehaviour
         {
             foreach (var e in ex.InnerExceptions)
             {
-                ParseException pe = (ParseException)e;
+                Exception pe = e;
                 if (pe.Message != null)
                 {
                     if (pe.Message.Contains("Could not resolve host") ||
