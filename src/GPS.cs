@@ -29,9 +29,11 @@ public class GPS : MonoBehaviour {
 			StartCoroutine(LocationInit()); 
 		} 
 		
+		//create a new track to save GPS data to, unless one is already being recorded 
+		if (!isRecording || activeTrack == null) {
+			activeTrack=StartNewTrack(); 
+		}
 		isRecording = true; 
-		//create a new track to save GPS data to 
-		activeTrack=StartNewTrack(); 
 	} 
 	
 	//stops Updating location and persists all points 
