@@ -453,19 +453,19 @@ public class HeightmapData
 		if (outRaycastResult != null && outRaycastResult.heightmap == this)
 		{
 			bool res = RaycastWithQuad(outRaycastResult.triangleX, outRaycastResult.triangleZ, ray, ref outRaycastResult);
-			if (!res)
+			if (!res && outRaycastResult.triangleX + 2 < resolutionX)
 			{
 				res = RaycastWithQuad(outRaycastResult.triangleX + 1, outRaycastResult.triangleZ, ray, ref outRaycastResult);
 			}
-			if (!res)
+			if (!res && outRaycastResult.triangleX > 0)
 			{
 				res = RaycastWithQuad(outRaycastResult.triangleX - 1, outRaycastResult.triangleZ, ray, ref outRaycastResult);
 			}
-			if (!res)
+			if (!res && outRaycastResult.triangleZ + 2 < resolutionZ)
 			{
 				res = RaycastWithQuad(outRaycastResult.triangleX, outRaycastResult.triangleZ + 1, ray, ref outRaycastResult);
 			}
-			if (!res)
+			if (!res && outRaycastResult.triangleZ > 0)
 			{
 				res = RaycastWithQuad(outRaycastResult.triangleX, outRaycastResult.triangleZ - 1, ray, ref outRaycastResult);
 			}
@@ -576,7 +576,7 @@ public class HeightmapData
 			{
 				ix += thetaSquadrant;
 				position.x += sampleSize * thetaSquadrant;
-				ry += dydx * dx;
+				ry += dydx * (sampleSize - dx);
 
 				dx = 0;
 				dz += toBorderX;
@@ -585,7 +585,7 @@ public class HeightmapData
 			{
 				iz += zSquadrant;
 				position.z += sampleSize * zSquadrant;
-				ry += dydz * dz;
+				ry += dydz * (sampleSize - dz);
 
 				toBorderX = (sampleSize - dz) / thetaRaySlim;
 				dz = 0;
@@ -709,7 +709,7 @@ public class HeightmapData
 			{
 				ix += s0;
 				b.x += sampleSize * s0;
-				ry += dydx * dx;
+				ry += dydx * (sampleSize - dx);
 
 				dx = 0;
 				dz += toBorderX;
@@ -718,7 +718,7 @@ public class HeightmapData
 			{
 				iz += s2;
 				b.z += sampleSize * s2;
-				ry += dydz * dz;
+				ry += dydz * (sampleSize - dz);
 
 				toBorderX = (sampleSize - dz) / thetaSlim;
 				dz = 0;
