@@ -442,8 +442,12 @@ public class HeightmapDataPool {
         }
         if (switchingTerrainGeometryType) {
             Debug.LogError ("Already switching terrain geometry type");
-            // Waits for the running switch to finish, then switches again.
+            // Waits for the running switch to finish, then switches again unless it already reached this type.
             while (switchingTerrainGeometryType) { yield return null; }
+            if (terrainType == terrainType_) {
+                Debug.LogError ("Applying Additive heightmap in same direction twice is not allowed");
+                yield break;
+            }
         }
         switchingTerrainGeometryType = true;
 
