@@ -21,6 +21,10 @@ public abstract class InactiveAwakeMonoBehaviour : MonoBehaviour
 	{
 		// The flag is set before the call, so a later real Awake on this component does not run
 		// InactiveAwake a second time.
+		if (inactiveAwakeCalled)
+		{
+			return;
+		}
 		inactiveAwakeCalled = true;
 		this.InactiveAwake();
 	}
@@ -38,6 +42,7 @@ public abstract class InactiveAwakeMonoBehaviour : MonoBehaviour
 		if (!inactiveAwakeCalled)
 		{
 			Debug.LogError("InactiveAwake was not called");
+			inactiveAwakeCalled = true;
 			this.InactiveAwake();
 		}
 	}
