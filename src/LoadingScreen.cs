@@ -175,11 +175,12 @@ public class LoadingScreen : MonoBehaviour
 		// Transparent-only requests dim the background to 0.35 so the terrain shows through; any
 		// opaque request makes it 1.
 		float targetAlpha = transparentColor ? 0.35f : 1f;
+		bool wasShown = foregroundAlphaTarget > 0f;
 		InitTweans(background.alpha, shouldShow ? targetAlpha : 0f, foreground.alpha, shouldShow ? 1 : 0);
 
 		// Only a change of state starts or stops the activity indicator; hiding the object is left
 		// to the background fade.
-		if (IsLoading() != shouldShow)
+		if (wasShown != shouldShow)
 		{
 			if (shouldShow)
 			{
