@@ -265,8 +265,8 @@ public class LocalizationUtils
     /// Button getters read the keys exactly as written here. Keep key and property pairing in mind
     /// when editing.
     /// </summary>
-    public static string DownloadSwitchToStreamingCancel { get { return Localization.Get("AreaDownload-SwitchToStreamingOk"); } }
-    public static string DownloadSwitchToStreamingOk { get { return Localization.Get("AreaDownload-SwitchToStreamingCancel"); } }
+    public static string DownloadSwitchToStreamingCancel { get { return Localization.Get("AreaDownload-SwitchToStreamingCancel"); } }
+    public static string DownloadSwitchToStreamingOk { get { return Localization.Get("AreaDownload-SwitchToStreamingOk"); } }
 
     public static string DeleteAreaMessage(string area) { return string.Format(Localization.Get("AreaSelection-DeleteAreaMessage"), area); }
     public static string DeleteAreaTitle(string area) { return string.Format(Localization.Get("AreaSelection-DeleteAreaTitle"), area); }
