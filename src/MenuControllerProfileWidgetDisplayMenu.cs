@@ -180,8 +180,8 @@ public class MenuControllerProfileWidgetDisplayMenu : MenuController
 
         if(managedTrack != null)
         {
-            // If a managed object is also still stored, a resize redraws that one instead, because
-            // AdaptUIToScreenSize checks it first.
+            // Any stored managed object is cleared, because AdaptUIToScreenSize checks it first.
+            myManagedObject = null;
             myTrackManagedObject = managedTrack;
 
             if(managedTrack != null && managedTrack.Line != null)
