@@ -104,6 +104,11 @@ public class ModelDataManager : MonoBehaviourSingleton<ModelDataManager>
 				c.Cancel ();
 		}
 
+		public bool ContainsDownload ()
+		{
+			return children.Any (c => c is TaskDownload);
+		}
+
 		public override float TaskWeight
 		{
 			get
@@ -620,19 +625,25 @@ public class ModelDataManager : MonoBehaviourSingleton<ModelDataManager>
 	public void CancelDownloads()
 	{
 		//clean up still pending download tasks
-		queueAuto.RemoveAll(t => t is TaskDownload);
-		queueCustom.RemoveAll(t => t is TaskDownload);
+		queueAuto.RemoveAll(t => IsDownloadTask(t));
+		queueCustom.RemoveAll(t => IsDownloadTask(t));
 
 		for (int i = 0; i < executing.Count; i++)
 		{
 			var task = executing[i];
 
-			if (task is TaskDownload)
+			if (IsDownloadTask(task))
 			{
 				task.Cancel();
 				executing.RemoveAt(i--);
 			}
 		}
+	}
+
+	private static bool IsDownloadTask(Task t)
+	{
+		var composite = t as CompositeTask;
+		return t is TaskDownload || (composite != null && composite.ContainsDownload());
 	}
 
 	protected override void OnDestroy()
