@@ -401,7 +401,7 @@ public class ObjectDigitiser : ObjectDigitiserEditor, GeometryFacade.IDigitiser
 
     public void NewButtonPressed()
     {
-        if (atlasMap.Areas.Count > 1)
+        if (atlasMap != null && atlasMap.Areas.Count > 1)
         {
             ErrorMessage("Current map has multiple areas", "Please create the object trough CMS first");
             return;
