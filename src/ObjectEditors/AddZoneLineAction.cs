@@ -1,3 +1,4 @@
+using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
 
@@ -160,6 +161,13 @@ namespace ObjectEditors
 		{
 			// Cleared first so MustExecute does not commit the same line again.
 			firstPoint = null;
+			if (line != null && line.Points.Distinct().Count() < 3)
+			{
+				// Too few points to form a zone, so the placeholder boundary is kept.
+				ShowLine(false);
+				line = null;
+				return;
+			}
 			if (line != null)
 			{
 				var manager = Input1;

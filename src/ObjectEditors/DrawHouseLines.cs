@@ -83,6 +83,13 @@ namespace ObjectEditors
 		{
 			// Cleared even when no line was started, so a lone first point is dropped.
 			this.firstPoint = null;
+			if (this.line != null && this.line.Points.Distinct().Count() < 3)
+			{
+				// Too few points to form a house, so the outline is dropped.
+				this.ShowLine(false);
+				this.line = null;
+				return;
+			}
 			if (this.line != null)
 			{
 				var house = Input1;
