@@ -37,7 +37,7 @@ namespace ObjectEditors
 				// inside the getter, once drawing is switched off.
 				if (Input.GetKey(KeyCode.L) ^ this.ButtonToggled)
 					return Input1 != null && Input2.HasValue;
-				else if (this.firstPoint.HasValue && this.line != null)
+				else if (this.firstPoint.HasValue)
 					this.SaveAndReset();
 				return false;
 			}
