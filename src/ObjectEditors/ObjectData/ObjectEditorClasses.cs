@@ -153,9 +153,10 @@ namespace ObjectEditors.ObjectData
         protected override void FillInput(DigitiserInput input)
         {
             input.ListInput.items = this.items;
-            input.ListInput.value = Value.ToString();
+            input.ListInput.value = Value != null ? Value.ToString() : null;
             if (handler != null)
             {
+                Input.ListInput.onChange.Remove(handler);
                 Input.ListInput.onChange.Add(handler);
             }
         }
