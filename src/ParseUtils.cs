@@ -93,8 +93,9 @@ public class ParseUtils
 
 					errorReportMsg = FormatException(task.Exception, false);
 					// The handler gets the exception every time retries run out, even when the
-					// caller also receives it through the exception result.
-					FPErrorHandler.HandleException(task.Exception);
+					// caller also receives it through the exception result; a cancelled task has none.
+					if (task.Exception != null)
+						FPErrorHandler.HandleException(task.Exception);
 				}
 
 			}
@@ -117,6 +118,11 @@ public class ParseUtils
 		// Error codes appear only for ParseException entries; the callstack is kept for the log
 		// and left out of the report.
 		string errorMsg = "Parse task error: " + "\n";
+
+		if (ex == null)
+		{
+			return errorMsg + "  Error message: task was cancelled." + "\n";
+		}
 
 		foreach(Exception exception in ex.InnerExceptions)
 		{
