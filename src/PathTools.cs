@@ -214,6 +214,7 @@ public class PathTools
 
     private static void CopyFilesRecursively(DirectoryInfo source, DirectoryInfo target, Regex match) {
         if (Directory.Exists(source.FullName)) {
+            target.Create();
             foreach (DirectoryInfo dir in source.GetDirectories())
             {
                 // Creates every subfolder, even one that ends up with no matching files.
