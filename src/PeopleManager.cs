@@ -207,10 +207,10 @@ public class PeopleManager : MonoBehaviour, IObjectManager
     void Update()
     {
         // This indexes People by myParseUserId. If CreateGPSMarker was false, that key is never
-        // added and the lookup throws.
+        // added and no labeller is created.
         if (alreadyCreatedMyMarker)
         {
-            if (!positionLabellerCreated)
+            if (!positionLabellerCreated && People.ContainsKey(myParseUserId))
             {
                 // The label search is retried every frame until the TextLabelAltGPS object is
                 // found.
@@ -465,9 +465,8 @@ public class PeopleManager : MonoBehaviour, IObjectManager
 
     public void EnableHighlighting(bool on) {
       Debug.Log("EnableHighlighting");
-      // Turns highlighting on whatever value is passed in.
-      Highlighting = true;
-      highlightingEnabled = true;
+      Highlighting = on;
+      highlightingEnabled = on;
     }
 
     public void HighlightObject(string name, bool on)
