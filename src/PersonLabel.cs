@@ -97,9 +97,11 @@ public class PersonLabel : MonoBehaviour
 		// reappears without a repositioning pass.
 		if (person.IsVisible) {
 			label.text = person.Name;
+			labelFG.text = labelBG2.text = labelBG1.text = person.Name;
 		}
 		else{
 			label.text = string.Empty;
+			labelFG.text = labelBG2.text = labelBG1.text = string.Empty;
 		}
 		DoPositioning();
 	}
