@@ -40,10 +40,10 @@ public class PisteFiltersGenerator : MonoBehaviour
     List<ConfigColor> configColors = _manager.GetConfigColors();
     Debug.Log((object) ("Colors count: " + (object) configColors.Count));
     this.prefabSize = this.GetPrefabSize(this.prefab);
-    // The width is split among every colour plus the done and loved slots, so skipped colours
+    // The width is split among every colour plus the done, loved and freeride-extreme slots, so skipped colours
     // still take up room. For example, with 5 colours and both extras, 7 items give (320-10)/7-10,
     // about 34.3 each.
-    this.itemWidth = this.CalculateItemWidth(configColors.Count + (this.enableDoneIt ? 1 : 0) + (this.enableLovedIt ? 1 : 0));
+    this.itemWidth = this.CalculateItemWidth(configColors.Count + (this.enableDoneIt ? 1 : 0) + (this.enableLovedIt ? 1 : 0) + (this.includeFreerideExtreme ? 1 : 0));
     this.currentX = this.paddingX + this.itemWidth * 0.5f;
     int index = 0;
     using (List<ConfigColor>.Enumerator enumerator = configColors.GetEnumerator())
@@ -71,8 +71,8 @@ public class PisteFiltersGenerator : MonoBehaviour
     this.CreateDummyItems(configColors.Count - index);
     if (this.includeFreerideExtreme)
     {
-      // This button reuses the next index but was not counted in the width, so the row can run
-      // past camWidth.
+      // This button reuses the next index and is counted in the width, so the row stays within
+      // camWidth.
       GameObject gameObject = this.AddFilterButton(this.prefab, index);
       this.PrepareFilterButton(gameObject, _manager.colorFreerideExtreme);
     }
