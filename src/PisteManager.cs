@@ -159,8 +159,8 @@ public class PisteManager : MonoBehaviour, IObjectManager, IMapDataLoader
 
 	public void EnableHighlighting(bool on)
 	{
-		Highlighting = true;
-		highlightingEnabled = true;
+		Highlighting = on;
+		highlightingEnabled = on;
 	}
 
 	public void HighlightObject(string name, bool on)
@@ -179,6 +179,7 @@ public class PisteManager : MonoBehaviour, IObjectManager, IMapDataLoader
 	public void HighlightById(string id, bool on)
 	{
 		PisteManagedObject mo = this.GetPisteById(id, false);
+		if(mo == null) mo = this.GetPisteById(id, true);
 		if(mo != null) mo.Highlight(on);
 	}
 #endregion
