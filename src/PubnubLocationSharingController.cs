@@ -49,10 +49,8 @@ public class PubnubLocationSharingController : MonoBehaviour
 		FPUser currentUser = FPUserManager.Instance.CurrentUser;
 		string myUserId = currentUser.Id;
 
-        // Resumes publishing and schedules the next check before asking whether a friend is
-        // present.
-        publishingLocationPaused = false;
-
+        // Schedules the next check, after the paused or the publishing interval as publishing
+        // is now, before asking whether a friend is present; the answer pauses or resumes it.
         TriggerCheckIfShouldPauseBroadcastWhenTheTimeComes();
 
         pubnubExampleFM.CheckIfFriendHereNow(myUserId);
