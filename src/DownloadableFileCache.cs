@@ -397,8 +397,7 @@ public class FileJobPool<Job> where Job : class
 			{
 				this.exception = e;
 				// The exception is stored for the coroutine on the main thread, which polls it
-				// once the thread has ended. Rethrowing ends that thread.
-				throw e;
+				// once the thread has ended.
 			}
 		}
 		

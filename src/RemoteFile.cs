@@ -549,8 +549,8 @@ public class RemoteFile
             hasError = false;
 		}
 		catch (ThreadAbortException) { throw; }
-        catch (ThreadInterruptedException) { throw; }
-        catch (AbortDownloadException) { throw; }
+        catch (ThreadInterruptedException) { if (rethrowExceptions) throw; }
+        catch (AbortDownloadException) { if (rethrowExceptions) throw; }
         catch (Exception e)
         {
             if (rethrowExceptions)
@@ -574,6 +574,10 @@ public class RemoteFile
         WebRequest request;
         using (WebResponse response = ExecuteRequest(abortDownload, url, "GET", downloadOffset, out request))
         {
+            // A server that ignores the range sends the whole file, so the file is written from the start.
+            HttpWebResponse httpResponse = response as HttpWebResponse;
+            if (downloadOffset > 0 && httpResponse != null && httpResponse.StatusCode != HttpStatusCode.PartialContent)
+                downloadOffset = 0;
             using (Stream readStream = response.GetResponseStream())
             {
                 using (Stream writeStream = CreateOutStream(localFile, downloadOffset))
@@ -634,7 +638,7 @@ public class RemoteFile
                     }
 
                     // Verify that the download was OK.
-                    if (downloadedSize != response.ContentLength + downloadOffset)
+                    if (response.ContentLength >= 0 && downloadedSize != response.ContentLength + downloadOffset)
                         throw new DataDownloadException("File (" + localFile + ") was not fully downloaded.  RemoteSize: " + remoteFileSize + ", ContentLength: " + response.ContentLength + ", downloaded bytes: " + downloadedSize + ", download offset: " + downloadOffset + ", last buffer size: " + buffLen, DataDownloader.Result.ErrorConnection);
                 }
             }
