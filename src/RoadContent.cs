@@ -74,12 +74,11 @@ public class RoadContent : IHasName, IHasLines
     }
 
     /// <summary>
-    /// The line is cached before its segment is added, so Lines sees one extra entry and rebuilds
-    /// from PathSegments during the parent lookup.
+    /// The line is cached together with its segment, after the parent lookup, so the two lists
+    /// stay index-aligned.
     /// </summary>
     public void AddLine(Line line, Line parentLine = null)
     {
-        lines.Add(line);
         if (parentLine != null)
         {
             var parentIndex = Lines.ToList().IndexOf(parentLine);
@@ -98,8 +97,8 @@ public class RoadContent : IHasName, IHasLines
                     if (parentSegment == null)
                     {
                         Debug.LogError("Unable to find parent line with id " + parentId);
-                        // On failure the line is already cached but no segment is added, leaving
-                        // the two lists with different counts.
+                        // On failure neither the line is cached nor a segment is added, so the
+                        // two lists keep the same count.
                         return;
                     }
 
@@ -113,11 +112,13 @@ public class RoadContent : IHasName, IHasLines
                 // The new segment copies the parent's data, then takes the new line.
                 PathSegment subLine = parentSegment.Clone();
                 subLine.Line = line;
+                lines.Add(line);
                 PathSegments.Add(subLine);
                 return;
             }
         }
 
+        lines.Add(line);
         PathSegments.Add(new PathSegment(line));
     }
 
