@@ -82,6 +82,8 @@ public class SnakeTracker : MonoBehaviourSingleton<SnakeTracker> {
         }
 		else {
 			LoadTracks();
+			if (snakeTrack != null)
+				snakeTrack = snakeTracks.FirstOrDefault (t => t.TrackName == snakeTrack.TrackName) ?? snakeTrack;
 			SnakeTrackList.items = snakeTracks.Select (r => r.TrackName).ToList();
             if (trackObject != null)
             {
