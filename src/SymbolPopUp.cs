@@ -433,10 +433,9 @@ public class SymbolPopUp : MenuController, IPopUp
 		else//use cached tex
 			yield return null;
 
-		// yield return false does not end the coroutine, so a null texture still reaches the lines
-		// below.
+		// A null texture ends the coroutine here, so the image area stays collapsed.
 		if(lastLoadedWebcamImageTexture == null)
-			yield return false;
+			yield break;
 
 		// The sub-header bar is hidden to give the image its place.
 		subHeaderBarWidget.gameObject.SetActive(false);
