@@ -167,7 +167,7 @@ public partial class TerrainFacade : MonoBehaviour {
 	
     public bool HasJobs()
     {
-        return TerrainMeshPool.Instance.HasJobs() || TerrainTexturePool.InstanceSatelliteTextures.HasJobs() || TerrainTexturePool.InstanceGradients.HasJobs() || HeightmapDataPool.Instance.HasJobs();
+        return TerrainMeshPool.Instance.HasJobs() || (TerrainTexturePool.InstanceSatelliteTextures != null && TerrainTexturePool.InstanceSatelliteTextures.HasJobs()) || TerrainTexturePool.InstanceGradients.HasJobs() || HeightmapDataPool.Instance.HasJobs();
     }
 	
 	public BigMap.TerrainType GetTerrainType ()
@@ -479,6 +479,13 @@ public partial class TerrainFacade : MonoBehaviour {
         bigMapState = BigMapState.Loaded;
         if (initialLoad)
             ApplyQualitySettings();
+
+        // The initial load does not run through ChangeStateCo, so proceed to pending state here
+        if (initialLoad && pendingBigMapState != null) {
+            BigMapState nextState = (BigMapState)pendingBigMapState;
+            pendingBigMapState = null;
+            ChangeState(nextState);
+        }
     }
 
     void ApplyQualitySettings() {
