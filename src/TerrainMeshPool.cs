@@ -153,7 +153,8 @@ public class TerrainMeshPool : MonoBehaviour
 	/// </summary>
 	public static IEnumerator Close ()
 	{
-		s_instance.loadingLoopState = TerrainTexturePool.LoadingLoopState.Stopping;
+		if (s_instance.loadingLoopState == TerrainTexturePool.LoadingLoopState.Looping)
+			s_instance.loadingLoopState = TerrainTexturePool.LoadingLoopState.Stopping;
 		while (s_instance.loadingLoopState == TerrainTexturePool.LoadingLoopState.Stopping)
 			yield return null;
 
@@ -292,6 +293,7 @@ public class TerrainMeshPool : MonoBehaviour
 			{
 				Debug.LogError ("Exception in FillMeshes: " + e);
 				// Rethrowing ends the coroutine, so after one failure no further meshes are built.
+				loadingLoopState = TerrainTexturePool.LoadingLoopState.Stopped;
 				throw e;
 			}
 		}
@@ -396,6 +398,8 @@ public class TerrainMeshPool : MonoBehaviour
 			MeshData md = meshes [i];
 			if (!md.IsActive ())
 			{
+				if (md.queued)
+					RemoveFromQueue (md);
 				md.Destroy ();
 				meshes.RemoveAt (i);
 				-- i;
