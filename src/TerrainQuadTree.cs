@@ -356,7 +356,7 @@ public class TerrainQuadTree {
 			int res = (heightmapResolution - 1) / settings.GetMeshMaxStep() + 1;
 			// All caches are dropped when the coarsest vertex count changes, letting
 			// CreateMeshInternal size them again.
-			if (s_caches[0] == null || s_caches[0].vertices.Length != res * res) {
+			if (s_caches[0] == null || s_caches[0].vertices == null || s_caches[0].vertices.Length != res * res) {
 
 				for (int i = 0; i < s_caches.Length; i++) {
 					s_caches[i] = new VertexCache();
@@ -366,6 +366,8 @@ public class TerrainQuadTree {
 
 		public static int MemoryPerMesh(int lodLevel) {
 			VertexCache vc = GetVertexCache(lodLevel);
+			if (vc.vertices == null)
+				return 0;
 			// Indices are counted as two bytes each.
 			int triangles = vc.triangles.Length * 2;
 			int vertices = vc.vertices.Length * sizeof(float) * (3 + 4 /* vertices + tangents */);
