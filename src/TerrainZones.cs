@@ -508,7 +508,7 @@ public class TerrainZones : MonoBehaviour
 					// Level children are named from 1 ("Level1", "Level2", ...), while level
 					// indices count from 0.
 					Transform levelT = terrainZone.gameObject.transform.FindChild("Level" + (levelIdx+1));
-					Renderer[] renderers = levelT.GetComponentsInChildren<Renderer>();
+					Renderer[] renderers = levelT != null ? levelT.GetComponentsInChildren<Renderer>() : new Renderer[0];
 					if (renderers.Length > 0)
 					{
 						Material mat = Object.Instantiate(zoneStencilMaterial);
@@ -563,7 +563,7 @@ public class TerrainZones : MonoBehaviour
 	{
 		// Find returns null when no zone has this type.
 		TerrainZone zone = zones.Find ( z => z.zoneType == zoneType );
-		return zone.HasMeshes ();
+		return zone != null && zone.HasMeshes ();
 	}
 	
 }// TerrainZones
