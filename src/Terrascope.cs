@@ -484,7 +484,10 @@ public class Terrascope : MonoBehaviour {
 		var newObject = toBeHighlightedSymbol;
 		selectedObject = newObject;
 		
-        ShowPopUp();
+        if (showPopup)
+            ShowPopUp();
+        else
+            UpdateHighlighting(newObject);
 	}
 	
 	// =================================================================================================================
