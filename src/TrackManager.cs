@@ -203,8 +203,8 @@ public class TrackManager : MonoBehaviour, IObjectManager, IMapDataLoader
 
 	public void EnableHighlighting(bool on)
 	{
-		Highlighting = true;
-		highlightingEnabled = true;
+		Highlighting = on;
+		highlightingEnabled = on;
 	}
 
 	public void HighlightObject(string name, bool on)
