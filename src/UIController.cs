@@ -212,9 +212,8 @@ deviceOrientation = Input.deviceOrientation;
 		Debug.Log("SETTING SCENE DATA");
 		//Set Camera transform
 		Camera.main.transform.position = sceneData.MainCameraTransform.Position;
-		// Rotate composes the saved Euler angles with the camera's current rotation instead of
-		// assigning them.
-		Camera.main.transform.Rotate(sceneData.MainCameraTransform.Rotation);
+		// The saved Euler angles are assigned as the camera's rotation.
+		Camera.main.transform.rotation = Quaternion.Euler(sceneData.MainCameraTransform.Rotation);
 		Debug.Log("SET CAMERA");
 
 		//Instantiate Pylons
@@ -223,7 +222,7 @@ deviceOrientation = Input.deviceOrientation;
 			// Pylons are added to whatever is already in the scene; none are removed first.
 			GameObject pylon = Instantiate(pylonPrefab) as GameObject;
 			pylon.transform.position = pylonTransform.Position;
-			pylon.transform.Rotate(pylonTransform.Rotation);
+			pylon.transform.rotation = Quaternion.Euler(pylonTransform.Rotation);
 		}
 		Debug.Log("SET PYLONS");
 
