@@ -49,5 +49,9 @@ public class HeightmapTests
 		// A ray that passes beside the terrain does not hit, and leaves the cache cleared.
 		Assert.False(hd.Raycast(new Vector3(-50, 500, 62), new Vector3(0, -1000, 0), ref cache));
 		Assert.Null(cache.heightmap);
+
+		// A slanting segment that ends under the slope meets it two thirds of the way, in the next cell.
+		Assert.True(hd.Raycast(new Vector3(5, 30, 8), new Vector3(10, -10, 10), ref cache));
+		Assert.Equal(1, cache.triangleX);
 	}
 }
