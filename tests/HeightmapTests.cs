@@ -53,5 +53,10 @@ public class HeightmapTests
 		// A slanting segment that ends under the slope meets it two thirds of the way, in the next cell.
 		Assert.True(hd.Raycast(new Vector3(5, 30, 8), new Vector3(10, -10, 10), ref cache));
 		Assert.Equal(1, cache.triangleX);
+
+		// A ray beside the cached cell of the east edge is answered by the cell west of it.
+		Assert.True(hd.Raycast(new Vector3(95, 500, 62), new Vector3(0, -1000, 0), ref cache));
+		Assert.True(hd.Raycast(new Vector3(85, 500, 62), new Vector3(0, -1000, 0), ref cache));
+		Assert.Equal(8, cache.triangleX);
 	}
 }
