@@ -332,4 +332,21 @@ public class DigitiserTests
 			}
 		}
 	}
+
+	[Fact]
+	public void NewStartsAnObjectWhenAtlasGaveNoMap()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			atlas.Refuse = line => line == "GET /api/v1/maps" ? 500 : 0;
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Failed to load list of maps")), LastPopup(d)?.label.text);
+			Choose(d, "Point", "Cafe");
+			Press(d, "New");
+			Assert.NotNull(d.SelectedObject);
+		}
+	}
+
 }
