@@ -349,4 +349,23 @@ public class DigitiserTests
 		}
 	}
 
+	[Fact]
+	public void AJunctionsInArcFromAtlasIsKeptBesideALineDroppedOnLoad()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address);
+			// A line of one repeated point (dropped on load), then west and east meeting at a junction and down from it, whose in-arc is east.
+			Vector3 junction = Ground(1600f, 1400f);
+			Vector3[] west = { Ground(1500f, 1300f), junction }, east = { Ground(1700f, 1300f), junction }, down = { junction, Ground(1600f, 1600f) };
+			string lines = Coordinates(west[0], west[0]) + "," + Coordinates(west) + "," + Coordinates(east) + "," + Coordinates(down);
+			string topology = "\"topology_data\":{\"start_line\":-1,\"line_overrides\":[{},{},{},{\"in\":2}]}";
+			atlas.Lists["pistes"] = "[" + Piste(21, "Twin Cols", 3, west).Replace(Coordinates(west), lines).Replace("\"topology_data\":null", topology) + "]";
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+			var piste = Terrascope.Instance.PisteManager.Pistes.Single();
+			Assert.Equal(piste.Lines.ElementAt(1).Uid, piste.topology.Nodes.Single(n => n.IsMergeNode).inArcOverride);
+		}
+	}
 }
