@@ -143,4 +143,20 @@ public class ContentSheetTests
 			Assert.Equal(1, back.Importance);
 		}
 	}
+
+	[Fact]
+	public void SymbolWithoutAnIdComesBackFromTheSheet()
+	{
+		using (var world = new TestWorld())
+		{
+			FPArea area = AreaWithSubAreas(world);
+			string path = Path.Combine(world.Folder, "symbols.tsv");
+			var loader = new SymbolDataLoaderBinarySingleFile();
+			var cafe = Named(new SymbolContent(), null, "Valley Cafe", "Café");
+			loader.ExportSymbolContentToTsvFile(path, new List<SymbolData> { new SymbolData { Content = cafe } }, area);
+			var data = new List<SymbolData>();
+			loader.ImportSymbolContentFromTsvFile(path, ref data, area);
+			Assert.Equal("Café", Assert.Single(data).Content.Name.GetTranslation("FR"));
+		}
+	}
 }
