@@ -426,4 +426,26 @@ public class MapMenuTests
 			UserSettings.SetFilterEnabled((int)PisteType.Red, true);
 		}
 	}
+
+	/// <summary>Points the native service logged in the background 5 s apart join the track 5 s apart.</summary>
+	[Fact]
+	public void PointsLoggedInTheBackgroundKeepTheirTimes()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			Input.location.SetFix(Fix(1300, 1000, 0));
+			Terrascope.Instance.GpsDevice.StartReceiving();
+			Assert.True(MapApp.RunUntil(() => Terrascope.Instance.GpsDevice.GPSLocation != null, 50));
+			Assert.True(Terrascope.Instance.TrackManager.StartRecording());
+			WorldPoint a = CoordinateGeometry.ModelToWorld(new Vector3(1400, 0, 1150)), b = CoordinateGeometry.ModelToWorld(new Vector3(1500, 0, 1300));
+			ApplicationController.instance.SendMessage("OnNativeLocationListPassedIn", string.Format(System.Globalization.CultureInfo.InvariantCulture,
+				"{0}|{1}|5|2|1700000000000${2}|{3}|5|2|1700000005000", a.Latitude, a.Longitude, b.Latitude, b.Longitude));
+			var points = Terrascope.Instance.TrackManager.CurrentTrack.Track.Points;
+			Assert.Equal(3, points.Count);
+			Assert.Equal(TimeSpan.FromSeconds(5), points[2].Time - points[1].Time);
+			Terrascope.Instance.GpsDevice.StopReceiving();
+		}
+	}
 }
