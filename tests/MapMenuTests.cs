@@ -448,4 +448,21 @@ public class MapMenuTests
 			Terrascope.Instance.GpsDevice.StopReceiving();
 		}
 	}
+
+	/// <summary>Without a GPS fix the record toggle shows the GPS error and turns itself off again (recording never started).</summary>
+	[Fact]
+	public void TheRecordToggleTurnsOffWhenTheGpsHasNoFix()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Assert.True(MapApp.Open());
+			var ui = FMMapUIController.instance;
+			Click(ui.recordMenuToggle.gameObject);
+			Assert.True(MapApp.RunUntil(() => MenuControllerCenterPopup.instance.IsShowing(), 200));
+			Assert.Equal(LocalizationUtils.GPSServiceInitializationErrorTitle, MenuControllerCenterPopup.instance.labelTitle.text);
+			Assert.False(ui.recordMenuToggle.value);
+			Assert.False(MenuControllerRecordingMenu.instance.IsShowing());
+		}
+	}
 }
