@@ -266,4 +266,17 @@ public class MapPagesTests
 			Assert.False(row().area.ActiveDownloadInfo.HadUpdateCheck);
 		}
 	}
+
+	/// <summary>Leaving the map: the loading screen that follows the first one while the map unloads shows the activity indicator.</summary>
+	[Fact]
+	public void TheMapUnloadsWithTheActivityIndicatorShown()
+	{
+		using (Map())
+		{
+			FMMapUIController.instance.ExitMap();
+			var label = SceneLoader.Instance.loadingScreen.labelStatus;
+			Assert.True(MapApp.RunUntil(() => label.text.Contains(LocalizationUtils.LoadingMessageUnloadingBigmap)));
+			Assert.True(Handheld.ActivityIndicatorShown);
+		}
+	}
 }
