@@ -242,4 +242,17 @@ public class GPSHarnessTests
 			Assert.NotEmpty(GPSDevice.gpsError);
 		}
 	}
+
+	/// <summary>"Start GPS" pressed while the harness's GPS records goes on with the same track: its points are all stored.</summary>
+	[Fact]
+	public void StartGPSWhileRecordingKeepsTheTracksPoints()
+	{
+		using (Harness())
+		{
+			Input.location.SetFix(new LocationInfo(46.518f, 8.026f, 1900, 5, 3, 86400));
+			Press("CheckPoint", "Start GPS", "CheckPoint", "Stop GPS");
+			var track = Assert.Single(UnityEngine.Object.FindObjectOfType<GPS>().dbGPS.GetAllTracks());
+			Assert.Equal(2, track.WorldPoints.Count);
+		}
+	}
 }
