@@ -222,4 +222,34 @@ public class RecorderTests
 		Assert.Equal(1f, old.TimeScale);
 		Assert.Empty(old.Checkpoints);
 	}
+
+	/// <summary>The snake tracker's tools closed and opened again go on with the chosen track: a checkpoint given then is saved.</summary>
+	[Fact]
+	public void ACheckpointGivenAfterTheSnakeToolsOpenAgainIsSaved()
+	{
+		using (var world = new TestWorld())
+		{
+			MapApp.Start(world);
+			Transform rig;
+			Map(out rig);
+			var tracks = Terrascope.Instance.TrackManager;
+			var origin = Terrascope.Instance.TerrainManager.MapMetaData;
+			var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = MapApp.AreaId, StartTime = DateTime.Now };
+			for (int i = 0; i < 2; i++)
+			{
+				var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude };
+				p.CalculateUnityPoint(tracks.UseSurface);
+				track.Points.Add(p);
+			}
+			tracks.LoadTrack(tracks.PersistTrack(track), false);
+			Press("ButtonSnakeTracker");
+			Host.UserPresses.Type(SnakeTracker.Instance.SnakeTrackList.gameObject, "Run");
+			Press("ButtonSnakeTracker");
+			Press("ButtonSnakeTracker");
+			Press("NewButton");
+			Press("ButtonSnakeTracker");
+			string file = Path.Combine(AssetManager.Instance.GetSelectedAreaRootPath(), "SnakeTracks", "Run.json");
+			Assert.Single(SnakeTrack.FromJson(File.ReadAllText(file)).Checkpoints);
+		}
+	}
 }
