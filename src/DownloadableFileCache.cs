@@ -397,8 +397,7 @@ public class FileJobPool<Job> where Job : class
 			{
 				this.exception = e;
 				// The exception is stored for the coroutine on the main thread, which polls it
-				// once the thread has ended. Rethrowing ends that thread.
-				throw e;
+				// once the thread has ended.
 			}
 		}
 		
@@ -654,7 +653,18 @@ public class FileJobPool<Job> where Job : class
 		
 		yield return owner.StartCoroutine(DownloadFile(downloadJob));
 
-		// Marked Available and sized whether or not the transfer threw an exception.
+		// A failed transfer leaves the resource Empty so it can be requested again.
+		if (downloadJob.exception != null)
+		{
+			if (File.Exists(resource.fileName))
+				File.Delete(resource.fileName);
+			resource.state = StreamingResource.State.Empty;
+			Debug.LogWarning("Failed to download: " + filePath + " because of exception: " + downloadJob.exception.Message);
+			downloadingSingleFile = false;
+			yield break;
+		}
+
+		// Marked Available and sized once the transfer has completed.
 		resource.state = StreamingResource.State.Available;
 		
 		var info = new FileInfo(resource.fileName);

@@ -485,6 +485,12 @@ public class FPManager : MonoBehaviour
         yield return StartCoroutine(GetUserByIdFromParse(userId, requestedUser));
 
         Parse.ParseRelation<Parse.ParseUser> friendsRelation = Parse.ParseUser.CurrentUser.GetRelation<Parse.ParseUser>("recievedInvites");           
+        if (requestedUser.val == null)
+        {
+            cacheObject.RemoveFriendsFromList(userId);
+            functionToCall(false, "User Doesn't Exist");
+            yield break;
+        }
         friendsRelation.Remove(requestedUser.val);
 
         IDictionary<string,object> dictToSend = new Dictionary<string,object>();
@@ -514,6 +520,12 @@ public class FPManager : MonoBehaviour
         yield return StartCoroutine(GetUserByIdFromParse(userId, requestedUser));
 
         Parse.ParseRelation<Parse.ParseUser> friendsRelation = Parse.ParseUser.CurrentUser.GetRelation<Parse.ParseUser>("recievedInvites");
+        if (requestedUser.val == null)
+        {
+            cacheObject.ReceivedFriendRequests.Add(userToReject);
+            functionToCall(false, "User Doesn't Exist");
+            yield break;
+        }
         friendsRelation.Remove(requestedUser.val);
 
         bool isSuccessful = true;
@@ -554,6 +566,12 @@ public class FPManager : MonoBehaviour
         yield return StartCoroutine(GetUserByIdFromParse(userId, requestedUser));
 
         Parse.ParseRelation<Parse.ParseUser> friendsRelation = Parse.ParseUser.CurrentUser.GetRelation<Parse.ParseUser>("friends");
+        if (requestedUser.val == null)
+        {
+            cacheObject.Friends.Add(friendToRemove);
+            functionToCall(false, "User Doesn't Exist");
+            yield break;
+        }
         friendsRelation.Remove(requestedUser.val);
 
         bool isSuccessful = true;
@@ -630,9 +648,10 @@ public class FPManager : MonoBehaviour
 
             foreach (Exception e in friendsRelation.Exception.InnerExceptions)
             {
-                Parse.ParseException parseException = (Parse.ParseException)e;
-                Debug.Log("Error message " + parseException.Message);
-                Debug.Log("Error code: " + parseException.Code);
+                Parse.ParseException parseException = e as Parse.ParseException;
+                Debug.Log("Error message " + e.Message);
+                if (parseException != null)
+                    Debug.Log("Error code: " + parseException.Code);
             }
             functionToCall(false, "Error getting friend requests, please try again later");
            
@@ -667,9 +686,10 @@ public class FPManager : MonoBehaviour
 
             foreach (Exception e in friendsRelation.Exception.InnerExceptions)
             {
-                Parse.ParseException parseException = (Parse.ParseException)e;
-                Debug.Log("Error message " + parseException.Message);
-                Debug.Log("Error code: " + parseException.Code);
+                Parse.ParseException parseException = e as Parse.ParseException;
+                Debug.Log("Error message " + e.Message);
+                if (parseException != null)
+                    Debug.Log("Error code: " + parseException.Code);
             }
             functionToCall(false, "Error getting sent friend requests, please try again later");
         }
@@ -722,9 +742,10 @@ public class FPManager : MonoBehaviour
         {
             foreach (Exception e in searchQuery.Exception.InnerExceptions)
             {
-                Parse.ParseException parseException = (Parse.ParseException)e;
-                Debug.Log("Error message " + parseException.Message);
-                Debug.Log("Error code: " + parseException.Code);
+                Parse.ParseException parseException = e as Parse.ParseException;
+                Debug.Log("Error message " + e.Message);
+                if (parseException != null)
+                    Debug.Log("Error code: " + parseException.Code);
             }
             functionToCall(searchList, false, "Error searching for a friend, please try again later");
 
@@ -894,6 +915,12 @@ public class FPManager : MonoBehaviour
         }
         else {
             cacheObject = AssetManager.LoadBinarySerializedAsset<FPCacheObject>(AssetManager.Instance.GetFPCacheObjectPath(useXml), LogLevel.Warning);
+        }
+
+        if (cacheObject == null)
+        {
+            cacheObject = new FPCacheObject();
+            cacheObject.LoadAreaList();
         }
 
         if (cacheObject.AreaList == null)

@@ -49,5 +49,14 @@ public class HeightmapTests
 		// A ray that passes beside the terrain does not hit, and leaves the cache cleared.
 		Assert.False(hd.Raycast(new Vector3(-50, 500, 62), new Vector3(0, -1000, 0), ref cache));
 		Assert.Null(cache.heightmap);
+
+		// A slanting segment that ends under the slope meets it two thirds of the way, in the next cell.
+		Assert.True(hd.Raycast(new Vector3(5, 30, 8), new Vector3(10, -10, 10), ref cache));
+		Assert.Equal(1, cache.triangleX);
+
+		// A ray beside the cached cell of the east edge is answered by the cell west of it.
+		Assert.True(hd.Raycast(new Vector3(95, 500, 62), new Vector3(0, -1000, 0), ref cache));
+		Assert.True(hd.Raycast(new Vector3(85, 500, 62), new Vector3(0, -1000, 0), ref cache));
+		Assert.Equal(8, cache.triangleX);
 	}
 }
