@@ -634,7 +634,6 @@ public static class AtlasJsonExt
         {
             JsonData coordinates = geoData["coordinates"];
             // Although not having inner donut shapes, like in case for Polygons, MultiLineStrings cover this trick too.
-            // #2344
             // Inverted paths may have an unclosed path. (why, though?)
             JsonData firstContour = coordinates[0];
             modelPolygon = firstContour.Line();

@@ -1,4 +1,4 @@
-// The jobs of the start-up screens (issue 9): sign-in, the area catalogue, area downloads, update checks and deletes.
+// The jobs of the start-up screens: sign-in, the area catalogue, area downloads, update checks and deletes.
 using System;
 using System.IO;
 using System.Linq;
