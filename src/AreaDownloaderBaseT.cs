@@ -78,7 +78,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 
 		state = State.Download;
 
-		FPUpdateManager updateManager = ((FPManager)FPManager.Instance).GetComponent<FPUpdateManager>();
+		FPUpdateManager updateManager = FPManager.Instance.GetComponent<FPUpdateManager>();
 
 		CoroutineResult<bool> success = new CoroutineResult<bool>();
 		yield return StartCoroutine(updateManager.GetAreasFromParse(success));

@@ -1363,7 +1363,7 @@ public static class AtlasJsonExt
 		// the default start node is kept.
 		if (startLine != null && startLine.Value >= 0)
 		{
-			Line newStartLine = lines[(int) startLine.Value];
+			Line newStartLine = lines[startLine.Value];
 
 			// trying to find node with that line
 			Topology2.Node newDefaultNode = topology.Nodes.Find(

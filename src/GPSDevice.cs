@@ -273,7 +273,7 @@ public class GPSDevice : MonoBehaviour, ILocationProvider
         else
         {
             // Simulation mode or GPS failed
-            if (Time.time > (float)this.previousLocationUpdateUnityTime+2f)
+            if (Time.time > this.previousLocationUpdateUnityTime+2f)
             {
                 this.previousLocationUpdateUnityTime = Time.time;
                 if (Location == null && Terrascope.Instance.TestMode)

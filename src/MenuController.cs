@@ -169,7 +169,7 @@ public class MenuController : MenuControllerBase
 	public void OnPanelXScrollInOutUpdate (float newVal)
 	{
 		if (panelMainAnchor)
-			panelMainAnchor.pixelOffset.x = (int)Mathf.FloorToInt (newVal);
+			panelMainAnchor.pixelOffset.x = Mathf.FloorToInt (newVal);
 		// No Nan checking or floats in duh NGUI, so force ints or it breaks on iOS
 		
 		panelCurrentXPos = newVal;
@@ -204,7 +204,7 @@ public class MenuController : MenuControllerBase
 	{
 		if (panelMainAnchor)
 		{
-			panelMainAnchor.pixelOffset.y = (int)Mathf.FloorToInt (newVal);
+			panelMainAnchor.pixelOffset.y = Mathf.FloorToInt (newVal);
 		}
 		// No Nan checking or floats in duh NGUI, so force ints or it breaks on iOS
 		

@@ -72,7 +72,7 @@ public class MenuControllerBase : MonoBehaviour
             {
                 Debug.LogError("Failed to find Background child object");
             }
-            canvasAreaSprite = (UIWidget)temp.GetComponent<UIWidget>();
+            canvasAreaSprite = temp.GetComponent<UIWidget>();
             if (canvasAreaSprite == null)
             {
                 Debug.LogError("Background doesn't have UIWidget component");

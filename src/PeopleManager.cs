@@ -275,7 +275,7 @@ public class PeopleManager : MonoBehaviour, IObjectManager
       string name = person.fpUser.DisplayName + (person.isMe ? " (Me)" : string.Empty);
       GameObject personMarkerGameObject = CreatePersonMarker(personMarkerPrefab, goPeopleFolder, name);
       MapSymbolControllerPersonMarker personMarkerController = personMarkerGameObject.GetComponent<MapSymbolControllerPersonMarker>();
-      PersonMarkerControllerSelectableSymbol personMarkerInteraction = (PersonMarkerControllerSelectableSymbol) personMarkerGameObject.GetComponentInChildren<PersonMarkerControllerSelectableSymbol>();
+      PersonMarkerControllerSelectableSymbol personMarkerInteraction = personMarkerGameObject.GetComponentInChildren<PersonMarkerControllerSelectableSymbol>();
 
       // The marker has to be assigned before SetMaterials, which works on that marker.
       person.SetMyPersonMarker(personMarkerGameObject);

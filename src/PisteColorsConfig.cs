@@ -62,7 +62,7 @@ public class PisteColorsConfig : MonoBehaviour {
 			colorType = pc.colorType;
 			lineColor = pc.lineColor;
 			filterColor = pc.filterColor;
-			pisteType = (PisteType)pc.pisteType;
+			pisteType = pc.pisteType;
 			used = pc.used;
 		}
 	}

@@ -59,7 +59,7 @@ public class RouteColorsConfig : MonoBehaviour {
 			colorType = pf.colorType;
 			lineColor = pf.lineColor;
 			filterColor = pf.filterColor;
-			grade = (RouteGrade)pf.grade;
+			grade = pf.grade;
 			used = pf.used;
 			borderColor = pf.borderColor;
 			lineWidth = pf.lineWidth;

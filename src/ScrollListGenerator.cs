@@ -197,7 +197,7 @@ public class ScrollListGenerator : MonoBehaviour
 
   private static float GetUIHeight(Transform t)
   {
-    return (float) NGUIMath.CalculateRelativeWidgetBounds(t).size.y;
+    return NGUIMath.CalculateRelativeWidgetBounds(t).size.y;
   }
 
   private void GenerateHeightWidget(int listLength, float prefabHeight)

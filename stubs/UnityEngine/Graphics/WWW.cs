@@ -188,7 +188,7 @@ namespace UnityEngine
 			}
 			using (HttpResponseMessage resp = await s_client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, _cts.Token))
 			{
-				string reason = string.IsNullOrEmpty(resp.ReasonPhrase) ? ((System.Net.HttpStatusCode)resp.StatusCode).ToString() : resp.ReasonPhrase;
+				string reason = string.IsNullOrEmpty(resp.ReasonPhrase) ? resp.StatusCode.ToString() : resp.ReasonPhrase;
 				int code = (int)resp.StatusCode;
 				responseHeaders["STATUS"] = "HTTP/" + resp.Version.Major + "." + resp.Version.Minor + " " + code + " " + reason;
 				foreach (KeyValuePair<string, IEnumerable<string>> h in resp.Headers)
