@@ -499,7 +499,7 @@ namespace Host
 				Caption = name,
 				Caption2 = Mathf.RoundToInt(altitude) + " m",
 				AltitudeMeters = Mathf.RoundToInt(altitude),
-				AltitudeFeet = Mathf.RoundToInt(altitude * 3.28084f),
+				AltitudeFeet = Mathf.RoundToInt(altitude * UnitConverter.kFeetPerMeter),
 				WorldLocation = CoordinateGeometry.ModelToWorld(new Vector3(at.x, altitude, at.y), meta),
 				Importance = importance,
 			};

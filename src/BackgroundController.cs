@@ -85,7 +85,7 @@ public class BackgroundController : MonoBehaviourSingleton<BackgroundController>
     public void OnScreenResize()
     {
         // On a phone in portrait the labels are faded almost fully rather than turned off.
-        if (Screen.width > Screen.height || (int)DisplayManager.instance.Device != 0 /*phone*/)
+        if (Screen.width > Screen.height || DisplayManager.instance.Device != DisplayManager.DeviceType.Phone)
         {
             labelLine2.alpha = labelLine1.alpha = 1;
         }

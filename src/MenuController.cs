@@ -36,7 +36,7 @@ public class MenuController : MenuControllerBase
 	/// Starts at alphaMin instead of zero; scroll-outs to the left end at the same small value,
 	/// while scroll-outs to top, bottom or right end at 0.
 	/// </summary>
-	private float panelCurrentAlpha = 0.00525f;
+	private float panelCurrentAlpha = alphaMin;
 
 	public UIPanel mainPanel;
 

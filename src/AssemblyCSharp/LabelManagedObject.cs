@@ -23,9 +23,9 @@ namespace AssemblyCSharp
 
 		private const float kVerticalOffset = 22f;
 
-		private float lineSpacing = 1.8f;
+		private float lineSpacing = kLineSpacing;
 
-		private float verticalOffset = 22f;
+		private float verticalOffset = kVerticalOffset;
 
 		private Vector3 modelPosition;
 
@@ -92,8 +92,8 @@ namespace AssemblyCSharp
                 }
                 string elevationLabel = label.AltitudeMeters.ToString();
 
-                // Any non-zero unit mode shows feet.
-                if ((int)UnitConverter.CurrentUnits != 0)
+                // Any unit mode other than metric shows feet.
+                if (UnitConverter.CurrentUnits != UnitConverter.Type.Metric)
                 {
                     elevationLabel = label.AltitudeFeet.ToString();
                 }
@@ -233,7 +233,7 @@ namespace AssemblyCSharp
             if ((!this.Visible) || (this.BoundingBox == null))
             {
                 // float.MaxValue means the label can't be picked.
-                distance = 3.40282347E+38f;
+                distance = float.MaxValue;
                 return false;
             }
             Camera main = Camera.main;
