@@ -47,8 +47,7 @@ public class ApplicationController : MonoBehaviour
 
     public bool IsUnsupportedDevice(bool supportsiPhone4S)
 	{
-		bool isUnsupported = false;
-		return isUnsupported;
+		return false;
 	}
 
 	public string GetVendorId()

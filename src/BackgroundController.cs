@@ -126,7 +126,6 @@ public class BackgroundController : MonoBehaviourSingleton<BackgroundController>
 	/// </summary>
 	private static float CalculateScale(float v1, float v2)
 	{
-		float result = v1 / v2;
-		return result ;
+		return v1 / v2;
 	}
 }

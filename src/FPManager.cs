@@ -309,9 +309,7 @@ public class FPManager : MonoBehaviour
 
 
 
-        List<FPArea> list = tempList .OrderBy(n => n.DisplayName).ToList();
-
-        return list;
+        return tempList.OrderBy(n => n.DisplayName).ToList();
     }
 
     private bool FilterAreaSeason(FPArea area, bool useFilter)

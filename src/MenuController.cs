@@ -222,16 +222,14 @@ public class MenuController : MenuControllerBase
 	/// </summary>
 	public float GetTargetPanelWidth ()
 	{
-		float groundWidth = UIMainController.instance.GetScreenBoundsTRConvertedInPixels();
-		return groundWidth;
+		return UIMainController.instance.GetScreenBoundsTRConvertedInPixels();
 	}
 	public float GetTargetPanelHeight ()
 	{
 		
 		// Half the height of the panel's widget bounds.
 		Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds (mainPanel.gameObject.transform);
-		float groundHeight = bounds.size.y/2;
-		return groundHeight;
+		return bounds.size.y/2;
 	}
 
 	public virtual void ScrollOutToLeftQuickly(bool resetToOffscreenPosFirst = true)

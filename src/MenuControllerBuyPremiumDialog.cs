@@ -151,8 +151,7 @@ public class MenuControllerBuyPremiumDialog : MenuController
     /// </summary>
     private static float CalculateScale(float v1, float v2)
     {
-        float newScale = v1 / v2;
-        return newScale;
+        return v1 / v2;
     }
 
 }

@@ -297,8 +297,7 @@ public class ProfilePopUp : MenuController, IPopUp {
 		
 		iconPath+= "Icon_Skier";
 	
-		Texture texture =Resources.Load(iconPath) as Texture;
-		return texture;
+		return Resources.Load(iconPath) as Texture;
 	}
 	
 	private void InitialiseLayoutVariables(){

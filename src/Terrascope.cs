@@ -728,8 +728,7 @@ public class Terrascope : MonoBehaviour {
 		// Half the world-space gap between the two samples becomes the pick radius, so the
 		// tolerance follows zoom and terrain slope.
 		float Distance = Vector3.Distance(target1, target2);
-		float HalfDistance = Distance * 0.5f;
-		return HalfDistance;
+		return Distance * 0.5f;
 	}
 
 	private void UpdateDebugInfoLabel() {

@@ -130,7 +130,6 @@ public class TrackPopUp : MenuController, IPopUp
 	{
 		string pistePath = "Textures/Icons/";
 		pistePath += "Icon_Skier";
-		Texture texture2D = Resources.Load(pistePath) as Texture;
-		return texture2D;
+		return Resources.Load(pistePath) as Texture;
 	}
 }

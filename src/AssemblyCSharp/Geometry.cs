@@ -89,8 +89,7 @@ namespace AssemblyCSharp
 			float h01 = t3 - t2; 
 			float h11 = -2f*t3 + 3f*t2;
 			
-			Vector3 result = h00*p0 + h10*m0 + h01*m1 + h11*p1;
-			return result;
+			return h00*p0 + h10*m0 + h01*m1 + h11*p1;
 		}
 
 		/*
@@ -115,8 +114,7 @@ namespace AssemblyCSharp
 			float h01 = t3 - t2; 
 			float h11 = -2f*t3 + 3f*t2;
 			
-			float result = h00*p0 + h10*m0 + h01*m1 + h11*p1;
-			return result;
+			return h00*p0 + h10*m0 + h01*m1 + h11*p1;
 		}
 	}
 }
