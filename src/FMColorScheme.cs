@@ -91,8 +91,8 @@ public class FMColorScheme : FMColorSchemeBase<FMColorScheme.ColorType>
     /// </summary>
     public Color GetColorByEnum(ColorType color, float alpha)
     {
-        Color color2 = GetColorByEnum(color);
-        return new Color(color2.r, color2.g, color2.b, alpha);
+        Color baseColor = GetColorByEnum(color);
+        return new Color(baseColor.r, baseColor.g, baseColor.b, alpha);
     }
     
     public override Color GetColorByEnum(ColorType color)

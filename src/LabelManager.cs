@@ -140,9 +140,9 @@ public class LabelManager : MonoBehaviour, IMapDataLoader
         // We can't use loop to unload directly since this will mutate the
         // list while you're looking at it.
         var lmos = ManagedLabels.Values.ToArray();
-        foreach (var meo in lmos)
+        foreach (var lmo in lmos)
         {
-            UnloadLabel(meo);
+            UnloadLabel(lmo);
         }
     }
 

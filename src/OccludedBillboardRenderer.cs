@@ -100,9 +100,9 @@ public class OccludedBillboardRenderer : BillboardRenderer
                     SortableBillboard sortableBillboard = this.sortedItems[i];
                     if (sortableBillboard.shouldRender)
                     {
-                        Vector3 vector3 = item.screenPosition - sortableBillboard.screenPosition;
-                        float single1 = Mathf.Max(Mathf.Abs(vector3.x), Mathf.Abs(vector3.y));
-                        if (single1 < (item.screenSize + sortableBillboard.screenSize) / 2f)
+                        Vector3 offset = item.screenPosition - sortableBillboard.screenPosition;
+                        float gap = Mathf.Max(Mathf.Abs(offset.x), Mathf.Abs(offset.y));
+                        if (gap < (item.screenSize + sortableBillboard.screenSize) / 2f)
                         {
                             sortableBillboard.shouldRender = false;
                         }

@@ -97,32 +97,32 @@ public class ScrollListGenerator : MonoBehaviour
 
   public virtual void Update()
   {
-    bool flag = this.UpdateItemHeights();
+    bool heightsChanged = this.UpdateItemHeights();
     float y = this.CalculateScrollOffset();
-    if (Mathf.Approximately(y, this.lastScrollOffset) && !flag)
+    if (Mathf.Approximately(y, this.lastScrollOffset) && !heightsChanged)
       return;
     this.lastScrollOffset = y;
-    int itemCount = this.itemCount;
-    int b = -1;
-    float num1 = 0.0f;
+    int firstVisible = this.itemCount;
+    int lastVisible = -1;
+    float rowTop = 0.0f;
     for (int index = 0; index < this.itemHeights.Length; ++index)
     {
       float height = this.itemHeights[index].height;
-      float num2 = num1 + height;
+      float rowBottom = rowTop + height;
       // A row is visible if its top or bottom edge falls inside the window, or if it covers the
       // window's top edge.
-      if ((double) y <= (double) num1 && (double) num1 <= (double) y + (double) this.scrollViewHeight || (double) y <= (double) num2 && (double) num2 <= (double) y + (double) this.scrollViewHeight || (double) num1 <= (double) y && (double) y <= (double) num2)
+      if ((double) y <= (double) rowTop && (double) rowTop <= (double) y + (double) this.scrollViewHeight || (double) y <= (double) rowBottom && (double) rowBottom <= (double) y + (double) this.scrollViewHeight || (double) rowTop <= (double) y && (double) y <= (double) rowBottom)
       {
-        itemCount = Mathf.Min(itemCount, index);
-        b = Mathf.Max(b, index);
+        firstVisible = Mathf.Min(firstVisible, index);
+        lastVisible = Mathf.Max(lastVisible, index);
       }
-      num1 = num2;
+      rowTop = rowBottom;
     }
     // Two extra rows are kept on each side so scrolling does not show gaps. With nothing visible,
     // begin is itemCount-2 and end is 1, so only the rows in that range stay active.
-    int begin = itemCount - 2;
-    int end = b + 2;
-    if (this.lastBeginIndex == begin && this.lastEndIndex == end && !flag)
+    int begin = firstVisible - 2;
+    int end = lastVisible + 2;
+    if (this.lastBeginIndex == begin && this.lastEndIndex == end && !heightsChanged)
       return;
     for (int index = 0; index < this.itemCount; ++index)
     {

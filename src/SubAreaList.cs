@@ -57,18 +57,18 @@ public class SubAreaList : MonoBehaviour
     else
     {
       this.listOpen = true;
-      int num1 = 0;
+      int tallestSprite = 0;
       foreach (Transform transform in this.dropdownList)
       {
         if (transform.name == "Sprite")
         {
-          UISprite component = transform.GetComponent<UISprite>();
-          num1 = (int) ((double) component.height <= (double) num1 ? (double) num1 : (double) component.height);
+          UISprite sprite = transform.GetComponent<UISprite>();
+          tallestSprite = (int) ((double) sprite.height <= (double) tallestSprite ? (double) tallestSprite : (double) sprite.height);
         }
       }
       // The background grows by the tallest "Sprite" child, converted into this sprite's local
       // scale.
-      this.spritePopupBg.height = this.initHeight + (int) ((double) num1 / (double) this.spritePopupBg.transform.localScale.y);
+      this.spritePopupBg.height = this.initHeight + (int) ((double) tallestSprite / (double) this.spritePopupBg.transform.localScale.y);
       this.downArrow.transform.eulerAngles = new Vector3(this.initArrowRotation.x, this.initArrowRotation.y, this.initArrowRotation.z + 180f);
     }
   }

@@ -106,13 +106,13 @@ namespace AssemblyCSharp
 
 			UILabel labelBG1 = labelController.labelBG1;
 			// Both background labels copy the foreground text, so the shadow layers match.
-			string text2 = labelController.labelFG.text;
+			string foregroundText = labelController.labelFG.text;
 
-			labelController.labelBG2.text = text2;
-			labelBG1.text = text2;
+			labelController.labelBG2.text = foregroundText;
+			labelBG1.text = foregroundText;
 
-			DisplayManager component = Terrascope.Instance.GetComponent<DisplayManager>();
-			if (component != null && (double)component.Dpi > (double)this.OutlineDpiThreshold && this.UseOutline)
+			DisplayManager displayManager = Terrascope.Instance.GetComponent<DisplayManager>();
+			if (displayManager != null && (double)displayManager.Dpi > (double)this.OutlineDpiThreshold && this.UseOutline)
 			{
 				this.uiLabel1.effectStyle = UILabel.Effect.Outline;
 			}
@@ -200,14 +200,14 @@ namespace AssemblyCSharp
         {
             // The box uses the label's size after scaling, centred on the label position, in the
             // same centred coordinates as s_screenBox.
-            Vector2 vector = new Vector2((float)this.uiLabel1.width * this.uiLabel1.transform.localScale.x, (float)this.uiLabel1.height * this.uiLabel1.transform.localScale.y);
-            float num = labelPosition.x - vector.x / 2f;
-            float maxX = labelPosition.x + vector.x / 2f;
-            float num2 = labelPosition.y - vector.y / 2f;
-            float maxY = labelPosition.y + vector.y / 2f;
+            Vector2 size = new Vector2((float)this.uiLabel1.width * this.uiLabel1.transform.localScale.x, (float)this.uiLabel1.height * this.uiLabel1.transform.localScale.y);
+            float minX = labelPosition.x - size.x / 2f;
+            float maxX = labelPosition.x + size.x / 2f;
+            float minY = labelPosition.y - size.y / 2f;
+            float maxY = labelPosition.y + size.y / 2f;
             Vector2[] screenPositions = new Vector2[]
             {
-                new Vector2(num, num2),
+                new Vector2(minX, minY),
                 new Vector2(maxX, maxY)
             };
             this.BoundingBox = new BoundingBox2D(screenPositions);
@@ -242,21 +242,21 @@ namespace AssemblyCSharp
             // The box is stored with a centred origin. It is shifted back to pixel coordinates to
             // match WorldToScreenPoint.
             boundsWorld.center += new Vector3((float)Screen.width, (float)Screen.height, 0f) / 2f;
-            Vector3 vector = main.WorldToScreenPoint(target);
-            float num = LabelManagedObject.BoxDistance(vector.x, boundsWorld.center.x, boundsWorld.extents.x);
-            float num2 = LabelManagedObject.BoxDistance(vector.y, boundsWorld.center.y, boundsWorld.extents.y);
+            Vector3 screenPoint = main.WorldToScreenPoint(target);
+            float dx = LabelManagedObject.BoxDistance(screenPoint.x, boundsWorld.center.x, boundsWorld.extents.x);
+            float dy = LabelManagedObject.BoxDistance(screenPoint.y, boundsWorld.center.y, boundsWorld.extents.y);
             // This is the Chebyshev distance outside the box. When the point is inside, both terms
             // are 0, so the test below isn't reached.
-            float num3 = Mathf.Max(num, num2);
-            if (num3 < 0f)
+            float screenDistance = Mathf.Max(dx, dy);
+            if (screenDistance < 0f)
             {
                 distance = 0f;
                 return true;
             }
-            float num4 = Line.WorldThresholdToScreenThreshold(target, vector, 1f);
+            float screenUnit = Line.WorldThresholdToScreenThreshold(target, screenPoint, 1f);
             // Turns the pixel distance into world units at the target, so it can be compared with
             // a world-space threshold.
-            distance = num3 / num4;
+            distance = screenDistance / screenUnit;
             return distance < thresholdDistance;
         }
 
