@@ -71,32 +71,32 @@ public abstract class AbstractManagedObjectUIProxy<MT> : IManagedObjectUIProxy, 
     /// Joins the title properties with " | ", for example "↑1200m | ↓800m". A NewLine entry puts in
     /// a line break instead and resets the separator, so the next line has no leading " | ".
     /// </summary>
-    public string FormatedTitleProperties
+    public string FormattedTitleProperties
     {
         get
         {
             var propBuilder = new StringBuilder();
 
-            string seperatorPropBuilder;
+            string separatorPropBuilder;
             bool firstProperty = true;
             foreach (var pair in GetTitlePropertyList())
             {
 
-                seperatorPropBuilder = string.Empty;
+                separatorPropBuilder = string.Empty;
                 // No separator goes before the first property or before a NewLine entry.
                 if (!firstProperty && !(pair.Value != null && pair.Value == AttributeType.NewLine))
                 {
-                    seperatorPropBuilder = @" | ";
+                    separatorPropBuilder = @" | ";
                 }
                 firstProperty = false;
 
                 if (pair.Value != null && pair.Value == AttributeType.NewLine)
                 {
-                    seperatorPropBuilder = kStrNewLine;
+                    separatorPropBuilder = kStrNewLine;
                     firstProperty = true;
                 }
 
-                propBuilder.Append(seperatorPropBuilder);
+                propBuilder.Append(separatorPropBuilder);
 
                 var attr = pair.Value;
                 if (attr != null)
@@ -167,7 +167,7 @@ public abstract class AbstractManagedObjectUIProxy<MT> : IManagedObjectUIProxy, 
     {
         if (addTitleProperties)
         {
-            props.Insert(0, new DisplayProperty(FormatedTitleProperties));
+            props.Insert(0, new DisplayProperty(FormattedTitleProperties));
         }
         
         // Removing entries runs after the title line is inserted, so an empty title line is

@@ -132,15 +132,15 @@ public class AdvancedHeightmapData
 		// Levels are dropped from the finest end until one matches newResolution exactly, and all
 		// three arrays are shrunk in step so they stay aligned.
 		for (int i = 0; i < hdLODs_.Count; ++i) {
-			int thisResulution = hdLODs_[i].resolution;
-			if (newResolution < thisResulution) {
+			int thisResolution = hdLODs_[i].resolution;
+			if (newResolution < thisResolution) {
 				hdLODs_.RemoveAt(i);
 				quadSplitDirections_.RemoveAt(i);
 				if (quadSplitDirectionsSizes_ != null) {
 					quadSplitDirectionsSizes_.RemoveAt(i);
 				}
 				--i;
-			} else if (newResolution == thisResulution) {
+			} else if (newResolution == thisResolution) {
 				break;
 			} else {
 				Debug.LogError("Failed to find resolution: " + newResolution);
@@ -184,7 +184,7 @@ public class AdvancedHeightmapData
 		return result / (1 << lodLevel);
 	}
 
-	public void SetNeighouringHeightmaps(AdvancedHeightmapData neighbourX1_, AdvancedHeightmapData neighbourZ1_, AdvancedHeightmapData neighbourX2_,
+	public void SetNeighbouringHeightmaps(AdvancedHeightmapData neighbourX1_, AdvancedHeightmapData neighbourZ1_, AdvancedHeightmapData neighbourX2_,
 		AdvancedHeightmapData neighbourZ2_)
 	{
 		neighbourX1 = neighbourX1_;
@@ -379,25 +379,25 @@ public class AdvancedHeightmapData
 	}
 
 	public static void WriteAdditiveHeightmapData(String filePath, int lodCount, float minDiff, float maxDiff,
-		int[] resolutions, float[][] heigtmapDifferences)
+		int[] resolutions, float[][] heightmapDifferences)
 	{
 		using (BinaryWriter writer = new BinaryWriter(File.Open(filePath, FileMode.Create))) {
 			writer.Write(kAdditiveHeightmapFileId);
 			writer.Write(kAdditiveHeightmapVersion);
-			WriteAdditiveHeightmapData(writer, lodCount, minDiff, maxDiff, resolutions, heigtmapDifferences, null);
+			WriteAdditiveHeightmapData(writer, lodCount, minDiff, maxDiff, resolutions, heightmapDifferences, null);
 		}
 	}
 
 	private static void WriteAdditiveHeightmapData(BinaryWriter writer, int lodCount, float minDiff, float maxDiff,
-		int[] resolutions, float[][] heigtmapDifferences, int[] lodsToWrite)
+		int[] resolutions, float[][] heightmapDifferences, int[] lodsToWrite)
 	{
 		writer.Write(resolutions[0]);
 		writer.Write(lodCount);
 		for (int i = 0; i < lodCount; ++i) {
 			// We will store a size of this heightmap data in the bytes
-			MemoryStream stream_ = new MemoryStream(heigtmapDifferences.Length * 4);
+			MemoryStream stream_ = new MemoryStream(heightmapDifferences.Length * 4);
 			using (BinaryWriter writer_ = new BinaryWriter(stream_)) {
-				HeightmapData.WriteAdditiveHeightmapData(writer_, heigtmapDifferences[i], minDiff, maxDiff, resolutions[i]);
+				HeightmapData.WriteAdditiveHeightmapData(writer_, heightmapDifferences[i], minDiff, maxDiff, resolutions[i]);
 				writer.Write((int)stream_.Position);
 			}
 			stream_.Dispose();
@@ -406,7 +406,7 @@ public class AdvancedHeightmapData
 			// levels. The Combined readers call with seek false, so they expect data only for the
 			// levels in kLODs.
 			if (lodsToWrite == null || lodsToWrite.Contains<int>(lodCount - i - 1)) {
-				HeightmapData.WriteAdditiveHeightmapData(writer, heigtmapDifferences[i], minDiff, maxDiff, resolutions[i]);
+				HeightmapData.WriteAdditiveHeightmapData(writer, heightmapDifferences[i], minDiff, maxDiff, resolutions[i]);
 			}
 		}
 	}
@@ -448,7 +448,7 @@ public class AdvancedHeightmapData
 		for (int i = 0; i < hdLODs.Length; ++i) {
 			int count = reader.ReadInt32();
 			if (hdLODs[i] != null && (lodsToLoad == null || lodsToLoad.IndexOf(hdLODs.Length - i - 1) >= 0)) {
-				hdLODs[i].ReadAnddApplyAdditiveHeightmapData(reader, addData);
+				hdLODs[i].ReadAndApplyAdditiveHeightmapData(reader, addData);
 			} else if (seek) {
 				reader.BaseStream.Seek(count, SeekOrigin.Current);
 			}
@@ -692,7 +692,7 @@ public class AdvancedHeightmapData
 			
 			if (deltaHeightmapPath != null) {
 				using (BinaryReader reader = new BinaryReader(File.Open(deltaHeightmapPath, FileMode.Open))) {
-					hdLOD.ReadAnddApplyAdditiveHeightmapData(reader, addDeltaData);
+					hdLOD.ReadAndApplyAdditiveHeightmapData(reader, addDeltaData);
 				}
 			}
 		}
@@ -806,9 +806,9 @@ public class AdvancedHeightmapData
 		}
 
 		public static void WriteAdditiveHeightmapData(BinaryWriter writer, int lodCount, float minDiff, float maxDiff,
-				int[] resolutions, float[][] heigtmapDifferences)
+				int[] resolutions, float[][] heightmapDifferences)
 		{
-			AdvancedHeightmapData.WriteAdditiveHeightmapData(writer, lodCount, minDiff, maxDiff, resolutions, heigtmapDifferences, kLODs);
+			AdvancedHeightmapData.WriteAdditiveHeightmapData(writer, lodCount, minDiff, maxDiff, resolutions, heightmapDifferences, kLODs);
 		}
 	}
 }

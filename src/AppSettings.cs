@@ -10,11 +10,11 @@ public class AppSettings : MonoBehaviour {
     /// <summary>
     /// Marks an index never set in the inspector; such entries sort ahead of any realistic index.
     /// </summary>
-    public const int kUnitializedIndex = -10000;
+    public const int kUninitializedIndex = -10000;
 
     public bool used = false;
     public Texture icon;
-    public int index = kUnitializedIndex;
+    public int index = kUninitializedIndex;
     /// <summary>
     /// Starting value when the symbol is used as a toggle setting.
     /// </summary>

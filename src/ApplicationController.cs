@@ -18,7 +18,7 @@ public class ApplicationController : MonoBehaviour
 	bool currentlySetToLowFPS = false;
 	private float lastUserInputTime = 0f;
 
-    private BackgroundLocationService.BgLocationService _IOSLcationService;
+    private BackgroundLocationService.BgLocationService _IOSLocationService;
 
     private AndroidJavaClass gpsActivityJavaClass;
     private AndroidJavaObject unityContext;

@@ -437,27 +437,27 @@ public class AssetManager : TerrainFacade.AssetManager
     /// </summary>
     public string GetFPCachePath()
     {
-        string persistantDataFolder = persistentDataPath;
+        string persistentDataFolder = persistentDataPath;
 
         if (IsLocalData())
         {
-            persistantDataFolder = GetLocalDataPath();
+            persistentDataFolder = GetLocalDataPath();
         }
 
-        return persistantDataFolder + "/FPCache";
+        return persistentDataFolder + "/FPCache";
     }
 
     public string GetFPSettingsPath()
     {
-        string persistantDataFolder = persistentDataPath;
+        string persistentDataFolder = persistentDataPath;
 
         if (IsLocalData())
         {
-            persistantDataFolder = GetLocalDataPath();
+            persistentDataFolder = GetLocalDataPath();
         }
 
         // No separator is added here, so the file name is appended directly to the folder name.
-        return persistantDataFolder + "Parse.settings";
+        return persistentDataFolder + "Parse.settings";
     }
 
     public string GetFPCacheObjectPath(bool useXml)

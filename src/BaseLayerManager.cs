@@ -273,7 +273,7 @@ public class BaseLayerManager : MonoBehaviour
 		// Surface mode lerps between the stored default ambient pair, layer mode between 50 and
 		// 180; e.g. factor 0.5 in layer mode gives 115/255, about 0.45.
 		float brightness = surface ?
-				Mathf.Lerp(MapMetaData.kDefaultOldAbmientSettings.x, MapMetaData.kDefaultOldAbmientSettings.y, factor) / 255f :
+				Mathf.Lerp(MapMetaData.kDefaultOldAmbientSettings.x, MapMetaData.kDefaultOldAmbientSettings.y, factor) / 255f :
 				Mathf.Lerp(layerModeMinBrightness, layerModeMaxBrightness, factor) / 255f;
 		
 		// set Unity legacy RenderSetting ambient light

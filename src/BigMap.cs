@@ -21,7 +21,7 @@ public class BigMap : MonoBehaviour
 	public Material surroundingTerrainMaterial;
 
 	GameObject surroundingTerrain;
-	HeightmapData surroudingTerrainHeightmap = null;
+	HeightmapData surroundingTerrainHeightmap = null;
 	bool surroundingTerrainHeightmapLoaded = false;
 	bool surroundingTerrainMeshLoaded = false;
 
@@ -55,7 +55,7 @@ public class BigMap : MonoBehaviour
 
 	public HeightmapData GetSurroundingTerrainHeightmap ()
 	{
-		return surroudingTerrainHeightmap;
+		return surroundingTerrainHeightmap;
 	}
 
 	public MegaTile GetTile (int x, int z)
@@ -270,13 +270,13 @@ public class BigMap : MonoBehaviour
 		
 		yield return StartCoroutine (PerformLoadingDelay ("#7 Loading surrounding terrain heightmap"));
 
-		surroudingTerrainHeightmap = new HeightmapData ();
+		surroundingTerrainHeightmap = new HeightmapData ();
 		bool doneReading = false;
 		// Only OutOfMemoryException counts as a failure here, and it is retried after each loading
 		// delay until a read succeeds. Any other exception ends Init.
 		while (doneReading == false)
 		{
-			doneReading = LoadSurroundingTerrainHeightmap (surroudingTerrainHeightmap,
+			doneReading = LoadSurroundingTerrainHeightmap (surroundingTerrainHeightmap,
 				assetManager.GetSurroundingTerrainDataPath (), heightmapBuffer);
 
 			if (!doneReading)
@@ -289,11 +289,11 @@ public class BigMap : MonoBehaviour
 		yield return StartCoroutine (PerformLoadingDelay ("#9 Loading textures & meshes"));
 	}
 
-	static bool LoadSurroundingTerrainHeightmap (HeightmapData surroudingTerrainHeightmap, string path, HeightmapData.Buffer buffer)
+	static bool LoadSurroundingTerrainHeightmap (HeightmapData surroundingTerrainHeightmap, string path, HeightmapData.Buffer buffer)
 	{
 		try
 		{
-			surroudingTerrainHeightmap.ReadBinary(path, buffer);
+			surroundingTerrainHeightmap.ReadBinary(path, buffer);
 			return true;
 		}
 		catch (System.OutOfMemoryException ex)
@@ -316,7 +316,7 @@ public class BigMap : MonoBehaviour
 		HeightmapData tileHM = GetTileHeightmap (x, z);
 
 		// Outside the tile grid, or over a grid gap, the surrounding heightmap answers instead.
-		return tileHM != null ? tileHM : surroudingTerrainHeightmap;
+		return tileHM != null ? tileHM : surroundingTerrainHeightmap;
 	}
 
 	HeightmapData GetTileHeightmapI (int x, int z)
@@ -650,12 +650,12 @@ public class BigMap : MonoBehaviour
 
 	public bool RaycastSurroundingTerrain (Ray ray, out Vector3 position)
 	{
-		return surroudingTerrainHeightmap.Raycast (ray, out position);
+		return surroundingTerrainHeightmap.Raycast (ray, out position);
 	}
 
 	public bool RaycastSurroundingTerrain (Vector3 origin, Vector3 rayVector, ref HeightmapData.RaycastResultCache raycastResultCache)
 	{
-		return surroudingTerrainHeightmap.Raycast (origin, rayVector, ref raycastResultCache);
+		return surroundingTerrainHeightmap.Raycast (origin, rayVector, ref raycastResultCache);
 	}
 	
 	public enum TerrainType { DSM, DTM };

@@ -179,7 +179,7 @@ public class BillboardRenderer : BatchedRendererBaseT<BillboardRenderer.SubMesh,
 		return mesh;
 	}
 
-	public static T BuildBilboardRenderer<T>(string name, Material material) where T : BillboardRenderer
+	public static T BuildBillboardRenderer<T>(string name, Material material) where T : BillboardRenderer
 	{
 		GameObject gameObject = new GameObject(typeof(T).Name + "-" + name);
 		T renderer = gameObject.AddComponent<T>();

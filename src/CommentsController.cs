@@ -36,7 +36,7 @@ public class CommentsController : MonoBehaviourSingleton<CommentsController>
 				(timestamp != 0 && (Time.time < (timestamp + interval)));
 	}
 	
-	private ObjectComments GetObjectCommments(string id)
+	private ObjectComments GetObjectComments(string id)
 	{
 		ObjectComments objectComments;
 		if (!comments.TryGetValue(id, out objectComments))
@@ -57,7 +57,7 @@ public class CommentsController : MonoBehaviourSingleton<CommentsController>
 		if (!listeners.Contains(listener))
 			listeners.Add(listener);
 
-		ObjectComments objectComments = GetObjectCommments(id);
+		ObjectComments objectComments = GetObjectComments(id);
 		if (ShouldUseCached(objectComments.timeCommentCount, kGetFromWebInterval))
 		{
 			listener.OnCommentCountUpdate(id, objectComments.count);
@@ -79,7 +79,7 @@ public class CommentsController : MonoBehaviourSingleton<CommentsController>
 	
 	public IEnumerator GetComments(string id, CoroutineResult<bool> success, List<FPComment> resultComments)
 	{			
-		ObjectComments objectComments = GetObjectCommments(id);
+		ObjectComments objectComments = GetObjectComments(id);
 		if (ShouldUseCached(objectComments.timeComments, kGetFromWebInterval))
 		{	
 			success.val = true;
@@ -107,7 +107,7 @@ public class CommentsController : MonoBehaviourSingleton<CommentsController>
 	/// </summary>
 	public IEnumerator PostComment(string id, FPComment comment, CoroutineResult<bool> success)
 	{
-		ObjectComments objectComments = GetObjectCommments(id);
+		ObjectComments objectComments = GetObjectComments(id);
 		yield return StartCoroutine(FPManager.Instance.PostComment(comment, success));
 		if (success.val)
 		{

@@ -27,8 +27,8 @@ public class EventHandlerSliderToggleSlider : MonoBehaviour {
         {
             mySliderColliderGO = gameObject;
         }
-        UIEventListener mySliderListner = UIEventListener.Get(mySliderColliderGO);
-        mySliderListner.onPress += OnSliderRelease;
+        UIEventListener mySliderListener = UIEventListener.Get(mySliderColliderGO);
+        mySliderListener.onPress += OnSliderRelease;
 
         // Hook up thumb Events as well
             if (mySlider.thumb)

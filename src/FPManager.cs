@@ -718,19 +718,19 @@ public class FPManager : MonoBehaviour
         // User query object
         List<FPUser> searchList = new List<FPUser>();
 
-        string parameterToSeach = string.Empty;
+        string parameterToSearch = string.Empty;
         if (emailOrUserName.Contains("@"))
         {
-            parameterToSeach = "email";
+            parameterToSearch = "email";
             emailOrUserName = emailOrUserName.ToLower();
             Debug.Log("SEARCHING FOR EMAIL: " + emailOrUserName);
         }
         else
         {
-            parameterToSeach = "SearchName";
+            parameterToSearch = "SearchName";
         }
 
-        var searchQuery = Parse.ParseUser.Query.WhereEqualTo(parameterToSeach, emailOrUserName).FindAsync();
+        var searchQuery = Parse.ParseUser.Query.WhereEqualTo(parameterToSearch, emailOrUserName).FindAsync();
         while (!searchQuery.IsCompleted)
         {
             yield return null;

@@ -1056,8 +1056,8 @@ public class HeightmapData
 		{
 			return;
 		}
-		if (!ValidataResolutionDownscale(resolutionX, newResolutionX, "X")
-			|| !ValidataResolutionDownscale(resolutionZ, newResolutionZ, "Z"))
+		if (!ValidateResolutionDownscale(resolutionX, newResolutionX, "X")
+			|| !ValidateResolutionDownscale(resolutionZ, newResolutionZ, "Z"))
 		{
 			return;
 		}
@@ -1084,7 +1084,7 @@ public class HeightmapData
 		heightmap = newHeightmap;
 	}
 
-	private static bool ValidataResolutionDownscale(int resolution, int newResolution, string name)
+	private static bool ValidateResolutionDownscale(int resolution, int newResolution, string name)
 	{
 		if ((resolution - 1) % (newResolution - 1) != 0)
 		{
@@ -1099,7 +1099,7 @@ public class HeightmapData
 	/// to the code for a zero difference are followed by a ushort run length of unchanged samples,
 	/// so skipped samples are left as they are.
 	/// </summary>
-	public void ReadAnddApplyAdditiveHeightmapData(BinaryReader reader, bool addData)
+	public void ReadAndApplyAdditiveHeightmapData(BinaryReader reader, bool addData)
 	{
 		if (!ReadIdAndVersion(reader, kAdditiveHeightmapFileId, kAdditiveHeightmapVersion, "Advanced HeightmapData"))
 		{

@@ -538,7 +538,7 @@ public class HeightmapDataPool {
                 yield return owner.StartCoroutine (filePool.DownloadFile (owner, deltaHeightmapPath, deltaHeightmapStreamingPath));
 
                 using (BinaryReader reader = new BinaryReader (File.Open (deltaHeightmapPath, FileMode.Open))) { 
-                    ahd.GetHeightmapFromLOD (i).ReadAnddApplyAdditiveHeightmapData (
+                    ahd.GetHeightmapFromLOD (i).ReadAndApplyAdditiveHeightmapData (
                         reader,
                         terrainType == BigMap.TerrainType.DSM);
                 }

@@ -100,10 +100,10 @@ public class IntegrationTestDataDownload : MonoBehaviour
 	private IEnumerator BeginTest ()
 	{
 		// Clean up from the previous runs
-		PathTools.DeteteDirectory (assetManager.GetPersistentDataPath ());
+		PathTools.DeleteDirectory (assetManager.GetPersistentDataPath ());
 		// Both local folders are wiped so that files copied or downloaded by an earlier run can't
 		// change the sizes measured here.
-		PathTools.DeteteDirectory (Path.GetFullPath (assetManager.GetPersistentDataPath () + "/../TempZips/"));
+		PathTools.DeleteDirectory (Path.GetFullPath (assetManager.GetPersistentDataPath () + "/../TempZips/"));
 
 		// Server files are deleted before the upload so that zips an earlier case uploaded over
 		// the baseline, such as UpdateMapObjects, don't carry into this run.

@@ -316,7 +316,7 @@ public class LiveStatusController : MonoBehaviour
             }
         }
 
-        bool isDataRetrieveProccessFinished = true;
+        bool isDataRetrieveProcessFinished = true;
         if (isServerResponseAcceptable)
         {
             // If the answer is acceptable but the area has no live status, sleepTimeout keeps its
@@ -334,11 +334,11 @@ public class LiveStatusController : MonoBehaviour
             // Failures 1 to 5 wait 1 << retriesCount seconds, that is 2, 4, 8, 16 and 32. The
             // sixth failure ends the cycle and waits the short interval: 60 s in production, 10 s
             // in development.
-            isDataRetrieveProccessFinished = ++retriesCount > kMaxRetriesCount;
-            sleepTimeout = isDataRetrieveProccessFinished ? GetShortUpdateInterval() : 1 << retriesCount;
+            isDataRetrieveProcessFinished = ++retriesCount > kMaxRetriesCount;
+            sleepTimeout = isDataRetrieveProcessFinished ? GetShortUpdateInterval() : 1 << retriesCount;
         }
 
-        if (isDataRetrieveProccessFinished)
+        if (isDataRetrieveProcessFinished)
         {
             // Fire delegate.
             if (dataUpdateDelegates != null)
@@ -430,7 +430,7 @@ public class LiveStatusController : MonoBehaviour
     {
         // We need different textures for Lifts and Pistes.
         // Because they use the same icons for different status values.
-        billboardRenderer = BillboardRenderer.BuildBilboardRenderer<OccludedBillboardRenderer>("LiveStatusRenderer", billboardMaterial);
+        billboardRenderer = BillboardRenderer.BuildBillboardRenderer<OccludedBillboardRenderer>("LiveStatusRenderer", billboardMaterial);
 
         lifts = new Dictionary<string, Guid>();
         pistes = new Dictionary<string, Guid>();

@@ -84,9 +84,9 @@ public class LocationButtonHandler : MonoBehaviour
 
 	    WorldLocation loc = Terrascope.Instance.GpsDevice.Location;
 	    Vector3 position = loc.ModelLocation;
-	    Vector3 gpsPointNormall = Terrascope.Instance.TerrainManager.GetNormal(position.x, position.z, false);
+	    Vector3 gpsPointNormal = Terrascope.Instance.TerrainManager.GetNormal(position.x, position.z, false);
 
-	    Vector3 newCameraLocation = position + (gpsPointNormall * viewDistance);
+	    Vector3 newCameraLocation = position + (gpsPointNormal * viewDistance);
 
 	    Vector3 earthCenterToNewCam = newCameraLocation - position;
 	    // Drops the vertical part to keep only the horizontal direction of the normal, which

@@ -47,7 +47,7 @@ public class MegaTile : MonoBehaviour {
         Material initialTerrainMaterial,
         TerrainQuadPool quadPool) {
             // Neighbours must be set before the quad tree is built from this heightmap.
-            heightmap.SetNeighouringHeightmaps (neighbourX1, neighbourZ1, neighbourX2, neighbourZ2);
+            heightmap.SetNeighbouringHeightmaps (neighbourX1, neighbourZ1, neighbourX2, neighbourZ2);
             quadTree = new TerrainQuadTree (settings, heightmap, tileBorders, shrinkBorder, initialTerrainMaterial, transform, quadPool);
     }
 

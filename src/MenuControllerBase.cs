@@ -151,7 +151,7 @@ public class MenuControllerBase : MonoBehaviour
         if (action == ScrollAction.Out)
         {
             // Scrolling out hides the menu at the end; scrolling in only refreshes the panels.
-            tweener.setOnComplete(OnPanelScrollOutComplte);
+            tweener.setOnComplete(OnPanelScrollOutComplete);
         }
         else
         {
@@ -186,7 +186,7 @@ public class MenuControllerBase : MonoBehaviour
         offsetPanel.transform.localPosition = newVal;
     }
 
-    private void OnPanelScrollOutComplte()
+    private void OnPanelScrollOutComplete()
     {        
         Hide();
 

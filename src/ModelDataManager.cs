@@ -489,8 +489,8 @@ public class ModelDataManager : MonoBehaviourSingleton<ModelDataManager>
 	{
 		var am = new AssetManager();
 		am.SetArea(area.Country, area.Name);
-		PathTools.DeteteDirectory(am.GetSelectedAreaRootPath());
-		PathTools.DeteteDirectory(am.GetSelectedAreaTempZipsPath());
+		PathTools.DeleteDirectory(am.GetSelectedAreaRootPath());
+		PathTools.DeleteDirectory(am.GetSelectedAreaTempZipsPath());
 		if (area.IsStreaming())
 			DownloadableFileCache.Instance.ResetCache();
 

@@ -39,7 +39,7 @@ public class PathTools
 
     #region FILE_MANAGEMENT
     /* Delete directory */
-    public static void DeteteDirectory(string path)
+    public static void DeleteDirectory(string path)
     {
         if (! Directory.Exists(path))
             return;
@@ -50,7 +50,7 @@ public class PathTools
     /* Prepare directory for next usage */
     public static void PrepareEmptyDirectory(string path)
     {
-        DeteteDirectory(path);
+        DeleteDirectory(path);
 
         // Create directory and prepare it for next usage
         CreateDirectoryRecursive(path);

@@ -245,7 +245,7 @@ public class SnakeTracker : MonoBehaviourSingleton<SnakeTracker> {
 		SnakeCheckpointList.items = list;
 	}
 
-	void SelectChecpoint(int index) {
+	void SelectCheckpoint(int index) {
 		SnakeCheckpointList.value = SnakeCheckpointList.items[index];
 		UpdateCheckpointLabels();
 	}
@@ -268,7 +268,7 @@ public class SnakeTracker : MonoBehaviourSingleton<SnakeTracker> {
 		GetCheckpointInput (out timestamp, out duration);
 		var newIndex = snakeTrack.AddCheckpoint (timestamp, duration);
 		RefreshCheckpointList ();
-		SelectChecpoint (newIndex);
+		SelectCheckpoint (newIndex);
 	}
 
 	public void OnUpdateButtonClick() {
@@ -276,7 +276,7 @@ public class SnakeTracker : MonoBehaviourSingleton<SnakeTracker> {
 		GetCheckpointInput (out timestamp, out duration);
 		var newIndex = snakeTrack.UpdateCheckpoint (SelectedCheckpointIndex, timestamp, duration);
 		RefreshCheckpointList ();
-		SelectChecpoint (newIndex);
+		SelectCheckpoint (newIndex);
 	}
 
 	public void OnDeleteButtonClick() {
@@ -288,7 +288,7 @@ public class SnakeTracker : MonoBehaviourSingleton<SnakeTracker> {
 		if (snakeTrack.Checkpoints.Count > 0) {
 			// The checkpoint before the deleted one is selected, or the first one if index 0 was
 			// removed.
-			SelectChecpoint (Mathf.Max (0, index - 1));
+			SelectCheckpoint (Mathf.Max (0, index - 1));
 		}
 	}
 
@@ -344,7 +344,7 @@ public class SnakeTracker : MonoBehaviourSingleton<SnakeTracker> {
         {
             var index = SelectedCheckpointIndex;
             RefreshCheckpointList();
-            SelectChecpoint(index);
+            SelectCheckpoint(index);
         }
         else {
             RefreshCheckpointList();

@@ -8,7 +8,7 @@ using AssemblyCSharp;
 
 public partial class TerrainFacade : MonoBehaviour {	
 	public const string kBorderSettingsName = "borderSettings";
-    static TerrainFacade s_instace;
+    static TerrainFacade s_instance;
 	private BigMap bigMap;
     Material innerTerrainMaterial;
     Material surroundingTerrainMaterial;
@@ -25,7 +25,7 @@ public partial class TerrainFacade : MonoBehaviour {
     }
 		
     public static TerrainFacade Instance {
-        get { return s_instace; }
+        get { return s_instance; }
     }
 
     public static void SetListener(Listener l) {
@@ -33,10 +33,10 @@ public partial class TerrainFacade : MonoBehaviour {
     }
 
 	void Awake () {
-		if (TerrainFacade.s_instace != null) {
+		if (TerrainFacade.s_instance != null) {
 			Debug.LogError ("TerrainFacade instance already exists!");
 		}
-        s_instace = this;
+        s_instance = this;
 		bigMap = GetComponent<BigMap> ();
 
 
@@ -44,7 +44,7 @@ public partial class TerrainFacade : MonoBehaviour {
 	}
 	
 	void OnDestroy () {
-        s_instace = null;
+        s_instance = null;
 	}
 
     public SettingRange HeightmapsLoadedOnStartSettingRange;
@@ -340,7 +340,7 @@ public partial class TerrainFacade : MonoBehaviour {
             yield break;
         }
 
-        LoadingScreenHandle loadinScreen = ShowLoadingScreen("Unload BigMap");
+        LoadingScreenHandle loadingScreen = ShowLoadingScreen("Unload BigMap");
 
         if (newState == BigMapState.Loaded) {
             if (bigMapState != BigMapState.Unloaded) {
@@ -374,7 +374,7 @@ public partial class TerrainFacade : MonoBehaviour {
             Debug.LogError("Unexpected new state: " + newState);
         }
 
-        HideLoadingScreen(ref loadinScreen);
+        HideLoadingScreen(ref loadingScreen);
 
         // Proceed to pending state if any
         if (pendingBigMapState != null) {
@@ -520,12 +520,12 @@ public partial class TerrainFacade : MonoBehaviour {
           #if DALVOLIX_DEV
             Debug.Log("TerrainFacade.ReceivedMemoryWarning");
           #endif
-            string before = PrintMemoryUssageToString();
+            string before = PrintMemoryUsageToString();
             TerrainMeshPool.Instance.UnloadUnused();
             TerrainTexturePool.InstanceGradients.UnloadUnused();
             if (TerrainTexturePool.InstanceSatelliteTextures != null)
                 TerrainTexturePool.InstanceSatelliteTextures.UnloadUnused();
-            string after = PrintMemoryUssageToString();
+            string after = PrintMemoryUsageToString();
 
             Debug.Log("Released unused BigMap resources. Memory ussage: " + "\nBefore(mb): " + before + "\nAfter(mb): " + after);
 
@@ -537,7 +537,7 @@ public partial class TerrainFacade : MonoBehaviour {
         }
     }
 
-    public string PrintMemoryUssageToString() {
+    public string PrintMemoryUsageToString() {
         long meshUsed       = TerrainMeshPool.Instance.MemoryUsed;
         long gradientsUsed  = TerrainTexturePool.InstanceGradients.MemoryUsed;
         long texturesUsed   = TerrainTexturePool.InstanceSatelliteTextures == null ? 0 : TerrainTexturePool.InstanceSatelliteTextures.MemoryUsed;

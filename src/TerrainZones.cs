@@ -413,8 +413,8 @@ public class TerrainZones : MonoBehaviour
 			return false;
 		}
 
-		float distnaceToBoundary;
-		return zones[zone].levels[level].IsInside(point, out distnaceToBoundary);
+		float distanceToBoundary;
+		return zones[zone].levels[level].IsInside(point, out distanceToBoundary);
 	}
 
 	public void SetZonesEnabled(bool enableZones)

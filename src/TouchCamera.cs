@@ -32,8 +32,8 @@ public class TouchCamera : MonoBehaviour
 	#endregion
 			
 	// Use this for initialization
-	public void Setup (float xRot, float yRot, Rect silderTouchBox) {
-		sliderBox = silderTouchBox;
+	public void Setup (float xRot, float yRot, Rect sliderTouchBox) {
+		sliderBox = sliderTouchBox;
 		rotationX = yRot;
 		rotationY = -xRot;
 	}

@@ -81,11 +81,11 @@ public class ZoneManager : MonoBehaviour, IObjectManager, IMapDataLoader
 	/// Contour types use one renderer for both normal and inverted lines; any other type gets the
 	/// default line width and the two shared renderers.
 	/// </summary>
-	private void GetLineRenderers(ZoneType zoneTye, out float lineWidth, out GenericLineRenderer rendererNormal, out GenericLineRenderer rendererInverted)
+	private void GetLineRenderers(ZoneType zoneType, out float lineWidth, out GenericLineRenderer rendererNormal, out GenericLineRenderer rendererInverted)
 	{
 		ContourLineRenderer clr;
 		
-		if (lineRenderersContours.TryGetValue(zoneTye, out clr))
+		if (lineRenderersContours.TryGetValue(zoneType, out clr))
 		{
 			lineWidth = clr.lineWidth;
 			rendererNormal = rendererInverted = clr.renderer;			

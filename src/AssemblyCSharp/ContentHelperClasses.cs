@@ -69,7 +69,7 @@ namespace AssemblyCSharp
 				Vector2 start = new Vector2(boundary[i].x, boundary[i].z);
 				Vector2 end = new Vector2(boundary[i + 1].x, boundary[i + 1].z);
 
-				distanceToBoundary = Mathf.Min(distanceToBoundary, DistaceToSegment(start, end, point));
+				distanceToBoundary = Mathf.Min(distanceToBoundary, DistanceToSegment(start, end, point));
 
 				if (CrossesRayToRight(start, end, point))
 				{
@@ -113,7 +113,7 @@ namespace AssemblyCSharp
 			return value % 2 != 0;
 		}
 
-		private static float DistaceToSegment(Vector2 v, Vector2 w, Vector2 p)
+		private static float DistanceToSegment(Vector2 v, Vector2 w, Vector2 p)
 		{
 			return Vector2.Distance(ClosestPoint(v, w, p), p);
 		}

@@ -622,7 +622,7 @@ public class FPArea
 			if(Directory.Exists(proceduralFolder))
 			{
 				Debug.Log("Deleting procedural texture folder: " + proceduralFolder);
-				PathTools.DeteteDirectory(proceduralFolder);
+				PathTools.DeleteDirectory(proceduralFolder);
 			}
 		}
 

@@ -275,11 +275,11 @@ namespace AssemblyCSharp
         {
             get
             {
-                return ObjectDigitiser.IsEditing && this.IsHighligted;
+                return ObjectDigitiser.IsEditing && this.IsHighlighted;
             }
         }
 
-        public bool IsHighligted
+        public bool IsHighlighted
         {
             get
             {

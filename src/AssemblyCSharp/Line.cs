@@ -291,9 +291,9 @@ namespace AssemblyCSharp
 
         public void AddPoint(Vector3 newPoint)
         {
-            var temptList = new List<Vector3>(Points);
-            temptList.Add(newPoint);
-            Points = temptList.ToArray();
+            var tempList = new List<Vector3>(Points);
+            tempList.Add(newPoint);
+            Points = tempList.ToArray();
             ResetProperties();
         }
 
@@ -990,8 +990,8 @@ namespace AssemblyCSharp
             for (int i = 0; i < Points.Length - 1; i++)
             {
                 //horizontal distance
-                Vector2 horiznontalDiff = new Vector2(Points[i].x, Points[i].z) - new Vector2(Points[i + 1].x, Points[i + 1].z);
-                float horizDistance = horiznontalDiff.magnitude;
+                Vector2 horizontalDiff = new Vector2(Points[i].x, Points[i].z) - new Vector2(Points[i + 1].x, Points[i + 1].z);
+                float horizDistance = horizontalDiff.magnitude;
 
                 HorizontalLength += horizDistance;
 

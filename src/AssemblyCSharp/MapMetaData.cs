@@ -27,7 +27,7 @@ namespace AssemblyCSharp {
         /// The reference lighting used by GetSatelliteTextureAmbient; it equals the field default,
         /// so an untouched map returns 0.
         /// </summary>
-        public static readonly Vector3 kDefaultOldAbmientSettings = new Vector3(100f, 250f, 0.3f);
+        public static readonly Vector3 kDefaultOldAmbientSettings = new Vector3(100f, 250f, 0.3f);
 
         // Satellite textures that have already been updated with baked-in
         // ambient lighting don't used the same tint as before - instead we
@@ -214,7 +214,7 @@ namespace AssemblyCSharp {
             // it is receiving a number very close to zero (i.e. barely any darkness) or potentially a negative number (which would mean it contributes positively to the brightness of the frag)
 
             float maxAmbientLight = MathUtils.Lerp(AmbientLightSettings.x, AmbientLightSettings.y, AmbientLightSettings.z);
-            float maxAmbientLight2 = MathUtils.Lerp(kDefaultOldAbmientSettings.x, kDefaultOldAbmientSettings.y, kDefaultOldAbmientSettings.z);
+            float maxAmbientLight2 = MathUtils.Lerp(kDefaultOldAmbientSettings.x, kDefaultOldAmbientSettings.y, kDefaultOldAmbientSettings.z);
             // Divided by 255 to give a shader offset. With the default 100, 250, 0.3 the result is
             // 0, and a brighter setting gives a positive value.
             float extraAmbientLight = (maxAmbientLight - maxAmbientLight2) / 255.0f;
