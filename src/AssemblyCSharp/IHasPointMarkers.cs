@@ -12,7 +12,7 @@ namespace AssemblyCSharp
         /// Adds delete, add and refresh to the read-only marker operations it inherits.
         /// </summary>
         void DeletePointMarker(LinePointMarker pointMarker);
-        void DeletePointMarkers(List<LinePointMarker> pointMarker);
+        void DeletePointMarkers(List<LinePointMarker> pointMarkers);
         void AddPointMarker(LinePointMarker pointMarker, Vector3 spawnPoint);
         void RefreshPointMarkers(LinePointMarker pointMarker);
     }
