@@ -15,7 +15,7 @@ public class PisteFilter : MonoBehaviour
   {
     // The toggle is fetched lazily here because Init may run before OnEnable has cached it, and
     // OnEnable re-reads the stored setting each time the object is shown.
-    if ((UnityEngine.Object) this.toggle == (UnityEngine.Object) null)
+    if (this.toggle == null)
       this.toggle = this.GetComponent<UIToggle>();
     this.toggle.value = this.GetValueByType();
   }

@@ -119,7 +119,7 @@ public class PisteFiltersGenerator : MonoBehaviour
   {
     GameObject go = NGUITools.AddChild(this.gameObject, prefabGO);
     go.SetActive(true);
-    go.name = "Filter" + (object) index;
+    go.name = "Filter" + index;
     this.filterList.Add(go);
     this.PrepareFilterTransform(go.transform);
     return go;

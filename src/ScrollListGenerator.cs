@@ -86,10 +86,10 @@ public class ScrollListGenerator : MonoBehaviour
     Transform obj;
     // Adds up local y positions from this object up to the scroll view. This is only correct when
     // no scaling sits in between.
-    for (obj = this.transform; (Object) obj != (Object) null && (Object) obj != (Object) this.scrollView.transform; obj = obj.parent)
+    for (obj = this.transform; obj != null && obj != this.scrollView.transform; obj = obj.parent)
     {
       if (!Mathf.Approximately(1f, obj.localScale.y) && Debug.isDebugBuild)
-        Debug.LogError((object) "Calculating offset for scaled objects is not supported", (Object) obj);
+        Debug.LogError("Calculating offset for scaled objects is not supported", obj);
       num += obj.localPosition.y;
     }
     return num - (this.panel.finalClipRegion.y + this.scrollViewHeight / 2f);
@@ -138,19 +138,19 @@ public class ScrollListGenerator : MonoBehaviour
   private void Validate()
   {
     UITable component = this.GetComponent<UITable>();
-    if (!((Object) component != (Object) null))
+    if (!(component != null))
       return;
     if (component.enabled)
     {
       if (!Debug.isDebugBuild)
         return;
-      Debug.LogError((object) "There enabled UITable component next to ScrollListGenerator - this can lead to layout issues, because ScrollListGenerator controlls layout of its own items", (Object) this);
+      Debug.LogError("There enabled UITable component next to ScrollListGenerator - this can lead to layout issues, because ScrollListGenerator controlls layout of its own items", this);
     }
     else
     {
       if (!Debug.isDebugBuild)
         return;
-      Debug.LogWarning((object) "There is UITable component next to ScrollListGenerator", (Object) this);
+      Debug.LogWarning("There is UITable component next to ScrollListGenerator", this);
     }
   }
 
@@ -160,11 +160,11 @@ public class ScrollListGenerator : MonoBehaviour
     this.Validate();
     this.itemCount = itemCount_;
     if (Debug.isDebugBuild)
-      Debug.Log((object) ("Initializing ScrollList. Item count: " + (object) this.itemCount));
+      Debug.Log("Initializing ScrollList. Item count: " + this.itemCount);
     this.scrollView = NGUITools.FindInParents<UIScrollView>(this.gameObject);
     this.panel = NGUITools.FindInParents<UIPanel>(this.gameObject);
-    if ((Object) this.scrollView.transform != (Object) this.panel.transform && Debug.isDebugBuild)
-      Debug.LogError((object) ("Expected to find ScrollView (" + MemoryManager.GetGOPath(this.scrollView.transform) + ") and UIPanel (" + MemoryManager.GetGOPath(this.panel.transform) + ") on same GameObject"));
+    if (this.scrollView.transform != this.panel.transform && Debug.isDebugBuild)
+      Debug.LogError("Expected to find ScrollView (" + MemoryManager.GetGOPath(this.scrollView.transform) + ") and UIPanel (" + MemoryManager.GetGOPath(this.panel.transform) + ") on same GameObject");
     float prefabHeight = this.GetPrefabHeight(this.prefab);
     // Every row starts at the prefab height until it has been measured.
     this.itemHeights = new ScrollListGenerator.ItemHeight[this.itemCount];
@@ -202,7 +202,7 @@ public class ScrollListGenerator : MonoBehaviour
 
   private void GenerateHeightWidget(int listLength, float prefabHeight)
   {
-    if ((Object) this.heightWidget == (Object) null)
+    if (this.heightWidget == null)
     {
       GameObject go = NGUITools.AddChild(this.gameObject);
       go.name = "HeightWidget";
@@ -224,7 +224,7 @@ public class ScrollListGenerator : MonoBehaviour
     if (this.activeDict.ContainsKey(index))
     {
       if (!this.activeDict[index].gameObject.activeInHierarchy && Debug.isDebugBuild)
-        Debug.LogError((object) "Object is in active list, but disabled!");
+        Debug.LogError("Object is in active list, but disabled!");
     }
     else
     {
@@ -255,14 +255,14 @@ public class ScrollListGenerator : MonoBehaviour
       if (this.unusedDict.ContainsKey(key))
         this.unusedDict.Remove(key);
       else if (Debug.isDebugBuild)
-        Debug.LogWarning((object) ("Skipping removal from unusedDict " + (object) key));
+        Debug.LogWarning("Skipping removal from unusedDict " + key);
       this.UpdateData(index, transform);
     }
   }
 
   private void UpdateData(int index, Transform t)
   {
-    t.name = "ListItem" + (object) index;
+    t.name = "ListItem" + index;
     this.SetPosition(t, index);
     this.SetData(t, index);
     // Restarts height measurement for this row, because its new data may change its size.
@@ -293,7 +293,7 @@ public class ScrollListGenerator : MonoBehaviour
     {
       if (!Debug.isDebugBuild)
         return;
-      Debug.LogError((object) ("Unused item already exist: " + (object) index));
+      Debug.LogError("Unused item already exist: " + index);
     }
     else
     {
@@ -308,7 +308,7 @@ public class ScrollListGenerator : MonoBehaviour
   {
     GameObject go = NGUITools.AddChild(this.gameObject, this.prefab);
     go.SetActive(true);
-    go.name = "ListItem" + (object) index;
+    go.name = "ListItem" + index;
     return go.transform;
   }
 

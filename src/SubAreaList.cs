@@ -52,7 +52,7 @@ public class SubAreaList : MonoBehaviour
     this.dropdownList = this.transform.parent.Find("Drop-down List");
     if (!(bool) ((UnityEngine.Object) this.dropdownList))
     {
-      Debug.LogError((object) "Cannot get dropdown list object");
+      Debug.LogError("Cannot get dropdown list object");
     }
     else
     {

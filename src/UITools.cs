@@ -17,7 +17,7 @@ public class UITools
   public static string GetMapActivityIconName(MapActivity activity)
   {
     // The icon sprite name follows the pattern "MapActivity" plus the enum name.
-    return "MapActivity" + (object) activity;
+    return "MapActivity" + activity;
   }
 
   public static void EnableChild(Transform tr, string child)
@@ -42,6 +42,6 @@ public class UITools
     if (children.Count <= 0)
       return;
     foreach (string child in children)
-      Debug.LogError((object) ("UITools.EnableChildren error: Cannot find proper GameObject to enable: " + child));
+      Debug.LogError("UITools.EnableChildren error: Cannot find proper GameObject to enable: " + child);
   }
 }
