@@ -18,7 +18,7 @@ public class ApplicationController : MonoBehaviour
 	bool currentlySetToLowFPS = false;
 	private float lastUserInputTime = 0f;
 
-    private BackgroundLocationService.BgLocationService _IOSLcationService;
+    private BackgroundLocationService.BgLocationService _IOSLocationService;
 
     private AndroidJavaClass gpsActivityJavaClass;
     private AndroidJavaObject unityContext;
@@ -47,8 +47,7 @@ public class ApplicationController : MonoBehaviour
 
     public bool IsUnsupportedDevice(bool supportsiPhone4S)
 	{
-		bool isUnsupported = false;
-		return isUnsupported;
+		return false;
 	}
 
 	public string GetVendorId()

@@ -634,7 +634,6 @@ public static class AtlasJsonExt
         {
             JsonData coordinates = geoData["coordinates"];
             // Although not having inner donut shapes, like in case for Polygons, MultiLineStrings cover this trick too.
-            // #2344
             // Inverted paths may have an unclosed path. (why, though?)
             JsonData firstContour = coordinates[0];
             modelPolygon = firstContour.Line();
@@ -1364,7 +1363,7 @@ public static class AtlasJsonExt
 		// the default start node is kept.
 		if (startLine != null && startLine.Value >= 0)
 		{
-			Line newStartLine = lines[(int) startLine.Value];
+			Line newStartLine = lines[startLine.Value];
 
 			// trying to find node with that line
 			Topology2.Node newDefaultNode = topology.Nodes.Find(

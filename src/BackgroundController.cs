@@ -85,7 +85,7 @@ public class BackgroundController : MonoBehaviourSingleton<BackgroundController>
     public void OnScreenResize()
     {
         // On a phone in portrait the labels are faded almost fully rather than turned off.
-        if (Screen.width > Screen.height || (int)DisplayManager.instance.Device != 0 /*phone*/)
+        if (Screen.width > Screen.height || DisplayManager.instance.Device != DisplayManager.DeviceType.Phone)
         {
             labelLine2.alpha = labelLine1.alpha = 1;
         }
@@ -126,7 +126,6 @@ public class BackgroundController : MonoBehaviourSingleton<BackgroundController>
 	/// </summary>
 	private static float CalculateScale(float v1, float v2)
 	{
-		float result = v1 / v2;
-		return result ;
+		return v1 / v2;
 	}
 }

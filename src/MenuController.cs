@@ -36,7 +36,7 @@ public class MenuController : MenuControllerBase
 	/// Starts at alphaMin instead of zero; scroll-outs to the left end at the same small value,
 	/// while scroll-outs to top, bottom or right end at 0.
 	/// </summary>
-	private float panelCurrentAlpha = 0.00525f;
+	private float panelCurrentAlpha = alphaMin;
 
 	public UIPanel mainPanel;
 
@@ -169,7 +169,7 @@ public class MenuController : MenuControllerBase
 	public void OnPanelXScrollInOutUpdate (float newVal)
 	{
 		if (panelMainAnchor)
-			panelMainAnchor.pixelOffset.x = (int)Mathf.FloorToInt (newVal);
+			panelMainAnchor.pixelOffset.x = Mathf.FloorToInt (newVal);
 		// No Nan checking or floats in duh NGUI, so force ints or it breaks on iOS
 		
 		panelCurrentXPos = newVal;
@@ -204,7 +204,7 @@ public class MenuController : MenuControllerBase
 	{
 		if (panelMainAnchor)
 		{
-			panelMainAnchor.pixelOffset.y = (int)Mathf.FloorToInt (newVal);
+			panelMainAnchor.pixelOffset.y = Mathf.FloorToInt (newVal);
 		}
 		// No Nan checking or floats in duh NGUI, so force ints or it breaks on iOS
 		
@@ -222,16 +222,14 @@ public class MenuController : MenuControllerBase
 	/// </summary>
 	public float GetTargetPanelWidth ()
 	{
-		float groundWidth = UIMainController.instance.GetScreenBoundsTRConvertedInPixels();
-		return groundWidth;
+		return UIMainController.instance.GetScreenBoundsTRConvertedInPixels();
 	}
 	public float GetTargetPanelHeight ()
 	{
 		
 		// Half the height of the panel's widget bounds.
 		Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds (mainPanel.gameObject.transform);
-		float groundHeight = bounds.size.y/2;
-		return groundHeight;
+		return bounds.size.y/2;
 	}
 
 	public virtual void ScrollOutToLeftQuickly(bool resetToOffscreenPosFirst = true)

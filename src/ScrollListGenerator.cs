@@ -86,10 +86,10 @@ public class ScrollListGenerator : MonoBehaviour
     Transform obj;
     // Adds up local y positions from this object up to the scroll view. This is only correct when
     // no scaling sits in between.
-    for (obj = this.transform; (Object) obj != (Object) null && (Object) obj != (Object) this.scrollView.transform; obj = obj.parent)
+    for (obj = this.transform; obj != null && obj != this.scrollView.transform; obj = obj.parent)
     {
       if (!Mathf.Approximately(1f, obj.localScale.y) && Debug.isDebugBuild)
-        Debug.LogError((object) "Calculating offset for scaled objects is not supported", (Object) obj);
+        Debug.LogError("Calculating offset for scaled objects is not supported", obj);
       num += obj.localPosition.y;
     }
     return num - (this.panel.finalClipRegion.y + this.scrollViewHeight / 2f);
@@ -97,32 +97,32 @@ public class ScrollListGenerator : MonoBehaviour
 
   public virtual void Update()
   {
-    bool flag = this.UpdateItemHeights();
+    bool heightsChanged = this.UpdateItemHeights();
     float y = this.CalculateScrollOffset();
-    if (Mathf.Approximately(y, this.lastScrollOffset) && !flag)
+    if (Mathf.Approximately(y, this.lastScrollOffset) && !heightsChanged)
       return;
     this.lastScrollOffset = y;
-    int itemCount = this.itemCount;
-    int b = -1;
-    float num1 = 0.0f;
+    int firstVisible = this.itemCount;
+    int lastVisible = -1;
+    float rowTop = 0.0f;
     for (int index = 0; index < this.itemHeights.Length; ++index)
     {
       float height = this.itemHeights[index].height;
-      float num2 = num1 + height;
+      float rowBottom = rowTop + height;
       // A row is visible if its top or bottom edge falls inside the window, or if it covers the
       // window's top edge.
-      if ((double) y <= (double) num1 && (double) num1 <= (double) y + (double) this.scrollViewHeight || (double) y <= (double) num2 && (double) num2 <= (double) y + (double) this.scrollViewHeight || (double) num1 <= (double) y && (double) y <= (double) num2)
+      if ((double) y <= (double) rowTop && (double) rowTop <= (double) y + (double) this.scrollViewHeight || (double) y <= (double) rowBottom && (double) rowBottom <= (double) y + (double) this.scrollViewHeight || (double) rowTop <= (double) y && (double) y <= (double) rowBottom)
       {
-        itemCount = Mathf.Min(itemCount, index);
-        b = Mathf.Max(b, index);
+        firstVisible = Mathf.Min(firstVisible, index);
+        lastVisible = Mathf.Max(lastVisible, index);
       }
-      num1 = num2;
+      rowTop = rowBottom;
     }
     // Two extra rows are kept on each side so scrolling does not show gaps. With nothing visible,
     // begin is itemCount-2 and end is 1, so only the rows in that range stay active.
-    int begin = itemCount - 2;
-    int end = b + 2;
-    if (this.lastBeginIndex == begin && this.lastEndIndex == end && !flag)
+    int begin = firstVisible - 2;
+    int end = lastVisible + 2;
+    if (this.lastBeginIndex == begin && this.lastEndIndex == end && !heightsChanged)
       return;
     for (int index = 0; index < this.itemCount; ++index)
     {
@@ -138,19 +138,19 @@ public class ScrollListGenerator : MonoBehaviour
   private void Validate()
   {
     UITable component = this.GetComponent<UITable>();
-    if (!((Object) component != (Object) null))
+    if (!(component != null))
       return;
     if (component.enabled)
     {
       if (!Debug.isDebugBuild)
         return;
-      Debug.LogError((object) "There enabled UITable component next to ScrollListGenerator - this can lead to layout issues, because ScrollListGenerator controlls layout of its own items", (Object) this);
+      Debug.LogError("There enabled UITable component next to ScrollListGenerator - this can lead to layout issues, because ScrollListGenerator controlls layout of its own items", this);
     }
     else
     {
       if (!Debug.isDebugBuild)
         return;
-      Debug.LogWarning((object) "There is UITable component next to ScrollListGenerator", (Object) this);
+      Debug.LogWarning("There is UITable component next to ScrollListGenerator", this);
     }
   }
 
@@ -160,11 +160,11 @@ public class ScrollListGenerator : MonoBehaviour
     this.Validate();
     this.itemCount = itemCount_;
     if (Debug.isDebugBuild)
-      Debug.Log((object) ("Initializing ScrollList. Item count: " + (object) this.itemCount));
+      Debug.Log("Initializing ScrollList. Item count: " + this.itemCount);
     this.scrollView = NGUITools.FindInParents<UIScrollView>(this.gameObject);
     this.panel = NGUITools.FindInParents<UIPanel>(this.gameObject);
-    if ((Object) this.scrollView.transform != (Object) this.panel.transform && Debug.isDebugBuild)
-      Debug.LogError((object) ("Expected to find ScrollView (" + MemoryManager.GetGOPath(this.scrollView.transform) + ") and UIPanel (" + MemoryManager.GetGOPath(this.panel.transform) + ") on same GameObject"));
+    if (this.scrollView.transform != this.panel.transform && Debug.isDebugBuild)
+      Debug.LogError("Expected to find ScrollView (" + MemoryManager.GetGOPath(this.scrollView.transform) + ") and UIPanel (" + MemoryManager.GetGOPath(this.panel.transform) + ") on same GameObject");
     float prefabHeight = this.GetPrefabHeight(this.prefab);
     // Every row starts at the prefab height until it has been measured.
     this.itemHeights = new ScrollListGenerator.ItemHeight[this.itemCount];
@@ -197,12 +197,12 @@ public class ScrollListGenerator : MonoBehaviour
 
   private static float GetUIHeight(Transform t)
   {
-    return (float) NGUIMath.CalculateRelativeWidgetBounds(t).size.y;
+    return NGUIMath.CalculateRelativeWidgetBounds(t).size.y;
   }
 
   private void GenerateHeightWidget(int listLength, float prefabHeight)
   {
-    if ((Object) this.heightWidget == (Object) null)
+    if (this.heightWidget == null)
     {
       GameObject go = NGUITools.AddChild(this.gameObject);
       go.name = "HeightWidget";
@@ -224,7 +224,7 @@ public class ScrollListGenerator : MonoBehaviour
     if (this.activeDict.ContainsKey(index))
     {
       if (!this.activeDict[index].gameObject.activeInHierarchy && Debug.isDebugBuild)
-        Debug.LogError((object) "Object is in active list, but disabled!");
+        Debug.LogError("Object is in active list, but disabled!");
     }
     else
     {
@@ -255,14 +255,14 @@ public class ScrollListGenerator : MonoBehaviour
       if (this.unusedDict.ContainsKey(key))
         this.unusedDict.Remove(key);
       else if (Debug.isDebugBuild)
-        Debug.LogWarning((object) ("Skipping removal from unusedDict " + (object) key));
+        Debug.LogWarning("Skipping removal from unusedDict " + key);
       this.UpdateData(index, transform);
     }
   }
 
   private void UpdateData(int index, Transform t)
   {
-    t.name = "ListItem" + (object) index;
+    t.name = "ListItem" + index;
     this.SetPosition(t, index);
     this.SetData(t, index);
     // Restarts height measurement for this row, because its new data may change its size.
@@ -293,7 +293,7 @@ public class ScrollListGenerator : MonoBehaviour
     {
       if (!Debug.isDebugBuild)
         return;
-      Debug.LogError((object) ("Unused item already exist: " + (object) index));
+      Debug.LogError("Unused item already exist: " + index);
     }
     else
     {
@@ -308,7 +308,7 @@ public class ScrollListGenerator : MonoBehaviour
   {
     GameObject go = NGUITools.AddChild(this.gameObject, this.prefab);
     go.SetActive(true);
-    go.name = "ListItem" + (object) index;
+    go.name = "ListItem" + index;
     return go.transform;
   }
 
