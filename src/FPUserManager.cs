@@ -227,9 +227,8 @@ public class FPUserManager : MonoBehaviour
 
         if (ex != null)
         {
-            foreach (var e in ex.InnerExceptions)
+            foreach (var pe in ex.InnerExceptions)
             {
-                Exception pe = e;
                 if (pe.Message != null)
                 {
                     if (pe.Message.Contains("Could not resolve host") ||
