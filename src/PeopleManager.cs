@@ -440,22 +440,21 @@ public class PeopleManager : MonoBehaviour, IObjectManager
         selectedObject = null;
 		bool isSomethingInRange = false;
 
-        // The best distance starts at thresholdDistance, but it is compared with squared
-        // magnitudes. A person only wins when its squared distance is below that value and below
-        // every earlier one.
-        float minSqrDistance = thresholdDistance;
+        // The best distance starts at thresholdDistance. A person only wins when its distance is
+        // below that value and below every earlier one.
+        float minDistance = thresholdDistance;
 
         foreach (KeyValuePair<string, Person> pair in People)
         {
-            float sqrMagnitude = 0;
-            bool isPersonInRange = pair.Value.IsWithinDistance(target, thresholdDistance, out sqrMagnitude);
+            float distance = 0;
+            bool isPersonInRange = pair.Value.IsWithinDistance(target, thresholdDistance, out distance);
 
             // Strict less-than, so on a tie the first person in dictionary order is kept.
-            if (isPersonInRange && sqrMagnitude < minSqrDistance)
+            if (isPersonInRange && distance < minDistance)
             {
                 isSomethingInRange = true;
                 selectedObject = pair.Value;
-                minSqrDistance = sqrMagnitude;
+                minDistance = distance;
             }
         }
 
