@@ -331,8 +331,9 @@ public class DataDownloader
 		abortDownload.Reset ();
 
 		// All network and file work runs on this thread. The coroutine only polls it once per
-		// frame.
-		downloadThread = new Thread (DownloadFunc);
+		// frame. A cancel's interrupt can still land while a cancelled download logs, so it is
+		// caught here as a cancel too rather than left to end the process.
+		downloadThread = new Thread (() => { try { DownloadFunc (); } catch (ThreadInterruptedException) { SetResult (Result.Cancelled, null); } });
 		downloadThread.Start ();
 		while (downloadThread != null && downloadThread.IsAlive) 
 		{
