@@ -108,18 +108,7 @@ public class RecorderTests
 			MapApp.Start(world);
 			Transform rig;
 			var recorder = Map(out rig);
-			var tracks = Terrascope.Instance.TrackManager;
-			var origin = Terrascope.Instance.TerrainManager.MapMetaData;
-			var start = new DateTime(2020, 1, 1, 10, 0, 0);
-			var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = MapApp.AreaId, StartTime = start };
-			for (int i = 0; i < 2; i++)
-			{
-				var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude, Time = start.AddSeconds(10 * i) };
-				p.CalculateUnityPoint(tracks.UseSurface);
-				track.Points.Add(p);
-			}
-			Vector3[] points = track.Points.ConvertAll(p => p.Point).ToArray();
-			tracks.LoadTrack(tracks.PersistTrack(track), false);
+			Vector3[] points = SaveRunTrack(new DateTime(2020, 1, 1, 10, 0, 0)).Points.ConvertAll(p => p.Point).ToArray();
 			var snake = SnakeTracker.Instance;
 			Press("ButtonSnakeTracker");
 			Assert.Equal(new List<string> { "Run" }, snake.SnakeTrackList.items);
@@ -146,6 +135,22 @@ public class RecorderTests
 			Engine.Run(2f, 0.1f);
 			Assert.InRange(along(), 0.18f, 0.23f);
 		}
+	}
+
+	/// <summary>A track "Run" of two points 10 s apart going north from the map's origin, saved and shown on the map.</summary>
+	static AssemblyCSharp.TrackData SaveRunTrack(DateTime start)
+	{
+		var tracks = Terrascope.Instance.TrackManager;
+		var origin = Terrascope.Instance.TerrainManager.MapMetaData;
+		var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = MapApp.AreaId, StartTime = start };
+		for (int i = 0; i < 2; i++)
+		{
+			var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude, Time = start.AddSeconds(10 * i) };
+			p.CalculateUnityPoint(tracks.UseSurface);
+			track.Points.Add(p);
+		}
+		tracks.LoadTrack(tracks.PersistTrack(track), false);
+		return track;
 	}
 
 	/// <summary>Three checkpoints 100 m apart along x, 2 s each.</summary>
@@ -232,16 +237,7 @@ public class RecorderTests
 			MapApp.Start(world);
 			Transform rig;
 			Map(out rig);
-			var tracks = Terrascope.Instance.TrackManager;
-			var origin = Terrascope.Instance.TerrainManager.MapMetaData;
-			var track = new AssemblyCSharp.TrackData { Name = "Run", AreaId = MapApp.AreaId, StartTime = DateTime.Now };
-			for (int i = 0; i < 2; i++)
-			{
-				var p = new AssemblyCSharp.PointData { Latitude = (float)origin.ProjectionOriginLatitude + 0.001f * i, Longitude = (float)origin.ProjectionOriginLongitude };
-				p.CalculateUnityPoint(tracks.UseSurface);
-				track.Points.Add(p);
-			}
-			tracks.LoadTrack(tracks.PersistTrack(track), false);
+			SaveRunTrack(DateTime.Now);
 			Press("ButtonSnakeTracker");
 			Host.UserPresses.Type(SnakeTracker.Instance.SnakeTrackList.gameObject, "Run");
 			Press("ButtonSnakeTracker");
