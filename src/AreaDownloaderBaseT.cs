@@ -242,6 +242,7 @@ public abstract class AreaDownloaderBaseT<T> : AreaDownloaderBase where T : Area
 				"==============================================================================\n");
 
 			Complete();
+			yield break;
 		} else {
 			yield return StartCoroutine(OnAreaLoaded(res));
 			

@@ -803,6 +803,8 @@ public class Atlas {
 
         yield return args.terrascope.StartCoroutine(SaveObjects<RouteManagedObject, RouteContent>(args,
             args.terrascope.RouteManager.Items.Where(i => i.Content is BikeRoute), "bikes", saveNewObjects:true));
+        if(args.result.val != AtlasResult.Ok)
+            yield break;
         yield return args.terrascope.StartCoroutine(SaveObjects<RouteManagedObject, RouteContent>(args,
             args.terrascope.RouteManager.Items.Where(i => i.Content is HikeRoute), "hikes", saveNewObjects:true));
     }

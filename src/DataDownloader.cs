@@ -310,15 +310,14 @@ public class DataDownloader
 
 	private IEnumerator DownloadFilesCo(MonoBehaviour parent, Downloader downloader_)
 	{
-		downloader = downloader_;
-
 		// One instance runs one download at a time. A second call while the thread is alive
-		// returns without calling any completion callback.
+		// returns without calling any completion callback, and the running download keeps its own.
 		if (downloadThread != null)
 		{
 			Debug.LogError ("Can not start second download on same instance!");
 			yield break;
 		}
+		downloader = downloader_;
 		// Lets the game loop keep polling the worker thread while the app is not in focus.
 		Application.runInBackground = true;
 

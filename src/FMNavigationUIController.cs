@@ -112,13 +112,13 @@ public class FMNavigationUIController : MonoBehaviour {
 			crossHairGO = GameObject.Find ("CrossHair");
 		}
 		
-		// EnableHUD runs the layout, so the locate toggle must already be assigned at this point.
-		EnableHUD (true);
-		// Falls back to a lookup by scene name when the field is not assigned. The object must
-		// then exist or the next line throws.
+		// Falls back to a lookup by scene name when the field is not assigned, before the layout
+		// below uses it. The object must then exist or the layout throws.
 		if (!MenuCamControlsGO) {
 			MenuCamControlsGO = GameObject.Find ("OverlayMenu_RightEdge_CameraControlButtons");
 		}
+		// EnableHUD runs the layout, so the locate toggle must already be assigned at this point.
+		EnableHUD (true);
 		MenuCamControlsGO.SetActive (UserSettings.OnScreenControlsEnabled);
 		locateMeToggle.optionCanBeNone = true;
 		

@@ -40,6 +40,12 @@ public class DigitiserTests
 			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
 	}
 
+	static string Route(int id, string name, params Vector3[] points)
+	{
+		return "{\"id\":" + id + ",\"name\":\"" + name + "\",\"area\":{\"id\":11},\"grade\":100,\"contributors\":[],\"topology_data\":null,"
+			+ kModeration + ",\"geo_data\":{\"type\":\"MultiLineString\",\"coordinates\":[" + Coordinates(points) + "]}}";
+	}
+
 	[Fact]
 	public void PisteDrawnOnTheMapIsSavedToAtlas()
 	{
@@ -269,6 +275,36 @@ public class DigitiserTests
 			Assert.Equal(2, puts.Count);
 			Assert.Equal("Summit Run Top", (string)puts[1]["name"]);
 			Assert.Equal(2, atlas.Bodies("POST /api/v1/sessions").Count);
+		}
+	}
+
+	/// <summary>In summer a refused bike route is reported though the hike routes after it save, and its edit is sent again.</summary>
+	[Fact]
+	public void ARefusedBikeRouteSaveIsShownAndSentAgain()
+	{
+		using (var world = new TestWorld())
+		using (var atlas = new AtlasServer())
+		{
+			var d = DigitiserScene.Load(world, atlas.Address, MapSeason.Summer);
+			atlas.Lists["bikes"] = "[" + Route(31, "Ridge Ride", Ground(1500f, 1500f), Ground(1600f, 1400f)) + "]";
+			atlas.Lists["hikes"] = "[" + Route(32, "Lake Walk", Ground(1500f, 1300f), Ground(1600f, 1200f)) + "]";
+			EditAndLogIn(d);
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Load completed")), LastPopup(d)?.label.text);
+			foreach (var route in new[] { new[] { "Bike Route", "Ridge Ride" }, new[] { "Hike Route", "Lake Walk" } })
+			{
+				Choose(d, "Line", route[0]);
+				Select(d, route[1]);
+				Field("Name", route[1] + " Loop");
+				Press(d, "Enter");
+			}
+
+			atlas.Refuse = line => line == "PUT /api/v1/bikes/31" ? 500 : 0;
+			Press(d, "SaveToAtlas");
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Unable to save bikes to Altas")), LastPopup(d)?.label.text);
+			atlas.Refuse = line => 0;
+			Press(d, "SaveToAtlas");
+			Assert.True(MapScene.RunUntil(() => Popped(d, "Save completed")), LastPopup(d)?.label.text);
+			Assert.Equal("Ridge Ride Loop", (string)atlas.Bodies("PUT /api/v1/bikes/31").Select(JsonMapper.ToObject).Last()["name"]);
 		}
 	}
 

@@ -212,6 +212,7 @@ public class MapMenuTests
 			})));
 			var points = tracks.CurrentTrack.Track.Points;
 			Assert.Equal(3, points.Count);
+			Assert.Equal(3, tracks.CurrentTrack.Track.UnityPoints.Count);
 			Assert.Equal(1500f, points[2].Point.x, 0);
 			Assert.Equal(1300f, points[2].Point.z, 0);
 			Terrascope.Instance.GpsDevice.StopReceiving();

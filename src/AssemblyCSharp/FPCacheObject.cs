@@ -49,10 +49,11 @@ public class FPCacheObject {
 	}
 
 	public void SendFriendRequest(string userId) {
-		// Looks the user up in the same list it adds to, so a new request appends null and an
-		// existing one appends a duplicate.
+		// A user already in the sent list is not added twice.
 		FPUser user = GetUserFromList(this.SentFriendRequests, userId);
-		this.SentFriendRequests.Add(user);
+		if (user == null) {
+			this.SentFriendRequests.Add(new FPUser { Id = userId });
+		}
 	}
 	
 	public void RemoveFriendsFromList(string userId) {

@@ -259,11 +259,17 @@ namespace AssemblyCSharp
         private void DeletePointMarkerAtPosition(int index)
         {
             // When a polygon loses its first or last point, both copies are removed, the last one
-            // first so that index 0 still refers to the start.
+            // first so that index 0 still refers to the start. The new first point then closes the
+            // polygon again, sharing its marker as in ShowPointMarkers.
             if (IsPolygon && IsFirstOrLastPoint(index))
             {
                 DeletePoint(Points.Length - 1);
                 DeletePoint(0);
+                if (linePointMarkers.Count > 1)
+                {
+                    linePointMarkers.Add(linePointMarkers[0]);
+                    AddPointAtPosition(Points.Length, Points[0]);
+                }
             }
             else
             {

@@ -101,11 +101,10 @@ namespace AssemblyCSharp
             // Node markers keep their index and name; only line point markers are renumbered.
             if (!this.nodeId.HasValue) // Cannot ReIndex a node
             {
+                // A hidden marker is renumbered too; only the name needs a marker object.
+                this.PointIndex = index;
                 if (this.markerObject != null)
                 {
-                    // The index only changes while a marker object exists, so a hidden marker
-                    // keeps its old PointIndex.
-                    this.PointIndex = index;
                     string splitString = "_PointMarker_";
                     string name = this.markerObject.name;
                     // Keeps everything up to and including "_PointMarker_" and appends the new

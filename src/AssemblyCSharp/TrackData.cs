@@ -659,14 +659,13 @@ namespace AssemblyCSharp
 
 		public void AddPoint(PointData point)
 		{
-			this.Points.Add(point);
+			// The cache is built before the point is added, so the point goes into it once.
 			if (this.unityPoints == null)
 			{
 				this.LoadUnityPoints();
 			}
+			this.Points.Add(point);
 
-			// Building the cache first copies Points, which already holds the new point, so that
-			// point goes into the cache twice on this first call.
 			this.unityPoints.Add(point.Point);
 		}
 

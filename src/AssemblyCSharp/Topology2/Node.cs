@@ -202,7 +202,7 @@ namespace AssemblyCSharp.Topology2
 		/// <summary>
 		/// Moves every arc of addNode onto this node, then destroys addNode. Iterating backwards is
 		/// needed if SetEndNode/SetStartNode remove the connection from addNode's list. If both are
-		/// the same node it is still destroyed.
+		/// the same node it is kept.
 		/// </summary>
 		public void CombineNodes(ref Node addNode)
 		{
@@ -222,9 +222,9 @@ namespace AssemblyCSharp.Topology2
 						arc.SetStartNode(this);
 					}
 				}
+				// destroy the old node
+				topology.DestroyNode(ref addNode);
 			}
-			// destroy the old node
-			topology.DestroyNode(ref addNode);
 
 			// A node left with one in-arc and one out-arc may let the two arcs be joined.
 			topology.TryMergeArcsOn2ValencyNode(this);
