@@ -268,7 +268,7 @@ namespace AssemblyCSharp
                 if (linePointMarkers.Count > 1)
                 {
                     linePointMarkers.Add(linePointMarkers[0]);
-                    AddPointAtPosition(Points.Length, Points[0]);
+                    AddPoint(Points[0]);
                 }
             }
             else
